@@ -1,0 +1,15 @@
+using System;
+
+namespace BelriNex.Model.Battle
+{
+	/// <summary>
+	/// Flag bits, so several stars can combine in one value.
+	/// </summary>
+	[Flags]
+	public enum Stars
+	{
+		HalfDamage = 1,
+		HQ = 2,
+		FullDamage = 4,
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace BelriNex.Model.Config
+{
+	/// <summary>
+	/// Bits that can combine for both ground and air.
+	/// </summary>
+	[Flags]
+	public enum DamageBits
+	{
+		Ground = 1,
+		Air = 2
+	}
+}

@@ -1,0 +1,10 @@
+namespace BelriNex.Model.Config {
+    /// <summary>
+    /// Building level with no extra data.
+    /// </summary>
+    public class LaboratoryLevel : BuildingLevel {
+        public override void Accept(IBuildingLevelVisitor visitor) {
+            visitor.Visit(this);
+        }
+    }
+}

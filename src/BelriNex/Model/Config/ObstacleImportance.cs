@@ -1,0 +1,11 @@
+namespace BelriNex.Model.Config
+{
+	/// <summary>
+	/// Unimportant is the default value.
+	/// </summary>
+	public enum ObstacleImportance
+	{
+		Unimportant,
+		Important
+	}
+}

@@ -1,0 +1,20 @@
+namespace BelriNex.Model.Config
+{
+    using Common.Nexus;
+
+    using BelriNex.Model.Types;
+
+    /// <summary>
+    /// One weighted reward option.
+    /// </summary>
+    public class PveReward
+    {
+        public Cost Reward;
+        public int Weight;
+
+        public override string ToString()
+        {
+            return string.Format("{{Reward: {0}, Weight: {1}}}", Reward, Weight);
+        }
+    }
+}

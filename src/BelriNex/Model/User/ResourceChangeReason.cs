@@ -1,0 +1,47 @@
+namespace BelriNex.Model.User {
+    /// <summary>
+    /// Values run explicitly from 1 to 39, and zero names no reason, so an unset value matches none
+    /// of them. A new reason should take 40 to avoid reusing a number.
+    /// </summary>
+    public enum ResourceChangeReason {
+        Build = 1,
+        CancelBuild = 2,
+        Stolen = 3,
+        LeagueBonus = 4,
+        RemoveObstacle = 5,
+        Achievement = 6,
+        BuyResource = 7,
+        BuyShield = 8,
+        Upgrade = 9,
+        Attack = 10,
+        Boost = 11,
+        Collect = 12,
+        Produce = 13,
+        Dequeue = 14,
+        ReloadTrap = 15,
+        Research = 16,
+        ImmediateBuild = 17,
+        ImmediateComplete = 18,
+        CreateClan = 19,
+        CollectGraves = 20,
+        ImmediateSail = 21,
+        RequestHelp = 22,
+        Robbed = 23,
+        CancelRemoveObstacle = 24,
+        Pve = 25,
+        BuyGems = 26,
+        Admin = 27,
+        LoadUnits = 28,
+        SendHelp = 29,
+        AdWatch = 30,
+        CollectClanWarReward = 31,
+        CollectRobotReward = 32,
+        UpgWeaponOffer = 33,
+        ClanReserve = 34,
+        RobbedMines = 35,
+        RobbedMinesBot = 36,
+        RobbedBot = 37,
+        StolenPve = 38,
+        ClanGift = 39,
+    }
+}

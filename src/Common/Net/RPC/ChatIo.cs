@@ -1,0 +1,10 @@
+namespace Common.Net.RPC
+{
+  /// <summary>
+  /// Holds no members.
+  /// </summary>
+  public sealed class ChatIo
+  {
+
+  }
+}

@@ -1,0 +1,26 @@
+using System;
+
+namespace Common.Nexus
+{
+    public static class ByteViewUtils
+    {
+        public static ByteView SubView(this IByteView view, int skip)
+        {
+            // No range check. skip must be between 0 and Count, or the view runs past its source.
+            return new ByteView(view.Data, view.Offset + skip, view.Count - skip);
+        }
+
+        public static void WriteByteView(this ByteWriter writer, ByteView view)
+        {
+            writer.WriteBytesWithLen(view.Data, view.Offset, view.Count);
+        }
+
+        public static ByteView ReadByteView(this ByteReader reader)
+        {
+            // A negative length yields null data, and the ByteView(byte[]) constructor then throws
+            // NullReferenceException.
+            byte[] data = reader.ReadBytesWithLen();
+            return new ByteView(data);
+        }
+    }
+}

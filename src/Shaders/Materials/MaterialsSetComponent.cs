@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Shaders.Materials {
+	/// <summary>
+	/// Empty marker component, added from the Shader Scripts menu.
+	/// </summary>
+	[AddComponentMenu("Shader Scripts/Materials/Set")]
+	public class MaterialsSetComponent : MonoBehaviour {}
+}
