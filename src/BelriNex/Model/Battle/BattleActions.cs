@@ -1,10 +1,7 @@
 using Common;
 using Common.Nexus;
 using Common.Geometry;
-using BelriNex.Model.Bootstrap;
 using BelriNex.Model.Config;
-using BelriNex.Model.Data;
-using BelriNex.Model.Rand;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 

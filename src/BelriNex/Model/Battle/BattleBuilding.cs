@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using System.Text;
-using Common.Config;
 using Common.Nexus;
 using Common.Geometry;
 using BelriNex.Model.Config;
-using BelriNex.Model.Data;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 

@@ -1,6 +1,5 @@
 using Common.Nexus;
 using Common.Objects;
-using BelriNex.Model.Attacker;
 using BelriNex.Model.Config;
 
 namespace BelriNex.Model.Battle

@@ -1,10 +1,7 @@
 using System;
 using Common.Geometry;
 using Common.Nexus;
-using Model.Functions;
-using Model.Random;
 using BelriNex.Model.Config;
-using BelriNex.Model.Spells;
 using BelriNex.Model.User;
 
 namespace BelriNex.Model.Battle

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Common.Nexus;
-using Model.Battle;
 using Model.Messages;
 using Model.Types;
 using BelriNex.Model.Types;

@@ -1,8 +1,6 @@
 using System;
 using Common.Nexus;
-using Model.Battle;
 using Model.Messages;
-using Model.Random;
 using Model.Types;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;

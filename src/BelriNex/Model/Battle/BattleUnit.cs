@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Common.Geometry;
 using Common.Nexus;
-using Model.Battle;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Common.Geometry;
-using Model.Config;
-using Model.Random;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 

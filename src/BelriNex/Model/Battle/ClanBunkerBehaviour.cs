@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using Common.Geometry;
 using Common.Nexus;
-using Model.Battle;
-using Model.Math;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;

@@ -2,12 +2,11 @@ namespace BelriNex.Model.Battle
 {
     #region Usings
 
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
     using Config;
     using Types;
     using User;
-    using UpdateQueue;
     using System;
     using System.Collections.Generic;
 

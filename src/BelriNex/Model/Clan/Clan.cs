@@ -2,11 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Common.Cloud;
 using Common.Nexus;
 using Common.Objects;
 using Model.Messages;
-using Model.Replays;
 using Model.Types;
 
 namespace BelriNex.Model.Clan

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Geometry;
 using Common.Nexus;
-using BelriNex.Model.Attaches;
 using BelriNex.Model.Types;
 
 namespace BelriNex.Model.Config

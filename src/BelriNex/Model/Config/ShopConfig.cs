@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common.Nexus;
-using BelriNex.Model.Config.Config_Nexus;
 using BelriNex.Model.Types;
 
 namespace BelriNex.Model.Config

@@ -1,6 +1,5 @@
 using Common.Geometry;
 using BelriNex.Model;
-using BelriNex.Model.Quests;
 using Vector = Common.Geometry.Vector;
 
 namespace BelriNex.Model.Config

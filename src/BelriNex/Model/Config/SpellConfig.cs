@@ -1,5 +1,4 @@
 using Common.Nexus;
-using BelriNex.Model.Config.Config_Nexus;
 using BelriNex.Model.Types;
 
 namespace BelriNex.Model.Config

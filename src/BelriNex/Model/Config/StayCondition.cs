@@ -1,5 +1,4 @@
 using BelriNex.Model;
-using BelriNex.Model.Quests;
 
 namespace BelriNex.Model.Config
 {

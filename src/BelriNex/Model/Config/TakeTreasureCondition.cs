@@ -1,5 +1,4 @@
 using BelriNex.Model;
-using BelriNex.Model.Quests;
 using Vector = Common.Geometry.Vector;
 
 namespace BelriNex.Model.Config

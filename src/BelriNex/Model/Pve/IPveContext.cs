@@ -1,7 +1,6 @@
 using Common.Geometry;
 using BelriNex.Model.Config;
 using Common.Nexus;
-using BelriNex.Model.Spells;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using System;

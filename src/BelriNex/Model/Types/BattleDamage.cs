@@ -1,6 +1,5 @@
 using Common.Geometry;
 using JetBrains.Annotations;
-using MsgPack.Serialization;
 using BelriNex.Model.User;
 
 namespace BelriNex.Model.Types {

@@ -1,5 +1,4 @@
 using BelriNex.Model.Config;
-using BelriNex.Model.Proto;
 using BelriNex.Model.Types;
 using System;
 

@@ -1,7 +1,5 @@
-using Common.Unsafe;
 using JetBrains.Annotations;
 using BelriNex.Model.Config;
-using BelriNex.Model.User.Impl;
 
 namespace BelriNex.Model.User {
     /// <summary>

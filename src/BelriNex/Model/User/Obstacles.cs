@@ -5,7 +5,6 @@ using System.Linq;
 using Common.Geometry;
 using Common.Nexus;
 using BelriNex.Model.Config;
-using BelriNex.Model.Impl;
 using BelriNex.Model.Types;
 using Random = Common.Nexus.Random;
 

@@ -1,10 +1,6 @@
 using System;
-using Common.Utils;
 using Common.Nexus;
-using Common.Model;
 using BelriNex.Model.Config;
-using BelriNex.Model.Godville;
-using BelriNex.Model.Invasions;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 

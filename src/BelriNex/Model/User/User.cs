@@ -7,11 +7,9 @@ using Common.Objects;
 
 using Model.Types;
 
-using BelriNex.Model.Buildings;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
-using BelriNex.Model.Room;
 using BelriNex.Model.Types;
 
 using ShipLevel = BelriNex.Model.Config.ShipLevel;

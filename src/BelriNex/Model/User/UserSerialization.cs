@@ -6,8 +6,6 @@ using Common.Objects;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
-using BelriNex.Model.Pvp;
-using BelriNex.Model.Short;
 using BelriNex.Model.Types;
 
 namespace BelriNex.Model.User

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Nexus;
 using Common.Objects;
-using BelriNex.Model.Buildings;
 using BelriNex.Model.Config;
 
 namespace BelriNex.Model.User {

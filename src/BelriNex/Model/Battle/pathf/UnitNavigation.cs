@@ -5,7 +5,6 @@ using Common.Nexus;
 using BelriNex.Model.Config;
 using BelriNex.Model.Battle;
 using BelriNex.Model.User;
-using Battle;
 
 namespace BelriNex.Model.Battle.pathf
 {
