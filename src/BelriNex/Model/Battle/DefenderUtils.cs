@@ -5,6 +5,7 @@ namespace BelriNex.Model.Battle
     using global::Common.Geometry;
     using global::Common.Nexus;
     using Config;
+    using Config = global::BelriNex.Model.Config;
     using Types;
     using User;
     using System;

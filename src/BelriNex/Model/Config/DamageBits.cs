@@ -8,6 +8,7 @@ namespace BelriNex.Model.Config
 	[Flags]
 	public enum DamageBits
 	{
+		None = 0,
 		Ground = 1,
 		Air = 2
 	}
