@@ -15,6 +15,7 @@ namespace BelriNex.Model.Battle
 	public enum BattleActionResult
 	{
 		Success,
+		OK = Success,
 		InvalidIndex,
         OutOfStock,
 		InvalidPosition,

@@ -49,7 +49,7 @@ namespace BelriNex.Model.Battle
 
 		}
 
-		public void WriteStop(int ticksLeft)
+		public void WriteStop(int ticksLeft = 0)
 		{
 			_actions.Write7BitEncodedInt(ticksLeft);
 			_actions.WriteUInt8((int)BattleAction.Stop);

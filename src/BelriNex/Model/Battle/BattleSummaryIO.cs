@@ -42,7 +42,7 @@ namespace BelriNex.Model.Battle
 				Body = b,
 				Header=new MessageHeader()
 				{
-					Type = MessageType.CloseBattle,
+					Type = (int) Messages.MessageType.MailDefence,
 					From = new ObjectId(666, 666),
 					Text = string.Empty,
 				}

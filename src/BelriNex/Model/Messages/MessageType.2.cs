@@ -3,6 +3,7 @@ namespace BelriNex.Model.Messages {
     /// Values are grouped by ranges: chat from 0, mail from 32, clan chat from 64.
     /// </summary>
     public enum MessageType {
+        None = 0,
         ChatMessage = 0,
         MailInvitation = 32,
         MailClan = 33,
