@@ -1,0 +1,9 @@
+namespace Common.Geometry
+{
+	public interface IPathFinderContext
+	{
+		int Cols { get; }
+		int Rows { get; }
+		bool Walkable(Vector cell);
+	}
+}
