@@ -1,0 +1,230 @@
+// Stands in for Unity's asset bundles, web requests and small editor/runtime helpers: there is no network and no bundle here,
+// so loads answer nothing and requests finish with an error.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class AssetBundle : Object
+    {
+        public bool isStreamedSceneAssetBundle => false;
+        public static AssetBundle LoadFromFile(string path) => null;
+        public static AssetBundle LoadFromMemory(byte[] binary) => null;
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path) => new AssetBundleCreateRequest();
+        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) => new AssetBundleCreateRequest();
+        public static void UnloadAllAssetBundles(bool unloadAllObjects) { }
+        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => new AssetBundle[0];
+        public Object LoadAsset(string name) => null;
+        public T LoadAsset<T>(string name) where T : Object => null;
+        public Object LoadAsset(string name, Type type) => null;
+        public AssetBundleRequest LoadAssetAsync(string name) => new AssetBundleRequest();
+        public AssetBundleRequest LoadAssetAsync<T>(string name) => new AssetBundleRequest();
+        public AssetBundleRequest LoadAssetAsync(string name, Type type) => new AssetBundleRequest();
+        public Object[] LoadAllAssets() => new Object[0];
+        public T[] LoadAllAssets<T>() where T : Object => new T[0];
+        public AssetBundleRequest LoadAllAssetsAsync() => new AssetBundleRequest();
+        public string[] GetAllAssetNames() => new string[0];
+        public string[] GetAllScenePaths() => new string[0];
+        public bool Contains(string name) => false;
+        public void Unload(bool unloadAllLoadedObjects) => destroyed = true;
+    }
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        public AssetBundle assetBundle => null;
+    }
+    public class AssetBundleRequest : AsyncOperation
+    {
+        public Object asset => null;
+        public Object[] allAssets => new Object[0];
+    }
+    public class AssetBundleManifest : Object
+    {
+        public string[] GetAllAssetBundles() => new string[0];
+        public string[] GetAllDependencies(string assetBundleName) => new string[0];
+        public string[] GetDirectDependencies(string assetBundleName) => new string[0];
+        public Hash128 GetAssetBundleHash(string assetBundleName) => default;
+        public string[] GetAllAssetBundlesWithVariant() => new string[0];
+    }
+    public struct Hash128
+    {
+        public bool isValid => false;
+        public static Hash128 Parse(string hashString) => default;
+        public override string ToString() => "00000000000000000000000000000000";
+    }
+    public static class Caching
+    {
+        public static bool ready => true;
+        public static bool compressionEnabled { get; set; }
+        public static long spaceOccupied => 0;
+        public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
+        public static bool ClearCache() => true;
+        public static bool IsVersionCached(string url, int version) => false;
+        public static bool IsVersionCached(string url, Hash128 hash) => false;
+        public static bool CleanCache() => true;
+    }
+
+    // no network: a request finishes at once with an error
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        public WWW(string url) { this.url = url; }
+        public WWW(string url, WWWForm form) { this.url = url; }
+        public WWW(string url, byte[] postData) { this.url = url; }
+        public WWW(string url, byte[] postData, Dictionary<string, string> headers) { this.url = url; }
+        public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
+        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) => new WWW(url);
+        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc = 0) => new WWW(url);
+        public static string EscapeURL(string s) => Uri.EscapeDataString(s);
+        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s);
+        public string url { get; }
+        public bool isDone => true;
+        public float progress => 1f;
+        public string error => "no network";
+        public string text => "";
+        public byte[] bytes => new byte[0];
+        public int bytesDownloaded => 0;
+        public Texture2D texture => new Texture2D(2, 2);
+        public AssetBundle assetBundle => null;
+        public AudioClip audioClip => null;
+        public AudioClip GetAudioClip() => null;
+        public Dictionary<string, string> responseHeaders => new Dictionary<string, string>();
+        public void LoadImageIntoTexture(Texture2D texture) { }
+        public override bool keepWaiting => false;
+        public void Dispose() { }
+    }
+    public class WWWForm
+    {
+        readonly Dictionary<string, string> fields = new Dictionary<string, string>();
+        public Dictionary<string, string> headers { get; } = new Dictionary<string, string>();
+        public byte[] data => System.Text.Encoding.UTF8.GetBytes(string.Join("&", fields));
+        public void AddField(string fieldName, string value) => fields[fieldName] = value;
+        public void AddField(string fieldName, int i) => fields[fieldName] = i.ToString();
+        public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null) => fields[fieldName] = Convert.ToBase64String(contents);
+    }
+    // no network: a ping never answers
+    public sealed class Ping
+    {
+        public Ping(string address) { ip = address; }
+        public string ip { get; }
+        public bool isDone => false;
+        public int time => -1;
+        public void DestroyPing() { }
+    }
+
+    public static class JsonUtility
+    {
+        public static string ToJson(object obj) => ToJson(obj, false);
+        public static string ToJson(object obj, bool prettyPrint) =>
+            System.Text.Json.JsonSerializer.Serialize(obj, obj?.GetType() ?? typeof(object), new System.Text.Json.JsonSerializerOptions { IncludeFields = true, WriteIndented = prettyPrint });
+        public static T FromJson<T>(string json) => System.Text.Json.JsonSerializer.Deserialize<T>(json, new System.Text.Json.JsonSerializerOptions { IncludeFields = true });
+        public static object FromJson(string json, Type type) => System.Text.Json.JsonSerializer.Deserialize(json, type, new System.Text.Json.JsonSerializerOptions { IncludeFields = true });
+    }
+
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+
+    public static class GUI
+    {
+        public static Color color { get; set; } = Color.white;
+        public static int depth { get; set; }
+        public static bool enabled { get; set; } = true;
+        public static void Label(Rect position, string text) { }
+        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static bool Button(Rect position, string text) => false;
+        public static void Box(Rect position, string text) { }
+        public static void DrawTexture(Rect position, Texture image) { }
+    }
+    public class GUIStyle
+    {
+        public GUIStyle() { }
+        public GUIStyle(GUIStyle other) { fontSize = other.fontSize; alignment = other.alignment; }
+        public int fontSize { get; set; }
+        public TextAnchor alignment { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public bool wordWrap { get; set; }
+        public bool richText { get; set; }
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+    }
+    public class GUIStyleState
+    {
+        public Color textColor { get; set; }
+        public Texture2D background { get; set; }
+    }
+    public enum EventType { MouseDown, MouseUp, MouseMove, MouseDrag, KeyDown, KeyUp, ScrollWheel, Repaint, Layout, Used = 12 }
+    public class Event
+    {
+        public static Event current { get; set; }
+        public EventType type { get; set; }
+        public KeyCode keyCode { get; set; }
+        public char character { get; set; }
+        public Vector2 mousePosition { get; set; }
+        public int button { get; set; }
+        public bool shift { get; set; }
+        public bool control { get; set; }
+        public bool alt { get; set; }
+        public bool command { get; set; }
+        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
+        public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag;
+        public void Use() => type = EventType.Used;
+    }
+}
+
+namespace UnityEngine.Sprites
+{
+    public static class DataUtility
+    {
+        public static Vector4 GetInnerUV(Sprite sprite) => new Vector4(0, 0, 1, 1);
+        public static Vector4 GetOuterUV(Sprite sprite)
+        {
+            if (sprite == null || sprite.texture == null) return new Vector4(0, 0, 1, 1);
+            var r = sprite.textureRect; var t = sprite.texture;
+            return new Vector4(r.x / t.width, r.y / t.height, r.xMax / t.width, r.yMax / t.height);
+        }
+        public static Vector4 GetPadding(Sprite sprite) => Vector4.zero;
+        public static Vector2 GetMinSize(Sprite sprite) => new Vector2(sprite.border.x + sprite.border.z, sprite.border.y + sprite.border.w);
+    }
+}
+
+namespace UnityEngine.Profiling
+{
+    public static class Profiler
+    {
+        public static bool enabled { get; set; }
+        public static string logFile { get; set; } = "";
+        public static bool enableBinaryLog { get; set; }
+        public static long GetTotalAllocatedMemoryLong() => GC.GetTotalMemory(false);
+        public static long GetTotalReservedMemoryLong() => GC.GetGCMemoryInfo().HeapSizeBytes;
+        public static long GetTotalUnusedReservedMemoryLong() => GetTotalReservedMemoryLong() - GetTotalAllocatedMemoryLong();
+        public static long GetMonoUsedSizeLong() => GC.GetTotalMemory(false);
+        public static long GetMonoHeapSizeLong() => GC.GetGCMemoryInfo().HeapSizeBytes;
+        public static void BeginSample(string name) { }
+        public static void BeginSample(string name, Object targetObject) { }
+        public static void EndSample() { }
+    }
+}
+
+namespace UnityEngine.Assertions
+{
+    public class AssertionException : Exception
+    {
+        public AssertionException(string message, string userMessage) : base(userMessage == null ? message : message + "\n" + userMessage) { }
+    }
+    public static class Assert
+    {
+        public static bool raiseExceptions { get; set; }
+        static void Fail(string message, string userMessage)
+        {
+            if (raiseExceptions) throw new AssertionException(message, userMessage);
+            Debug.LogAssertion(userMessage == null ? message : message + "\n" + userMessage);
+        }
+        public static void IsTrue(bool condition, string message = null) { if (!condition) Fail("Value was False", message); }
+        public static void IsFalse(bool condition, string message = null) { if (condition) Fail("Value was True", message); }
+        public static void IsNull<T>(T value, string message = null) where T : class { if (value != null && !(value is Object o && o == null)) Fail("Value was not Null", message); }
+        public static void IsNotNull<T>(T value, string message = null) where T : class { if (value == null || value is Object o && o == null) Fail("Value was Null", message); }
+        public static void AreEqual<T>(T expected, T actual, string message = null) { if (!Equals(expected, actual)) Fail($"Values are not equal. Expected: {expected} == {actual}", message); }
+        public static void AreNotEqual<T>(T expected, T actual, string message = null) { if (Equals(expected, actual)) Fail($"Values are equal. Expected: {expected} != {actual}", message); }
+    }
+}

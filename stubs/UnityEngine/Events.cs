@@ -1,0 +1,57 @@
+// Stands in for Unity's events (UnityEngine.Events): listeners kept in a list and called in order by Invoke.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+
+    public enum PersistentListenerState { Off, EditorAndRuntime, RuntimeOnly }
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        internal readonly List<Delegate> listeners = new List<Delegate>();
+        public int GetPersistentEventCount() => 0;
+        public string GetPersistentMethodName(int index) => "";
+        public Object GetPersistentTarget(int index) => null;
+        public void SetPersistentListenerState(int index, PersistentListenerState state) { }
+        public void RemoveAllListeners() => listeners.Clear();
+        protected void Call(params object[] args)
+        {
+            foreach (var l in listeners.ToArray()) l.DynamicInvoke(args);
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => listeners.Add(call);
+        public void RemoveListener(UnityAction call) => listeners.Remove(call);
+        public void Invoke() { foreach (var l in listeners.ToArray()) ((UnityAction)l)(); }
+    }
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
+        public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) ((UnityAction<T0>)l)(arg0); }
+    }
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call) => listeners.Add(call);
+        public void RemoveListener(UnityAction<T0, T1> call) => listeners.Remove(call);
+        public void Invoke(T0 arg0, T1 arg1) { foreach (var l in listeners.ToArray()) ((UnityAction<T0, T1>)l)(arg0, arg1); }
+    }
+    [Serializable]
+    public class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2> call) => listeners.Add(call);
+        public void RemoveListener(UnityAction<T0, T1, T2> call) => listeners.Remove(call);
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (var l in listeners.ToArray()) ((UnityAction<T0, T1, T2>)l)(arg0, arg1, arg2); }
+    }
+}
