@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Common.Config;
 using Common.Nexus;
 
 namespace Common.Localization

@@ -65,6 +65,14 @@ namespace Common.Nexus
             return res;
         }
 
+        /// <summary>
+        /// Moves back to a position saved earlier, dropping what was written after it.
+        /// </summary>
+        public void Rewind(int position)
+        {
+            _position = position;
+        }
+
         public void Skip(int count)
         {
             Ensure(count);

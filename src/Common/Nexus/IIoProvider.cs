@@ -17,6 +17,7 @@ namespace Common.Nexus
     public interface IVersionedIoProvider
     {
         Func<ByteReader, TValue> GetReadVersioned<TValue>();
+        Action<ByteReader, TValue> GetReadUpdateVersioned<TValue>();
         Action<ByteWriter, TValue> GetWriteVersioned<TValue>();
     }
 

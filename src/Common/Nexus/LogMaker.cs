@@ -13,7 +13,7 @@ namespace Common.Nexus
         /// </summary>
         public static readonly Factory Console = name => new ConsoleLogger(name);
 
-        public static ILogger GetClassLogger(Factory factory, Type type)
+        public static ILogger GetClassLogger(this Factory factory, Type type)
         {
             return factory(type.Name);
         }

@@ -11,12 +11,12 @@ namespace Common.Nexus
     /// </summary>
     public static class Output
     {
-        public static string Enumerable<T>(IEnumerable<T> items)
+        public static string Enumerable<T>(this IEnumerable<T> items)
         {
             return AppendEnumerable(new StringBuilder(), items).ToString();
         }
 
-        public static string Enumerable(IEnumerable items)
+        public static string Enumerable(this IEnumerable items)
         {
             return AppendEnumerable(new StringBuilder(), items).ToString();
         }

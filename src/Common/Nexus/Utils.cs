@@ -15,6 +15,12 @@ namespace Common.Nexus
                 list.Clear();
         }
 
+        public static TValue FindOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+        {
+            TValue value;
+            return dictionary.TryGetValue(key, out value) ? value : default(TValue);
+        }
+
         public static void Swap<T>(ref T a, ref T b)
         {
             var t = a;

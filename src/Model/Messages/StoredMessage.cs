@@ -1,7 +1,6 @@
 using System;
 using Common.Nexus;
 using Common.Objects;
-using Common.Text;
 
 namespace Model.Messages
 {
