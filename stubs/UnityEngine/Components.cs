@@ -324,7 +324,9 @@ namespace UnityEngine
             public float duration = 5f, startDelay, startLifetime = 5f, startSpeed = 5f, startSize = 1f, startRotation, gravity, simSpeed = 1f, rate = 10f;
             public MinMaxCurve startDelayCurve, startLifetimeCurve = 5f, startSpeedCurve = 5f, startSizeCurve = 1f, rateCurve = 10f;
             public MinMaxGradient startColor = Color.white;
-            public bool loop = true, playOnAwake = true, emission = true, shapeEnabled = true;
+            public bool loop = true, playOnAwake = true, emission = true, shapeEnabled = true, useMeshColors = true;
+            public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
+            public Mesh shapeMesh;
             public int maxParticles = 1000;
             public ParticleSystemSimulationSpace space;
             public ParticleSystemScalingMode scaling;
@@ -379,6 +381,9 @@ namespace UnityEngine
         {
             internal Settings s;
             public bool enabled { get => s.shapeEnabled; set => s.shapeEnabled = value; }
+            public ParticleSystemShapeType shapeType { get => s.shapeType; set => s.shapeType = value; }
+            public Mesh mesh { get => s.shapeMesh; set => s.shapeMesh = value; }
+            public bool useMeshColors { get => s.useMeshColors; set => s.useMeshColors = value; }
             public float radius { get; set; }
             public float angle { get; set; }
             public Vector3 scale { get; set; }
@@ -423,6 +428,7 @@ namespace UnityEngine
         public bool IsAlive() => IsAlive(true);
         public bool IsAlive(bool withChildren) => Systems(withChildren).Any(p => p.playing && (p.settings.loop || p.time < p.settings.duration + p.settings.startLifetime));
     }
+    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, Circle = 10, Edge = 12, Rectangle = 18 }
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
     public enum ParticleSystemSimulationSpace { Local, World, Custom }
     public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }

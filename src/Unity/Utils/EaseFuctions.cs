@@ -17,7 +17,7 @@ namespace Unity.Utils
         /// The assignment k *= 2 inside the condition changes k for both branches. The second half
         /// then decrements it again, giving a range of 0..1.
         /// </summary>
-        public static float EaseInOutQuad(float k){ return (k *= 2) < 1?0.5f * k * k:-0.5f * ((--k) * (k - 2) - 1); }
+        public static float EaseInOutQuad(this float k){ return (k *= 2) < 1?0.5f * k * k:-0.5f * ((--k) * (k - 2) - 1); }
         public static float EaseInCubic(float k){ return k * k * k; }
         public static float EaseOutCubic(float k){ return (--k) * k * k + 1; }
         public static float EaseInOutCubic(float k){ return (k *= 2) < 1?0.5f * k * k * k:0.5f * ((k -= 2) * k * k + 2); }

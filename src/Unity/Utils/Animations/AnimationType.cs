@@ -1,0 +1,12 @@
+namespace Unity.Utils.Animations
+{
+    /// <summary>
+    /// The camera animations TutorialCameraAnimation plays.
+    /// </summary>
+    public enum AnimationType
+    {
+        None,
+        Tutorial,
+        Entered,
+    }
+}
