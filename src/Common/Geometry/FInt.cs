@@ -4,7 +4,8 @@ using Common.Nexus;
 namespace Common.Geometry
 {
 	/// <summary>
-	/// Fixed-point number with 8 fraction bits: RawValue 256 is 1. Products and quotients go
+	/// Fixed-point number with 8 fraction bits: RawValue 256 is 1; ints and floats convert to it
+	/// implicitly (floats truncated to the raw unit). Products and quotients go
 	/// through long and truncate toward zero; IntValue floors (raw >> 8).
 	/// </summary>
 	public struct FInt : IEquatable<FInt>, IComparable<FInt>
@@ -26,6 +27,10 @@ namespace Common.Geometry
 		public static FInt MaxValue { get { return FromRaw(int.MaxValue); } }
 
 		public int IntValue { get { return RawValue >> Shift; } }
+		/// <summary>
+		/// The exclusive upper cell bound: the smallest whole number not below this one.
+		/// </summary>
+		public int IntHiValue { get { return Ceil(); } }
 		public bool IsInt { get { return (RawValue & (One - 1)) == 0; } }
 		public FInt Inverse { get { return FromRaw(-RawValue); } }
 		/// <summary>
@@ -119,16 +124,20 @@ namespace Common.Geometry
 			return FromRaw(GetClosest(p.RawValue, center.RawValue, half.RawValue));
 		}
 
-		public static explicit operator FInt(int value) {
+		public static implicit operator FInt(int value) {
 			return new FInt(value);
 		}
 
-		public static explicit operator FInt(float value) {
+		public static implicit operator FInt(float value) {
 			return FromRaw((int)(value * One));
 		}
 
 		public static explicit operator FInt(double value) {
 			return FromRaw((int)(value * One));
+		}
+
+		public static explicit operator int(FInt value) {
+			return value.IntValue;
 		}
 
 		public static FInt operator +(FInt a, FInt b) { return FromRaw(a.RawValue + b.RawValue); }

@@ -24,6 +24,8 @@ namespace Common.Geometry
 			Y = y;
 		}
 
+		public int SMagnitude { get { return X * X + Y * Y; } }
+
 		public int SDistanceTo(Vector v) {
 			return SDistanceTo(v.X, v.Y);
 		}

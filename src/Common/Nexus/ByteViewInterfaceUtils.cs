@@ -4,6 +4,14 @@ namespace Common.Nexus
 {
     public static class ByteViewInterfaceUtils
     {
+        /// <summary>
+        /// A pooled reader over the view; dispose it to give it back.
+        /// </summary>
+        public static ByteReader Reader(this IByteView view)
+        {
+            return ThisThread.Reader(view);
+        }
+
         public static byte[] MakeData(this IByteView view)
         {
             return MakeData(view.Data, view.Offset, view.Count);

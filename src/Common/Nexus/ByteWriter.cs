@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Text;
 
@@ -165,6 +167,66 @@ namespace Common.Nexus
             var bytes = Encoding.UTF8.GetBytes(value ?? string.Empty);
             WriteBytes(bytes);
             WriteUInt8(0);
+        }
+
+        public void WriteBool(bool value)
+        {
+            WriteUInt8(value ? 1 : 0);
+        }
+
+        public void WriteBytesWithLen(byte[] data)
+        {
+            if (data == null)
+                Write7BitEncodedInt(-1);
+            else
+                WriteBytesWithLen(data, 0, data.Length);
+        }
+
+        public void WriteBytesWithLen(byte[] data, int offset, int count)
+        {
+            Write7BitEncodedInt(count);
+            WriteBytes(data, offset, count);
+        }
+
+        public void WriteInt32SWithLen(IList<int> values)
+        {
+            if (values == null)
+            {
+                Write7BitEncodedInt(-1);
+                return;
+            }
+            Write7BitEncodedInt(values.Count);
+            for (var i = 0; i != values.Count; ++i)
+                Write7BitEncodedInt(values[i]);
+        }
+
+        public void WriteEnumerable<TValue>(IEnumerable<TValue> values, Action<ByteWriter, TValue> write)
+        {
+            if (values == null)
+            {
+                WriteInt32(-1);
+                return;
+            }
+            WriteInt32(values.Count());
+            foreach (var value in values)
+                write(this, value);
+        }
+
+        public void WriteList<TValue>(IEnumerable<TValue> values, Action<ByteWriter, TValue> write)
+        {
+            if (values == null)
+            {
+                Write7BitEncodedInt(-1);
+                return;
+            }
+            Write7BitEncodedInt(values.Count());
+            foreach (var value in values)
+                write(this, value);
+        }
+
+        public void WriteArray<TValue>(TValue[] values, Action<ByteWriter, TValue> write)
+        {
+            WriteList(values, write);
         }
 
         #region Write7Bit*** (Encoded)

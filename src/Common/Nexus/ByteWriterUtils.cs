@@ -17,7 +17,7 @@ namespace Common.Nexus
 
         public static void WriteBool(this ByteWriter writer, bool value)
         {
-            writer.WriteUInt8(value ? 1 : 0);
+            writer.WriteBool(value);
         }
 
         public static void WriteString(this ByteWriter writer, string value)
@@ -40,21 +40,10 @@ namespace Common.Nexus
             writer.WriteInt32(BitConverter.SingleToInt32Bits(value));
         }
 
-        public static void WriteDouble(this ByteWriter writer, double value)
-        {
-            writer.WriteInt64(BitConverter.DoubleToInt64Bits(value));
-        }
-
         public static void WriteUInt32S(this ByteWriter writer, uint[] values)
         {
             foreach (var value in values)
                 writer.WriteUInt32(value);
-        }
-
-        public static void WriteInt32S(this ByteWriter writer, int[] values)
-        {
-            foreach (var value in values)
-                writer.WriteInt32(value);
         }
 
         public static void WriteUInt32SWithLen(this ByteWriter writer, uint[] values)
@@ -66,32 +55,6 @@ namespace Common.Nexus
             }
             writer.Write7BitEncodedInt(values.Length);
             WriteUInt32S(writer, values);
-        }
-
-        public static void WriteBytesWithLen(this ByteWriter writer, byte[] data)
-        {
-            if (data == null)
-                writer.Write7BitEncodedInt(-1);
-            else
-                WriteBytesWithLen(writer, data, 0, data.Length);
-        }
-
-        public static void WriteBytesWithLen(this ByteWriter writer, byte[] data, int offset, int count)
-        {
-            writer.Write7BitEncodedInt(count);
-            writer.WriteBytes(data, offset, count);
-        }
-
-        public static void WriteInt32SWithLen(this ByteWriter writer, IList<int> values)
-        {
-            if (values == null)
-            {
-                writer.Write7BitEncodedInt(-1);
-                return;
-            }
-            writer.Write7BitEncodedInt(values.Count);
-            for (var i = 0; i != values.Count; ++i)
-                writer.Write7BitEncodedInt(values[i]);
         }
 
         public static void WriteInt64SWithLen(this ByteWriter writer, IList<long> values)
@@ -106,30 +69,11 @@ namespace Common.Nexus
                 writer.Write7BitEncodedLong(values[i]);
         }
 
-        public static void WriteFloatsWithLen(this ByteWriter writer, float[] values)
-        {
-            writer.Write7BitEncodedInt(values.Length);
-            foreach (var value in values)
-                WriteFloat(writer, value);
-        }
-
         public static void WriteStringsWithLen(this ByteWriter writer, IList<string> values)
         {
             writer.Write7BitEncodedInt(values.Count);
             for (var i = 0; i != values.Count; ++i)
                 writer.WriteString(values[i]);
-        }
-
-        public static void WriteEnumerable<TValue>(this ByteWriter writer, IEnumerable<TValue> values, Action<ByteWriter, TValue> write)
-        {
-            if (values == null)
-            {
-                writer.WriteInt32(-1);
-                return;
-            }
-            writer.WriteInt32(values.Count());
-            foreach (var value in values)
-                write(writer, value);
         }
 
         public static void WriteDictionary<TKey, TValue>(this ByteWriter writer, IEnumerable<KeyValuePair<TKey, TValue>> values,
@@ -151,31 +95,14 @@ namespace Common.Nexus
         public static void WriteNullable<TValue>(this ByteWriter writer, TValue? value, Action<ByteWriter, TValue> write)
             where TValue : struct
         {
-            WriteBool(writer, value.HasValue);
+            writer.WriteBool(value.HasValue);
             if (value.HasValue)
                 write(writer, value.Value);
         }
 
-        public static void WriteList<TValue>(this ByteWriter writer, IEnumerable<TValue> values, Action<ByteWriter, TValue> write)
-        {
-            if (values == null)
-            {
-                writer.Write7BitEncodedInt(-1);
-                return;
-            }
-            writer.Write7BitEncodedInt(values.Count());
-            foreach (var value in values)
-                write(writer, value);
-        }
-
-        public static void WriteArray<TValue>(this ByteWriter writer, TValue[] values, Action<ByteWriter, TValue> write)
-        {
-            WriteList(writer, values, write);
-        }
-
         public static void WriteCollection<TValue>(this ByteWriter writer, IEnumerable<TValue> values, Action<ByteWriter, TValue> write)
         {
-            WriteList(writer, values, write);
+            writer.WriteList(values, write);
         }
 
         public static void WriteIntInt(this ByteWriter writer, KeyValuePair<int, int> value)

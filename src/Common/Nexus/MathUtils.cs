@@ -24,7 +24,7 @@ namespace Common.Nexus
             return Clamp01(value);
         }
 
-        public static bool IsZero(float value)
+        public static bool IsZero(this float value)
         {
             return Math.Abs(value) < 1e-6f;
         }
@@ -49,12 +49,12 @@ namespace Common.Nexus
             return a < b ? a : b;
         }
 
-        public static TimeSpan Mul(TimeSpan span, int factor)
+        public static TimeSpan Mul(this TimeSpan span, int factor)
         {
             return TimeSpan.FromTicks(span.Ticks * factor);
         }
 
-        public static TimeSpan Div(TimeSpan span, int divisor)
+        public static TimeSpan Div(this TimeSpan span, int divisor)
         {
             return TimeSpan.FromTicks(span.Ticks / divisor);
         }

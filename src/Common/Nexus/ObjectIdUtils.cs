@@ -20,6 +20,11 @@ namespace Common.Nexus
             return new ObjectId(hi, reader.Read7BitEncodedLong());
         }
 
+        public static ObjectId ToObjectId(this string text)
+        {
+            return ParseObjectId(text);
+        }
+
         public static object RenderObjectId(this ObjectId id)
         {
             return id.ToString();

@@ -2,8 +2,8 @@ namespace BelriNex.Model.Battle
 {
     #region Usings
 
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
     using Config;
     using Types;
     using User;

@@ -3,7 +3,7 @@ namespace BelriNex.Model.Battle
     #region Usings
 
     using System.Collections.Generic;
-    using Common.Geometry;
+    using global::Common.Geometry;
     using Config;
 
     #endregion

@@ -3,8 +3,8 @@ namespace BelriNex.Model.Battle
     #region Usings
 
     using System.Collections.Generic;
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
     using Config;
     using pathf;
 

@@ -2,7 +2,7 @@ namespace BelriNex.Model.Battle
 {
     #region Usings
 
-    using Common.Geometry;
+    using global::Common.Geometry;
     using Config;
 
     #endregion

@@ -30,7 +30,7 @@ namespace BelriNex.Model.Battle
             Building.AttackBits = DamageBits = damageBits;
         }
 
-        protected override int PickupDistance(LiveBattleObject victim, Common.Geometry.FInt sdist)
+        protected override int PickupDistance(LiveBattleObject victim, global::Common.Geometry.FInt sdist)
         {
             return UnitBehaviourUtils.RandomizedPickupDistance(victim, Object);
         }
@@ -54,9 +54,9 @@ namespace BelriNex.Model.Battle
             return target.Position.SDistanceTo256(Building.Position) <= Range() * Range() * 65536;
         }
 
-        internal override Common.Geometry.FInt PickupRange()
+        internal override global::Common.Geometry.FInt PickupRange()
         {
-            return new Common.Geometry.FInt(Range());
+            return new global::Common.Geometry.FInt(Range());
         }
 
         public override void Tick(int tick)

@@ -62,8 +62,8 @@ namespace BelriNex.Model.Clan
         public static int RandIcon()
         {
             // Picks an even index so pair and pair + 1 always hold one listed pair.
-            var pair = Common.Nexus.Random.Next(IconColorPairs.Length/2)*2;
-            return IconColorPairs[pair + 1] + (IconColorPairs[pair] << 8) + ((Common.Nexus.Random.Next(IconPatterns)) << 16) + ((Common.Nexus.Random.Next(IconShapes)) << 24);
+            var pair = global::Common.Nexus.Random.Next(IconColorPairs.Length/2)*2;
+            return IconColorPairs[pair + 1] + (IconColorPairs[pair] << 8) + ((global::Common.Nexus.Random.Next(IconPatterns)) << 16) + ((global::Common.Nexus.Random.Next(IconShapes)) << 24);
         }
 
         public const int MaxRequestHelpMessage = 50;

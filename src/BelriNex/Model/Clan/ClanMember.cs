@@ -5,7 +5,7 @@ namespace BelriNex.Model.Clan
 {
     public class ClanMember
     {
-        public Common.Nexus.ObjectId User;
+        public global::Common.Nexus.ObjectId User;
         public ClanRank Rank;
         public int Level;
         public int Rating;
@@ -16,7 +16,7 @@ namespace BelriNex.Model.Clan
 
         public Deque<DateTime> Logins = new Deque<DateTime>();
 
-        public ClanMember(Common.Nexus.ObjectId user, ClanRank rank, MemberData data, DateTime joinTime)
+        public ClanMember(global::Common.Nexus.ObjectId user, ClanRank rank, MemberData data, DateTime joinTime)
         {
             User = user;
             Rank = rank;

@@ -82,7 +82,7 @@ namespace BelriNex.Model.Config {
             if (version >= 4)
                 defender.Info = reader.ReadUserInfo();
             else
-                defender.Info.Id = Common.Nexus.ObjectIdUtils.ReadObjectId(reader);
+                defender.Info.Id = global::Common.Nexus.ObjectIdUtils.ReadObjectId(reader);
             defender.HqLevel = version < 1 ? 0 : reader.Read7BitEncodedInt();
             // Only version 3 stored league right after the HQ level.
             if(version == 3)

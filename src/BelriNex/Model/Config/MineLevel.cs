@@ -1,6 +1,6 @@
 namespace BelriNex.Model.Config
 {
-    using Common.Geometry;
+    using global::Common.Geometry;
 
     using BelriNex.Model.Types;
 

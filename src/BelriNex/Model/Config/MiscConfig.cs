@@ -2,8 +2,8 @@ namespace BelriNex.Model.Config
 {
     using System.Collections.Generic;
 
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
 
     using BelriNex.Model.Types;
 

@@ -1,8 +1,8 @@
 namespace BelriNex.Model.Config
 {
     using System.Text;
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
     using BelriNex.Model.Types;
 
     /// <summary>

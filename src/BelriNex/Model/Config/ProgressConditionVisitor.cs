@@ -2,7 +2,7 @@ namespace BelriNex.Model.Config
 {
     #region Usings
 
-    using Common.Nexus;
+    using global::Common.Nexus;
 
     #endregion
 

@@ -1,6 +1,6 @@
 namespace BelriNex.Model.Config
 {
-    using Common.Nexus;
+    using global::Common.Nexus;
 
     /// <summary>
     /// Versioned binary read and write for campaign cells.

@@ -1,6 +1,6 @@
 namespace BelriNex.Model.Config
 {
-    using Common.Nexus;
+    using global::Common.Nexus;
 
     /// <summary>
     /// Player versus environment config: two maps and the monster catalogue.

@@ -3,7 +3,7 @@ namespace BelriNex.Model.Config
     using System;
     using System.Collections.Generic;
 
-    using Common.Nexus;
+    using global::Common.Nexus;
 
     using BelriNex.Model.Types;
 

@@ -1,7 +1,7 @@
 namespace BelriNex.Model.Config
 {
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
 
     /// <summary>
     /// Map area: how it is generated, its cells and the monsters it may hold.

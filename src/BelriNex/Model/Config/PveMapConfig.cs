@@ -5,8 +5,8 @@ namespace BelriNex.Model.Config
     using System;
     using System.Collections.Generic;
 
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
 
     #endregion
 

@@ -3,8 +3,8 @@ namespace BelriNex.Model.Config
     using System;
     using System.Linq;
 
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
 
     using BelriNex.Model.Types;
 

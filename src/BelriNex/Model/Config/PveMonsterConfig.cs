@@ -4,7 +4,7 @@ namespace BelriNex.Model.Config
 
     using System.Collections.Generic;
 
-    using Common.Geometry;
+    using global::Common.Geometry;
 
     #endregion
 

@@ -1,6 +1,6 @@
 namespace BelriNex.Model.Config
 {
-    using Common.Nexus;
+    using global::Common.Nexus;
 
     using BelriNex.Model.Types;
 

@@ -2,7 +2,7 @@ namespace BelriNex.Model.Config
 {
     using System;
 
-    using Common.Nexus;
+    using global::Common.Nexus;
 
     using BelriNex.Model.Types;
 

@@ -209,7 +209,7 @@ namespace BelriNex.Model.Config
             // Each row holds cumulative weights. A draw in [0, last) lands on the first entry
             // greater than it, e.g. weights {3,5,10} with v=3 pick index 1.
             int[] rw = mw[hqLevel];
-            var v = Common.Nexus.Random.Next(rw[rw.Length - 1]);
+            var v = global::Common.Nexus.Random.Next(rw[rw.Length - 1]);
             int i = Array.BinarySearch(rw, v);
             if (i < 0)
             {

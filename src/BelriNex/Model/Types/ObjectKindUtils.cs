@@ -6,19 +6,19 @@ namespace BelriNex.Model.Types {
     /// produced.
     /// </summary>
     public static class ObjectKindUtils {
-        public static FullObjectId User(ObjectId id) {
+        public static FullObjectId User(this ObjectId id) {
             return new FullObjectId(1, id);
         }
 
-        public static FullObjectId Clan(ObjectId id) {
+        public static FullObjectId Clan(this ObjectId id) {
             return new FullObjectId(2, id);
         }
 
-        public static FullObjectId Battle(ObjectId id) {
+        public static FullObjectId Battle(this ObjectId id) {
             return new FullObjectId(3, id);
         }
 
-        public static FullObjectId ClanWar(ObjectId id) {
+        public static FullObjectId ClanWar(this ObjectId id) {
             return new FullObjectId(7, id);
         }
     }

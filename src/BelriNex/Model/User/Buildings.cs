@@ -84,7 +84,7 @@ namespace BelriNex.Model.User
                 var hqB = BuildingFactoryUtils.CreateBuilding(hq);
                 hqB.Level = 1;
 
-                hqB.Locate(FPoint.FromSize(Config.Building.CitySize)/2, (Rotation)Common.Nexus.Random.Next(4));
+                hqB.Locate(FPoint.FromSize(Config.Building.CitySize)/2, (Rotation)global::Common.Nexus.Random.Next(4));
 
                 Add(hqB, false, false);
 

@@ -1,6 +1,6 @@
 namespace BelriNex.Unity.Game
 {
-	using Common.Geometry;
+	using global::Common.Geometry;
 	using global::Unity.GameEngine;
 	using Model.Config;
 	using UI;

@@ -176,7 +176,7 @@ namespace BelriNex.Unity.Game.Ui
 
         public void OnLeagueChangedOk()
         {
-            Share.PrimaryScenes.InfoAndRatings.Layer.BindPanel(Home.PanelType.Leaderboard, Common.Nexus.ObjectId.None, true);
+            Share.PrimaryScenes.InfoAndRatings.Layer.BindPanel(Home.PanelType.Leaderboard, global::Common.Nexus.ObjectId.None, true);
         }
 
         public void OnInfoButtonClick()

@@ -3,7 +3,7 @@ namespace BelriNex.Unity.Game.Ui.Home
     using System;
     using UnityEngine;
 
-    using Common.Nexus;
+    using global::Common.Nexus;
 
     using Model.Messages;
 

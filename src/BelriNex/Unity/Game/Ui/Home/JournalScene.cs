@@ -13,7 +13,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
     using Battle;
 
-    using Common.Nexus;
+    using global::Common.Nexus;
 
     using Input;
 

@@ -3,7 +3,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.Linq;
-	using Common.Nexus;
+	using global::Common.Nexus;
 	using global::Unity.Encoding;
 	using global::Unity.GameEngine;
 	using global::Unity.ImageLoader;
@@ -19,7 +19,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 	using UnityEngine.Events;
 	using UnityEngine.UI;
 	using TimeSpan = System.TimeSpan;
-	using Utils = Common.Nexus.Utils;
+	using Utils = global::Common.Nexus.Utils;
 
 	public class ShopLayer : UiLayerWithFrame
 	{

@@ -62,7 +62,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 
             // Artifacts are a bit mask; the found count is its set bits, e.g. mask 0b1011 gives
             // "3/6".
-            int artifact = Common.Nexus.Utils.NumberOfSetBits(Share.Quests.Artifact);
+            int artifact = global::Common.Nexus.Utils.NumberOfSetBits(Share.Quests.Artifact);
             if (_lastArtifact != artifact)
             {
                 _lastArtifact = artifact;

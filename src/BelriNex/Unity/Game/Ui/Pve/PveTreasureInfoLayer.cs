@@ -1,6 +1,6 @@
 namespace BelriNex.Unity.Game.Ui.Pve
 {
-	using Common.Geometry;
+	using global::Common.Geometry;
 	using Model.Types;
 	using UnityEngine.UI;
 

@@ -1,7 +1,7 @@
 namespace BelriNex.Unity.Game.Ui.Pve
 {
 	using System.Collections.Generic;
-	using Common.Geometry;
+	using global::Common.Geometry;
 	using Model.Pve;
 	using UnityEngine;
 	using global::Unity.GameEngine;

@@ -5,7 +5,7 @@ using Unity.Localization;
 namespace BelriNex.Unity.Game.Ui.Pve
 {
     using System;
-    using Common.Geometry;
+    using global::Common.Geometry;
     using Model.Types;
     using Model.User;
     using UnityEngine;
