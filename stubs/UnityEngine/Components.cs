@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
@@ -32,6 +33,8 @@ namespace UnityEngine
         public bool allowHDR { get; set; }
         public bool allowMSAA { get; set; }
         public bool useOcclusionCulling { get; set; }
+        public bool forceIntoRenderTexture { get; set; }
+        public OpaqueSortMode opaqueSortMode { get; set; }
         public TransparencySortMode transparencySortMode { get; set; }
         public Rect pixelRect => new Rect(rect.x * ScreenWidth, rect.y * ScreenHeight, rect.width * ScreenWidth, rect.height * ScreenHeight);
         public int pixelWidth => (int)pixelRect.width;
@@ -195,6 +198,7 @@ namespace UnityEngine
         public bool isInitialized => true;
         public bool hasBoundPlayables => runtimeAnimatorController != null;
         public bool keepAnimatorControllerStateOnDisable { get; set; }
+        public bool fireEvents { get; set; } = true;
         public int layerCount => 1;
         public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
         public void SetBool(int id, bool value) => parameters[id] = value;

@@ -92,6 +92,7 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; } = true;
         public int antiAliasing { get; set; } = 1;
         public bool isCreated { get; private set; }
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
@@ -421,10 +422,41 @@ namespace UnityEngine
 
     public sealed class ShaderVariantCollection : Object
     {
+        public struct ShaderVariant
+        {
+            public Shader shader;
+            public PassType passType;
+            public string[] keywords;
+            public ShaderVariant(Shader shader, PassType passType, params string[] keywords)
+            { this.shader = shader; this.passType = passType; this.keywords = keywords; }
+        }
+        readonly List<ShaderVariant> variants = new List<ShaderVariant>();
         public bool isWarmedUp { get; private set; }
-        public int shaderCount { get; set; }
-        public int variantCount { get; set; }
+        public int shaderCount => variants.Select(v => v.shader).Distinct().Count();
+        public int variantCount => variants.Count;
+        public bool Add(ShaderVariant variant)
+        {
+            if (Contains(variant)) return false;
+            variants.Add(variant); isWarmedUp = false;
+            return true;
+        }
+        public bool Remove(ShaderVariant variant) => variants.RemoveAll(v => Same(v, variant)) > 0;
+        public bool Contains(ShaderVariant variant) => variants.Any(v => Same(v, variant));
+        static bool Same(ShaderVariant a, ShaderVariant b) =>
+            a.shader == b.shader && a.passType == b.passType && (a.keywords ?? new string[0]).SequenceEqual(b.keywords ?? new string[0]);
+        public void Clear() { variants.Clear(); isWarmedUp = false; }
         public void WarmUp() => isWarmedUp = true;
+    }
+
+    public class TextAsset : Object
+    {
+        readonly byte[] data;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { data = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
+        public TextAsset(byte[] bytes) { data = bytes ?? new byte[0]; }
+        public string text => System.Text.Encoding.UTF8.GetString(data);
+        public byte[] bytes => (byte[])data.Clone();
+        public override string ToString() => text;
     }
 
     public sealed class ComputeBuffer : IDisposable
@@ -638,6 +670,8 @@ namespace UnityEngine.Rendering
     public enum StencilOp { Keep, Zero, Replace, IncrementSaturate, DecrementSaturate, Invert, IncrementWrap, DecrementWrap }
     public enum ColorWriteMask { Alpha = 1, Blue = 2, Green = 4, Red = 8, All = 15 }
     public enum IndexFormat { UInt16, UInt32 }
+    public enum OpaqueSortMode { Default, FrontToBack, NoDistanceSort }
+    public enum PassType { Normal = 0, Vertex = 1, VertexLM = 2, ForwardBase = 4, ForwardAdd = 5, ShadowCaster = 8, Deferred = 10, Meta = 11, MotionVectors = 12 }
     public enum CameraEvent { BeforeDepthTexture, AfterDepthTexture, BeforeForwardOpaque = 4, AfterForwardOpaque, BeforeImageEffects = 18, AfterEverything = 19 }
     public class CommandBuffer : IDisposable
     {

@@ -141,6 +141,8 @@ namespace UnityEngine
         public static Vector2 right => new Vector2(1, 0);
         public float magnitude => Mathf.Sqrt(x * x + y * y);
         public float sqrMagnitude => x * x + y * y;
+        public float SqrMagnitude() => sqrMagnitude;
+        public static float SqrMagnitude(Vector2 v) => v.sqrMagnitude;
         public Vector2 normalized { get { var m = magnitude; return m > 1E-05f ? this / m : zero; } }
         public void Normalize() => this = normalized;
         public void Set(float newX, float newY) { x = newX; y = newY; }

@@ -10,6 +10,7 @@ namespace Unity.Utils
     {
         public static float GetWidth(this RectTransform rt) { return rt.rect.width; }
         public static float GetHeight(this RectTransform rt) { return rt.rect.height; }
+        public static Vector2 GetSize(this RectTransform rt) { return rt.rect.size; }
 
         public static void SetWidth(this RectTransform rt, float width)
         {

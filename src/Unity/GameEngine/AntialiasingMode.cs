@@ -1,0 +1,11 @@
+namespace Unity.GameEngine
+{
+    /// <summary>
+    /// The antialiasing a scene asks for.
+    /// </summary>
+    public enum AntialiasingMode
+    {
+        Off,
+        MediumQuality,
+    }
+}
