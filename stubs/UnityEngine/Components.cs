@@ -41,7 +41,19 @@ namespace UnityEngine
         int ScreenWidth => targetTexture != null ? targetTexture.width : Screen.width;
         int ScreenHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public void ResetAspect() => aspectSet = null;
-        public void Render() { }
+        // runs the image effects on the camera's object (OnRenderImage), each handing its output to the next
+        public void Render()
+        {
+            var effects = GetComponents<MonoBehaviour>().Where(b => b.isActiveAndEnabled && FrameLoop.FindMethod(b.GetType(), "OnRenderImage", 2) != null).ToArray();
+            var source = effects.Length > 0 ? new RenderTexture(pixelWidth, pixelHeight, 24) : null;
+            for (var i = 0; i < effects.Length; i++)
+            {
+                var dest = i == effects.Length - 1 ? targetTexture : new RenderTexture(pixelWidth, pixelHeight, 0);
+                try { FrameLoop.FindMethod(effects[i].GetType(), "OnRenderImage", 2).Invoke(effects[i], new object[] { source, dest }); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
+                source = dest;
+            }
+        }
         public void RenderWithShader(Shader shader, string replacementTag) { }
         public void SetReplacementShader(Shader shader, string replacementTag) { }
         public void ResetReplacementShader() { }

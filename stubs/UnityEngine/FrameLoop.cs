@@ -16,7 +16,7 @@ namespace UnityEngine
         static readonly List<(Object obj, float time)> pendingDestroy = new List<(Object, float)>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 
-        /// <summary>Advances one frame: time, Start of new behaviours, Update, Invoke, coroutines, LateUpdate, end of frame, destruction.</summary>
+        /// <summary>Advances one frame: time, Start of new behaviours, Update, Invoke, coroutines, LateUpdate, rendering, end of frame, destruction.</summary>
         public static void Step(float deltaTime = 1f / 60f)
         {
             Time.Advance(deltaTime);
@@ -31,6 +31,7 @@ namespace UnityEngine
             RunInvokes();
             RunCoroutines(false);
             foreach (var b in Live()) if (b.started && b.isActiveAndEnabled) Invoke(b, "LateUpdate", null);
+            foreach (var camera in Camera.allCameras) camera.Render();
             RunCoroutines(true);
             foreach (var (obj, _) in pendingDestroy.Where(p => p.time <= Time.time).ToArray())
             {

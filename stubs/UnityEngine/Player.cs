@@ -218,9 +218,9 @@ namespace UnityEngine
         public static string graphicsDeviceVersion => "none";
         public static int graphicsShaderLevel => 0;
         public static int maxTextureSize => 8192;
-        public static bool supportsImageEffects => false;
-        public static bool supportsRenderTextures => false;
-        public static bool SupportsRenderTextureFormat(RenderTextureFormat format) => false;
+        public static bool supportsImageEffects => true;
+        public static bool supportsRenderTextures => true;
+        public static bool SupportsRenderTextureFormat(RenderTextureFormat format) => true;
         public static bool SupportsTextureFormat(TextureFormat format) => true;
     }
 

@@ -92,6 +92,7 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; } = true;
         public int antiAliasing { get; set; } = 1;
         public bool isCreated { get; private set; }
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
@@ -229,6 +230,7 @@ namespace UnityEngine
         }
         public void RecalculateTangents() => tangents = new Vector4[verts.Length];
         public void MarkDynamic() { }
+        public void ClearBlendShapes() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
         public void Optimize() { }
         public void CombineMeshes(CombineInstance[] combine) => CombineMeshes(combine, true, true);
