@@ -4,6 +4,7 @@ namespace Client.Net
 	using System.Collections.Generic;
 	using System.Text;
 	using Common.Net;
+	using Common.Net.RPC;
 	using Common.Nexus;
 	using Common.Nexus.MiniJSON;
 	using LocalStorage;
@@ -18,6 +19,26 @@ namespace Client.Net
 	{
 		private const string CredentialsKey = "Credentials";
 
+		/// <summary>
+		/// Creates the session, the storage and info proxies and the authentication service, whose
+		/// events (code 3) are handled here.
+		/// </summary>
+		protected MediatorBase(IClientContextBase context, int version, string rootKey, Func<ILogger, int, ByteReader, IMessageBody> makeBody)
+		{
+			this.Context = context;
+			this.LogFactory = context.CreateLogFactory();
+			this._log = LogMaker.GetClassLogger(this.LogFactory, typeof(MediatorBase));
+			this.Session = new Session(this.LogFactory, context, this);
+			this.MessageFactory = new MessageFactory(this.LogFactory, makeBody);
+			this.StorageProxy = new StorageProxy(this);
+			this.InfoProxy = new InfoServiceProxy(this);
+			this.Auth = new AuthService(this, version, new AuthenticationProxy(this.Session, ObjectId.None), rootKey);
+			this.Auth.Authed += this.Authed;
+			this.Auth.TokenChanged += this.StoreCredentials;
+			this.Auth.Switched += this.Switched;
+			this.Session.ListenHandler(3, new AuthenticationEventsHandler(this.Auth, this._log));
+		}
+
 		public event Action Enter;
 
 		public event Action<string, string> BugEx;
@@ -31,7 +52,7 @@ namespace Client.Net
 
 		public Messages CreateMessages(int list)
 		{
-			return new Messages(this.LogFactory, this.StorageProxy, this.MessageFactory, this.InfoService, list);
+			return new Messages(this.LogFactory, this.StorageProxy, this.MessageFactory, this.InfoProxy, list);
 		}
 
 		public void Report(string message)

@@ -32,6 +32,13 @@ namespace Common.Net {
     }
 
     /// <summary>
+    /// Flags share the code byte with the packet id.
+    /// </summary>
+    public static void SendPacket(this IDataSender sender, PacketId id, ByteWriter writer, PacketFlags flags) {
+      SendPacket(sender, (int)id | (int)flags, writer);
+    }
+
+    /// <summary>
     /// Nests a client frame inside an outer packet:
     /// [len][code][connectionId][len][clientCode][payload]. All prefixes must fit in the 32
     /// reserved bytes.

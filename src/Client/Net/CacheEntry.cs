@@ -1,0 +1,10 @@
+using System;
+
+namespace Client.Net
+{
+	public class CacheEntry<TInfo>
+	{
+		public TInfo Info;
+		public DateTime Expires;
+	}
+}

@@ -1,0 +1,5 @@
+namespace Common.Net {
+  public interface IDataSender {
+    void SendData(byte[] data, int offset, int count);
+  }
+}

@@ -1,0 +1,6 @@
+namespace Common.Net {
+  public enum InvokationResult {
+    Unexpected = 1,
+    WrongHash = 2
+  }
+}

@@ -1,0 +1,7 @@
+namespace Common.Net {
+  public enum SwitchResult {
+    NotAvailable = 1,
+    TooFrequently = 2,
+    UnknownCode = 3
+  }
+}

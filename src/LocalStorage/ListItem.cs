@@ -1,0 +1,8 @@
+namespace LocalStorage
+{
+	public class ListItem
+	{
+		public long Id;
+		public byte[] Data;
+	}
+}
