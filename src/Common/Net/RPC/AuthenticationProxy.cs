@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Common.Nexus;
 
 namespace Common.Net.RPC
 {
