@@ -1,8 +1,0 @@
-namespace LocalStorage
-{
-	public class ListItem
-	{
-		public long Id;
-		public byte[] Data;
-	}
-}
