@@ -18,6 +18,7 @@ namespace LocalStorage
         /// Adds the item, or replaces the list's item with the same id.
         /// </summary>
         void ListAdd(int list, long id, byte[] data, int offset, int count);
+        void ListDelete(int list, long id);
         IEnumerable<ListItem> ListLoad(int list);
     }
 
