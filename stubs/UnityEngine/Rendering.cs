@@ -230,6 +230,7 @@ namespace UnityEngine
         }
         public void RecalculateTangents() => tangents = new Vector4[verts.Length];
         public void MarkDynamic() { }
+        public void ClearBlendShapes() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
         public void Optimize() { }
         public void CombineMeshes(CombineInstance[] combine) => CombineMeshes(combine, true, true);
