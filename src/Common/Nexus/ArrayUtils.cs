@@ -8,7 +8,7 @@ namespace Common.Nexus
     /// </summary>
     public static class ArrayUtils
     {
-        public static void Fill<T>(T[] array, T value)
+        public static void Fill<T>(this T[] array, T value)
         {
             for (var i = 0; i != array.Length; ++i)
                 array[i] = value;

@@ -139,6 +139,11 @@ namespace Common.Nexus
         {
             WriteBytes(data, 0, data.Length);
         }
+        public void WriteBytes(IByteView view)
+        {
+            WriteBytes(view.Data, view.Offset, view.Count);
+        }
+
         public void WriteBytes(byte[] data, int offset, int count)
         {
             Ensure(count);

@@ -18,6 +18,11 @@ namespace Common.Nexus
             return factory(type.Name);
         }
 
+        public static ILogger GetClassLogger(this Factory factory, string name)
+        {
+            return factory(name);
+        }
+
         /// <summary>
         /// Names the logger after the class whose code calls this.
         /// </summary>

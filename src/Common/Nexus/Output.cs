@@ -21,12 +21,12 @@ namespace Common.Nexus
             return AppendEnumerable(new StringBuilder(), items).ToString();
         }
 
-        public static StringBuilder AppendEnumerable<T>(StringBuilder builder, IEnumerable<T> items)
+        public static StringBuilder AppendEnumerable<T>(this StringBuilder builder, IEnumerable<T> items)
         {
             return AppendEnumerable(builder, (IEnumerable)items);
         }
 
-        public static StringBuilder AppendEnumerable(StringBuilder builder, IEnumerable items)
+        public static StringBuilder AppendEnumerable(this StringBuilder builder, IEnumerable items)
         {
             if (items == null)
                 return builder.Append("null");
@@ -45,7 +45,7 @@ namespace Common.Nexus
             return builder.Append(']');
         }
 
-        public static StringBuilder AppendDateTime(StringBuilder builder, DateTime time)
+        public static StringBuilder AppendDateTime(this StringBuilder builder, DateTime time)
         {
             return builder.Append(time.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
         }

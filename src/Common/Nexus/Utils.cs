@@ -38,7 +38,7 @@ namespace Common.Nexus
             return System.Convert.ToInt32(value) * mul;
         }
 
-        public static void Shuffle<T>(IList<T> list)
+        public static void Shuffle<T>(this IList<T> list)
         {
             for (var i = list.Count - 1; i > 0; --i)
             {
@@ -57,12 +57,12 @@ namespace Common.Nexus
             list.Add(item);
         }
 
-        public static bool IsNullOrEmpty<T>(ICollection<T> collection)
+        public static bool IsNullOrEmpty<T>(this ICollection<T> collection)
         {
             return collection == null || collection.Count == 0;
         }
 
-        public static void ReverseList<T>(List<T> list)
+        public static void ReverseList<T>(this List<T> list)
         {
             list.Reverse();
         }
