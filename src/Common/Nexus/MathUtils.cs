@@ -29,7 +29,7 @@ namespace Common.Nexus
             return Math.Abs(value) < 1e-6f;
         }
 
-        public static TimeSpan Max(TimeSpan a, TimeSpan b)
+        public static TimeSpan Max(this TimeSpan a, TimeSpan b)
         {
             return a > b ? a : b;
         }

@@ -888,10 +888,10 @@ namespace BelriNex.Model.Battle
 
 		private BattleWeapon[] MakeWeapons()
 		{
-			var o = Attacker.Weapons.Length();
+			var o = Attacker.Weapons.Length;
 			// Clan units follow the attacker's own weapons, so clan indices start at
 			// Attacker.Weapons.Length. Recorded actions use these indices.
-			var weapns = new BattleWeapon[o + Attacker.ClanUnits.Length()];
+			var weapns = new BattleWeapon[o + Attacker.ClanUnits.Length];
 			for (var i = 0; i < Attacker.Weapons.Length; ++i)
 			{
 				weapns[i] = new BattleWeapon(Attacker.Weapons[i], false, i);

@@ -62,9 +62,9 @@ namespace BelriNex.Model.Battle
 			if (battle.Stars > 0)
 				return dmg * 5 / 4;
 			bool piranha = (target as BattleUnit)?.Description.IsPiranha() ?? false;
-			if (battle.Objs.Objs[(int)BattleObjectType.Pigsticker].Count > 1)
+			if (battle.Objs.Objs[(int)BattleObjectType.AttackerUnit].Count(o => ((BattleUnit) o).Description.IsMelee()) > 1)
 			{
-				int healers = battle.Objs.Objs[(int)BattleObjectType.Healer].Count;
+				int healers = battle.Objs.Objs[(int)BattleObjectType.AttackerUnit].Count(o => ((BattleUnit) o).Description.IsHealer());
 				if (healers >= 4)
 					return dmg * 3 / 5;
 				if (healers == 2)

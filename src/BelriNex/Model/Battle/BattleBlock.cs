@@ -18,6 +18,7 @@ namespace BelriNex.Model.Battle
 	[Flags]
 	public enum BattleFlags
 	{
+		None = 0,
 		Revenge = 1,
 		Revenged = 2,
 		Pve = 4
@@ -25,6 +26,7 @@ namespace BelriNex.Model.Battle
 	[Flags]
 	public enum BattleModelEffects
 	{
+		Normal = 0,
 		BabyDragonRage = 1
 	}
 	/// <summary>

@@ -1,31 +1,15 @@
-using System;
 using Common.Geometry;
-using Common.Nexus;
-using BelriNex.Model.Config;
 
 namespace BelriNex.Model.Battle
 {
 	public static class BattleObjectUtils
 	{
 		/// <summary>
-		/// Subscribes only when the behaviour supports targeting; otherwise the call does nothing.
+		/// The cells the object covers, as BuildingExtensions.RectTiles gives for city objects.
 		/// </summary>
-		public static void AddEventOnPrepareToAttack(this LiveBattleObject obj, Action<int, LiveBattleObject, BulletType> action)
+		public static Rect RectTiles(this BattleObject obj)
 		{
-			var tb = obj.Behaviour as ITargetingBehaviour;
-			if (tb!=null)
-			{
-				tb.AddEventOnPrepareToAttack(action);
-			}
-		}
-
-		public static void RemoveEventOnPrepareToAttack(this LiveBattleObject obj, Action<int, LiveBattleObject, BulletType> action)
-		{
-			var tb = obj.Behaviour as ITargetingBehaviour;
-            if (tb!=null)
-            {
-				tb.RemoveEventOnPrepareToAttack(action); 
-			}
+			return Rect.FromCenterAndSize(obj.Position.ToVector(), obj.Size.ToSize());
 		}
 	}
 }

@@ -235,8 +235,8 @@ namespace BelriNex.Model.Battle
 
 		public int GetDefenderImportantBuildingsCount()
 		{
-			return Objs[(int)BattleObjectType.BldMine].Count + Objs[(int)BattleObjectType.BldStorage].Count + 
-				Objs[(int)BattleObjectType.BldHall].Count;
+			return Objs[(int)BattleObjectType.BldResource].Count + 
+				Objs[(int)BattleObjectType.BldGeneric].Count;
 		}
 
 		public IEnumerable<BattleObject> IterateAll()
@@ -310,17 +310,17 @@ namespace BelriNex.Model.Battle
 			for (int i = 0; i < BattleObject.BuildingTypes.Length; i++)
 				list.AddRange(Objs[(int)BattleObject.BuildingTypes[i]]);
 			list.RemoveAll(UnitBehaviourUtils.FilterTesla);
-			list.AddRange(Objs[(int)BattleObjectType.Defender]);
+			list.AddRange(Objs[(int)BattleObjectType.DefenderUnit]);
 		}
 
 		public bool HasDefenderUnits()
 		{
-			return Objs[(int) BattleObjectType.Defender].Count > 0;
+			return Objs[(int) BattleObjectType.DefenderUnit].Count > 0;
 		}
 
 		public bool HasDefenderUnits(DamageBits damageBits)
 		{
-			var objs = Objs[(int) BattleObjectType.Defender];
+			var objs = Objs[(int) BattleObjectType.DefenderUnit];
 			for (int i = 0; i < objs.Count; i++)
 			{
 				if ((((BattleUnit) objs[i]).Description.ReceiveDamageBits & damageBits) != 0)
@@ -331,7 +331,7 @@ namespace BelriNex.Model.Battle
 
 		public void AppendDefenderUnits<T>(List<T> list, DamageBits damage, Func<T, bool> filter = null) where T : BattleObject
 		{
-			var objs = Objs[(int)BattleObjectType.Defender];
+			var objs = Objs[(int)BattleObjectType.DefenderUnit];
 			for (int i = 0; i < objs.Count; i++)
 			{
 				var ob = objs[i];
@@ -345,7 +345,7 @@ namespace BelriNex.Model.Battle
 
 		public void AppendAttackerUnits<T>(List<T> list, DamageBits damage) where T : BattleObject
 		{
-			var objs = Objs[(int)BattleObjectType.Attacker];
+			var objs = Objs[(int)BattleObjectType.AttackerUnit];
 			for (int i = 0; i < objs.Count; i++)
 			{
 				var ob = objs[i];
@@ -548,20 +548,19 @@ namespace BelriNex.Model.Battle
 
 		public bool HaveAttackers()
 		{
-			return Objs[(int)BattleObjectType.Attacker].Count > 0 || Objs[(int)BattleObjectType.Rage].Count > 0 || 
-				Objs[(int)BattleObjectType.Freeze].Count > 0;
+			return Objs[(int)BattleObjectType.AttackerUnit].Count > 0 || Objs[(int)BattleObjectType.Spell].Count > 0;
 		}
 
 		public int CountAttackers()
 		{
-			return Objs[(int)BattleObjectType.Attacker].Count;
+			return Objs[(int)BattleObjectType.AttackerUnit].Count;
 		}
 
 		public bool HaveDamagingAttackers()
 		{
-			if (Objs[(int) BattleObjectType.Freeze].Count > 0 || Objs[(int) BattleObjectType.Rage].Count > 0)
+			if (Objs[(int) BattleObjectType.Spell].Count > 0)
 				return true;
-			var attackers = Objs[(int) BattleObjectType.Attacker];
+			var attackers = Objs[(int) BattleObjectType.AttackerUnit];
 			foreach (var u in attackers)
 			{
 				if (!((BattleUnit) u).Description.IsHealer())

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Common.Geometry;
+using BelriNex.Model.Battle.pathf;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 

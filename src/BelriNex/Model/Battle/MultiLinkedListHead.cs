@@ -35,7 +35,10 @@ namespace BelriNex.Model.Battle
 
 		public bool Inited { get { return _inited; } }
 		public bool Empty { get { return _count == 0; } }
-		public bool EmptyOrOne { get { return _count <= 1; } }
+		/// <summary>
+		/// True when the list is empty or holds only the given element.
+		/// </summary>
+		public bool EmptyOrOne(T item) { return _count == 0 || _count == 1 && _first == item; }
 
 		public void CheckInit()
 		{

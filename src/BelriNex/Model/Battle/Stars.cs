@@ -8,6 +8,7 @@ namespace BelriNex.Model.Battle
 	[Flags]
 	public enum Stars
 	{
+		None = 0,
 		HalfDamage = 1,
 		HQ = 2,
 		FullDamage = 4,

@@ -148,7 +148,7 @@ namespace BelriNex.Model.BattleBots
 						// clamped to the field.
 						int dx = Random.Next(-64, 64);
 						int dy = Random.Next(-64, 64);
-						FVector newPoint = _spawnPoint + new FVector(dx, dy, fromInt: true);
+						FVector newPoint = _spawnPoint + new FVector(dx, dy, raw: true);
 						newPoint.X = newPoint.X.Clamp(FInt.Zero, fieldSize.Width - 1);
 						newPoint.Y = newPoint.Y.Clamp(FInt.Zero, fieldSize.Height - 1);
 
@@ -317,7 +317,7 @@ namespace BelriNex.Model.BattleBots
 			_spawnIndex = index;
 			// Reset first so a failed drop leaves no wave running.
 			_spawnWeightLeft = 0;
-			_spawnPoint = new FVector(x, y, fromInt: true);
+			_spawnPoint = new FVector(x, y, raw: true);
 
 			BattleActionResult res = Battle.UseWeapon(_spawnIndex, _spawnPoint, false);
 			if (res == BattleActionResult.OK)

@@ -77,6 +77,11 @@ namespace BelriNex.Model.BattleBots
 			return FRect.FromOffsetAndSize(new FVector(cell), new FSize(1, 1, false));
 		}
 
+		protected static FRect CellRect(FVector point)
+		{
+			return CellRect(point.ToVector());
+		}
+
 		private void Done()
 		{
 			if (_done)

@@ -10,6 +10,9 @@ namespace BelriNex.Model.Clan
 		HelpRequests = 3,
 		War = 4,
 		ChatFirst = 32,
-		ChatLast = 47
+		ChatLast = 47,
+        ChatChunk0 = ChatFirst,
+        ChatMsgFirst = ChatFirst,
+        ChatMsgLast = ChatLast
 	}
 }

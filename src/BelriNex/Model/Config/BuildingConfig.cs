@@ -235,7 +235,7 @@ namespace BelriNex.Model.Config
                     // that Laboratory slot.
                     SetSpecialBuilding(producerLevel.ProduceType == WeaponType.Spell
                         ? SpecialBuilding.Laboratory
-                        : SpecialBuilding.Barrack, desc);
+                        : SpecialBuilding.Factory, desc);
                 }
                 else if (level is MineLevel)
                 {

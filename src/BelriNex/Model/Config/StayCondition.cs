@@ -18,7 +18,7 @@ namespace BelriNex.Model.Config
         public bool Invoke(Quest quest, IQuestContext quests, bool allowIncomplete)
         {
             var status = quests.Map.Status;
-            if (status != PveStatus.Walk && status != PveStatus.Explore)
+            if (status != PveStatus.Sail && status != PveStatus.Explore)
                 return false;
 
             var position = quests.Map.Position;

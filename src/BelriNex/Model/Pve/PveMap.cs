@@ -264,7 +264,7 @@ namespace BelriNex.Model.Pve
             var ship = _context.Ship;
             if (ship == null || Ship.HasUnits || !Path.AtHome)
                 return;
-            foreach (var unit in _context.Config.Unit)
+            foreach (var unit in _context.Config.Unit.Descriptions)
             {
                 var level = _context.LearnedLevel(WeaponType.Unit, unit.Id);
                 if (level <= 0 || unit.Weight <= 0)

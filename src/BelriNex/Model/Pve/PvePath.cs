@@ -512,7 +512,7 @@ namespace BelriNex.Model.Pve
                 if (exploreStop != time)
                     listener(PvePlayEvent.Explored, Start + exploreStop);
                 else
-                    listener(Points[Points.Count - 1] != _pathContext.ConfigMap.Hq ? PvePlayEvent.Attack : PvePlayEvent.Home, Start + time);
+                    listener(Points[Points.Count - 1] != _pathContext.ConfigMap.Hq ? PvePlayEvent.Idle : PvePlayEvent.Returned, Start + time);
             }
         }
 

@@ -146,7 +146,7 @@ namespace BelriNex.Model.Pve {
                         if (Completed.Contains(quest.Id) || _ignore.Contains(quest.Id))
                             continue;
                         if (!Taken.Contains(quest.Id)) {
-                            if (quest.StartCondition != null && !quest.StartCondition(quest, this))
+                            if (quest.StartCondition != null && !quest.StartCondition.Invoke(quest, this, false))
                                 continue;
                             // An ignored quest is skipped for the life of this object, since the
                             // ignore set is never saved or cleared.
@@ -276,7 +276,7 @@ namespace BelriNex.Model.Pve {
         private void Take(Quest quest) {
 			Taken.Add(quest.Id);
 			if (quest.StartAction != null)
-				quest.StartAction(quest, this);
+				quest.StartAction.Invoke(quest, this, false);
             if (!Quest.IsBaseHelper(quest.Id))
                 _pve.Map.Path.AddEvent(new QuestTaken(quest.Id));
             Modified();
@@ -288,10 +288,10 @@ namespace BelriNex.Model.Pve {
 		private bool CheckCompletion(Quest quest) {
 		    if (_context == null)
 		        throw new NullReferenceException("context is null?");
-		    var completed = quest.CompleteCondition != null && quest.CompleteCondition(quest, this);
+		    var completed = quest.CompleteCondition != null && quest.CompleteCondition.Invoke(quest, this, false);
 		    // A tutorial quest also counts as complete once the player has a level-3 building with
 		    // id 1.
-		    if (!completed && Quest.IsTutorial(quest.Id) && _context.CountBuilding(HqIds, 3) > 0)
+		    if (!completed && Quest.IsTutorial(quest.Id) && _context.CountBuilding(HqIds, 3, false) > 0)
                 completed = true;
 		    if (completed)
 		        Complete(quest);
@@ -307,7 +307,7 @@ namespace BelriNex.Model.Pve {
         private void Complete(Quest quest) {
             Completed.Add(quest.Id);
             if (quest.FinishAction != null)
-                quest.FinishAction(quest, this);
+                quest.FinishAction.Invoke(quest, this, false);
 			if (!Quest.IsBaseHelper(quest.Id))
                 _pve.Map.Path.AddEvent(new QuestComplete(quest.Id));
 			Taken.Remove(quest.Id);

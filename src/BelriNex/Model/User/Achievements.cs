@@ -169,7 +169,7 @@ namespace BelriNex.Model.User
 
         void BuildingChanged(Building building, BuildingChangeReason reason)
         {
-            if (reason == BuildingChangeReason.Level)
+            if (reason == BuildingChangeReason.Constructed)
             {
                 var conf = _user.Config.Building;
                 if (building.DescriptionId == conf[SpecialBuilding.GoldStorage].Id)

@@ -83,7 +83,7 @@ namespace BelriNex.Model.User {
             return buildings;
         }
 
-        public static BuildingFill PercentToFill(float percent) {
+        public static BuildingFill PercentToFill(this float percent) {
             if (percent < 0.05f) return BuildingFill.Empty;
             if (percent < 0.25f) return BuildingFill.Few;
             if (percent < 0.65f) return BuildingFill.Many;

@@ -20,7 +20,7 @@ namespace BelriNex.Model.User
         private readonly List<ICompletable> _completable = new List<ICompletable>();
         private readonly List<StorageBuilding> _storages = new List<StorageBuilding>();
         private readonly int[] _weaponCapacity = new int[EnumUtils.MapSize<WeaponType>()];
-        private readonly int[] _resourceCapacity = new int[Resources.All.Length];
+        private readonly int[] _resourceCapacity = new int[Types.Resources.All.Length];
         private readonly List<int> _counts = new List<int>();
 
         public Buildings(City city) : base(city)
@@ -585,9 +585,9 @@ namespace BelriNex.Model.User
 
         private void UpdateResourceCapacity()
         {
-            for (int i = 0; i != Resources.All.Length; ++i)
+            for (int i = 0; i != Types.Resources.All.Length; ++i)
             {
-                var resource = Resources.All[i];
+                var resource = Types.Resources.All[i];
                 // Gold and Steam are capped by storages starting from 0. Every other resource is
                 // treated as unlimited (int.MaxValue) before storages add to it.
                 if (resource == ResourceId.Gold || resource == ResourceId.Steam)

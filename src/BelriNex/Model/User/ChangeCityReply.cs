@@ -77,6 +77,7 @@ namespace BelriNex.Model.User {
         /// Bits 0x40_0000 and 0x80_0000 are unassigned between StorageFilled and WrongCommand.
         /// </summary>
         StorageFilled = 0x20_0000,
+        NeedMoreWorkers = 0x40_0000,
 
         /// <summary>
         /// This jumps to 0x100_0000. The unassigned bits in between must not be reused without

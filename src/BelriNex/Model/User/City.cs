@@ -75,7 +75,7 @@ namespace BelriNex.Model.User
 		public void AttackDone(BattleSummary summary, BattleDamage damage, bool pve, bool changeUnits)
 		{
 			Resources.Add(summary.LeagueBonus, ResourceChangeReason.LeagueBonus);
-			Resources.Add(summary.Resources, pve ? ResourceChangeReason.AttackPve : ResourceChangeReason.AttackPvp);
+			Resources.Add(summary.Resources, pve ? ResourceChangeReason.Pve : ResourceChangeReason.Attack);
 			if (changeUnits)
 			{
 				foreach (var weapon in summary.UsedUnits)
@@ -94,7 +94,7 @@ namespace BelriNex.Model.User
 		public void DefenceDone(BattleSummary summary, Weapon[] usedDefenceUnits, bool botAttack)
 		{
 			// Loot is subtracted by negating the whole summary resource set.
-			Resources.Add(-summary.Resources, botAttack ? ResourceChangeReason.DefenceBot : ResourceChangeReason.DefencePlayer);
+			Resources.Add(-summary.Resources, botAttack ? ResourceChangeReason.RobbedBot : ResourceChangeReason.Robbed);
 			RemoveClanUnits(usedDefenceUnits);
 			if (DefenceComplete != null)
 				DefenceComplete(summary);
@@ -175,7 +175,7 @@ namespace BelriNex.Model.User
 			return rqo;
 		}
 
-		public ChangeCityReply CheckLocation(FSize size, FVector position, Rotation rotation, IEnumerable<ICityObject> ignored = null, bool withBorder = true)
+		public ChangeCityReply CheckLocation(FSize size, FVector position, Rotation rotation = Rotation.R0, IEnumerable<ICityObject> ignored = null, bool withBorder = true)
 		{
 			var rect = FRect.FromCenterAndSize(position, size);
 			var rqo = CheckLocation(rect, ignored, withBorder);

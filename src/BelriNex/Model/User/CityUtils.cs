@@ -90,7 +90,7 @@ namespace BelriNex.Model.User
 
         [ThreadStatic] private static ulong[] _ignoredMask;
 
-        public static ChangeCityReply CorrectLocation(BuildingConfig config, FRect rect)
+        public static ChangeCityReply CorrectLocation(this BuildingConfig config, FRect rect)
         {
             return CorrectLocation(config, rect, HomeBaseBorder);
         }

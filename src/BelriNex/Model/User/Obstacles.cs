@@ -182,7 +182,7 @@ namespace BelriNex.Model.User
             {
                 var ob = new Obstacle(config) { Position = position, Rotation = Rotation.R0 };
                 // Only a reply of No counts as a free spot.
-                if (City.CheckLocation(ob.Rect) == ChangeCityReply.No)
+                if (City.CheckLocation(ob.Rect) == ChangeCityReply.Success)
                 {
                     DoAdd(ob);
                     modified = true;
@@ -508,7 +508,7 @@ namespace BelriNex.Model.User
                     var reply = City.CheckLocation(size, temp.Value, rotaion);
                     // A given position is rejected unless free; the logged corner is the centre
                     // minus half the size.
-                    if (reply != ChangeCityReply.No)
+                    if (reply != ChangeCityReply.Success)
                     {
                         var position = temp.Value - size/2;
                         _log.Error("Bad obstacle position {0}: {1}", position, reply);

@@ -71,7 +71,7 @@ namespace BelriNex.Model.User
 
 		private void Modified()
 		{
-			_modified.Set(UserBlock.SpecialOffer);
+			_modified.Set(UserBlock.Info);
 		}
 
 		public bool SetByAdmin(string id, DateTime now, ShopConfig config)

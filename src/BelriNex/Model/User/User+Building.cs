@@ -700,7 +700,7 @@ namespace BelriNex.Model.User
                         city.Resources.Take(cost, ResourceChangeReason.ReloadTrap);
                         building.Disarmed = false;
                         city.Buildings.NotifyChanged(building, BuildingChangeReason.Reloaded);
-                        user.SetModified(building.ExtraBlock);
+                        user.SetModified((UserBlock) building.ExtraBlock);
                     }
                 }
             }
@@ -716,7 +716,7 @@ namespace BelriNex.Model.User
                         continue;
                     // Only the block of the last disarmed trap is kept. It is marked after the
                     // reload, once any trap needs it.
-                    modified = building.ExtraBlock;
+                    modified = (UserBlock) building.ExtraBlock;
                     Cost reloadCost = building.TrapLevelDescription.ReloadCost;
                     // The first trap that contributes fixes the resource. Later values are summed
                     // into it as the same resource.
@@ -772,7 +772,7 @@ namespace BelriNex.Model.User
             if (doIt)
             {
                 tower.Mode = mode;
-                user.City.Buildings.SetModified(tower.ExtraBlock);
+                user.City.Buildings.SetModified((UserBlock) tower.ExtraBlock);
             }
 
             return ChangeCityReply.Success;

@@ -371,7 +371,7 @@ namespace BelriNex.Model.User
 				user.Flags = new Bits32(reader.Read7BitEncodedInt());
 			}
 			user.Clan = ((version >= 4) ? reader.ReadObjectId() : new ObjectId(reader.Read7BitEncodedLong()));
-			user.ClanRank = ((version >= 9) ? ((ClanRank)reader.ReadUInt8()) : ClanRank.Member);
+			user.ClanRank = ((version >= 9) ? ((ClanRank)reader.ReadUInt8()) : ClanRank.Newbie);
 			user.ClanWarAttacks = ((version >= 37) ? reader.Read7BitEncodedInt() : 0);
 			user.ClanWarEnd = ((version >= 37) ? reader.ReadDateTime() : DateTime.MinValue);
 			if (version >= 2) {

@@ -67,8 +67,8 @@ namespace BelriNex.Model.User
     public override void Cancel()
     {
       Owner.Remove(this);
-      Owner.Modified.Set(UserBlock.Buildings);
-      Owner.Modified.Set(UserBlock.Workers);
+      Owner.Modified.Set(UserBlock.Header);
+      Owner.Modified.Set(UserBlock.Header);
       // Refunds half the next level's cost, using the Cost division operator.
       Cost compensate = Owner.Buildings.Cost(Building.Description, Building.Level + 1, true);
 
@@ -101,7 +101,7 @@ namespace BelriNex.Model.User
       {
         res = new WorkerBuilding(building, now);
       }
-      building.Parent.Modified.Set(UserBlock.Buildings);
+      building.Parent.Modified.Set(UserBlock.Header);
       return res;
     }
 
@@ -113,7 +113,7 @@ namespace BelriNex.Model.User
     static void DoneConstruction(Building building, DateTime startTime, DateTime now)
     {
       building.DoneConstruction(startTime, now);
-      building.Parent.Modified.Set(UserBlock.Buildings);
+      building.Parent.Modified.Set(UserBlock.Header);
       building.Parent.NotifyChanged(building, BuildingChangeReason.Constructed);
     }
   }

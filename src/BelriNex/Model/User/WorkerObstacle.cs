@@ -9,7 +9,7 @@ namespace BelriNex.Model.User
 
     public Obstacle Obstacle { get; private set; }
 
-    public WorkerObstacle(Obstacle obstacle, DateTime? startTime) : base(obstacle.Parent.Workers, startTime)
+    public WorkerObstacle(Obstacle obstacle, DateTime? startTime = null) : base(obstacle.Parent.Workers, startTime)
     {
       Obstacle = obstacle;
     }
@@ -34,7 +34,7 @@ namespace BelriNex.Model.User
 
       Owner.Resources.Give(Obstacle.Description.CollectCost, ResourceChangeReason.CancelRemoveObstacle);
 
-      Owner.Modified.Set(UserBlock.Buildings);
+      Owner.Modified.Set((int) UserBlock.Header);
       Owner.Obstacles.NotifyChanged(Obstacle);
     }
 
@@ -80,8 +80,8 @@ namespace BelriNex.Model.User
         DateTime now = FinishTime > Owner.Now ? Owner.Now : FinishTime;
         Owner.Obstacles.Remove(Obstacle, now, reward);
 
-        Owner.Modified.Set(UserBlock.Buildings);
-        Owner.Modified.Set(UserBlock.Workers);
+        Owner.Modified.Set((int) UserBlock.Header);
+        Owner.Modified.Set((int) UserBlock.Header);
       }
     }
 

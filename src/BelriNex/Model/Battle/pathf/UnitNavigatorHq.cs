@@ -17,7 +17,7 @@ namespace BelriNex.Model.Battle.pathf
 		
 		protected override void TargetBuildings(List<BattleObject> list)
 		{
-			var list1 = this.Battle.Objs.Objs[BattleObjectType.BldBase];
+			var list1 = this.Battle.Objs.Objs[(int) BattleObjectType.BldGeneric];
 			int descId = Battle.Config.Building[SpecialBuilding.Hq].DescriptionId;
 			
 			for (int i = 0, n = list1.Count; i < n; i++)
