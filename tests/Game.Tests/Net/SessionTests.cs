@@ -259,6 +259,24 @@ namespace Game.Tests.Net
             var stored = new ByteReader(context.Storage.Entries["Credentials"]);
             Assert.Equal(77L, stored.ReadInt64());
             Assert.Equal(new byte[] { 9, 8 }, stored.ReadBytesWithLen());
+
+            // Account calls go out on kind 3 and their answers come back through code 3.
+            var friends = new List<KeyValuePair<string, ObjectId>>();
+            mediator.Auth.FindFriends(UserCredentialsType.Facebook, new[] { "f1" }, friends.AddRange);
+            var find = Payload(connection.Sent[2], out code);
+            Assert.Equal(3, code);
+            find.ReadObjectId();
+            Assert.Equal(4, find.Read7BitEncodedInt());
+            connection.Feed(Frame(3, w =>
+            {
+                w.Write7BitEncodedInt(5);
+                w.WriteUInt32(0u);
+                w.Write7BitEncodedInt(1);
+                w.Write7BitEncodedInt(1);
+                w.WriteString("f1");
+                w.WriteObjectId(new ObjectId(5));
+            }));
+            Assert.Equal(new ObjectId(5), friends.Single(f => f.Key == "f1").Value);
         }
     }
 }
