@@ -36,6 +36,21 @@ namespace Game.Tests.Components
         }
 
         [Fact]
+        public void FpsCounterOnItsTextCountsTheFramesOfTheLastSecond()
+        {
+            var go = new GameObject("fps");
+            var label = go.AddComponent<Text>();
+            go.AddComponent<FpsCounter2>();
+            for (int i = 0; i < 9; i++)
+            {
+                FrameLoop.Step(0.25f);
+            }
+
+            Assert.Equal(4f, float.Parse(label.text, System.Globalization.CultureInfo.CurrentCulture), 0);
+            Object.DestroyImmediate(go);
+        }
+
+        [Fact]
         public void SwitchAfterDelayFlipsItsObjectsOnceTheDelayIsOver()
         {
             var on = new GameObject("on");
