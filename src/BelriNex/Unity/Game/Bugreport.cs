@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using Common.Nexus;
-using Common.Vox.Abstractions;
 using Unity.GameEngine;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;

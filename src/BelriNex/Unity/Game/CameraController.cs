@@ -6,9 +6,7 @@ using UnityEngine;
 using Unity.GameEngine;
 using Unity.Utils;
 using Unity.Utils.Animations;
-using BelriNex.Unity.Game.Models;
 
-using Unity.Utils.Extensions;
 
 namespace BelriNex.Unity.Game
 {

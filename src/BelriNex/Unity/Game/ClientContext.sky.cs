@@ -10,22 +10,10 @@ using Unity.GameEngine;
 using Unity.Utils;
 using Debug = UnityEngine.Debug;
 using Client.Net;
-using Common.Utils;
-using Common.Events;
-using Common.Events.Api;
-using Common.Kontrol.Users.Api;
-using Common.Arsenal.Api;
-using Common.Arsenal;
-using Common.Races.Api;
 using Common.Geometry;
-using Common.Users.Api;
-using Common.Users.Events;
-using Common.War.Api;
-using Common.Realms.Api;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Common;
 
-using Unity.Utils.Extensions;
 
 namespace BelriNex.Unity.Game
 {

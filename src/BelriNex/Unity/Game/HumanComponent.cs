@@ -1,12 +1,10 @@
 using Common.Geometry;
 using BelriNex.Model.Config;
-using BelriNex.Model.WorldStructure;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.UserScenes;
 using Unity.Utils;
-using UI2D;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game
@@ -77,7 +75,7 @@ namespace BelriNex.Unity.Game
                 if (changeLook)
                 {
                     Material heroMaterial, petMaterial;
-                    BelriNex.Share.PrefabLinks.Creatures.GetHumanMaterials(out heroMaterial, out petMaterial);
+                    Share.PrefabLinks.Creatures.GetHumanMaterials(out heroMaterial, out petMaterial);
                     _villager.SetLook(heroMaterial, petMaterial);
                 }
             }

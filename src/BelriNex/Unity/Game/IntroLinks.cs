@@ -1,8 +1,6 @@
 using BelriNex.Unity.Game.Islands;
 using Unity.Bundles;
 using Unity.GameEngine;
-using Unity.MobileInput;
-using Unity.Sound;
 using Unity.Utils;
 using UnityEngine;
 

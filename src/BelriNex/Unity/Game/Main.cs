@@ -2,7 +2,6 @@ using BelriNex.Unity.Game.Ui;
 using Common.Nexus;
 using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Ui.Home;
-using BelriNex.Unity.Game.Ui.MapViews;
 using System;
 using System.Collections;
 using Unity.Bundles;

@@ -1,14 +1,8 @@
-using Common.Objects;
-using Common.Scripting.Actions;
-using Common.Vms;
-using Interop;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Battle;
 using BelriNex.Unity.Game.Ui.Home;
-using BelriNex.Unity.Game.Ui.Primary;
-using Unity.AssetBundles;
 using Unity.Utils;
 using UnityEngine;
 

@@ -1,19 +1,10 @@
 using Common;
-using Common.Concurrency;
-using Common.Scripting;
-using Common.Scripting.Actions;
-using Common.Scripting.Gui;
-using Common.Vms;
-using Interop;
 using BelriNex.Model.Pve;
 using BelriNex.Unity.Game.Components;
-using BelriNex.Unity.Game.Scripting;
 using BelriNex.Unity.Game.Ui.Common;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Pve;
-using Unity.AssetBundles;
 using Unity.GameEngine;
-using Unity.Scripting;
 using Unity.Utils;
 using UnityEngine;
 

@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using Common.Geometry;
 using BelriNex.Model.Config;
-using BelriNex.Unity.Game.Components.Common;
 using BelriNex.Unity.Game.Components.Pve;
 using Unity.Bundles;
-using Unity.Helpers;
 using Unity.Localization;
-using Unity.Ui.MainGui;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game

@@ -9,7 +9,6 @@ using UnityEngine;
 using Config = BelriNex.Model.Config.Config;
 using Nexus = Common.Nexus;
 using UnityEngine.Assertions;
-using Unity.Helpers;
 
 namespace BelriNex.Unity.Game
 {

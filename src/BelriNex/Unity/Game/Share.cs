@@ -12,7 +12,6 @@ using Unity.Sounds;
 using BelriNex.Client.Net;
 using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
-using BelriNex.Model.Testing;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Audio;

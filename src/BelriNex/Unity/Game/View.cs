@@ -1,9 +1,8 @@
 namespace BelriNex.Unity.Game
 {
-	using Common.Geometry;
+	using global::Common.Geometry;
 	using global::Unity.GameEngine;
 	using Model.Config;
-	using UI;
 	using UnityEngine;
 
 	/// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Common.Geometry;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
-using Unity.Utils.BitGrid;
+using static Unity.Utils.BitGrid;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.BuildingGameObject {

@@ -5,18 +5,15 @@ using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Unity.Game.Graphics;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
-using BelriNex.Unity.Game.Ui.User.Controls;
 using Common;
 using Common.Geometry;
 using Unity.GameEngine;
 using Unity.Social;
 using Unity.Utils;
 using UnityEngine;
-using BelriNex.Model.Config.Source;
 using Shop = BelriNex.Unity.Game.Ui.Home.Shop;
 
 namespace BelriNex.Unity.Game.Common {

@@ -8,7 +8,6 @@ using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
-using Unity.Billing;
 using Unity.GameEngine;
 using Unity.Social;
 using Unity.Statistics;

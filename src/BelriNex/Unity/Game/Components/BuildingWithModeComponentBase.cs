@@ -1,5 +1,4 @@
 using BelriNex.Model.Battle;
-using BelriNex.Model.Clan.ClanWar;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Components.Battle;

@@ -6,11 +6,8 @@ using BelriNex.Model;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.Components.Home;
 using BelriNex.Unity.Game.Ui.Home;
-using BelriNex.Unity.Game.Utils;
 using Unity.Bundles;
 using Common.Nexus.MiniJSON;
-using Common.Unity.Game.Utils;
-using BelriNex.Unity.ConfigManagement.Localization;
 using Unity.Utils;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using Unity.Utils;
-using Unity.Utils.BitGrid;
+using static Unity.Utils.BitGrid;
 
 namespace BelriNex.Unity.Game.Components {
     /// <summary>

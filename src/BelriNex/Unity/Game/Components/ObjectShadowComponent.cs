@@ -1,5 +1,5 @@
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components

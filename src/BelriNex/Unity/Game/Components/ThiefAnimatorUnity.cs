@@ -1,7 +1,7 @@
 using Common.Nexus;
 using BelriNex.Model.Types;
 using UnityEngine;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 
 namespace BelriNex.Unity.Game.Components
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using BelriNex.Model.Battle;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 
 namespace BelriNex.Unity.Game.Components
 {

@@ -1,6 +1,4 @@
-using Unity.Utils.PoolManager;
-using Common.Unity;
-using Common.Unity.Drawing;
+using static Unity.Utils.PoolManager;
 using Unity.Utils;
 using BelriNex.Model.User;
 

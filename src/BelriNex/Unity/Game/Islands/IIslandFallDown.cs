@@ -1,5 +1,5 @@
 using UnityEngine;
-using Unity.Utils.BitGrid;
+using static Unity.Utils.BitGrid;
 
 namespace BelriNex.Unity.Game.Islands {
     /// <summary>

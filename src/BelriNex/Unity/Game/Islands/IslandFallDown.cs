@@ -1,8 +1,7 @@
 using System.Collections.Generic;
-using Meta.PrefabsPools;
 using Unity.GameEngine;
 using Unity.Utils;
-using Unity.Utils.BitGrid;
+using static Unity.Utils.BitGrid;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Islands

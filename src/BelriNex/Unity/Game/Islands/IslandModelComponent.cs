@@ -4,7 +4,7 @@ using BelriNex.Model.User;
 using BelriNex.Unity.Game.Components;
 using Unity.GameEngine;
 using Unity.Utils;
-using Unity.Utils.BitGrid;
+using static Unity.Utils.BitGrid;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Islands

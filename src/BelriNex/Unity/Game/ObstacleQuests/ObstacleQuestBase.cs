@@ -2,7 +2,6 @@ using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.BuildingGameObject;
 using BelriNex.Unity.Game.Ui.Home;
-using BelriNex.Unity.Game.Ui.Primary;
 using Unity.Utils;
 using UnityEngine;
 

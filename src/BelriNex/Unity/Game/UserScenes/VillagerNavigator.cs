@@ -3,7 +3,7 @@ namespace BelriNex.Unity.Game.UserScenes
 	using System;
 	using System.Collections.Generic;
 	using Animations;
-	using Common.Geometry;
+	using global::Common.Geometry;
 	using Model.Config;
 	using Model.User;
 	using UnityEngine;

@@ -1,7 +1,6 @@
 using Unity.Utils;
 using UnityEngine;
-using Unity.Utils.Graphics;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.Audio;

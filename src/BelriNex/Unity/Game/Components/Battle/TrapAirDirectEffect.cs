@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Share.PrefabLinks;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.Audio;

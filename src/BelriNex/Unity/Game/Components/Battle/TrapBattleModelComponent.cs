@@ -1,5 +1,4 @@
-using Share;
-using Share.Pools;
+using static BelriNex.Unity.Game.Share;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.BuildingGameObject;

@@ -1,8 +1,8 @@
 using System;
 using UnityEngine;
 using Common.Geometry;
-using ConfigGraphics;
-using Share;
+using static BelriNex.Unity.Game.ConfigGraphics;
+using static BelriNex.Unity.Game.Share;
 using BelriNex.Model.Battle;
 using BelriNex.Unity.Game.Ui.Battle;
 using Unity.Utils;

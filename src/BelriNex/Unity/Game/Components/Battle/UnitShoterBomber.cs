@@ -1,4 +1,4 @@
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.Components;

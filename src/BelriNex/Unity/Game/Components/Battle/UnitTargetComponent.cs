@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using BelriNex.Unity.Game.Ui;
 using UnityEngine;
 

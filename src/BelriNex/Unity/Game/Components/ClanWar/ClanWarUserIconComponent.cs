@@ -2,7 +2,7 @@ using System;
 using Common.Nexus;
 using BelriNex.Unity.Game.Ui;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components.ClanWar

@@ -1,6 +1,5 @@
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.Ui.Home;
-using BelriNex.Unity.Game.Utils;
 using UnityEngine;
 using Unity.Utils;
 using BelriNex.Unity.Game.Audio;

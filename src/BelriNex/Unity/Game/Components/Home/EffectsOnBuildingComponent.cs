@@ -1,5 +1,4 @@
 using BelriNex.Model.Config;
-using BelriNex.Model.User.Events;
 using BelriNex.Unity.Game.Ui.Home;
 using Unity.Utils;
 using UnityEngine;

@@ -1,8 +1,5 @@
 using UnityEngine;
 using Common.Geometry;
-using BelriNex.Model.User.Events;
-using BelriNex.Shared.Model.Containers;
-using BelriNex.Unity.Common;
 using BelriNex.Unity.Game.Ui.Battle;
 using Unity.Utils;
 

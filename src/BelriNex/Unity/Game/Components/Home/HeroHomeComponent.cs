@@ -1,7 +1,6 @@
 using UnityEngine;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
-using BelriNex.Unity.Common;
 using BelriNex.Unity.Game.Ui.Home;
 using Unity.Utils;
 using Unity.Utils.Animations;

@@ -1,7 +1,6 @@
 using Common.Geometry;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
-using BelriNex.Unity.Common;
 using BelriNex.Unity.Game.UserScenes;
 using Unity.Utils;
 using UnityEngine;

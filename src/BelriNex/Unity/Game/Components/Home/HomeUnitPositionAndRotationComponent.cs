@@ -2,8 +2,6 @@ using System.Linq;
 using UnityEngine;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
-using BelriNex.Shared.Model.Containers;
-using BelriNex.Unity.Common;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Ui.Home;
 using Unity.Utils;

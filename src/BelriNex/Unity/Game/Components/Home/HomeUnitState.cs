@@ -1,6 +1,5 @@
 using UnityEngine;
 using BelriNex.Model.User;
-using BelriNex.Shared.Model.Containers;
 using Unity.Utils;
 
 namespace BelriNex.Unity.Game.Components.Home

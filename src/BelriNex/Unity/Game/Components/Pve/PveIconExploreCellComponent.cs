@@ -3,7 +3,7 @@ using UnityEngine;
 using Common.Geometry;
 using Unity.Localization;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using Vector = Common.Geometry.Vector;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Pve;

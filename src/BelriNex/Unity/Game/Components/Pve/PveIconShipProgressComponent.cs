@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Pve;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using BelriNex.Model.Pve;
 
 namespace BelriNex.Unity.Game.Components.Pve

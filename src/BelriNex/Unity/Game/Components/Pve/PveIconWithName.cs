@@ -1,5 +1,5 @@
 using UnityEngine;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using BelriNex.Unity.Game.Ui.Pve;
 
 namespace BelriNex.Unity.Game.Components.Pve

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Common.Geometry;
 using BelriNex.Unity.Game.Ui.Pve;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using BelriNex.Client.Net;
 using BelriNex.Model.Pve;
 using BelriNex.Model.User;

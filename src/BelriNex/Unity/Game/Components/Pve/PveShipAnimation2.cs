@@ -4,7 +4,7 @@ using Common.Geometry;
 using WELVALIO.Scripts;
 using Unity.Utils;
 using UnityEngine;
-using Share = BelriNex.Scripts.Share;
+using Share = BelriNex.Unity.Game.Share;
 
 namespace BelriNex.Unity.Game.Components.Pve
 {

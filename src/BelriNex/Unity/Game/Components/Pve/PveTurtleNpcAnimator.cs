@@ -1,7 +1,6 @@
 using System.Collections;
 using WELVALIO.Scripts;
 using BelriNex.Model.Config;
-using BelriNex.Scripts;
 using Unity.Utils;
 using UnityEngine;
 

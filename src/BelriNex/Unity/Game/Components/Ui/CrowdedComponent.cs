@@ -1,6 +1,6 @@
 using UnityEngine;
 using BelriNex.Model.User;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 
 namespace BelriNex.Unity.Game.Components.Ui
 {

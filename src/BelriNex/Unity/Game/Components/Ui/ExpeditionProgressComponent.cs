@@ -7,7 +7,7 @@ using BelriNex.Unity.Game.Components.Home;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Pve;
 using UnityEngine;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using BelriNex.Model.Types;
 using Common;
 using Resources = BelriNex.Model.Types.Resources;

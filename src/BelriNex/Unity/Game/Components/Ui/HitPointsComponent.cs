@@ -5,8 +5,7 @@ using BelriNex.Model.User;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using UnityEngine;
-using Unity.Utils.PoolManager;
-using BelriNex.Unity.Scenes;
+using static Unity.Utils.PoolManager;
 
 namespace BelriNex.Unity.Game.Components.Ui
 {

@@ -1,5 +1,4 @@
 using System;
-using Common.Unity;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.BuildingGameObject;
 using BelriNex.Unity.Game.Common;
@@ -7,7 +6,7 @@ using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using UnityEngine;
 using Unity.Localization;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 #if !NO_UNITY
 using UnityEngine.UI;
 #endif

@@ -3,7 +3,7 @@ using BelriNex.Unity.Game.BuildingGameObject;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using UnityEngine;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using BelriNex.Model.Types;
 
 namespace BelriNex.Unity.Game.Components.Ui

@@ -1,7 +1,7 @@
 using UnityEngine;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine.UI;
 
 namespace BelriNex.Unity.Game.Components.Ui

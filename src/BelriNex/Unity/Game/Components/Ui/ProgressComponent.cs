@@ -1,7 +1,7 @@
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components.Ui

@@ -1,6 +1,6 @@
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components.Ui
