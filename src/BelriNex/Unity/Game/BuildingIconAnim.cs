@@ -1,6 +1,7 @@
 using BelriNex.Client;
 using BelriNex.Unity.Game.Ui;
 using UnityEngine;
+using BelriNex.Unity.Game.Ui.Common;
 
 namespace BelriNex.Unity.Game {
     public class BuildingIconAnim : MonoBehaviour {

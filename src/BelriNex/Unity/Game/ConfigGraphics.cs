@@ -3,6 +3,7 @@ using Common.Nexus;
 using BelriNex.Model.Types;
 using UnityEngine;
 using System.Collections.Generic;
+using ILogger = Common.Nexus.ILogger;
 
 namespace BelriNex.Unity.Game
 {

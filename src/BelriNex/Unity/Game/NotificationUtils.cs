@@ -3,7 +3,6 @@ using System.Text;
 using Common.Net;
 using Common.Nexus;
 using Common.Objects;
-using Common.Vms;
 using BelriNex.Model;
 using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
@@ -254,7 +253,7 @@ namespace BelriNex.Unity.Game
                     // bits. For example, 0x00030005 means type 3, level 5.
                     WeaponType wpType = (WeaponType)(descriptionId >> 16);
                     int wpLevel = descriptionId & 0xffff;
-                    WeaponDescription description = Share.ConfigCity.GetWeaponDescription(wpType, wpLevel);
+                    IWeaponDescription description = Share.ConfigCity.GetWeaponDescription(wpType, wpLevel);
                     return "Push.Weapon".Lang(ShareUtils.DisplayName(description), Share.City.Research.LearnedLevel(wpType, wpLevel) + 1);
             }
             return null;

@@ -14,7 +14,6 @@ using Unity.GameEngine;
 using Unity.Social;
 using Unity.Utils;
 using UnityEngine;
-using Shop = BelriNex.Unity.Game.Ui.Home.Shop;
 
 namespace BelriNex.Unity.Game.Common {
 	#region utils
