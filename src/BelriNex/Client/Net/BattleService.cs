@@ -48,7 +48,7 @@ namespace BelriNex.Client.Net
 			mediator.Entered += ResetOnConnect;
 			// Outgoing battle calls go both to the commands log and to the server proxy.
 			_battle = new BattleTee(new BattleLogger(CommandsLog), new BattleProxy(Session, ObjectId.None));
-			Session.ListenHandler(PacketType.BattleEvent, new BattleEventsHandler(new BattleEventsTee(new BattleEventsLogger(CommandsLog), this), _log));
+			Session.ListenHandler((int) S2CCode.Battle, new BattleEventsHandler(new BattleEventsTee(new BattleEventsLogger(CommandsLog), this), _log));
 			Config.OldConfigsUpdated += OldConfigsUpdated;
 		}
 

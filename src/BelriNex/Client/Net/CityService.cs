@@ -8,7 +8,6 @@ using BelriNex.Common.Net;
 using BelriNex.Common.Net.RPC;
 using BelriNex.Model.Clan;
 using BelriNex.Model.User;
-using BelriNex.Common.Objects;
 using Common.Objects;
 
 namespace BelriNex.Client.Net {
@@ -507,7 +506,7 @@ namespace BelriNex.Client.Net {
 			User.UpdateConfigItem(base.Config.Config[configItemId]);
 		}
 		//-----------------------------------------------------------------------------------
-		private CommandHeader PushCommand() {
+		internal CommandHeader PushCommand() {
 			User.Complete(Now);
 			int command = ++_commandSerial;
 			_pendingCommands.AddToBack(new KeyValuePair<int, DateTime>(command, DateTime.UtcNow));

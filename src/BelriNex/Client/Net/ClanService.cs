@@ -11,10 +11,8 @@ using BelriNex.Model.Clan;
 using BelriNex.Model.ClanWar;
 using BelriNex.Model.Config;
 using BelriNex.Model.Messages;
-using BelriNex.Model.Tournament;
 using BelriNex.Model.User;
 using BelriNex.Model.Types;
-using BelriNex.Model.Unit;
 using ILogger=Common.Nexus.ILogger;
 
 namespace BelriNex.Client.Net
@@ -43,7 +41,7 @@ namespace BelriNex.Client.Net
             Chat.Read += ChatRead;
             Mediator.Entered += Entered;
             _clan = new ClanTee(new ClanLogger(CommandsLog), new ClanProxy(Session, ObjectId.None));
-            Session.ListenHandler((int) ServerPacketType.Clan, new ClanEventsHandler(new ClanEventsTee(new ClanEventsLogger(CommandsLog), this), _log));
+            Session.ListenHandler((int) S2CCode.Clan, new ClanEventsHandler(new ClanEventsTee(new ClanEventsLogger(CommandsLog), this), _log));
         }
 
         /// <summary>
@@ -224,7 +222,7 @@ namespace BelriNex.Client.Net
             for (var i = 0; i < Chat.Count; i++)
             {
                 var message = Chat[i];
-                if (message.Header.Type == (int) ClanMessageType.HelpRequest)
+                if (message.Header.Type == (int) MessageType.ClanChatHelpRequest)
                 {
                     int value;
                     if (reqDictionary.TryGetValue(message.Id, out value))
@@ -241,7 +239,7 @@ namespace BelriNex.Client.Net
                         i--;
                     }
                 }
-                else if (message.Header.Type == (int) ClanMessageType.Gifts)
+                else if (message.Header.Type == (int) MessageType.ClanChatGifts)
                 {
                     int value;
                     if (giftsDictionary.TryGetValue(message.Id, out value))

@@ -205,7 +205,7 @@ namespace BelriNex.Client.Net {
         /// </summary>
         Mediator Mediator
         {
-            get { return (Mediator) BaseMediator; }
+            get { return (Mediator) base.Mediator; }
         }
 
         public ILogger Log
@@ -261,12 +261,12 @@ namespace BelriNex.Client.Net {
         }
 
         /// <summary>
-        /// Only AuthResult.Ok continues; other results leave AuthedTime unchanged and send no enter
+        /// Only AuthResult.Success continues; other results leave AuthedTime unchanged and send no enter
         /// request.
         /// </summary>
         private void Authed(AuthResult result)
         {
-            if (result == AuthResult.Ok)
+            if (result == AuthResult.Success)
             {
                 AuthedTime = DateTime.UtcNow;
 

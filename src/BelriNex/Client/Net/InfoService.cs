@@ -31,7 +31,7 @@ namespace BelriNex.Client.Net
 			Clan = Register(new KindCache<ClanInfo>(LogFactory, _informer, (int)ObjectKind.Clan, r => InfoIo.ReadClanInfo(r)));
 			User = Register(new KindCache<UserInfo>(LogFactory, _informer, (int)ObjectKind.User, r => InfoIo.ReadUserInfo(r)));
 			Battle = Register(new KindCache<BattleSummaryEx>(LogFactory, _informer, (int)ObjectKind.Battle, r => BattleSummaryIo.ReadBattleSummaryEx(r)));
-			Session.ListenHandler((int)Command.Informer, new InformerEventsHandler(new InformerEventsTee(new InformerEventsLogger(CommandsLog), this), _log));
+			Session.ListenHandler((int)S2CCode.Informer, new InformerEventsHandler(new InformerEventsTee(new InformerEventsLogger(CommandsLog), this), _log));
 		}
 #endregion
 

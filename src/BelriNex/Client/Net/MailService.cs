@@ -86,11 +86,11 @@ namespace BelriNex.Client.Net
 				// The raw bytes of each message are kept alongside the parsed message, taken from
 				// its start position to the current reader position.
 				var view = new ByteView(reader.Data, pos, reader.Position - pos);
-				if (message.Type == (int)StoredMessageKind.Attack)
+				if (message.Type == (int)BelriNex.Model.Messages.MessageType.MailAttack)
 				{
 					Attacks.Add(message, view, true);
 				}
-				else if (message.Type == (int)StoredMessageKind.Defense)
+				else if (message.Type == (int)BelriNex.Model.Messages.MessageType.MailDefence)
 				{
 					Defences.Add(message, view, true);
 				}
@@ -113,7 +113,7 @@ namespace BelriNex.Client.Net
 
 		void ListenPackets()
 		{
-			Session.ListenPacket((int)Command.Mail, HandleMail);
+			Session.ListenPacket((int)S2CCode.Mail, HandleMail);
 		}
 
 		Messages CreateMessages(StorageList list)

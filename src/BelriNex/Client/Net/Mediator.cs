@@ -1,6 +1,6 @@
 namespace BelriNex.Client.Net {
 	using BelriNex.Common.Net;
-	using BelriNex.LocalStorage;
+	using global::LocalStorage;
 	using BelriNex.Model.Config;
 	using BelriNex.Model.User;
 	using global::Client.Net;
@@ -50,6 +50,39 @@ namespace BelriNex.Client.Net {
 		byte[][] _loadedCity;
 		bool _ready;
 		bool _completeLaunched;
+
+		internal Mediator(IClientContext context) : base(context, Version, context.RootKey) {
+			_log = LogMaker.GetClassLogger(LogFactory, typeof(Mediator));
+			CommandsLog = new CommandsLog(100, LogFactory);
+			var io = new SerializationIo();
+			LoadUserSerialization = new UserSerialization(LogFactory, io, false, false);
+			UserSerialization = new UserSerialization(LogFactory, io, true, false);
+			ClanSerialization = new ClanSerialization(LogFactory, io, true, false);
+			BattleSerialization = new BattleSerialization(LogFactory, true);
+			ClanWarSerialization = new ClanWarSerialization(LogFactory, io, true);
+
+			UserProxy = new UserTee(new UserLogger(CommandsLog), new UserProxy(Session, ObjectId.None));
+			Notification = new NotificationService(LogFactory, context.CreateNotificationContext());
+			Ping = new PingService(this);
+			// Services subscribe to each other in their constructors, so the order matters.
+			Config = new ConfigService(this, UserProxy);
+			Info = new InfoService(this);
+			City = new CityService(this);
+			Editor = new EditorService(this, context.DataFolder);
+			Clan = new ClanService(this);
+			Mail = new MailService(this);
+			Battle = new BattleService(this);
+			Chat = new ChatService(this, new ChatTee(new ChatLogger(CommandsLog), new ChatProxy(Session, ObjectId.None)), UserProxy);
+			League = new LeagueService(this);
+			Pve = new PveService(this);
+			Debug = new DebugService(this);
+			// Until a city arrives, an empty user stands for the player, so Enter can be prepared.
+			User = new User(LogFactory, UserSerialization, Config.Config, ObjectId.None);
+
+			Session.ListenHandler((int) S2CCode.User, new UserEventsHandler(new UserEventsTee(new UserEventsLogger(CommandsLog), this), _log));
+			Session.ListenHandler((int) S2CCode.Chat, new ChatEventsHandler(new ChatEventsTee(new ChatEventsLogger(CommandsLog), Chat), _log));
+			Session.Disconnected += Disconnected;
+		}
 
 		internal IClientContext Context {
 			get {return (IClientContext) base.Context;}

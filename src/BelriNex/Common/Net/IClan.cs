@@ -6,7 +6,6 @@ using Common.Nexus;
 using System;
 using System.Collections.Generic;
 using Model.Messages;
-using Common.Logic;
 
 namespace BelriNex.Common.Net
 {

@@ -3,7 +3,6 @@ using Common.Nexus;
 using Common.Geometry;
 using BelriNex.Model.Config;
 using System.Collections.Generic;
-using BelriNex.Model.Spells;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;

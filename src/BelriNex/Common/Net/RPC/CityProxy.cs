@@ -28,7 +28,7 @@ namespace BelriNex.Common.Net.RPC {
             return new CityProxy(invoker, id);
         }
         public void Build(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int type,
             global::Common.Geometry.FVector position,
             global::Common.Geometry.Rotation rotation)
@@ -55,7 +55,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void Move(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index,
             global::Common.Geometry.FVector p,
             global::Common.Geometry.Rotation rotation)
@@ -70,7 +70,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void Collect(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -81,7 +81,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void Upgrade(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -92,7 +92,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void Produce(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index,
             int id,
             int count,
@@ -111,7 +111,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void Research(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index,
             BelriNex.Model.Types.WeaponType type,
             int id)
@@ -128,7 +128,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void ImmediateComplete(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index,
             BelriNex.Model.User.ProducerState state)
         {
@@ -141,7 +141,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void ImmediateBuild(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -152,7 +152,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void Cancel(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int workerIndex)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -163,7 +163,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void Dequeue(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index,
             int unitIndex,
             int count,
@@ -180,7 +180,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void Rename(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             string name)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -193,7 +193,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void ChangeCountry(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int country)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -204,7 +204,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void BuyResource(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             BelriNex.Model.Types.ResourceId resource,
             int count,
             bool featured)
@@ -220,7 +220,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void BuyShield(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             System.TimeSpan length)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -232,7 +232,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void BuyGems(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int count)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -243,7 +243,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void ClearRecentDefences(
-            BelriNex.Common.Net.RPC.CommandHeader header)
+            BelriNex.Common.Net.CommandHeader header)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
             w.Write7BitEncodedInt(16);
@@ -252,7 +252,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void DestroyWeapon(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             BelriNex.Model.Types.Weapon weapon,
             bool clan)
         {
@@ -267,7 +267,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void CollectGraves(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int count)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -278,7 +278,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void RemoveObstacle(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index,
             BelriNex.Model.User.ObstaclesInfo info)
         {
@@ -291,7 +291,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void ReloadTrap(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -302,7 +302,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void CollectAchievement(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             BelriNex.Model.Config.AchievementId achievement)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -313,7 +313,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void Boost(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index,
             bool reuse)
         {
@@ -326,7 +326,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void BoostAll(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int descriptionId)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -337,7 +337,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void UpdateLayout(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index,
             BelriNex.Model.User.Layout layout)
         {
@@ -350,7 +350,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void ApplyLayout(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -380,7 +380,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void Achieved(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             BelriNex.Model.Config.AchievementId achievement,
             int level)
         {
@@ -393,7 +393,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void RemoveTroops(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             System.DateTime now,
             byte[] key)
         {
@@ -408,7 +408,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void RemoveSpells(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             System.DateTime now,
             byte[] key)
         {
@@ -421,7 +421,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void CollectClanWarReward(
-            BelriNex.Common.Net.RPC.CommandHeader header)
+            BelriNex.Common.Net.CommandHeader header)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
             w.Write7BitEncodedInt(30);
@@ -430,7 +430,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void ChangeTowerMode(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int index,
             int mode)
         {
@@ -443,7 +443,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void GiveRobotsReward(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int level)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -454,7 +454,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void UpgradeWeaponOffer(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             BelriNex.Model.Types.WeaponType type,
             int weaponId)
         {
@@ -467,7 +467,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void ResetShield(
-            BelriNex.Common.Net.RPC.CommandHeader header)
+            BelriNex.Common.Net.CommandHeader header)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
             w.Write7BitEncodedInt(34);
@@ -476,7 +476,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void SendToReserve(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             int unitId)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -487,7 +487,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void ResetSendToReserve(
-            BelriNex.Common.Net.RPC.CommandHeader header)
+            BelriNex.Common.Net.CommandHeader header)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
             w.Write7BitEncodedInt(36);
@@ -512,7 +512,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void OfferTransfer(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             string lastOfferId,
             System.DateTime offerLastStart)
         {
@@ -527,7 +527,7 @@ namespace BelriNex.Common.Net.RPC {
             _invoker.Invoke(16, _id, w);
         }
         public void OfferStart(
-            BelriNex.Common.Net.RPC.CommandHeader header,
+            BelriNex.Common.Net.CommandHeader header,
             BelriNex.Model.Config.SpecialOffer offer)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();
@@ -542,7 +542,7 @@ namespace BelriNex.Common.Net.RPC {
         /// other method's header.
         /// </summary>
         public void ResetOffer(
-            BelriNex.Common.Net.RPC.CommandHeader pushCommand,
+            BelriNex.Common.Net.CommandHeader pushCommand,
             bool bought)
         {
             global::Common.Nexus.ByteWriter w = global::Common.Nexus.ThisThread.Writer();

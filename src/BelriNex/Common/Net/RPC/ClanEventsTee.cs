@@ -2,23 +2,23 @@ namespace BelriNex.Common.Net.RPC {
     /// <summary>
     /// Forwards every clan event to two listeners, always _pipe1 first and then _pipe2.
     /// </summary>
-    public sealed class ClanEventsTee : global::BelriNex.Common.Net.RPC.IClanEvents {
-        readonly global::BelriNex.Common.Net.RPC.IClanEvents _pipe1;
-        readonly global::BelriNex.Common.Net.RPC.IClanEvents _pipe2;
+    public sealed class ClanEventsTee : global::BelriNex.Common.Net.IClanEvents {
+        readonly global::BelriNex.Common.Net.IClanEvents _pipe1;
+        readonly global::BelriNex.Common.Net.IClanEvents _pipe2;
         /// <summary>
         /// Neither listener is checked for null. A null pipe throws on the first event, and for
         /// _pipe2 that happens after _pipe1 has already received it.
         /// </summary>
         public ClanEventsTee(
-            global::BelriNex.Common.Net.RPC.IClanEvents pipe1,
-            global::BelriNex.Common.Net.RPC.IClanEvents pipe2)
+            global::BelriNex.Common.Net.IClanEvents pipe1,
+            global::BelriNex.Common.Net.IClanEvents pipe2)
         {
             _pipe1 = pipe1;
             _pipe2 = pipe2;
         }
         public static ClanEventsTee Instantiate(
-            global::BelriNex.Common.Net.RPC.IClanEvents pipe1,
-            global::BelriNex.Common.Net.RPC.IClanEvents pipe2) {
+            global::BelriNex.Common.Net.IClanEvents pipe1,
+            global::BelriNex.Common.Net.IClanEvents pipe2) {
             return new ClanEventsTee(pipe1, pipe2);
         }
         public void ActionReply(

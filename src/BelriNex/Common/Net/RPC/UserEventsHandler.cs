@@ -2,7 +2,6 @@ using Common.Net;
 using Common.Nexus;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
-using BelriNex.Model.World;
 using System;
 using System.Collections.Generic;
 

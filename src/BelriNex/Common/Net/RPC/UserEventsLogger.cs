@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Common.Game;
 using Common.Nexus;
-using BelriNex.Common.Utils.Visit;
 using BelriNex.Model;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Common.Game;
 using Common.Nexus;
-using BelriNex.Common.Utils.Visit;
 using BelriNex.Model;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;

@@ -2,10 +2,8 @@ using Common.Geometry;
 using Common.Net;
 using Common.Nexus;
 using BelriNex.Model.Config;
-using BelriNex.Model.Tr;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Model.World;
 using System;
 
 namespace BelriNex.Common.Net.RPC
