@@ -38,7 +38,7 @@ namespace Common.Nexus
             return System.Convert.ToInt32(value) * mul;
         }
 
-        public static void Shuffle<T>(IList<T> list)
+        public static void Shuffle<T>(this IList<T> list)
         {
             for (var i = list.Count - 1; i > 0; --i)
             {
