@@ -51,7 +51,7 @@ namespace BelriNex.Client.Net {
 		bool _ready;
 		bool _completeLaunched;
 
-		internal Mediator(IClientContext context) : base(context, Version, context.RootKey) {
+		internal Mediator(IClientContext context) : base(context, Version, context.RootKey, BelriNex.Model.MessageBodyReader.ReadBody) {
 			_log = LogMaker.GetClassLogger(LogFactory, typeof(Mediator));
 			CommandsLog = new CommandsLog(100, LogFactory);
 			var io = new SerializationIo();
@@ -62,8 +62,8 @@ namespace BelriNex.Client.Net {
 			ClanWarSerialization = new ClanWarSerialization(LogFactory, io, true);
 
 			UserProxy = new UserTee(new UserLogger(CommandsLog), new UserProxy(Session, ObjectId.None));
-			Notification = new NotificationService(LogFactory, context.CreateNotificationContext());
-			Ping = new PingService(this);
+			Notification = new NotificationService(LogFactory, context.CreateNotificationContext(), UserProxy);
+			Ping = new PingService();
 			// Services subscribe to each other in their constructors, so the order matters.
 			Config = new ConfigService(this, UserProxy);
 			Info = new InfoService(this);
