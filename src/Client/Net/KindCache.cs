@@ -110,7 +110,7 @@ namespace Client.Net
 			return _missing.Contains(id);
 		}
 
-		public bool Has(ObjectId id, bool fetch)
+		public bool Has(ObjectId id, bool fetch = true)
 		{
 			if (id == ObjectId.None) return false;
 

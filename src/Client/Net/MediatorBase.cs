@@ -45,7 +45,7 @@ namespace Client.Net
 
 		public event Action<string> Bug;
 
-		public void Enqueue(Action action, TimeSpan delay)
+		public void Enqueue(Action action, TimeSpan delay = default(TimeSpan))
 		{
 			Context.Enqueue(action, delay);
 		}

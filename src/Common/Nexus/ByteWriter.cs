@@ -224,7 +224,7 @@ namespace Common.Nexus
                 write(this, value);
         }
 
-        public void WriteArray<TValue>(TValue[] values, Action<ByteWriter, TValue> write)
+        public void WriteArray<TValue>(IList<TValue> values, Action<ByteWriter, TValue> write)
         {
             WriteList(values, write);
         }

@@ -21,12 +21,12 @@ namespace Common.Nexus
             return AppendEnumerable(new StringBuilder(), items).ToString();
         }
 
-        public static StringBuilder AppendEnumerable<T>(StringBuilder builder, IEnumerable<T> items)
+        public static StringBuilder AppendEnumerable<T>(this StringBuilder builder, IEnumerable<T> items)
         {
             return AppendEnumerable(builder, (IEnumerable)items);
         }
 
-        public static StringBuilder AppendEnumerable(StringBuilder builder, IEnumerable items)
+        public static StringBuilder AppendEnumerable(this StringBuilder builder, IEnumerable items)
         {
             if (items == null)
                 return builder.Append("null");

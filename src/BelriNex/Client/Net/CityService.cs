@@ -591,7 +591,7 @@ namespace BelriNex.Client.Net {
 		/// Only completions matter for ticks; other change reasons are ignored.
 		/// </summary>
 		private void BuildingChanged(Building building, BuildingChangeReason reason) {
-			if (reason == BuildingChangeReason.Complete) {
+			if (reason == BuildingChangeReason.Constructed) {
 				AddTick();
 			}
 		}

@@ -94,7 +94,7 @@ namespace BelriNex.Client.Net
             // Passing true applies the change locally, and the server is told only when that
             // succeeds, which keeps both sides in line.
             ChangeCityReply status = BuildingActions.ChangeLevel(User, index, level, true);
-            if (status == ChangeCityReply.Ok)
+            if (status == ChangeCityReply.Success)
             {
                 _server.ChangeLevel(index, level);
             }

@@ -69,7 +69,7 @@ namespace BelriNex.Client.Net
             // With doIt false this is only a dry run of validation: nothing is stored or sent.
             if (doIt)
             {
-                if (status == ChangeCityReply.Ok)
+                if (status == ChangeCityReply.Success)
                 {
                     StoreCity();
                     _editor.ChangeLevel(index, level);
@@ -87,7 +87,7 @@ namespace BelriNex.Client.Net
             ChangeCityReply status = BuildingActions.ChangeUnitLevel(User, type, id, level, doIt);
             if (doIt)
             {
-                if (status == ChangeCityReply.Ok)
+                if (status == ChangeCityReply.Success)
                 {
                     StoreCity();
                     _editor.ChangeUnitLevel(type, id, level);
@@ -104,7 +104,7 @@ namespace BelriNex.Client.Net
         {
             ChangeCityReply status = BuildingActions.AddObstacle(User, description, pos, rotation, doIt);
             if (doIt) {
-                if (status == ChangeCityReply.Ok)
+                if (status == ChangeCityReply.Success)
                 {
                     StoreCity();
                     _editor.AddObstacle(description.Id, pos, rotation);
@@ -121,7 +121,7 @@ namespace BelriNex.Client.Net
         {
             ChangeCityReply status = BuildingActions.MoveObstacle(User, index, pos, rotation, doIt);
             if (doIt) {
-                if (status == ChangeCityReply.Ok)
+                if (status == ChangeCityReply.Success)
                 {
                     StoreCity();
                     _editor.MoveObstacle(index, pos, rotation);

@@ -35,7 +35,7 @@ namespace BelriNex.Client.Net
 		{
 			// The league number goes into the high 32 bits and the index into the low bits, so
 			// league 3 with index 5 gives 0x0000000300000005.
-			Request(new ObjectId((int)LeagueType.Mine, (((long)City.User.League) << 32) ^ City.User.LeagueIndex));
+			Request(new ObjectId((int)LeagueType.Regular, (((long)City.User.League) << 32) ^ City.User.LeagueIndex));
 		}
 
 		public void RequestTop(int country = 0)

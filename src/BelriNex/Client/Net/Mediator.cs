@@ -1,5 +1,6 @@
 namespace BelriNex.Client.Net {
 	using BelriNex.Common.Net;
+	using BelriNex.Common.Net.RPC;
 	using global::LocalStorage;
 	using BelriNex.Model.Config;
 	using BelriNex.Model.User;

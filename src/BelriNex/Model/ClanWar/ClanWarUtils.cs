@@ -75,7 +75,7 @@ namespace BelriNex.Model.ClanWar
         /// With doIt false this only validates, so the same checks serve both as a preview and as
         /// the actual action.
         /// </summary>
-        public static ChangeCityReply SendToReserve(User.User user, int unitId, bool debug, bool doIt)
+        public static ChangeCityReply SendToReserve(this User.User user, int unitId, bool debug, bool doIt)
         {
             ObjectId clanId = user.Clan;
             if(!clanId.Valid)
@@ -113,7 +113,7 @@ namespace BelriNex.Model.ClanWar
         /// Pays to clear the reserve send counter; without doIt it only checks whether the player
         /// can afford it.
         /// </summary>
-        public static ChangeCityReply ResetClanReserveCounter(User.User user, bool doIt)
+        public static ChangeCityReply ResetClanReserveCounter(this User.User user, bool doIt)
         {
             Cost cost = user.City.Weapons.ImmediateSendToReserveCost();
             if(!user.City.Resources.CanPay(cost))
