@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
@@ -32,6 +33,8 @@ namespace UnityEngine
         public bool allowHDR { get; set; }
         public bool allowMSAA { get; set; }
         public bool useOcclusionCulling { get; set; }
+        public bool forceIntoRenderTexture { get; set; }
+        public OpaqueSortMode opaqueSortMode { get; set; }
         public TransparencySortMode transparencySortMode { get; set; }
         public Rect pixelRect => new Rect(rect.x * ScreenWidth, rect.y * ScreenHeight, rect.width * ScreenWidth, rect.height * ScreenHeight);
         public int pixelWidth => (int)pixelRect.width;
@@ -41,7 +44,19 @@ namespace UnityEngine
         int ScreenWidth => targetTexture != null ? targetTexture.width : Screen.width;
         int ScreenHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public void ResetAspect() => aspectSet = null;
-        public void Render() { }
+        // runs the image effects on the camera's object (OnRenderImage), each handing its output to the next
+        public void Render()
+        {
+            var effects = GetComponents<MonoBehaviour>().Where(b => b.isActiveAndEnabled && FrameLoop.FindMethod(b.GetType(), "OnRenderImage", 2) != null).ToArray();
+            var source = effects.Length > 0 ? new RenderTexture(pixelWidth, pixelHeight, 24) : null;
+            for (var i = 0; i < effects.Length; i++)
+            {
+                var dest = i == effects.Length - 1 ? targetTexture : new RenderTexture(pixelWidth, pixelHeight, 0);
+                try { FrameLoop.FindMethod(effects[i].GetType(), "OnRenderImage", 2).Invoke(effects[i], new object[] { source, dest }); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
+                source = dest;
+            }
+        }
         public void RenderWithShader(Shader shader, string replacementTag) { }
         public void SetReplacementShader(Shader shader, string replacementTag) { }
         public void ResetReplacementShader() { }
@@ -195,6 +210,7 @@ namespace UnityEngine
         public bool isInitialized => true;
         public bool hasBoundPlayables => runtimeAnimatorController != null;
         public bool keepAnimatorControllerStateOnDisable { get; set; }
+        public bool fireEvents { get; set; } = true;
         public int layerCount => 1;
         public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
         public void SetBool(int id, bool value) => parameters[id] = value;

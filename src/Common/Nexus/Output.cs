@@ -45,7 +45,7 @@ namespace Common.Nexus
             return builder.Append(']');
         }
 
-        public static StringBuilder AppendDateTime(StringBuilder builder, DateTime time)
+        public static StringBuilder AppendDateTime(this StringBuilder builder, DateTime time)
         {
             return builder.Append(time.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
         }

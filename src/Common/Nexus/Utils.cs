@@ -57,12 +57,12 @@ namespace Common.Nexus
             list.Add(item);
         }
 
-        public static bool IsNullOrEmpty<T>(ICollection<T> collection)
+        public static bool IsNullOrEmpty<T>(this ICollection<T> collection)
         {
             return collection == null || collection.Count == 0;
         }
 
-        public static void ReverseList<T>(List<T> list)
+        public static void ReverseList<T>(this List<T> list)
         {
             list.Reverse();
         }
