@@ -397,7 +397,7 @@ namespace BelriNex.Model.Battle.pathf
                             BelriNex.Model.Battle.Battle.DebugPoints[relx + rely * 89] = 0x0000FF00;
                         else
                             BelriNex.Model.Battle.Battle.DebugPoints[relx + rely * 89] = 0x0000FF00;
-                        Log.Info("{0} {1} {2},{3}",  _map[relx + rely * W], map[relx + rely*W], relx, rely);
+                        DebugLog.Log.Info("{0} {1} {2},{3}",  _map[relx + rely * W], map[relx + rely*W], relx, rely);
                     }
                     sb.Append(String.Format("{0}({1})", (map[relx + rely * W]), dif).PadLeft(12));
                 }
