@@ -3,7 +3,7 @@ using System.Text;
 using Battle;
 using Common.Nexus;
 using Common.Geometry;
-using Common.Nexus.DebugLog;
+using static Common.Nexus.DebugLog;
 
 namespace BelriNex.Model.Battle.pathf
 {

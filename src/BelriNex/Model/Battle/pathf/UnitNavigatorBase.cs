@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using Common.Geometry;
 using Common.Nexus;
-using Common.Nexus.Memory;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 
 namespace BelriNex.Model.Battle.pathf
 {
-	using DebugLog;
+	using static DebugLog;
 	
 	/// <summary>
 	/// Distance map over the town grid seeded at target buildings; walls and buildings add weight,

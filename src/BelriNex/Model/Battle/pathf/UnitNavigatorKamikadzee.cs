@@ -5,7 +5,7 @@ using Common.Nexus;
 
 namespace BelriNex.Model.Battle.pathf
 {
-	using DebugLog;
+	using static DebugLog;
 	using BelriNex.Model.Config;
 	using BelriNex.Model.User;
 	using Units;

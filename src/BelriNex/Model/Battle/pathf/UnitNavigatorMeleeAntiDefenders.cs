@@ -8,7 +8,7 @@ using BelriNex.Model.User;
 
 namespace BelriNex.Model.Battle.pathf
 {
-	using DebugLog;
+	using static DebugLog;
 	
 	/// <summary>
 	/// Navigator whose wave starts from defender units matching Damage, so paths lead toward

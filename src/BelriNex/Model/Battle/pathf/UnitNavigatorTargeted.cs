@@ -5,7 +5,7 @@ using BelriNex.Model.User;
 
 namespace BelriNex.Model.Battle.pathf
 {
-	using DebugLog;
+	using static DebugLog;
 	
 	/// <summary>
 	/// Navigator for a unit description using the base target and wall rules.

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Common.Nexus;
-using Common.Nexus.Args;
-using Common.Nexus.BattlePacket;
-using Common.Nexus.DebugLog;
-using Common.Nexus.Util;
+using static Common.Nexus.DebugLog;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using BelriNex.Model.User.Buildings;

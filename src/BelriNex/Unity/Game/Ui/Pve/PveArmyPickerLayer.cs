@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Unity.Game.Ui.Common;
 using Common.Nexus;
-using Common.Nexus.Trope;
 using BelriNex.Game.Ui.Common;
 using BelriNex.Model.Config;
 using BelriNex.Model.Pve;

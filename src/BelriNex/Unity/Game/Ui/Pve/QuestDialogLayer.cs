@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
 using Common.Nexus;
-using Common.Nexus.DebugLog;
+using static Common.Nexus.DebugLog;
 using BelriNex.Model;
 using BelriNex.Model.Config;
 using BelriNex.Model.Launcher;
