@@ -1,6 +1,5 @@
 using System;
 using Common.Nexus;
-using Common.Structures;
 using BelriNex.Model.User;
 using Unity.Utils;
 
