@@ -3,7 +3,6 @@ namespace BelriNex.Unity.Game
 	using global::Common.Geometry;
 	using global::Unity.GameEngine;
 	using Model.Config;
-	using UI;
 	using UnityEngine;
 
 	/// <summary>
