@@ -22,6 +22,9 @@ namespace UnityEngine
         public AssetBundleRequest LoadAssetAsync<T>(string name) => new AssetBundleRequest();
         public AssetBundleRequest LoadAssetAsync(string name, Type type) => new AssetBundleRequest();
         public Object[] LoadAllAssets() => new Object[0];
+        public Object[] LoadAssetWithSubAssets(string name) => new Object[0];
+        public T[] LoadAssetWithSubAssets<T>(string name) where T : Object => new T[0];
+        public Object[] LoadAssetWithSubAssets(string name, Type type) => new Object[0];
         public T[] LoadAllAssets<T>() where T : Object => new T[0];
         public AssetBundleRequest LoadAllAssetsAsync() => new AssetBundleRequest();
         public string[] GetAllAssetNames() => new string[0];
@@ -87,6 +90,9 @@ namespace UnityEngine
         public AssetBundle assetBundle => null;
         public AudioClip audioClip => null;
         public AudioClip GetAudioClip() => null;
+        public AudioClip GetAudioClip(bool threeD) => null;
+        public AudioClip GetAudioClip(bool threeD, bool stream) => null;
+        public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType) => null;
         public Dictionary<string, string> responseHeaders => new Dictionary<string, string>();
         public void LoadImageIntoTexture(Texture2D texture) { }
         public override bool keepWaiting => false;

@@ -157,6 +157,7 @@ namespace UnityEngine
         public void UnPause() => paused = false;
         public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume = 1f) { }
     }
+    public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, MPEG = 13, OGGVORBIS = 14, WAV = 20 }
     public enum AudioRolloffMode { Logarithmic, Linear, Custom }
     public sealed class AudioListener : Behaviour
     {

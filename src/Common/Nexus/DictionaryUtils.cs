@@ -12,5 +12,17 @@ namespace Common.Nexus
             TValue value;
             return dictionary.TryGetValue(key, out value) ? value : defaultValue;
         }
+
+        /// <summary>
+        /// Adds delta to the count under the key (absent counts as 0) and returns the new count.
+        /// </summary>
+        public static int Increase<TKey>(this IDictionary<TKey, int> dictionary, TKey key, int delta = 1)
+        {
+            int value;
+            dictionary.TryGetValue(key, out value);
+            value += delta;
+            dictionary[key] = value;
+            return value;
+        }
     }
 }
