@@ -6,33 +6,32 @@ using UnityEngine;
 namespace Unity.Bundles
 {
 	/// <summary>
-	/// Loads asset bundles by short name from the bundles folder, each in its variation ("sd", "hd"),
-	/// and keeps them until unloaded. An unload that is not immediate waits for
-	/// UnloadAllUnusedBundleNow and is dropped when the bundle is asked for again.
+	/// Loads asset bundles by short name from the streaming assets folder, with the variant set
+	/// for the bundle (or VariationDef) as their extension, and keeps them until unloaded.
 	/// </summary>
 	public static class BundleUtils
 	{
 		private static readonly Dictionary<string, AssetBundle> Loaded = new Dictionary<string, AssetBundle>();
 		private static readonly Dictionary<string, string> Variations = new Dictionary<string, string>();
-		private static readonly HashSet<string> PendingUnloads = new HashSet<string>();
+		private static readonly HashSet<string> ToUnload = new HashSet<string>();
 
-		public static string VariationDef = "sd";
+		public static string VariationDef { get; set; }
 
-		public static string BundlesPath = Path.Combine(Application.streamingAssetsPath, "Bundles");
-
-		/// <summary>Bundles that are not shipped are downloaded; none are here, so nothing downloads.</summary>
+		/// <summary>
+		/// Bundles are read from local files, so nothing is ever downloading.
+		/// </summary>
 		public static bool HasDownloading { get { return false; } }
-
-		public static float DownloadProgress { get { return HasDownloading ? 0f : 1f; } }
-
-		public static DateTime LastDateBundleLoaded { get; private set; } = DateTime.MinValue;
+		public static float DownloadProgress { get { return 1f; } }
+		public static DateTime LastDateBundleLoaded { get; private set; }
 
 		public static void SetBundleVariation(string bundleName, string variation)
 		{
 			Variations[bundleName] = variation;
 		}
 
-		/// <summary>"Bundles/config.hd" gives "config".</summary>
+		/// <summary>
+		/// "ui.hd" and "bundles/ui" both give "ui".
+		/// </summary>
 		public static string ShortBundleName(string bundleName)
 		{
 			var name = Path.GetFileName(bundleName);
@@ -40,75 +39,90 @@ namespace Unity.Bundles
 			return dot < 0 ? name : name.Substring(0, dot);
 		}
 
-		public static void LoadBundle(string bundleName, Action<AssetBundle> callback)
+		private static string FilePath(string bundleName)
 		{
-			PendingUnloads.Remove(bundleName);
+			string variation;
+			if (!Variations.TryGetValue(bundleName, out variation))
+				variation = VariationDef;
+			var file = string.IsNullOrEmpty(variation) ? bundleName : bundleName + "." + variation;
+			return Path.Combine(Application.streamingAssetsPath, file);
+		}
+
+		/// <summary>
+		/// Calls back with null when the bundle file is missing.
+		/// </summary>
+		public static void LoadBundle(string bundleName, Action<AssetBundle> onLoaded)
+		{
+			var name = ShortBundleName(bundleName);
+			ToUnload.Remove(name);
 			AssetBundle bundle;
-			if (!Loaded.TryGetValue(bundleName, out bundle) || bundle == null)
+			if (!Loaded.TryGetValue(name, out bundle))
 			{
-				string variation;
-				if (!Variations.TryGetValue(bundleName, out variation))
-					variation = VariationDef;
-				bundle = AssetBundle.LoadFromFile(Path.Combine(BundlesPath, bundleName + "." + variation))
-					?? AssetBundle.LoadFromFile(Path.Combine(BundlesPath, bundleName));
+				var path = FilePath(name);
+				bundle = File.Exists(path) ? AssetBundle.LoadFromFile(path) : null;
 				if (bundle != null)
 				{
-					Loaded[bundleName] = bundle;
+					Loaded[name] = bundle;
 					LastDateBundleLoaded = DateTime.UtcNow;
 				}
 				else
-					Debug.LogWarning("Bundle not found: " + bundleName);
+				{
+					Debug.LogWarning("Bundle \"" + name + "\" not found at " + path);
+				}
 			}
-			if (callback != null)
-				callback(bundle);
+			if (onLoaded != null)
+				onLoaded(bundle);
 		}
 
-		public static void LoadBundleWithAllPrefabs(string bundleName, Action<AssetBundle, UnityEngine.Object[]> callback)
+		public static void LoadBundleWithAllPrefabs(string bundleName, Action<AssetBundle, UnityEngine.Object[]> onLoaded)
 		{
 			LoadBundle(bundleName, bundle =>
 			{
-				if (callback != null)
-					callback(bundle, bundle != null ? bundle.LoadAllAssets() : null);
+				if (onLoaded != null)
+					onLoaded(bundle, bundle == null ? null : bundle.LoadAllAssets());
 			});
 		}
 
-		public static void UnloadBundle(string bundleName, bool now)
+		/// <summary>
+		/// Every bundle is local, so there is nothing to cache before onDone runs.
+		/// </summary>
+		public static void CacheAllExternalBundles(Action onDone)
 		{
-			if (!now)
+			if (onDone != null)
+				onDone();
+		}
+
+		/// <summary>
+		/// A forced unload happens at once, with the objects loaded from the bundle; otherwise the
+		/// bundle waits for UnloadAllUnusedBundleNow, unless it is used again first.
+		/// </summary>
+		public static void UnloadBundle(string bundleName, bool force)
+		{
+			var name = ShortBundleName(bundleName);
+			if (!force)
 			{
-				if (Loaded.ContainsKey(bundleName))
-					PendingUnloads.Add(bundleName);
+				ToUnload.Add(name);
 				return;
 			}
-			PendingUnloads.Remove(bundleName);
 			AssetBundle bundle;
-			if (Loaded.TryGetValue(bundleName, out bundle))
+			if (Loaded.TryGetValue(name, out bundle))
 			{
-				Loaded.Remove(bundleName);
-				if (bundle != null)
-					bundle.Unload(true);
+				Loaded.Remove(name);
+				bundle.Unload(true);
 			}
+			ToUnload.Remove(name);
 		}
 
 		public static void StopUnloadBundle(string bundleName)
 		{
-			PendingUnloads.Remove(bundleName);
+			ToUnload.Remove(ShortBundleName(bundleName));
 		}
 
 		public static void UnloadAllUnusedBundleNow()
 		{
-			foreach (var name in new List<string>(PendingUnloads))
+			foreach (var name in new List<string>(ToUnload))
 				UnloadBundle(name, true);
-		}
-
-		/// <summary>
-		/// Downloads every external bundle into the cache; all bundles ship with the game here, so the
-		/// callback runs at once.
-		/// </summary>
-		public static void CacheAllExternalBundles(Action callback)
-		{
-			if (callback != null)
-				callback();
+			Resources.UnloadUnusedAssets();
 		}
 	}
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Unity.Bundles
 {
 	/// <summary>
-	/// A config that links its prefabs directly instead of loading them from bundles.
+	/// Prefabs linked directly in the scene, used instead of loading them from bundles.
 	/// </summary>
 	public class ConfigWithBundleLinks : ScriptableObject
 	{
