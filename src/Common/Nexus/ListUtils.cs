@@ -49,18 +49,6 @@ namespace Common.Nexus
 
     public static class DictionaryExtensions
     {
-        /// <summary>
-        /// Adds delta to the key's value (missing keys count as 0) and returns the new value.
-        /// </summary>
-        public static int Increase<TKey>(this IDictionary<TKey, int> dictionary, TKey key, int delta)
-        {
-            int value;
-            dictionary.TryGetValue(key, out value);
-            value += delta;
-            dictionary[key] = value;
-            return value;
-        }
-
         public static TValue FindOrAddNew<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key) where TValue : new()
         {
             TValue value;
