@@ -1,0 +1,270 @@
+// Stands in for the config data that the game's server holds and sends as ConfigItem data: one
+// plain working config made with the project's own Config classes, a few entries of each kind.
+// The server stand-in and the model tests read this same config.
+using System;
+using System.Collections.Generic;
+using Common.Geometry;
+using Common.Nexus;
+using BelriNex.Model.Config;
+using BelriNex.Model.Types;
+
+namespace GameServer
+{
+    public static class PlainConfig
+    {
+        // Building ids.
+        public const int Hq = 1, GoldMine = 2, GoldStorage = 3, Barracks = 4, SpellFactory = 5, Laboratory = 6,
+            Camp = 7, Mortar = 8, Wall = 9, Trap = 10, ClanBunker = 11, Cannon = 12, Builder = 13, Ship = 14,
+            HeroPlace = 15;
+        // Unit, spell, hero, obstacle, quest and campaign ids.
+        public const int Melee = 1, Archer = 2, HeroUnit = 19, Explosion = 1, Hero = 1;
+        public const int Grave = 1, Tree = 3;
+        public const int BuildBarracksQuest = 1, TreasureQuest = 2;
+        public const int Campaign = 1;
+        // PvE map cells.
+        public static readonly Vector PveHq = new Vector(0, 0);
+        public static readonly Vector PveTreasure = new Vector(2, 0), PveFight = new Vector(0, 2), PveMine = new Vector(1, 1),
+            PveWork = new Vector(2, 2), PveCampaign = new Vector(3, 0), PveIsle = new Vector(1, 0);
+
+        public static Config Make(LogMaker.Factory logFactory, IIoProvider ioProvider)
+        {
+            var config = new Config(logFactory, ioProvider);
+            Buildings(config.Building);
+            config.Unit.Descriptions = new[]
+            {
+                Unit(Melee, "melee", DamageBits.Ground, 1, 1, 60, 40, 10),
+                Unit(Archer, "archer", DamageBits.Ground, 1, 4, 30, 20, 8),
+                Unit(HeroUnit, "hero", DamageBits.Ground, 0, 1, 400, 80, 50),
+            };
+            config.Spell.Descriptions = new[] { Spell() };
+            var hero = new HeroDescription { Id = Hero, Name = "hero", UnitDescription = HeroUnit };
+            hero.Levels = new[] { new HeroLevel { RepairTime = TimeSpan.FromMinutes(10), SuperShotRange = (FInt) 3, SuperShot = Shooter(100, DamageBits.Ground, 3) } };
+            config.Hero.Descriptions = new[] { hero };
+            config.Research.Set(WeaponType.Unit, new[]
+            {
+                new KeyValuePair<int, IList<ResearchInfo>>(Melee, new[]
+                {
+                    default(ResearchInfo),
+                    default(ResearchInfo),
+                    new ResearchInfo { RequiredLaboratoryLevel = 1, ResearchCost = new Cost(ResourceId.Gold, 200), ResearchTime = TimeSpan.FromMinutes(10) },
+                }),
+            });
+            Obstacles(config.Obstacle);
+            Shop(config.Shop);
+            Misc(config.Misc);
+            Raid(config.Raid);
+            Pve(config.Pve);
+            config.Achievement.Achievements = new AchievementLevel[EnumUtils.MapSize<AchievementId>()][];
+            for (var i = 0; i != config.Achievement.Achievements.Length; ++i)
+                config.Achievement.Achievements[i] = new AchievementLevel[0];
+            config.Achievement.Achievements[(int) AchievementId.Obstacles] = new[]
+            {
+                new AchievementLevel { Value = 1, Gems = 5, Exp = 10 },
+                new AchievementLevel { Value = 5, Gems = 10, Exp = 20 },
+            };
+            config.Quest.Quests = new[]
+            {
+                new Quest { Id = BuildBarracksQuest, Name = "build_barracks", Points = new Vector[0], ExtraData = string.Empty,
+                    CompleteCondition = new BuildCondition(new[] { Barracks }, 1, 1), Reward = new Resources { Gems = 7 }, RewardType = RewardType.Base },
+                new Quest { Id = TreasureQuest, Name = "treasure", Points = new[] { PveTreasure }, ExtraData = string.Empty,
+                    CompleteCondition = TakeTreasureCondition.Instance, Reward = new Resources { Gold = 50 }, RewardType = RewardType.Delayed },
+            };
+            config.Campaign.Descriptions = new[] { CampaignOne() };
+            return config;
+        }
+
+        private static void Buildings(BuildingConfig config)
+        {
+            config.CitySize = new FSize(44, 44, false);
+            config.InitialResources = new Resources { Gems = 100, Gold = 1000, Steam = 1000 };
+            config.ImmediateCosts = new[] { new ImmediateCost { Time = TimeSpan.Zero, Price = 0 }, new ImmediateCost { Time = TimeSpan.FromHours(1), Price = 20 } };
+            config.ImmediateCostsSail = config.ImmediateCosts;
+            config.BuilderCosts = new[] { 0, 250, 500 };
+            config.ClanBunkerPosition = new FVector(5.5f, 5.5f);
+            config.Descriptions = new[]
+            {
+                Building(Hq, "hq", "Generic", 4, 1, 2, 500, 2000, l => l),
+                Building(GoldMine, "gold_mine", "Mine", 3, 3, 2, 150, 400, l => { ((MineLevel) l).ProductionResource = ResourceId.Gold; ((MineLevel) l).Production = 360; ((MineLevel) l).Capacity = 500; return l; }),
+                Building(GoldStorage, "gold_storage", "Storage", 3, 2, 2, 300, 600, l => { ((StorageLevel) l).Capacities = new[] { new ResourceCapacity { Resource = ResourceId.Gold, Capacity = 5000 } }; return l; }),
+                Building(Barracks, "barracks", "Producer", 3, 2, 2, 200, 500, l => { ((ProducerLevel) l).ProduceType = WeaponType.Unit; ((ProducerLevel) l).QueueLength = 20; return l; }),
+                Building(SpellFactory, "spell_factory", "Producer", 3, 1, 1, 500, 500, l => { ((ProducerLevel) l).ProduceType = WeaponType.Spell; ((ProducerLevel) l).QueueLength = 2; return l; }),
+                Building(Laboratory, "laboratory", "Laboratory", 3, 1, 2, 400, 500, l => l),
+                Building(Camp, "camp", "Camp", 3, 2, 2, 100, 400, l => { ((CampLevel) l).Capacity = 20; return l; }),
+                Building(Mortar, BuildingConfig.TurretMortarName, "Tower", 3, 1, 1, 600, 600, l => Tower(l, 8, 3, 40)),
+                Building(Wall, "wall", "Wall", 1, 25, 2, 10, 300, l => l),
+                Building(Trap, "trap", "Trap", 1, 2, 1, 50, 1, l => { var t = (TrapLevel) l; t.ActivationRange = (FInt) 1; t.ReloadCost = new Cost(ResourceId.Gold, 10); t.ShooterDesc = Shooter(100, DamageBits.Ground, 2); return l; }),
+                Building(ClanBunker, BuildingConfig.ClanBunkerName, "ClanBunker", 3, 1, 1, 1000, 500, l => { ((ClanBunkerLevel) l).UnitCapacity = 10; ((ClanBunkerLevel) l).Capacities = new ResourceCapacity[0]; return l; }),
+                Building(Cannon, BuildingConfig.TurretCannonName, "Tower", 3, 2, 2, 250, 700, l => Tower(l, 7, 0, 30)),
+                Building(Builder, "builder", "Builder", 2, 2, 1, 0, 250, l => l),
+                Building(Ship, "ship", "Ship", 4, 1, 1, 0, 800, l => { var s = (ShipLevel) l; s.Hold = 1000; s.Room = 20; s.ClanRoom = 10; return l; }),
+                Building(HeroPlace, BuildingConfig.HeroPlaceName, "HeroPlace", 3, 1, 1, 1000, 600, l => { ((HeroPlaceLevel) l).MaxHeroLevel = 5; ((HeroPlaceLevel) l).Range = (FInt) 6; return l; }),
+            };
+        }
+
+        /// <summary>
+        /// Level n costs n times the base gold and takes n minutes, from HQ level n.
+        /// </summary>
+        private static BuildingDescription Building(int id, string name, string type, int size, int count, int levels, int cost, int hitPoints, Func<BuildingLevel, BuildingLevel> fill)
+        {
+            var description = new BuildingDescription(BuildingDescriptionIo.TypeByName(type))
+            {
+                Id = id, Name = name, Width = (FInt) size, Height = (FInt) size,
+                // Index is the HQ level: none at 0, count from HQ level 1.
+                AvailableCounts = new[] { 0, count, count },
+            };
+            var list = new List<BuildingLevel>();
+            for (var n = 1; n <= levels; ++n)
+            {
+                var level = description.CreateLevel();
+                level.Cost = new Cost(ResourceId.Gold, cost * n);
+                level.BuildTime = TimeSpan.FromMinutes(cost == 0 ? 0 : n);
+                level.RequiresHq = n;
+                level.HitPoints = hitPoints * n;
+                level.Colliders = new[] { FRect.FromCenterAndSize(FVector.Zero, new FSize(size, size, false)) };
+                level.CollidersUnderConstruction = level.Colliders;
+                list.Add(fill(level));
+            }
+            description.Levels = list;
+            return description;
+        }
+
+        private static BuildingLevel Tower(BuildingLevel level, int range, int minRange, int damage)
+        {
+            var tower = (TowerLevel) level;
+            tower.Range = (FInt) range;
+            tower.MinRange = (FInt) minRange;
+            tower.ShooterDesc = Shooter(damage, DamageBits.Ground, 1);
+            return tower;
+        }
+
+        private static ShooterDescription Shooter(int damage, DamageBits bits, int splash)
+        {
+            return new ShooterDescription
+            {
+                Damage = damage, Cooldown = 1000, HitTime = 200, DamageBits = bits, MaxWeight = 100,
+                ModelBulletSpeed = (FInt) 8, ModelSplashRange = (FInt) splash, BulletType = default(BulletType),
+            };
+        }
+
+        private static UnitDescription Unit(int id, string name, DamageBits bits, int weight, int range, int hitPoints, int damage, int pvePower)
+        {
+            var unit = new UnitDescription
+            {
+                Id = id, Name = name, ReceiveDamageBits = bits, Weight = weight, Producer = Barracks, ProducerLevel = 1,
+                ProduceTime = TimeSpan.FromSeconds(20), ModelSpeed = (FInt) 1, ModelRange = (FInt) range, RealShotRange = (FInt) range,
+                PrimaryTarget = 112, PrimaryTargetDamageMuliplier = (FInt) 1,
+            };
+            unit.Levels = new[]
+            {
+                new UnitLevel { HitPoints = hitPoints, PvePower = pvePower, Cost = new Cost(ResourceId.Gold, 25), ShooterDesc = Shooter(damage, DamageBits.Ground, 0) },
+                new UnitLevel { HitPoints = hitPoints * 6 / 5, PvePower = pvePower * 6 / 5, Cost = new Cost(ResourceId.Gold, 40), ShooterDesc = Shooter(damage * 6 / 5, DamageBits.Ground, 0) },
+            };
+            return unit;
+        }
+
+        private static SpellDescription Spell()
+        {
+            var spell = new SpellDescription
+            {
+                Id = Explosion, Name = "explosion", Radius = (FInt) 3, DamageBits = DamageBits.Ground, HitTime = 500,
+                Producer = SpellFactory, ProducerLevel = 1, ProduceTime = TimeSpan.FromMinutes(5),
+            };
+            spell.Levels = new[] { new SpellLevel { Damage = 300, Cost = new Cost(ResourceId.Steam, 150) } };
+            return spell;
+        }
+
+        private static void Obstacles(ObstacleConfig config)
+        {
+            config.Descriptions = new[]
+            {
+                new ObstacleDescription { Id = Grave, Name = "grave", Width = (FInt) 1, Height = (FInt) 1, CollectCost = new Cost(ResourceId.Gold, 0), CollectTime = TimeSpan.Zero, RewardResource = ResourceId.Gold, Group = (int) BelriNex.Model.User.ObstacleGroup.Graves, Weight = 1, Rewards = new ObstacleReward[0] },
+                new ObstacleDescription { Id = 2, Name = "ice_king_tower", Width = (FInt) 2, Height = (FInt) 2, CollectCost = new Cost(ResourceId.Gold, 500), CollectTime = TimeSpan.FromMinutes(5), RewardResource = ResourceId.Gems, Group = (int) BelriNex.Model.User.ObstacleGroup.Airplanes, Weight = 1, Rewards = new ObstacleReward[0] },
+                new ObstacleDescription { Id = Tree, Name = "tree", Width = (FInt) 2, Height = (FInt) 2, CollectCost = new Cost(ResourceId.Gold, 100), CollectTime = TimeSpan.FromSeconds(10), RewardResource = ResourceId.Gems, Group = (int) BelriNex.Model.User.ObstacleGroup.Airplanes, Weight = 1, Rewards = new ObstacleReward[0] },
+            };
+            config.Groups = new[] { new ObstacleGroupConfig(), new ObstacleGroupConfig() };
+            config.InitialObstaclesVersion = 1;
+            config.InitialObstacles = new[] { new InitialObstacle { Description = Tree, Position = new FVector(10, 30) } };
+        }
+
+        private static void Shop(ShopConfig config)
+        {
+            config.Categories = new Dictionary<string, int[]>();
+            config.Shield = new Dictionary<TimeSpan, ShieldInfo> { { TimeSpan.FromDays(1), new ShieldInfo { Price = 100, Cooldown = TimeSpan.FromDays(2) } } };
+            config.Treasure = new TreasureInfo[0];
+            config.ResourcePrices = new[] { new ResourcePrice { Count = 1, Price = 1 }, new ResourcePrice { Count = 1000, Price = 10 } };
+            config.RealGoods = new[] { new RealGood { Id = "gems_100", Amount = 100, Price = 99 } };
+        }
+
+        private static void Misc(MiscConfig config)
+        {
+            config.ClanCost = new Cost(ResourceId.Gold, 100);
+            config.NameSumAward = new KeyValuePair<string, string>[0];
+            config.ClanGifts = 5;
+            config.RichCountries = new int[0];
+        }
+
+        private static void Raid(RaidConfig config)
+        {
+            config.LootCaps = new[] { new LootCap { StoragePercent = 20, Limit = 100000, MaxVictim = 100, MulVictim = 100 } };
+            config.MineLootCap = 50;
+            config.AttackCosts = new[] { new Cost(ResourceId.Gold, 10), new Cost(ResourceId.Gold, 10), new Cost(ResourceId.Gold, 20) };
+            config.ShieldTimings = new[] { new ShieldTiming { Destroyed = 30, Duration = TimeSpan.FromHours(12), DurationLo = TimeSpan.FromHours(16) } };
+            config.LootMultiplierBase = 100;
+            config.LootMultipliers = new[] { 100, 100, 100 };
+            config.Leagues = new[] { new LeagueInfo { Name = "bronze", Min = 0, Max = 1000, Reward = 100 }, new LeagueInfo { Name = "silver", Min = 1000, Max = 100000, Reward = 200 } };
+            config.RatingGain = new RatingGain { Damage = 20, Hq = 5, Rating = 1 };
+            config.RevengeMultiplier = 1.5f;
+            config.FakeDefenceIntervals = new KeyValuePair<TimeSpan, TimeSpan>[0];
+            config.BotArmies = new BotArmy[0];
+            config.RoboWaves = new RoboWave[0];
+            config.ClanWarRewardPoints = new KeyValuePair<int, int>[0];
+            config.ClanWarReward = new KeyValuePair<int, int>[0];
+        }
+
+        private static void Pve(PveConfig config)
+        {
+            var cells = new MapCell[4][];
+            for (var y = 0; y != cells.Length; ++y)
+            {
+                cells[y] = new MapCell[4];
+                for (var x = 0; x != 4; ++x)
+                    cells[y][x] = new MapCell { SailTime = TimeSpan.FromMinutes(1), ExploreTime = y == 3 ? TimeSpan.FromMinutes(2) : TimeSpan.Zero };
+            }
+            Put(cells, PveIsle).Isle = true;
+            Put(cells, PveTreasure).Content = new PveTreasure { Id = 1, Resources = new Resources { Gold = 100 }, Quest = TreasureQuest };
+            Put(cells, PveFight).Content = new PveFight { Id = 1, Monsters = new[] { new KeyValuePair<int, int>(1, 2) } };
+            Put(cells, PveMine).Content = new PveMine { Id = 1, Resources = new Resources { Steam = 80 } };
+            Put(cells, PveWork).Content = new PveWork { Id = 1, Name = "wreck", Time = TimeSpan.FromMinutes(3), Reward = new Resources { Gold = 60 } };
+            Put(cells, PveCampaign).Content = new PveCampaign("campaign");
+            var map = new PveMapConfig
+            {
+                Hq = PveHq, CollectInterval = TimeSpan.FromHours(1), Islands = new Dictionary<string, Vector[]>(),
+                SpeedDrop = new[] { new PveSpeedDrop { Percent = 0, Value = 100 }, new PveSpeedDrop { Percent = 50, Value = 50 } },
+                Cells = cells, Areas = new Dictionary<int, PveMapArea>(),
+            };
+            config.Map1 = map;
+            config.Map2 = map;
+            config.Monsters = new PveMonsterConfig
+            {
+                VulnerabilityMultiplier = 150, LoseMultiplier = 50, VulnerabilityLoseMultiplier = 25, RewardCount = new KeyValuePair<int, int>[0],
+                Monsters = new[] { new PveMonster { Id = 1, Name = "crab", Power = 20, FightTime = TimeSpan.FromMinutes(1), Vulnerability = new[] { Archer }, Reward = new Resources { Gold = 30 } } },
+            };
+        }
+
+        private static ref MapCell Put(MapCell[][] cells, Vector cell)
+        {
+            return ref cells[cell.Y][cell.X];
+        }
+
+        private static BelriNex.Model.Config.Campaign CampaignOne()
+        {
+            var campaign = new BelriNex.Model.Config.Campaign { Id = Campaign, Name = "campaign", HqId = Hq };
+            campaign.Levels = new[]
+            {
+                new CampaignLevel { Id = 1, Name = "cove", Resources = new Resources { Gold = 300 }, Parents = new int[0],
+                    Defender = new Defender { Buildings = new DefenderBuilding[0], Obstacles = new DefenderObstacle[0], ClanUnits = new Weapon[0], HqLevel = 1, Level = 1 } },
+            };
+            return campaign;
+        }
+    }
+}
