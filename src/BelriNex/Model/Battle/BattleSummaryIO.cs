@@ -1,8 +1,6 @@
 using System;
 using Common.Nexus;
-using Model.Battle;
 using Model.Messages;
-using Model.Random;
 using Model.Types;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
@@ -44,7 +42,7 @@ namespace BelriNex.Model.Battle
 				Body = b,
 				Header=new MessageHeader()
 				{
-					Type = MessageType.CloseBattle,
+					Type = (int) Messages.MessageType.MailDefence,
 					From = new ObjectId(666, 666),
 					Text = string.Empty,
 				}

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Geometry;
 using Common.Nexus;
-using BelriNex.Model.Attaches;
 using BelriNex.Model.Types;
 
 namespace BelriNex.Model.Config
@@ -236,7 +235,7 @@ namespace BelriNex.Model.Config
                     // that Laboratory slot.
                     SetSpecialBuilding(producerLevel.ProduceType == WeaponType.Spell
                         ? SpecialBuilding.Laboratory
-                        : SpecialBuilding.Barrack, desc);
+                        : SpecialBuilding.Factory, desc);
                 }
                 else if (level is MineLevel)
                 {

@@ -41,7 +41,7 @@ namespace BelriNex.Model.Config
             TotalWeight = _rewards != null ? _rewards.Sum( reward => reward.Weight ) : 0;
         }
 
-        public Resources Generate( Random random )
+        public Resources Generate( System.Random random )
         {
             if(_rewards != null)
             {

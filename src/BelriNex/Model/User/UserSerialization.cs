@@ -6,8 +6,6 @@ using Common.Objects;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
-using BelriNex.Model.Pvp;
-using BelriNex.Model.Short;
 using BelriNex.Model.Types;
 
 namespace BelriNex.Model.User
@@ -373,7 +371,7 @@ namespace BelriNex.Model.User
 				user.Flags = new Bits32(reader.Read7BitEncodedInt());
 			}
 			user.Clan = ((version >= 4) ? reader.ReadObjectId() : new ObjectId(reader.Read7BitEncodedLong()));
-			user.ClanRank = ((version >= 9) ? ((ClanRank)reader.ReadUInt8()) : ClanRank.Member);
+			user.ClanRank = ((version >= 9) ? ((ClanRank)reader.ReadUInt8()) : ClanRank.Newbie);
 			user.ClanWarAttacks = ((version >= 37) ? reader.Read7BitEncodedInt() : 0);
 			user.ClanWarEnd = ((version >= 37) ? reader.ReadDateTime() : DateTime.MinValue);
 			if (version >= 2) {

@@ -8,7 +8,6 @@ namespace BelriNex.Model.Battle.pathf
 	using static DebugLog;
 	using BelriNex.Model.Config;
 	using BelriNex.Model.User;
-	using Units;
 	
 	
 	/// <summary>
