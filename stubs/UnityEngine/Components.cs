@@ -150,6 +150,7 @@ namespace UnityEngine
         public void Play() { startedAt = Time.time; paused = false; }
         public void Play(ulong delay) => Play();
         public void PlayDelayed(float delay) { startedAt = Time.time + delay; paused = false; }
+        public void PlayScheduled(double time) => Play();
         public void PlayOneShot(AudioClip c) => PlayedOneShots.Add(c);
         public void PlayOneShot(AudioClip c, float volumeScale) => PlayedOneShots.Add(c);
         public void Stop() { startedAt = float.NegativeInfinity; paused = false; }
@@ -199,7 +200,7 @@ namespace UnityEngine
     // parameters and state names kept; nothing animates
     public class Animator : Behaviour
     {
-        readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+        readonly Dictionary<int, object> paramValues = new Dictionary<int, object>();
         readonly Dictionary<int, int> states = new Dictionary<int, int>();
         readonly Dictionary<int, float> stateTimes = new Dictionary<int, float>();
         public static int StringToHash(string name) { unchecked { var h = 17; foreach (var c in name) h = h * 31 + c; return h; } }
@@ -212,24 +213,32 @@ namespace UnityEngine
         public bool hasBoundPlayables => runtimeAnimatorController != null;
         public bool keepAnimatorControllerStateOnDisable { get; set; }
         public bool fireEvents { get; set; } = true;
+        public Vector3 rootPosition { get => transform.position; set => transform.position = value; }
+        public Quaternion rootRotation { get => transform.rotation; set => transform.rotation = value; }
+        public AnimatorControllerParameter[] parameters => paramNames.Select(n => new AnimatorControllerParameter { name = n }).ToArray();
+        readonly HashSet<string> paramNames = new HashSet<string>();
+        int Name(string name) { paramNames.Add(name); return StringToHash(name); }
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) =>
+            (runtimeAnimatorController?.animationClips ?? new AnimationClip[0]).Where(c => StringToHash(c.name) == GetCurrentAnimatorStateInfo(layerIndex).fullPathHash)
+            .Select(c => new AnimatorClipInfo { clip = c, weight = 1f }).ToArray();
         public int layerCount => 1;
-        public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
-        public void SetBool(int id, bool value) => parameters[id] = value;
+        public void SetBool(string name, bool value) => paramValues[Name(name)] = value;
+        public void SetBool(int id, bool value) => paramValues[id] = value;
         public bool GetBool(string name) => GetBool(StringToHash(name));
-        public bool GetBool(int id) => parameters.TryGetValue(id, out var v) && v is bool b && b;
-        public void SetInteger(string name, int value) => parameters[StringToHash(name)] = value;
-        public void SetInteger(int id, int value) => parameters[id] = value;
+        public bool GetBool(int id) => paramValues.TryGetValue(id, out var v) && v is bool b && b;
+        public void SetInteger(string name, int value) => paramValues[Name(name)] = value;
+        public void SetInteger(int id, int value) => paramValues[id] = value;
         public int GetInteger(string name) => GetInteger(StringToHash(name));
-        public int GetInteger(int id) => parameters.TryGetValue(id, out var v) && v is int i ? i : 0;
-        public void SetFloat(string name, float value) => parameters[StringToHash(name)] = value;
-        public void SetFloat(int id, float value) => parameters[id] = value;
+        public int GetInteger(int id) => paramValues.TryGetValue(id, out var v) && v is int i ? i : 0;
+        public void SetFloat(string name, float value) => paramValues[Name(name)] = value;
+        public void SetFloat(int id, float value) => paramValues[id] = value;
         public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
         public float GetFloat(string name) => GetFloat(StringToHash(name));
-        public float GetFloat(int id) => parameters.TryGetValue(id, out var v) && v is float f ? f : 0f;
-        public void SetTrigger(string name) => parameters[StringToHash(name)] = true;
-        public void SetTrigger(int id) => parameters[id] = true;
-        public void ResetTrigger(string name) => parameters.Remove(StringToHash(name));
-        public void ResetTrigger(int id) => parameters.Remove(id);
+        public float GetFloat(int id) => paramValues.TryGetValue(id, out var v) && v is float f ? f : 0f;
+        public void SetTrigger(string name) => paramValues[Name(name)] = true;
+        public void SetTrigger(int id) => paramValues[id] = true;
+        public void ResetTrigger(string name) => paramValues.Remove(StringToHash(name));
+        public void ResetTrigger(int id) => paramValues.Remove(id);
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
@@ -249,12 +258,17 @@ namespace UnityEngine
         public bool IsInTransition(int layerIndex) => false;
         public bool HasState(int layerIndex, int stateID) => true;
         public void Update(float deltaTime) { }
-        public void Rebind() { parameters.Clear(); states.Clear(); }
+        public void Rebind() { paramValues.Clear(); states.Clear(); }
         public void StopPlayback() { }
         public void StartPlayback() { }
         public void SetLayerWeight(int layerIndex, float weight) { }
         public float GetLayerWeight(int layerIndex) => 1f;
         public int GetLayerIndex(string layerName) => 0;
+    }
+    public struct AnimatorClipInfo
+    {
+        public AnimationClip clip { get; set; }
+        public float weight { get; set; }
     }
     public class AnimatorControllerParameter
     {

@@ -303,6 +303,18 @@ namespace UnityEngine
         public bool HasProperty(string name) => values.ContainsKey(Shader.PropertyToID(name));
         public bool HasProperty(int id) => values.ContainsKey(id);
         public void CopyPropertiesFromMaterial(Material m) { values = new Dictionary<int, object>(m.values); keywords = new HashSet<string>(m.keywords); }
+        // colours, vectors and floats set on both materials are blended; the rest is taken from the start material
+        public void Lerp(Material start, Material end, float t)
+        {
+            foreach (var pair in start.values)
+            {
+                end.values.TryGetValue(pair.Key, out var to);
+                if (pair.Value is Color c0 && to is Color c1) values[pair.Key] = Color.Lerp(c0, c1, t);
+                else if (pair.Value is Vector4 v0 && to is Vector4 v1) values[pair.Key] = Vector4.Lerp(v0, v1, t);
+                else if (pair.Value is float f0 && to is float f1) values[pair.Key] = Mathf.Lerp(f0, f1, t);
+                else values[pair.Key] = pair.Value;
+            }
+        }
         public void SetPass(int pass) { }
 
         T Get<T>(int id, T fallback) => values.TryGetValue(id, out var v) && v is T t ? t : fallback;
@@ -671,6 +683,7 @@ namespace UnityEngine.Rendering
     public enum StencilOp { Keep, Zero, Replace, IncrementSaturate, DecrementSaturate, Invert, IncrementWrap, DecrementWrap }
     public enum ColorWriteMask { Alpha = 1, Blue = 2, Green = 4, Red = 8, All = 15 }
     public enum IndexFormat { UInt16, UInt32 }
+    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
     public enum OpaqueSortMode { Default, FrontToBack, NoDistanceSort }
     public enum PassType { Normal = 0, Vertex = 1, VertexLM = 2, ForwardBase = 4, ForwardAdd = 5, ShadowCaster = 8, Deferred = 10, Meta = 11, MotionVectors = 12 }
     public enum CameraEvent { BeforeDepthTexture, AfterDepthTexture, BeforeForwardOpaque = 4, AfterForwardOpaque, BeforeImageEffects = 18, AfterEverything = 19 }

@@ -1,6 +1,7 @@
 // Stands in for TextMeshPro's text components (TMPro.TMP_Text, TextMeshProUGUI, TextMeshPro, TMP_InputField, TMP_FontAsset);
 // its own enums and structs (FontStyles, MaskingTypes, ...) are compiled in from src/TMPro.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
@@ -28,9 +29,17 @@ namespace TMPro
     public class TMP_FontAsset : TMP_Asset
     {
         public TMP_FontWeights[] fontWeightTable = new TMP_FontWeights[10];
-        public bool HasCharacter(char c) => true;
+        public List<TMP_FontAsset> fallbackFontAssets = new List<TMP_FontAsset>();
+        // glyphs by character code; a font made here has none until something adds them
+        public Dictionary<int, TMP_Glyph> characterDictionary { get; } = new Dictionary<int, TMP_Glyph>();
+        public bool HasCharacter(char c) => characterDictionary.ContainsKey(c);
     }
     public class TMP_SpriteAsset : TMP_Asset { }
+    public class TMP_Glyph
+    {
+        public int id;
+        public float width, height, xOffset, yOffset, xAdvance;
+    }
 
     public abstract class TMP_Text : MaskableGraphic, ITextElement
     {

@@ -104,6 +104,22 @@ namespace UnityEngine
         public static void FlipLayoutOnAxis(RectTransform rect, int axis, bool keepPositioning, bool recursive) { }
     }
 
+    public enum TextAlignment { Left, Center, Right }
+    public sealed class TextMesh : Component
+    {
+        public string text { get; set; } = "";
+        public Font font { get; set; }
+        public int fontSize { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public float characterSize { get; set; } = 1f;
+        public float lineSpacing { get; set; } = 1f;
+        public float offsetZ { get; set; }
+        public TextAnchor anchor { get; set; }
+        public TextAlignment alignment { get; set; }
+        public bool richText { get; set; } = true;
+        public Color color { get; set; } = Color.white;
+    }
+
     public class Font : Object
     {
         public Font() { }

@@ -142,7 +142,7 @@ namespace Unity.Utils {
 
 		public Transform DefaultParent { get { return _defaultParent; } }
 
-		public PoolOne CreatePool(GameObject prefab, int initialPoolSize, Transform parent = null) {
+		public PoolOne CreatePool(GameObject prefab, int initialPoolSize = 0, Transform parent = null) {
 			SetPoolMinCount(prefab, initialPoolSize, parent);
 			return new PoolOne(this, prefab);
 		}
@@ -229,18 +229,18 @@ namespace Unity.Utils {
 			return obj;
 		}
 
-		public void AllChildrenToPool(Transform content, bool setParent, bool silentOnDestroy = false) {
-			TailChildrenToPool(content, 0, setParent, silentOnDestroy);
+		public void AllChildrenToPool(Transform content, bool resetPool = false, bool checkChildren = false) {
+			TailChildrenToPool(content, 0, resetPool, checkChildren);
 		}
 
 		/// <summary>
 		/// Walks backwards because returning a child may reparent it, which shifts the indices of
 		/// later siblings.
 		/// </summary>
-		public void TailChildrenToPool(Transform content, int fromIndex, bool setParent, bool silentOnDestroy = false) {
+		public void TailChildrenToPool(Transform content, int fromIndex = 0, bool resetPool = false, bool checkChildren = false) {
 			var count = content.childCount;
 			while (count-- > fromIndex) {
-				ReturnToPool(content.GetChild(count).gameObject, setParent, silentOnDestroy);
+				ReturnToPool(content.GetChild(count).gameObject, resetPool, checkChildren);
 			}
 		}
 
@@ -248,7 +248,7 @@ namespace Unity.Utils {
 		/// Objects that did not come from this pool are destroyed instead; silentOnDestroy only
 		/// drops the error log. A null object or one already being returned is ignored.
 		/// </summary>
-		public void ReturnToPool(GameObject obj, bool setParent = false, bool silentOnDestroy = false) {
+		public void ReturnToPool(GameObject obj, bool reparentToPool = false, bool silentOnDestroy = false) {
 			if (obj == null || obj == _returningObj) return;
 			GameObject prefab;
 			if (_spawnedObjects.TryGetValue(obj, out prefab)) {
@@ -260,7 +260,7 @@ namespace Unity.Utils {
 				// Deactivated before reparenting so the move does not fire layout or enable work
 				// on a live object.
 				obj.SetActive(false);
-				if (setParent) {
+				if (reparentToPool) {
 					RestoreParent(obj, prefab);
 				}
 				_returningObj = null;
@@ -304,7 +304,7 @@ namespace Unity.Utils {
 		/// <summary>
 		/// Prefab keys and stored parents are kept in _parents. Only the instances and lists go.
 		/// </summary>
-		public void Clear(bool destroySpawnedObjects) {
+		public void Clear(bool destroySpawnedObjects = true) {
 			if (destroySpawnedObjects) {
 				foreach (var obj in _spawnedObjects.Keys) {
 					Object.Destroy(obj);
