@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using BelriNex.Client.Net;
+using BelriNex.Model.Messages;
+using BelriNex.Model.Types;
+using Client.Net;
+using Common.Net;
+using Common.Nexus;
+using Common.Objects;
+using LocalStorage;
+using Model.Messages;
+using Xunit;
+
+namespace Game.Tests.Protocol
+{
+    public class ClientTests : IDisposable
+    {
+        // The server's end of the socket: what the client sends is kept, what the test feeds goes
+        // through ConnectionBase's receive buffer like received bytes.
+        private class MemoryConnection : ConnectionBase
+        {
+            public readonly List<byte[]> Sent = new List<byte[]>();
+
+            public MemoryConnection() : base(LogMaker.Console) { }
+
+            public override IPEndPoint RemoteEndPoint => null;
+            public override IPEndPoint LocalEndPoint => null;
+            public override void SendData(byte[] data, int offset, int count) => Sent.Add(data.Skip(offset).Take(count).ToArray());
+            public override void Start() { }
+            public override void StopReceiving() { }
+
+            public void Feed(byte[] bytes)
+            {
+                var free = PrepareReader(bytes.Length);
+                Buffer.BlockCopy(bytes, 0, free.Data, free.Offset, bytes.Length);
+                ExtendReader(bytes.Length);
+                ProcessData();
+            }
+        }
+
+        private class MemoryStorage : IStorage
+        {
+            private readonly Dictionary<string, byte[]> _entries = new Dictionary<string, byte[]>();
+            private readonly Dictionary<int, SortedDictionary<long, byte[]>> _lists = new Dictionary<int, SortedDictionary<long, byte[]>>();
+            public void Store(string entry, byte[] data, int offset, int count) => _entries[entry] = data.Skip(offset).Take(count).ToArray();
+            public byte[] Load(string entry) => _entries.TryGetValue(entry, out var data) ? data : null;
+            public void ListAdd(int list, long id, byte[] data, int offset, int count) => List(list)[id] = data.Skip(offset).Take(count).ToArray();
+            public void ListDelete(int list, long id) => List(list).Remove(id);
+            public IEnumerable<ListItem> ListLoad(int list) => List(list).Select(p => new ListItem { Id = p.Key, Data = p.Value }).ToList();
+            private SortedDictionary<long, byte[]> List(int list) => _lists.TryGetValue(list, out var l) ? l : _lists[list] = new SortedDictionary<long, byte[]>();
+        }
+
+        // Runs queued work at once (delayed work is left alone); Accept plays the connector:
+        // handshake out, then the server's first packet in.
+        private class TestContext : IClientContext, INotificationContext
+        {
+            public event Action<IConnection> SendHandshake;
+            private Action<IConnection, string, byte[]> _callback;
+            private readonly MemoryStorage _storage = new MemoryStorage();
+            public readonly List<int> Scheduled = new List<int>();
+
+            public TestContext(string rootKey) { RootKey = rootKey; }
+
+            public int Platform => 3;
+            public string RootKey { get; }
+            public string DataFolder => System.IO.Path.GetTempPath();
+            public string DeviceId => "device-1";
+            public void Enqueue(Action action, TimeSpan delay) { if (delay <= TimeSpan.Zero) action(); }
+            public void Connect(string redirect, Action<IConnection, string, byte[]> callback) => _callback = callback;
+            public IStorage CreateStorage() => _storage;
+            public INotificationContext CreateNotificationContext() => this;
+            public LogMaker.Factory CreateLogFactory() => LogMaker.Console;
+            public bool Local => true;
+            public string Add(int id, DateTime when, string text) { Scheduled.Add(id); return string.Empty; }
+            public void Remove(int id) { }
+            public string Render(INotification notification) => notification.Type.ToString();
+
+            public void Accept(MemoryConnection connection, byte[] packet)
+            {
+                SendHandshake?.Invoke(connection);
+                _callback(connection, "server", packet);
+            }
+        }
+
+        private readonly RSACryptoServiceProvider _root = new RSACryptoServiceProvider(1024);
+        private readonly RSACryptoServiceProvider _server = new RSACryptoServiceProvider(1024);
+        private readonly byte[] _iv = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+        private readonly TestContext _context;
+        private readonly BelriNex.Client.Net.Client _client;
+        private MemoryConnection _connection;
+
+        public ClientTests()
+        {
+            _context = new TestContext(Convert.ToBase64String(_root.ExportCspBlob(false)));
+            _client = new BelriNex.Client.Net.Client(_context);
+        }
+
+        public void Dispose()
+        {
+            _root.Dispose();
+            _server.Dispose();
+        }
+
+        private static byte[] Frame(int code, Action<ByteWriter> write)
+        {
+            var writer = PacketUtils.PacketWriter();
+            write(writer);
+            return PacketUtils.MakePacket(code, writer);
+        }
+
+        // A server event: [ordinal][hash 0, always taken][args].
+        private void Event(int code, int ordinal, Action<ByteWriter> args = null)
+        {
+            _connection.Feed(Frame(code, w =>
+            {
+                w.Write7BitEncodedInt(ordinal);
+                w.WriteUInt32(0u);
+                args?.Invoke(w);
+            }));
+        }
+
+        // A client call: [kind][object id][ordinal][hash][args]; returns the reader at the args.
+        private ByteReader Call(int index, int kind, int ordinal, uint hash)
+        {
+            var reader = new ByteReader(_connection.Sent[index]);
+            reader.Read7BitEncodedInt();
+            Assert.Equal(kind, reader.ReadUInt8());
+            Assert.Equal(ObjectId.None, reader.ReadObjectId());
+            Assert.Equal(ordinal, reader.Read7BitEncodedInt());
+            Assert.Equal(hash, reader.ReadUInt32());
+            return reader;
+        }
+
+        private byte[] ServerHandshake(bool forge)
+        {
+            var writer = PacketUtils.PacketWriter();
+            writer.WriteInt8(_iv.Length);
+            writer.WriteBytes(_iv);
+            var keyFrom = writer.Position;
+            writer.WriteBytesWithLen(_server.ExportCspBlob(false));
+            writer.WriteString("test server");
+            var sign = _root.SignHash(SHA1.HashData(writer.Data.AsSpan(keyFrom, writer.Position - keyFrom)), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1);
+            if (forge)
+                sign[5] ^= 1;
+            writer.WriteBytesWithLen(sign);
+            writer.WriteString("{}");
+            return PacketUtils.MakePacket((int)PacketId.Handshake, writer);
+        }
+
+        // Connects, checks the server key, authenticates and answers the Enter that follows with
+        // the player's city and Entered.
+        private void Enter()
+        {
+            _client.Enter();
+            _connection = new MemoryConnection();
+            _context.Accept(_connection, ServerHandshake(false));
+            var auth = new ByteReader(_connection.Sent[1]);
+            auth.Read7BitEncodedInt();
+            Assert.Equal((int)PacketId.Handshake, auth.ReadUInt8());
+            var authKey = _server.Decrypt(auth.ReadBytesWithLen(), true);
+            Assert.Equal(UserCredentialsType.DeviceId, Crypt.Decrypt(authKey, _iv, new ByteView(auth.ReadBytesWithLen())).ReadAuthData().Type);
+
+            var reply = ThisThread.Writer();
+            reply.WriteObjectId(new ObjectId(77));
+            reply.WriteUInt8((int)AuthResult.Success);
+            reply.WriteBytesWithLen(new byte[] { 9, 8 });
+            reply.WriteInt32SWithLen(new int[0]);
+            var sealedReply = Crypt.Encrypt(authKey, _iv, reply);
+            _connection.Feed(Frame(3, w => w.WriteBytes(sealedReply)));
+
+            var enter = Call(2, 2, 10, 3492047233u);
+            Assert.Equal(10, enter.Read7BitEncodedInt());
+
+            Event(1, 2, w =>
+            {
+                w.WriteDateTime(DateTime.UtcNow);
+                w.WriteTimeSpan(TimeSpan.Zero);
+                w.Write7BitEncodedInt(5);
+                w.WriteBool(false);
+                w.WriteBytesWithLen(new byte[0]);
+            });
+            Event(1, 4);
+        }
+
+        [Fact]
+        public void ConnectsAuthenticatesEntersAndRefusesAForgedServerKey()
+        {
+            var entered = 0;
+            _client.Entered += () => entered++;
+
+            _client.Enter();
+            var forged = new MemoryConnection();
+            _context.Accept(forged, ServerHandshake(true));
+            Assert.Single(forged.Sent);
+            Assert.False(_client.HasConnection);
+
+            Enter();
+            Assert.Equal(1, entered);
+            Assert.True(_client.SessionActiveAndReady);
+            Assert.Equal(new ObjectId(77), _client.Auth.User);
+            Assert.NotEmpty(_context.Scheduled);
+        }
+
+        [Fact]
+        public void ClanChatAndMailArriveThroughTheirHandlers()
+        {
+            Enter();
+            var chat = ThisThread.Writer();
+            chat.WriteMessageHeader(MessageType.ClanChatMessage, new ObjectId(5), "hello clan");
+            chat.WriteObjectId(ObjectId.None);
+            var chatData = chat.MakeData();
+            Event(17, 5, w => w.WriteStoredMessage(new StoredMessage(21, DateTime.UtcNow, chatData)));
+            // The message waits for its sender's info, which the informer brings.
+            Assert.Empty(_client.Clan.Chat);
+            var info = ThisThread.Writer();
+            info.WriteUserInfo(new UserInfo { Id = new ObjectId(5), Name = "ann" });
+            var infoData = info.MakeData();
+            Event(20, 1, w =>
+            {
+                w.Write7BitEncodedInt((int)ObjectKind.User);
+                w.WriteObjectId(new ObjectId(5));
+                w.WriteBytesWithLen(infoData);
+            });
+            Assert.Equal("hello clan", _client.Clan.Chat.Single().Header.Text);
+
+            var mail = ThisThread.Writer();
+            mail.WriteMessageHeader(MessageType.MailClan, new ObjectId(5), "welcome");
+            mail.WriteObjectId(ObjectId.None);
+            var mailData = mail.MakeData();
+            _connection.Feed(Frame(2, w =>
+            {
+                w.Write7BitEncodedLong(0);
+                w.WriteStoredMessage(new StoredMessage(31, DateTime.UtcNow, mailData));
+            }));
+            Assert.Equal("welcome", _client.Messages(MessageList.Mail).Single().Header.Text);
+        }
+    }
+}
