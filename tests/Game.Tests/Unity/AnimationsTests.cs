@@ -1,0 +1,57 @@
+using Unity.Utils.Animations;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Unity
+{
+    public class AnimationsTests
+    {
+        [Fact]
+        public void TransformAnimationMovesItsTargetAlongTheCurveThenIdlesAtTheStartPose()
+        {
+            var curves = ScriptableObject.CreateInstance<TransformAnimationCurves>();
+            curves.PositionY = AnimationCurve.Linear(0f, 0f, 1f, 2f);
+            var go = new GameObject("animated");
+            go.transform.localPosition = new Vector3(1f, 5f, 0f);
+            var animation = go.AddComponent<TransformAnimation>();
+            animation.Curves = curves;
+            animation.IdleDuration = 10f;
+
+            for (var i = 0; i < 25; i++)
+                FrameLoop.Step(0.02f);
+            Assert.Equal(6f, go.transform.localPosition.y, 3);
+            Assert.Equal(1f, go.transform.localPosition.x);
+
+            // the frame a repeat ends shows the pose at t = 0, and idling keeps it
+            for (var i = 0; i < 40; i++)
+                FrameLoop.Step(0.02f);
+            Assert.Equal(5f, go.transform.localPosition.y, 3);
+
+            Object.DestroyImmediate(go);
+        }
+
+        [Fact]
+        public void ExtraSpeedDoublesHowFastARotatorTurns()
+        {
+            var go = new GameObject("propeller");
+            go.SetActive(false);
+            var rotator = go.AddComponent<RotateAroundAxis>();
+            rotator.RandomStartAngle = false;
+            rotator.RotateOnlyWhenVisible = false;
+            rotator.SpeedRpm = 1f;
+            rotator.ExtraSpeedRpm = 2f;
+            go.SetActive(true);
+            FrameLoop.Step(0f);
+
+            FrameLoop.Step(0.25f);
+            var normal = go.transform.localEulerAngles.y;
+            ((IExtraSpeedRotateBehaviour)rotator).ExtraSpeed = true;
+            FrameLoop.Step(0.25f);
+            var fast = go.transform.localEulerAngles.y - normal;
+
+            Assert.Equal(15f, normal, 2);
+            Assert.Equal(30f, fast, 2);
+            Object.DestroyImmediate(go);
+        }
+    }
+}
