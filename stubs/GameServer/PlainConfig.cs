@@ -133,7 +133,7 @@ namespace GameServer
             var tower = (TowerLevel) level;
             tower.Range = (FInt) range;
             tower.MinRange = (FInt) minRange;
-            tower.ShooterDesc = Shooter(damage, DamageBits.Ground, 1);
+            tower.ShooterDesc = Shooter(damage, DamageBits.Ground, minRange);
             return tower;
         }
 
@@ -143,6 +143,8 @@ namespace GameServer
             {
                 Damage = damage, Cooldown = 1000, HitTime = 200, DamageBits = bits, MaxWeight = 100,
                 ModelBulletSpeed = (FInt) 8, ModelSplashRange = (FInt) splash, BulletType = default(BulletType),
+                // Splash shots land where they were aimed; the others follow their target.
+                Targeting = splash == 0,
             };
         }
 
@@ -205,7 +207,9 @@ namespace GameServer
 
         private static void Raid(RaidConfig config)
         {
-            config.LootCaps = new[] { new LootCap { StoragePercent = 20, Limit = 100000, MaxVictim = 100, MulVictim = 100 } };
+            // Indexed by HQ level.
+            var cap = new LootCap { StoragePercent = 20, Limit = 100000, MaxVictim = 100, MulVictim = 100 };
+            config.LootCaps = new[] { cap, cap, cap };
             config.MineLootCap = 50;
             config.AttackCosts = new[] { new Cost(ResourceId.Gold, 10), new Cost(ResourceId.Gold, 10), new Cost(ResourceId.Gold, 20) };
             config.ShieldTimings = new[] { new ShieldTiming { Destroyed = 30, Duration = TimeSpan.FromHours(12), DurationLo = TimeSpan.FromHours(16) } };

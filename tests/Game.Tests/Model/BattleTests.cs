@@ -1,0 +1,78 @@
+using BelriNex.Model.Battle;
+using BelriNex.Model.BattleBots;
+using BelriNex.Model.Config;
+using BelriNex.Model.Types;
+using BelriNex.Model.User;
+using Common.Geometry;
+using Common.Nexus;
+using GameServer;
+using Xunit;
+
+namespace Game.Tests.Model
+{
+    public class BattleTests
+    {
+        private static Battle NewBattle(Config config, User defender, BattleMode mode, Weapon[] army)
+        {
+            return new Battle(new ObjectId(77), new BattleSerialization(ModelWorld.Log, false), config, ModelWorld.Log, mode)
+            {
+                Attacker = new Attacker { Id = new ObjectId(1), HqLevel = 1, Rating = 100, Weapons = army, ClanUnits = Weapon.EmptyWeapons },
+                Defender = DefenderUtils.Make(defender.CreateInfo(), 1, new Victim { HqLevel = 1 }, defender.City, Weapon.EmptyWeapons, defender.City.Resources.Value, 0, false),
+            };
+        }
+
+        private static void Play(Battle battle)
+        {
+            for (var i = 0; i < 100000 && !battle.Stopped; i++)
+                battle.Tick();
+            Assert.True(battle.Stopped);
+        }
+
+        [Fact]
+        public void RaidIsScoredAndItsReplayGivesTheSameResult()
+        {
+            var config = ModelWorld.MakeConfig();
+            var defender = ModelWorld.NewUser(config, 2);
+            var army = new[] { new Weapon(WeaponType.Unit, PlainConfig.Melee, 1, 10) };
+            var battle = NewBattle(config, defender, BattleMode.Battle, army);
+            battle.Init();
+            battle.Start();
+            var hq = defender.City.Buildings.FindByDescripitionId(PlainConfig.Hq).Position;
+            for (var i = 0; i != 10; i++)
+                Assert.Equal(BattleActionResult.Success, battle.UseWeapon(0, hq + new FVector(4f, 0f), true));
+            Assert.Equal(BattleActionResult.OutOfStock, battle.UseWeapon(0, hq + new FVector(4f, 0f), true));
+            Play(battle);
+            Assert.True(battle.Summary.Damage > 0);
+            Assert.True(battle.Summary.Stars > 0);
+
+            var replay = NewBattle(config, defender, BattleMode.Replay, army);
+            replay.Actions.AddActions(battle.Actions.ActionsAfter(0));
+            replay.Init();
+            replay.Start();
+            Play(replay);
+            Assert.Equal(battle.Summary.Damage, replay.Summary.Damage);
+            Assert.Equal(battle.Summary.Stars, replay.Summary.Stars);
+        }
+
+        [Fact]
+        public void RobotBotPlaysTheWholeFightInStart()
+        {
+            var config = ModelWorld.MakeConfig();
+            var defender = ModelWorld.NewUser(config, 2);
+            var battle = NewBattle(config, defender, BattleMode.Battle, new[] { new Weapon(WeaponType.Unit, PlainConfig.Melee, 1, 8), new Weapon(WeaponType.Unit, PlainConfig.Archer, 1, 8) });
+            battle.FakeLevel = 2;
+            battle.Init();
+            var bot = new Bot2(battle, BotType.Robot, true, new TestParams { UseIt = true, RandomSeed = 5 });
+            var done = false;
+            bot.BattleDone += () => done = true;
+
+            bot.Start();
+
+            Assert.True(done);
+            Assert.True(battle.Stopped);
+            Assert.NotEqual(FVector.Zero, bot.FirstUsedSpawnPoint);
+            Assert.True(battle.Summary.Damage > 0);
+            Assert.Contains("wave 1", bot.Report);
+        }
+    }
+}
