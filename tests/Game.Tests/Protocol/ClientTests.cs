@@ -6,6 +6,10 @@ using System.Security.Cryptography;
 using BelriNex.Client.Net;
 using BelriNex.Model.Messages;
 using BelriNex.Model.Types;
+using BelriNex.Model.User;
+using BelriNex.Common.Net.RPC;
+using Common.Geometry;
+using GameServer;
 using Client.Net;
 using Common.Net;
 using Common.Nexus;
@@ -90,6 +94,7 @@ namespace Game.Tests.Protocol
         private readonly byte[] _iv = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
         private readonly TestContext _context;
         private readonly BelriNex.Client.Net.Client _client;
+        private readonly DateTime _start = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
         private MemoryConnection _connection;
 
         public ClientTests()
@@ -174,13 +179,36 @@ namespace Game.Tests.Protocol
             var enter = Call(2, 2, 10, 3492047233u);
             Assert.Equal(10, enter.Read7BitEncodedInt());
 
+            // The config as ConfigItem data, then the player's city as the server's own User
+            // writes it: [block][Int32 size][bytes] for every block.
+            var io = new SerializationIo();
+            var config = PlainConfig.Make(LogMaker.Console, new ConfigIo());
+            foreach (var item in config)
+            {
+                item.UpdateDataSource();
+                Event(1, 1, w => { w.Write7BitEncodedInt(item.Index); w.WriteBytesWithLen(item.DataSource); });
+            }
+            var serialization = new UserSerialization(LogMaker.Console, io, true, false);
+            var user = new User(LogMaker.Console, serialization, config, new ObjectId(77));
+            user.ResetNow(_start);
+            user.MakeDefault(0, false);
+            var city = new ByteWriter(1024, 1 << 20);
+            foreach (UserBlock block in EnumUtils.Values<UserBlock>())
+            {
+                city.WriteUInt8((int)block);
+                var sizeAt = city.Position;
+                city.WriteInt32(0);
+                serialization.WriteBlock(user, (int)block, city);
+                ByteWriter.WriteUInt32(city.Data, sizeAt, (uint)(city.Position - sizeAt - 4));
+            }
+            var cityData = city.MakeData();
             Event(1, 2, w =>
             {
                 w.WriteDateTime(DateTime.UtcNow);
-                w.WriteTimeSpan(TimeSpan.Zero);
+                w.WriteTimeSpan(_start - DateTime.UtcNow);
                 w.Write7BitEncodedInt(5);
                 w.WriteBool(false);
-                w.WriteBytesWithLen(new byte[0]);
+                w.WriteBytesWithLen(cityData);
             });
             Event(1, 4);
         }
@@ -202,6 +230,28 @@ namespace Game.Tests.Protocol
             Assert.True(_client.SessionActiveAndReady);
             Assert.Equal(new ObjectId(77), _client.Auth.User);
             Assert.NotEmpty(_context.Scheduled);
+            Assert.Equal(new ObjectId(77), _client.User.Id);
+            Assert.NotNull(_client.User.City.Buildings.FindByDescripitionId(PlainConfig.Hq));
+            Assert.InRange(_client.City.Now, _start, _start + TimeSpan.FromMinutes(1));
+        }
+
+        [Fact]
+        public void CityCommandGoesOutAndItsAcknowledgementCompletesItWhileAWrongOneDisconnects()
+        {
+            Enter();
+            var barracks = _client.City.Config.Building[PlainConfig.Barracks];
+            Assert.Equal(ChangeCityReply.Success, _client.City.Build(barracks, new FVector(30.5f, 30.5f), Rotation.R0, true));
+            var build = Call(_connection.Sent.Count - 1, 16, 1, 3057021738u);
+            Assert.Equal(11, build.Read7BitEncodedInt());
+            Assert.NotEmpty(build.ReadArray(r => r.ReadDateTime()));
+            Assert.Equal(PlainConfig.Barracks, build.Read7BitEncodedInt());
+            Assert.Equal(new FVector(30.5f, 30.5f), build.ReadFVector());
+
+            Event(16, 1, w => w.Write7BitEncodedInt(11));
+            Assert.True(_client.HasConnection);
+            // Nothing is pending any more, so the same acknowledgement again is a wrong one.
+            Event(16, 1, w => w.Write7BitEncodedInt(11));
+            Assert.False(_client.HasConnection);
         }
 
         [Fact]
