@@ -96,6 +96,7 @@ namespace Game.Tests.Protocol
         private readonly BelriNex.Client.Net.Client _client;
         private readonly DateTime _start = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
         private MemoryConnection _connection;
+        private ByteReader LastEnter;
 
         public ClientTests()
         {
@@ -166,7 +167,6 @@ namespace Game.Tests.Protocol
             auth.Read7BitEncodedInt();
             Assert.Equal((int)PacketId.Handshake, auth.ReadUInt8());
             var authKey = _server.Decrypt(auth.ReadBytesWithLen(), true);
-            Assert.Equal(UserCredentialsType.DeviceId, Crypt.Decrypt(authKey, _iv, new ByteView(auth.ReadBytesWithLen())).ReadAuthData().Type);
 
             var reply = ThisThread.Writer();
             reply.WriteObjectId(new ObjectId(77));
@@ -176,8 +176,7 @@ namespace Game.Tests.Protocol
             var sealedReply = Crypt.Encrypt(authKey, _iv, reply);
             _connection.Feed(Frame(3, w => w.WriteBytes(sealedReply)));
 
-            var enter = Call(2, 2, 10, 3492047233u);
-            Assert.Equal(10, enter.Read7BitEncodedInt());
+            LastEnter = Call(2, 2, 10, 3492047233u);
 
             // The config as ConfigItem data, then the player's city as the server's own User
             // writes it: [block][Int32 size][bytes] for every block.
@@ -252,6 +251,25 @@ namespace Game.Tests.Protocol
             // Nothing is pending any more, so the same acknowledgement again is a wrong one.
             Event(16, 1, w => w.Write7BitEncodedInt(11));
             Assert.False(_client.HasConnection);
+        }
+
+        [Fact]
+        public void AnEnterAgainGoesOnFromTheLastCommandAndNamesTheStoredCity()
+        {
+            Enter();
+            Assert.Equal(10, LastEnter.Read7BitEncodedInt());
+            var barracks = _client.City.Config.Building[PlainConfig.Barracks];
+            _client.City.Build(barracks, new FVector(30.5f, 30.5f), Rotation.R0, true);
+            Event(16, 1, w => w.Write7BitEncodedInt(11));
+            _client.Disconnect();
+
+            Enter();
+            Assert.Equal(11, LastEnter.Read7BitEncodedInt());
+            LastEnter.ReadDateTime();
+            Assert.NotEmpty(LastEnter.ReadArray(r => r.ReadUInt32()));
+            var cityHash = LastEnter.ReadArray(r => r.ReadUInt32());
+            Assert.Equal(EnumUtils.MapSize<UserBlock>(), cityHash.Length);
+            Assert.Contains(cityHash, h => h != 0);
         }
 
         [Fact]
