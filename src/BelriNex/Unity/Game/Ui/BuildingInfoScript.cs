@@ -303,7 +303,7 @@ namespace BelriNex.Unity.Game.Ui {
 			if(ExtraInfo == null || user.Id != Share.User.Id)
 				return;
 			PvePath p = user.Pve.Map.Path;
-			if(p.Status == PveTravelStatus.Idle) {
+			if(p.Status == PveStatus.Idle) {
 				ExtraInfo.text = LangUtils.Lang("Pve.Idle");
 			} else {
 				ExtraInfo.text = LangUtils.Lang("Pve.SailTimespan", TimeUtils.ToUiString(p.TimeLeft(true), null, true, true));

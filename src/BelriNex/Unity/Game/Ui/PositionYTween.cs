@@ -1,5 +1,6 @@
 namespace BelriNex.Unity.Game.Ui
 {
+    using BelriNex.Unity.Game.Ui.Common;
     using UnityEngine;
 
     /// <summary>

@@ -151,7 +151,7 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
         {
             // Each donation call first runs as a check (false) and is then applied (true) only if
             // the check succeeds.
-            if (Share.Client.Clan.ResetSendToClanReserve(false) == AckResult.Success)
+            if (Share.Client.Clan.ResetSendToClanReserve(false) == ChangeCityReply.Success)
                 Share.Client.Clan.ResetSendToClanReserve(true);
             PrepareBaseUnits();
         }
@@ -318,7 +318,7 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
 
         private bool SendToReserve(Weapon w)
         {
-            if (Share.Client.Clan.SendToClanReserve(w.DescriptionId, false) != AckResult.Success)
+            if (Share.Client.Clan.SendToClanReserve(w.DescriptionId, false) != ChangeCityReply.Success)
                 return false;
             AddToLocalReserve(w);
             // The local reserve is updated before the server call is applied, so the refresh below

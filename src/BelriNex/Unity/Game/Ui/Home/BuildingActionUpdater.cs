@@ -46,7 +46,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
 				Cost cost;
 				// Boost-all is shown only when it succeeds in the dry-run call (last argument
 				// false) and costs something other than boosting this one building.
-				if (BuildingActions.BoostAll(Share.User,building.Description,out cost,false) == CommonStatus.OK && cost.Value != boostInfo.Key.Value) {
+				if (BuildingActions.BoostAll(Share.User,building.Description,out cost,false) == ChangeCityReply.Success && cost.Value != boostInfo.Key.Value) {
 					_actionButtons.ShowAction(BuildingActionType.BoostAll, cost).SetBoostTime(boostInfo.Value);
 				}
 			}

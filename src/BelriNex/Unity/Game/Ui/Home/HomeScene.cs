@@ -1900,7 +1900,7 @@ namespace BelriNex.Unity.Game.Ui.Home
         {
             // Only storages holding a single resource, gold or steam, can show the crowded icon.
             // Multi-resource storages never do.
-            CapacityValue[] capacities = building.StorageLevelDescription.Capacities;
+            ResourceCapacity[] capacities = building.StorageLevelDescription.Capacities;
             if (capacities.Length == 1)
             {
                 switch (capacities[0].Resource)

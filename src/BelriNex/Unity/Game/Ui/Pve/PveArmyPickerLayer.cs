@@ -539,7 +539,7 @@ namespace BelriNex.Unity.Game.Ui.Pve {
                 var units = new Weapon[] { new Weapon { Type = WeaponType.Unit, DescriptionId = id, Count = 1, Level = ShareUtils.GetCurrentUpgradeLevel(Share.ConfigCity.GetWeaponDescription(WeaponType.Unit, id)) } };
                 // The same load is called first with the last flag false, and only on NoError
                 // again with it true. The local row changes only after that second call.
-                if (Share.Client.Pve.LoadUnits(units.ToArray(), new Weapon[] { }, true, false) == ErrorCode.NoError) {
+                if (Share.Client.Pve.LoadUnits(units.ToArray(), new Weapon[] { }, true, false) == PveReply.Success) {
                     Share.Client.Pve.LoadUnits(units.ToArray(), new Weapon[] { }, true, true);
                     AddUnits(_shipUnits, id, 1, units[0].Level);
                 } else {
