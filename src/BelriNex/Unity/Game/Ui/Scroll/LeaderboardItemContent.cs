@@ -1,0 +1,36 @@
+using Common.Nexus;
+using UnityEngine;
+
+namespace BelriNex.Unity.Game.Ui.Scroll
+{
+    /// <summary>
+    /// One row of a ranking: a player or a clan at a place with its points.
+    /// </summary>
+    public class LeaderboardItemContent : IScrollItemContent
+    {
+        public LeaderboardItemContent(Vector2 size, ObjectId id, bool isClan, int place, int points, int league = 0)
+        {
+            Size = size;
+            Id = id;
+            IsClan = isClan;
+            Place = place;
+            Points = points;
+            League = league;
+        }
+
+        public Vector2 Size { get; private set; }
+        public ObjectId Id { get; private set; }
+        public bool IsClan { get; private set; }
+        public int Place { get; private set; }
+        public int Points { get; private set; }
+        public int League { get; private set; }
+
+        /// <summary>
+        /// The player's own row or the row of the player's clan.
+        /// </summary>
+        public bool Own
+        {
+            get { return Id == (IsClan ? Share.User.Clan : Share.User.Id); }
+        }
+    }
+}
