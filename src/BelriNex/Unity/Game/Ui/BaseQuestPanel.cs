@@ -9,7 +9,6 @@ using BelriNex.Unity.Game.Ui.Home;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Unity.GameEngine.Effects;
 using Unity.Localization;
 using Unity.Social;
 using Unity.Utils;

@@ -5,8 +5,6 @@ using BelriNex.Model.Config;
 using BelriNex.Unity.Game.BuildingGameObject;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Home;
-using BelriNex.Unity.Game.Components.Home.Storages;
-using BelriNex.Unity.Game.Components.Home.UpBuildings;
 using Unity.Bundles;
 using Unity.GameEngine;
 using Unity.Utils;

@@ -4,8 +4,6 @@ using Common.Net;
 using Common.Nexus;
 using BelriNex.Client.Net;
 using BelriNex.Common.Net;
-using BelriNex.Diag;
-using BelriNex.Diag.Diag;
 using BelriNex.Model.Types;
 using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Ui.ClanWar;

@@ -9,7 +9,7 @@ using Unity.Bundles;
 using Unity.Localization;
 using Unity.Utils;
 using BelriNex.Model.Config;
-using static Share;
+using static BelriNex.Unity.Game.Share;
 using Unity.Social;
 
 namespace BelriNex.Unity.Game.Ui

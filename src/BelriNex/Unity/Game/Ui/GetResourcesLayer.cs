@@ -1,6 +1,6 @@
 using System;
 using Common.Nexus;
-using static Share;
+using static BelriNex.Unity.Game.Share;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Unity.Game.Audio;

@@ -2,8 +2,6 @@ using System;
 using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Ui.Home;
 using Unity.GameEngine;
-using Unity.Sprites.Model;
-using Unity.Sprites.Model.Params;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,10 +1,8 @@
 using Common.Nexus;
 using BelriNex.Model;
-using BelriNex.Model.Action;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.Ui.Scroll;
 using TMPro;
-using Unity.Common.Model;
 using Unity.Localization;
 using Unity.Utils;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using BelriNex.Unity.Game.Ui.Pve;
-using BelriNex.Unity.Game.Ui.Pvp;
 using System;
 using UnityEngine.UI;
 

@@ -10,7 +10,6 @@ using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Home;
 using BelriNex.Unity.Game.Islands;
 using BelriNex.Unity.Game.Ui.Home;
-using Unity.Core;
 using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Utils;

@@ -1,4 +1,3 @@
-using Common.Nexus.Util;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

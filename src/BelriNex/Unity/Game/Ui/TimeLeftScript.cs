@@ -1,7 +1,5 @@
 using System;
 using Unity.Localization;
-using Unity.Logging;
-using Unity.Quests;
 using Unity.Utils;
 using TMPro;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-using Share;
+using static global::BelriNex.Unity.Game.Share;
 using Unity.ImageLoader;
 using Unity.Utils;
 using UnityEngine;

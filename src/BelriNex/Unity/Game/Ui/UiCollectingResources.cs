@@ -3,7 +3,7 @@ using BelriNex.Model.Types;
 using UnityEngine;
 using System.Collections.Generic;
 using Unity.Utils;
-using Share;
+using static global::BelriNex.Unity.Game.Share;
 
 namespace BelriNex.Unity.Game.Ui
 {

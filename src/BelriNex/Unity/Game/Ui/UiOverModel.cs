@@ -1,7 +1,7 @@
 namespace BelriNex.Unity.Game.Ui
 {
 	using global::Unity.Utils;
-	using global::Unity.Utils.PoolManager;
+	using static global::Unity.Utils.PoolManager;
 	using UnityEngine;
 
 	public class UiOverModel : UiJointTransformComponent, IDestroyableComponent

@@ -1,6 +1,6 @@
 using Unity.GameEngine;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static global::Unity.Utils.PoolManager;
 using UnityEngine;
 using TimeSpan = System.TimeSpan;
 

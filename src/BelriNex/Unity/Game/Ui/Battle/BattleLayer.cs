@@ -1,12 +1,10 @@
 using Common;
-using Common.Data;
 using Unity.GameEngine;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Model.User.Buildings;
-using BelriNex.Model.User.Units;
-using BelriNex.Model.User.Weapons;
+using static global::BelriNex.Model.User.Buildings;
+using static global::BelriNex.Model.User.Weapons;
 using BelriNex.Unity.Game.Components;
 using Unity.Localization;
 using Unity.Utils;

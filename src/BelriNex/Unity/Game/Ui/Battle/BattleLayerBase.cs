@@ -1,13 +1,11 @@
 using System;
 using Common;
-using Common.Map;
 using Unity.GameEngine;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
-using BelriNex.Model.User.Buildings;
+using static global::BelriNex.Model.User.Buildings;
 using BelriNex.Unity.Game.Components;
-using BelriNex.Unity.Unity.Tutorial;
 using Unity.Localization;
 using Unity.Utils;
 using Unity.Utils.Animations;

@@ -8,7 +8,7 @@ using UnityEngine;
 using Common.Nexus;
 using Unity.Bundles;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static global::Unity.Utils.PoolManager;
 
 namespace BelriNex.Unity.Game.Ui.Battle
 {

@@ -4,19 +4,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Geometry;
 using Common.Nexus;
-using CompositeBundle;
-using BelriNex.Bundles;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.BuildingGameObject;
-using BelriNex.Unity.Game.Camera;
 using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Battle;
-using BelriNex.Unity.Game.Geometry;
-using BelriNex.Unity.Game.Ui.Debug;
-using BelriNex.Unity.Game.UserDataObjects;
 using BelriNex.Unity.Game.UserScenes;
-using BelriNex.Client.Math;
 using BelriNex.Model;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
@@ -30,9 +23,6 @@ using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using Screen = UnityEngine.Screen;
 using Touch = Unity.GameEngine.Touch;
-using Unity.CorePrefabs;
-using Unity.CorePrefabs.Dialogs;
-using Unity.CorePrefabs.Layers;
 
 namespace BelriNex.Unity.Game.Ui.Battle
 {

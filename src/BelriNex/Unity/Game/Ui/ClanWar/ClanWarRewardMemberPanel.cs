@@ -1,4 +1,3 @@
-using BelriNex.Unity.Game.Helpers;
 using BelriNex.Unity.Game.Ui.Home;
 using TMPro;
 using Unity.Localization;

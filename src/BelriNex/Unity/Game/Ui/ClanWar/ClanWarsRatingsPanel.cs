@@ -3,7 +3,7 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
     using System;
     using Common;
     using global::Common.Nexus;
-    using Layout;
+    using static global::BelriNex.Model.User.Layout;
     using Model.ClanWar;
     using Model.Config;
     using System.Linq;

@@ -4,7 +4,7 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
 	using Common;
 	using global::Common.Nexus;
 	using Home;
-	using Layout;
+	using static global::BelriNex.Model.User.Layout;
 	using Model.Clan;
 	using Model.Config;
 	using Model.Types;

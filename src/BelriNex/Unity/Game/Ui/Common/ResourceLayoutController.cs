@@ -1,6 +1,5 @@
 using System;
 using BelriNex.Model.Config;
-using BelriNex.Model.Http;
 using BelriNex.Model.Types;
 using BelriNex.Unity.Game.Common;
 using Unity.Localization;

@@ -1,5 +1,5 @@
 using Common.Nexus;
-using static Share;
+using static BelriNex.Unity.Game.Share;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Ui.Scroll;

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Common.Services;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Common;
-using BelriNex.Unity.Game.TutorialsQuests;
 using TMPro;
 using Unity.GameEngine;
 using Unity.Localization;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Common.Data;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Common;
 using Unity.GameEngine;

@@ -5,14 +5,11 @@ using Common.Nexus;
 using BelriNex.Model;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Unity.Game.Ui.Android;
-using BelriNex.Unity.Model.Conditions;
-using BelriNex.Unity.Model.Data;
 using UnityEngine;
 using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static global::Unity.Utils.PoolManager;
 using UnityEngine.UI;
 
 namespace BelriNex.Unity.Game.Ui.Home

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.UserConnection;
 using Common;
-using Common.Extensions;
 using Common.Geometry;
 using Common.Nexus;
 using BelriNex.Model.Config;
-using BelriNex.Model.Extenstions;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.BuildingGameObject;

@@ -1,6 +1,5 @@
 using System;
 using Common.Nexus;
-using BelriNex.Graphics;
 using BelriNex.Model.User;
 using Unity.Localization;
 using Unity.Utils;

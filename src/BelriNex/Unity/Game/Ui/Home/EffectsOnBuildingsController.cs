@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using BelriNex.Graphics;
-using BelriNex.Utils;
 using BelriNex.Unity.Game.Components.Home;
 using UnityEngine;
 

@@ -1,11 +1,8 @@
 using System;
 using Common.Nexus;
-using BelriNex.Controllers;
-using BelriNex.Graphics;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Common;
-using BelriNex.Unity.Game.Scenes;
 using Unity.Localization;
 using UnityEngine;
 

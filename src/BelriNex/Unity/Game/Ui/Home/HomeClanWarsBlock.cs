@@ -3,7 +3,6 @@ using Common.Nexus;
 using BelriNex.Client;
 using BelriNex.Model.Clan;
 using BelriNex.Unity.Game.Common;
-using BelriNex.Unity.Game.Scenes;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -13,7 +13,6 @@ using TMPro;
 using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Social;
-using Unity.UI.Processors;
 using Unity.Utils;
 using UnityEngine;
 using UnityEngine.UI;

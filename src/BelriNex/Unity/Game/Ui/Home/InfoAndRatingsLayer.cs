@@ -4,11 +4,8 @@ using System.Linq;
 using Common.Nexus;
 using Model.Types;
 using BelriNex.Model.Clan;
-using BelriNex.Unity.Game.Ui.Ratings;
-using BelriNex.Unity.Language.Core;
 using Unity.GameEngine;
 using Unity.Localization;
-using Unity.Share;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -15,7 +15,6 @@ namespace BelriNex.Unity.Game.Ui.Home
 
     using Common.Nexus;
 
-    using Input;
 
     using Localization;
 

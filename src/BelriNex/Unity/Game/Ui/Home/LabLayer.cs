@@ -12,7 +12,6 @@ namespace BelriNex.Unity.Game.Ui.Home
     using Model.Types;
     using Model.User;
 
-    using BuildingControl;
     using Localization;
     using Common;
 

@@ -7,7 +7,6 @@ namespace BelriNex.Unity.Game.Ui.Home
     using Model.Config;
     using Model.User;
     using GameEngine;
-    using Input;
     using Model.Types;
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using Common.Geometry;
 using Unity.GameEngine;
-using Unity.UiEngine;
 using UnityEngine;
 using CameraUtils = Unity.GameEngine.CameraUtils;
 

@@ -4,7 +4,7 @@ using BelriNex.Model;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Model.User.Offers;
+using static global::BelriNex.Model.User.Offers;
 using BelriNex.Unity.Game.Common;
 using Unity.Social;
 using Unity.Utils;

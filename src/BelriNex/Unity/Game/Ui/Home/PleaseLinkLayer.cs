@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.BelriNex.Model.Types;
 using TMPro;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
@@ -8,7 +7,6 @@ using Unity.Game;
 using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Utils;
-using Unity.UiEngine;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Coc.Map.TornOff;
 using Unity.Utils;
 using UnityEngine;
 

@@ -2,8 +2,6 @@ using System;
 using BelriNex.Model;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Model.User.Players;
-using BelriNex.Model.Utils;
 using BelriNex.Unity.Game.Common;
 using TMPro;
 using Unity.Localization;

@@ -4,12 +4,10 @@ namespace BelriNex.Unity.Game.Ui.Home
 	using System.Collections.Generic;
 	using System.Linq;
 	using Common.Nexus;
-	using global::Unity.Encoding;
 	using global::Unity.GameEngine;
 	using global::Unity.ImageLoader;
 	using global::Unity.Localization;
 	using global::Unity.Statistics;
-	using global::Unity.Tutorial;
 	using global::Unity.Utils;
 	using Model.Config;
 	using Model.Types;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Common.Nexus;
 using BelriNex.Model;
 using BelriNex.Model.Config;
-using BelriNex.Model.Ext;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Common;

@@ -3,10 +3,8 @@ using System.Linq;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Ui;
-using Unity.Animations;
-using Unity.I2;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static global::Unity.Utils.PoolManager;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Ui.Home

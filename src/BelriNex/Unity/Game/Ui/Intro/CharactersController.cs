@@ -1,6 +1,5 @@
 using System;
 using BelriNex.Unity.Game.Audio;
-using Unity.Defs;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Ui.Intro {

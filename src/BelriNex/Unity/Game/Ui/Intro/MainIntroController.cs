@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
-using Navmesh;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.Ui.Pve;
 using Unity.GameEngine;
-using Unity.GameEngine.Particles;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Ui.Intro

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Unity.GameEngine.Particles;
 using Unity.Utils;
 using UnityEngine;
 

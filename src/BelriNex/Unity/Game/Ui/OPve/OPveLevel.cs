@@ -3,7 +3,6 @@ using Common.Nexus;
 using BelriNex.Model;
 using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
-using BelriNex.Model.Quest;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Ui;

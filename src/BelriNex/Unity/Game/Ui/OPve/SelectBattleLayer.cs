@@ -10,7 +10,6 @@ using Unity.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Math = System.Math;
-using State = BelriNex.Unity.Game.St.State;
 
 namespace BelriNex.Unity.Game.Ui.OPve
 {

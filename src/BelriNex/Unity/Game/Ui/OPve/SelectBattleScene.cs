@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Unity.GameEngine;
-using AssetFiles;
-using BelriNex.Unity.Game.St;
 
 namespace BelriNex.Unity.Game.Ui.OPve
 {

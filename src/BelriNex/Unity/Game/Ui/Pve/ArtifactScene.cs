@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Common.Nexus;
-using BelriNex.Unity.Game.Internal;
-using BelriNex.Unity.Game.Level;
-using Unity.Bundles.ConfigWithBundleList;
+using static global::Unity.Bundles.ConfigWithBundleList;
 using Unity.GameEngine;
 using Unity.Utils;
 using UnityEngine;

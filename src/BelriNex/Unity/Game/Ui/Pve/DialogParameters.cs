@@ -1,7 +1,6 @@
 namespace BelriNex.Unity.Game.Ui.Pve
 {
     using System;
-    using Soul.Behaviours;
     using UnityEngine;
 
     /// <summary>

@@ -4,7 +4,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 	using UnityEngine;
 	using UnityEngine.UI;
 	using BelriNex.Unity.Game;
-	using global::Unity.Utils.PoolManager;
+	using static global::Unity.Utils.PoolManager;
 
 	/// <summary>
 	/// Floating icon for a lost unit. It follows a world point on screen, rises and fades, then

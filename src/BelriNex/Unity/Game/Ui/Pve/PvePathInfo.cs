@@ -4,7 +4,6 @@ using WELVALIO.Extensions;
 using BelriNex.Model;
 using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
-using BelriNex.Unity.Game.Ui.Scene;
 using Unity.Localization;
 using UnityEngine;
 

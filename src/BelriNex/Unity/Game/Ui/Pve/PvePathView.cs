@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Common.Algo;
 using Common.Geometry;
 using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Components.Pve;
-using BelriNex.Unity.Game.Entity;
-using BelriNex.Unity.Game.Entity.Descriptors;
-using BelriNex.Unity.Game.Ui.Scene;
 using Unity.Localization;
 using Unity.Utils;
 using UnityEngine;

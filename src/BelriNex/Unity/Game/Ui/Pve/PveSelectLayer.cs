@@ -1,6 +1,5 @@
 using System; using System.Collections;
 using UnityEngine; using UnityEngine.UI; using TMPro;
-using Common.Lang;
 using BelriNex.Model.Config;
 using BelriNex.Model.User; using BelriNex.Model.Clan; using BelriNex.Model.Types;
 using BelriNex.Unity.Asts; using BelriNex.Unity.Assets;

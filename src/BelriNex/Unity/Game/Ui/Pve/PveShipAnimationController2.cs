@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using BelriNex.Unity.Episodes.Ui.Pve;
 using UnityEngine;
 using Common.Geometry;
 using BelriNex.Model;
@@ -8,14 +7,9 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Unity.Episodes;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Components.Pve;
-using BelriNex.Unity.Game.Ui.Dialogs;
-using BelriNex.Unity.Game.Ui.Dialogs.Commons;
-using BelriNex.Unity.Primary;
 using Unity.Localization;
-using Assets.Scripts.Unity.Episodes.Pve;
 using Unity.Utils;
 using UnityUtils = Unity.Utils.UnityUtils;
 

@@ -2,7 +2,6 @@ using System;
 using Common.Nexus;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
-using BelriNex.Unity.Primary;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

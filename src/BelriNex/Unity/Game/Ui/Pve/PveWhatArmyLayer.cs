@@ -1,10 +1,7 @@
 using System;
-using Common.Visuals.Settings;
 using Extensions;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Model.Config;
-using Soul.Extensions;
-using Soul.Packs;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using TMPro;

@@ -6,8 +6,6 @@ using BelriNex.Model;
 using BelriNex.Model.Config;
 using TMPro;
 using Unity.GameEngine;
-using Unity.GameEngine.Audio;
-using Unity.Prefab;
 using Unity.Utils;
 using BelriNex.Unity.Game.Audio;
 using UnityEngine.UI;

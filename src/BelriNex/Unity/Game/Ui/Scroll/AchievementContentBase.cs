@@ -6,7 +6,6 @@ using Unity.Utils;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Unity.Game.Quests;
 
 namespace BelriNex.Unity.Game.Ui.Scroll
 {

@@ -2,7 +2,6 @@ using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using System;
 using BelriNex.Model.Types;
-using BelriNex.Unity.Game.Quests;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Ui.Scroll

@@ -4,13 +4,12 @@ using System.Collections.Generic;
 using System;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Common;
-using BelriNexShare = BelriNex.Unity.Game.Common.Share;
+using BelriNexShare = BelriNex.Unity.Game.Share;
 using BelriNex.Model.Config;
 using Unity.Localization;
 using Unity.ImageLoader;
 using BelriNex.Model.Types;
 using BelriNex.Unity.Game.Ui.Home;
-using BelriNex.Unity.Game.Ui.Controls;
 using UnityEngine.UI;
 
 namespace BelriNex.Unity.Game.Ui.Home.Offer

@@ -2,12 +2,11 @@ using BelriNex.Unity.Game.Common;
 using TMPro;
 using Localization = Unity.Localization.LangUtils;
 using TimeLocalization = Unity.Localization.TimeUtils;
-using BelriNexShare = BelriNex.Unity.Game.Common.Share;
+using BelriNexShare = BelriNex.Unity.Game.Share;
 using UnityEngine.UI;
 using BelriNex.Model.Config;
 using Unity.ImageLoader;
 using BelriNex.Model.Types;
-using BelriNex.Model.Building;
 
 namespace BelriNex.Unity.Game.Ui.Home.Offer
 {

@@ -1,13 +1,12 @@
 using System.Collections.Generic;
-using BelriNex.Unity.Game.Info;
 using Unity.GameEngine;
 using BelriNex.Unity.Game.Ui.Home.Offer;
-using BelriNexShare = BelriNex.Unity.Game.Common.Share;
+using BelriNexShare = BelriNex.Unity.Game.Share;
 using BelriNex.Model.User;
 using BelriNex.Model.Types;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.Common;
-using ShareUtils = BelriNex.Unity.Game.Common.ShareUtils;
+using ShareUtils = BelriNex.Unity.Game.ShareUtils;
 
 namespace BelriNex.Unity.Game.Ui.Home.Offer
 {

@@ -1,19 +1,13 @@
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
-using BelriNex.Model.User.Buildings;
+using static global::BelriNex.Model.User.Buildings;
 using BelriNex.Unity.Game.Common;
 using TMPro;
-using Unity.Attributes;
 using UnityEngine;
 using UnityEngine.UI;
 using Localization = Unity.Localization.LangUtils;
 using TimeLocalization = Unity.Localization.TimeUtils;
-using BelriNexShare = BelriNex.Unity.Game.Common.Share;
-using BelriNex.Model.User.Units;
-using BelriNex.Model.User.CampUnits;
-using BelriNex.Model.User.Spells;
-using BelriNex.Model.Config.Utils;
-using BelriNex.Model.User.Facades;
+using BelriNexShare = BelriNex.Unity.Game.Share;
 using BelriNex.Model.User;
 using Unity.ImageLoader;
 
