@@ -451,7 +451,7 @@ namespace BelriNex.Unity.Game.Ui
                 if (!objIsCorrect) _movingCorrectPosition = false;
 
                 Container<IComponent> container = _getObjectContainer(obj);
-                UpdateSelectionComponent(container, !objIsCorrect ? SelectionState.MoveTo : SelectionState.Select);
+                UpdateSelectionComponent(container, !objIsCorrect ? SelectionState.Bad : SelectionState.Ok);
             }
 
             if (doneMove) {
@@ -466,7 +466,7 @@ namespace BelriNex.Unity.Game.Ui
                         if (delta.SMagnitude <= 2) {
                             _movingCorrectPosition = _buildingMover(_selected[0], _lastCorrectMovePosition);
                             Container<IComponent> container = _getObjectContainer(_selected[0]);
-                            UpdateSelectionComponent(container, !_movingCorrectPosition ? SelectionState.MoveTo : SelectionState.Select);
+                            UpdateSelectionComponent(container, !_movingCorrectPosition ? SelectionState.Bad : SelectionState.Ok);
                         }
                     }
                 }

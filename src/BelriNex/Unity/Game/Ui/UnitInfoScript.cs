@@ -208,7 +208,7 @@ namespace BelriNex.Unity.Game.Ui
 				return;
 			}
 			var reply = editorService.ChangeUnitLevel(WeaponDescription.Type, WeaponDescription.Id, learnedLevel + 1, false);
-			if (reply == Model.User.ChangeCityReply.Ok)
+			if (reply == Model.User.ChangeCityReply.Success)
 			{
 				MessageBoxLayer.Warning($"Level has been changed from {learnedLevel} to {learnedLevel + 1}");
 				editorService.ChangeUnitLevel(WeaponDescription.Type, WeaponDescription.Id, learnedLevel + 1, true);
@@ -230,7 +230,7 @@ namespace BelriNex.Unity.Game.Ui
 				return;
 			}
 			var reply = editorService.ChangeUnitLevel(WeaponDescription.Type, WeaponDescription.Id, learnedLevel - 1, false);
-			if (reply == Model.User.ChangeCityReply.Ok)
+			if (reply == Model.User.ChangeCityReply.Success)
 			{
 				MessageBoxLayer.Warning($"Level has been changed from {learnedLevel} to {learnedLevel - 1}");
 				editorService.ChangeUnitLevel(WeaponDescription.Type, WeaponDescription.Id, learnedLevel - 1, true);

@@ -230,7 +230,7 @@ namespace BelriNex.Unity.Game.Ui
 		/// The text is rewritten only when the count changes. A zero hidden with showZero false
 		/// keeps its old text until a later change.
 		/// </summary>
-		public WeaponPanelScript SetCount(int cnt, bool showZero)
+		public WeaponPanelScript SetCount(int cnt, bool showZero = false)
 		{
 			if (cnt != _count)
 			{

@@ -65,7 +65,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 			}
 		}
 
-		public void ShowAlert(string text, float timeout) {
+		public void ShowAlert(string text, float timeout = 3f) {
 			RedAlert.ShowText(text, timeout);
 		}
 

@@ -96,7 +96,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 			// The blocks above already read battle.Pve and battle.War, so this null check only
 			// guards the code below it.
 			if (battle != null) {
-				if (battle.Mode == BattleMode.Attack) {
+				if (battle.Mode == BattleMode.Battle) {
 					if (!_inTutorial && !battle.Pve && !battle.War) {
 						if (TimeLeftBlock != null) TimeLeftBlock.SetActive(true);
 						TimeLeftTitle.text = LangUtils.Lang("Battle.StartsIn");
@@ -199,7 +199,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 		public virtual void Update() {
 			if (Battle != null) {
 				// The tutorial hand is created lazily, once, and only in Attack mode.
-				if (_inTutorialHand != 0 && Battle.Mode == BattleMode.Attack) {
+				if (_inTutorialHand != 0 && Battle.Mode == BattleMode.Battle) {
 					if (_tutorialHand == null) {
 						_tutorialHand = CreateTutorialHand(_inTutorialHand);
 						_tutorialHand.GetComponent<UnitSpawnPrimerScript>().Set(() => {

@@ -177,7 +177,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
       ShareUtils.Push(_loadingReplayLayer);
     }
 
-    public void FindEnemy(Boolean insteadOfCurrent) { DoFindEnemy(insteadOfCurrent); }
+    public void FindEnemy(Boolean insteadOfCurrent = false) { DoFindEnemy(insteadOfCurrent); }
 
     public void StartClanWar(ObjectId victimId)
     {
@@ -203,7 +203,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
       }
     }
 
-    public void PrepareForPve(CampaignLevel level, Boolean insteadOfCurrentScene = false)
+    public void PrepareForPve(CampaignLevel level = null, Boolean insteadOfCurrentScene = false)
     {
       Share.Scenes.Push2(this, _searchingVictimLayer, insteadOfCurrentScene);
       PveLevel = level;

@@ -278,7 +278,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
 
             // Drops draft entries that now collide with obstacles. Any reply other than Ok means
             // some buildings were taken off the draft, and the player is warned.
-            if (_current.RemoveOnObstacles(Share.ConfigCity, Share.City, true, true) != ChangeCityReply.Ok) {
+            if (_current.RemoveOnObstacles(Share.ConfigCity, Share.City, true, true) != ChangeCityReply.Success) {
                 MessageBoxLayer.Warning(LangUtils.Lang("EditMode.Warning.PartlyRemoved"));
             }
             SyncCity();
@@ -330,7 +330,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
             var reply = Share.Client.City.ApplyLayout(0, false);
             string message = null;
             var isWarning = true;
-            if (reply == ChangeCityReply.Ok) {
+            if (reply == ChangeCityReply.Success) {
                 // After a real apply the draft is reset and saved, so the stored draft slot does
                 // not keep the old plan.
                 if (doIt) {
@@ -398,7 +398,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
                 MessageBoxLayer.Warning(LangUtils.Lang("EditMode.Warning.CantMoveBound"));
                 return;
             }
-            if (r == ChangeCityReply.Ok || r == ChangeCityReply.Overlap) {
+            if (r == ChangeCityReply.Success || r == ChangeCityReply.Overlap) {
                 _current.CopyFrom(test);
                 SyncCity();
             }
@@ -578,7 +578,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
             }
             // Dry run first. The real collect is sent only if the dry run reports Ok.
             var r = Share.CityService.CollectGraves(false);
-            if (r == ChangeCityReply.Ok) {
+            if (r == ChangeCityReply.Success) {
                 Share.CityService.CollectGraves(true);
             }
             // explicit sync city process on Removed obstacle callback
@@ -1115,7 +1115,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
             }
             // Dry run first. On failure the dialog can retry this same method.
             var c = Share.CityService.RemoveObstacle(obstacle.Index, false);
-            if (c == ChangeCityReply.Ok) {
+            if (c == ChangeCityReply.Success) {
                 StatisticUtils.RemoveObstacle(obstacle);
                 Share.CityService.RemoveObstacle(obstacle.Index, true);
                 _selected.UpdateActions();

@@ -98,7 +98,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
             // The first call is made without the third argument and only its status is checked;
             // the call with true runs only after that returns OK.
             var status = Share.Client.Editor.ChangeLevel(_bld.Index, level + 1);
-            if (status == ChangeCityReply.OK)
+            if (status == ChangeCityReply.Success)
             {
                 Share.Client.Editor.ChangeLevel(_bld.Index, level + 1, true);
                 BindInfo(_bld);
@@ -121,7 +121,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
             }
 
             var status = Share.Client.Editor.ChangeLevel(_bld.Index, level - 1);
-            if (status == ChangeCityReply.OK)
+            if (status == ChangeCityReply.Success)
             {
                 Share.Client.Editor.ChangeLevel(_bld.Index, level - 1, true);
                 BindInfo(_bld);
@@ -208,7 +208,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
             // Level -1 asks the editor to remove the building; as with level changes, the call
             // with true follows only an OK status.
             var status = Share.Client.Editor.ChangeLevel(_bld.Index, -1);
-            if (status == ChangeCityReply.OK)
+            if (status == ChangeCityReply.Success)
             {
                 MessageBoxLayer.Warning("The building has been removed", true);
                 var editor = Share.Client.Editor;

@@ -244,7 +244,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
         private void Callback(ClanReply reply, int descId)
         {
-            if (reply != ClanReply.Ok)
+            if (reply != ClanReply.Success)
             {
                 // Gives back the space reserved in DonateUnit.
                 _needed = _needed + Share.ConfigCity.Unit[descId].Weight; // undo substraction

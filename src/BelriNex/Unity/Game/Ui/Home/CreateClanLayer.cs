@@ -132,7 +132,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 opts.Country = Share.User.Country;
                 reply = opts.Check();
 
-                if (reply == ClanReply.Ok)
+                if (reply == ClanReply.Success)
                 {
                     _creating = true;
                     Share.Client.Clan.Create(opts, Result);
@@ -142,14 +142,14 @@ namespace BelriNex.Unity.Game.Ui.Home
             {
                 reply = opts.Check();
 
-                if (reply == ClanReply.Ok)
+                if (reply == ClanReply.Success)
                 {
                     _creating = true;
                     Share.Client.Clan.ChangeOptions(opts, Result);
                 }
             }
 
-            if (reply != ClanReply.Ok)
+            if (reply != ClanReply.Success)
             {
                 MessageBoxLayer.ShowCreateClanReply(reply);
             }
@@ -158,13 +158,13 @@ namespace BelriNex.Unity.Game.Ui.Home
         private void Result(ClanReply res)
         {
             // In edit mode only failures are reported; success just returns to the home scene.
-            if (_createMode || res != ClanReply.Ok)
+            if (_createMode || res != ClanReply.Success)
             {
                 MessageBoxLayer.ShowCreateClanReply(res);
             }
             _creating = false;
 
-            if (res == ClanReply.Ok)
+            if (res == ClanReply.Success)
             {
                 Share.Scenes.PopTill(Share.PrimaryScenes.HomeScene);
             }

@@ -175,7 +175,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 // Unfreezes whatever the reply; the screen opens only on success while the home
                 // scene is still active.
                 Share.UiEngine.Freezer.Unfreeze(Freezer.Id.ClanWarRequested);
-                if (reply == ClanReply.Ok && Share.PrimaryScenes.HomeScene.Active)
+                if (reply == ClanReply.Success && Share.PrimaryScenes.HomeScene.Active)
                 {
                     ShareUtils.Push(Share.PrimaryScenes.ClanWars);
                 }

@@ -2222,7 +2222,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // Nothing is marked dead or queued unless this first call returns Ok. The second call
             // with `true` runs only after every grave model has been flagged.
             ChangeCityReply rez = Share.CityService.CollectGraves(false);
-            if (rez != ChangeCityReply.Ok)
+            if (rez != ChangeCityReply.Success)
                 return;
 
             int obstaclesCount = _obstacleContainers.Count;

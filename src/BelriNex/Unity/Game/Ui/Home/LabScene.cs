@@ -37,7 +37,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // The first call with false only checks; the request is repeated with true only when
             // the check returns Ok.
             var rv = Share.Client.City.Research(_lab.Index, desc.Type, desc.Id, false);
-            if (rv == ChangeCityReply.Ok)
+            if (rv == ChangeCityReply.Success)
             {
                 StatisticUtils.Research(desc);
                 Share.Client.City.Research(_lab.Index, desc.Type, desc.Id, true);
@@ -53,7 +53,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // Same check-then-apply pattern: instant finish is applied only if the dry run
             // succeeds.
             var rv = Share.CityService.ImmediateComplete(_lab.Index, false);
-            if ( rv == ChangeCityReply.Ok )
+            if ( rv == ChangeCityReply.Success )
             {
                 Share.CityService.ImmediateComplete(_lab.Index, true);
             }

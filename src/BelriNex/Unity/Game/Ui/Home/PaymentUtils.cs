@@ -48,7 +48,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                     // only when the check returns OK.
                     ChangeCityReply replyCheck = Share.CityService.BuyResource(OfferResourceAmount(resourceToBuy), resourceToBuy, true);
                     
-                    if (replyCheck == ChangeCityReply.OK)
+                    if (replyCheck == ChangeCityReply.Success)
                     {
                         Share.CityService.BuyResource(OfferResourceAmount(resourceToBuy), resourceToBuy, true, true);
                     }
@@ -61,7 +61,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 {
                     // Passing false makes this a check, and the real upgrade follows only on OK.
                     ChangeCityReply reply = Share.CityService.UpgradeWeaponOffer(offer.WeaponType, offer.WeaponId, false);
-                    if (reply == ChangeCityReply.OK)
+                    if (reply == ChangeCityReply.Success)
                     {
                         Share.CityService.UpgradeWeaponOffer(offer.WeaponType, offer.WeaponId);
                         var description = Share.ConfigCity.GetWeaponDescription(offer.WeaponType, offer.WeaponId);

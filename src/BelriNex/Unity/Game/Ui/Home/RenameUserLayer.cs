@@ -118,7 +118,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // The first call passes false and only its reply is used here; the call with true
             // happens after the profanity check and analytics.
             var reply = Share.Client.City.Rename(name, false);
-            if (reply == ChangeCityReply.СС_ОК)
+            if (reply == ChangeCityReply.Success)
             {
                 var name2 = Antimat.RemoveMat(name, false);
                 // If filtering changed the name, the first attempt only shows the warning; once
@@ -152,7 +152,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
             // On a forced rename a successful reply shows no message box; any failed reply is
             // always shown.
-            if (_canCancel || reply != ChangeCityReply.СС_ОК)
+            if (_canCancel || reply != ChangeCityReply.Success)
             {
                 MessageBoxLayer.ShowRenameReply(reply);
             }

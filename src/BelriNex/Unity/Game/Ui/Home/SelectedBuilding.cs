@@ -1258,8 +1258,8 @@ namespace BelriNex.Unity.Game.Ui.Home
 			_lastSelectionWrongPos = !canPlace;
 
 			SelectionState selState = canPlace
-				 ? (_isRealBuilding ? SelectionState.Success : SelectionState.SuccessColored)
-				 : SelectionState.Failure;
+				 ? (_isRealBuilding ? SelectionState.Ok : SelectionState.New)
+				 : SelectionState.Bad;
 			foreach (var bldsel in _selectedObjects)
 			{
 				UpdateSelectionComponent(bldsel.Container, selState);

@@ -172,7 +172,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			// true when the check returns Ok; any other reply goes to ShowBuyForGemsReply.
 			Action action = () => {
 				var err = Share.CityService.BuyShield (shield, false);
-				if (err == ChangeCityReply.Ok) {
+				if (err == ChangeCityReply.Success) {
 					Share.CityService.BuyShield (shield, true);
 				} else {
 					ShowBuyForGemsReply (err, "ShieldBuy " + shield + " cost=" + cost);
@@ -198,7 +198,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		private void TreasureBuy (int count, int cost, ResourceId resource)
 		{
 			var err = Share.CityService.BuyResource (count, resource, false, false);
-			if (err == ChangeCityReply.Ok) {
+			if (err == ChangeCityReply.Success) {
 				Share.CityService.BuyResource (count, resource, false, true);
 			} else {
 				ShowBuyForGemsReply (err, "TreasureBuy count=" + count + ", cost=" + cost + ", res=" + resource);

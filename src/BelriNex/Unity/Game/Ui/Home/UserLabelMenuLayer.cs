@@ -119,7 +119,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
 
 			// Ranks count down toward ClanLord, so promoting is rank minus one and is hidden for a
 			// ClanLord; demoting is rank plus one and is hidden for a Newbie.
-			Promote.SetActive(!isMe && isInMyClan && _clanMember.Rank != ClanRank.ClanLord && ClanPermissions.CanChangeRank(myRank, _clanMember.Rank));
+			Promote.SetActive(!isMe && isInMyClan && _clanMember.Rank != ClanRank.Leader && ClanPermissions.CanChangeRank(myRank, _clanMember.Rank));
 			Demote.SetActive(!isMe && isInMyClan && _clanMember.Rank != ClanRank.Newbie && ClanPermissions.CanChangeRank(myRank, _clanMember.Rank));
 			KickOut.SetActive(!isMe && isInMyClan && ClanPermissions.CanRemove(myRank, _clanMember.Rank));
 
@@ -169,7 +169,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
 			CloseMenu();
 			// A promotion that would make the member ClanLord asks for confirmation first; other
 			// promotions are sent directly.
-			if (_clanMember.Rank - 1 == ClanRank.ClanLord) {
+			if (_clanMember.Rank - 1 == ClanRank.Leader) {
 				MessageBoxLayer.ShowConfirmationDialog(LangUtils.Lang("MessageBox.ChangeRank.Header"), LangUtils.Lang("MessageBox.ChangeRank.Txt", UserLabelScript.GetUserName()), DoPromote);
 			} else {
 				DoPromote();

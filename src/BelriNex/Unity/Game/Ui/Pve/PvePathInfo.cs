@@ -40,7 +40,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 
             // While planning (status Init, or edit mode with a non-zero planned length) the
             // planned path length is shown instead of the running voyage's time left.
-            TimeSpan left = path.Status == PveStatus.Init || Share.PveAnimator.EditMode && Share.PveAnimator.EditPathTimelength != TimeSpan.Zero
+            TimeSpan left = path.Status == PveStatus.Idle || Share.PveAnimator.EditMode && Share.PveAnimator.EditPathTimelength != TimeSpan.Zero
                 ? Share.PveAnimator.EditPathTimelength
                 : path.TimeLeft();
             // _inited forces the first write even when left equals the default TimeSpan.

@@ -772,7 +772,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
             if (ShipPosition == pos || Path.Contains(pos))
                 return FlyError.InPlace;
 
-            if (Map.Path.Status != PveStatus.Init && Map.Path.Status != PveStatus.Explore)
+            if (Map.Path.Status != PveStatus.Idle && Map.Path.Status != PveStatus.Explore)
                 return FlyError.InSailing;
 
             if (!_root.activeSelf || !Share.PveAnimator.EditMode)

@@ -667,7 +667,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
             if (path.StepTimeLeft.TotalMilliseconds > 0 && path.StepTimeLeft.TotalMilliseconds < 100)
                 return;
             var hasShip = path.Status == PveStatus.Sail && !QuestsUtils.InTutorial();
-            var hasPath = path.Status == PveStatus.None || _pathView.HasNewPath;
+            var hasPath = path.Status == PveStatus.Idle || _pathView.HasNewPath;
             // Going back is offered only when there is no new path.
             var canBack = !hasPath;
             var canHome = !Share.PveAnimator.InAnimation && path.AtHome && !QuestsUtils.InTutorial();
@@ -1246,7 +1246,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
         private void DoStop()
         {
             // Stopping does nothing while idle, exploring or returning.
-            if (Map.Path.Status == PveStatus.None || Map.Path.Status == PveStatus.Explore || Map.Path.Status == PveStatus.Return)
+            if (Map.Path.Status == PveStatus.Idle || Map.Path.Status == PveStatus.Explore || Map.Path.Status == PveStatus.Return)
             {
                 return; // can't cancel
             }
@@ -1262,7 +1262,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
         /// </summary>
         private void AutoStartExploring()
         {
-            if (Map.Path.Status == PveStatus.None)
+            if (Map.Path.Status == PveStatus.Idle)
             {
                 var pos = Map.Path.Position;
                 bool nonExplored = false;

@@ -372,7 +372,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 
 						// At the end of the animation a Step path that is partway along its points
 						// is reset on the server.
-						if (path.Status == PveStatus.Step && path.Points.Count > 0 && path.Seen.GetPointIndex() > 0)
+						if (path.Status == PveStatus.Sail && path.Points.Count > 0 && path.Seen.GetPointIndex() > 0)
 							Service.ResetPath(true);
 						
 						Share.PveAnimator.GetShipTransform(path.Seen, out pos, out rot, out endAnimation,

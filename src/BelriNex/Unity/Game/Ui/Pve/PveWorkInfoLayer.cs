@@ -98,7 +98,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
             {
                 error = "Pve.ErrorWorkNotAvailable";
             }
-            else if (work == PveReply.Ok)
+            else if (work == PveReply.Success)
             {
                 button = true;
             }
