@@ -68,7 +68,7 @@ namespace BelriNex.Unity.Game.Ui
             }
         }
 
-        protected override IInputState CreateInputState(IList<Touch> touches)
+        protected override IInputState CreateInputState(IList<global::Unity.GameEngine.Touch> touches)
         {
             return null;
         }
