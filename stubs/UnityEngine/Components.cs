@@ -41,7 +41,19 @@ namespace UnityEngine
         int ScreenWidth => targetTexture != null ? targetTexture.width : Screen.width;
         int ScreenHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public void ResetAspect() => aspectSet = null;
-        public void Render() { }
+        // runs the image effects on the camera's object (OnRenderImage), each handing its output to the next
+        public void Render()
+        {
+            var effects = GetComponents<MonoBehaviour>().Where(b => b.isActiveAndEnabled && FrameLoop.FindMethod(b.GetType(), "OnRenderImage", 2) != null).ToArray();
+            var source = effects.Length > 0 ? new RenderTexture(pixelWidth, pixelHeight, 24) : null;
+            for (var i = 0; i < effects.Length; i++)
+            {
+                var dest = i == effects.Length - 1 ? targetTexture : new RenderTexture(pixelWidth, pixelHeight, 0);
+                try { FrameLoop.FindMethod(effects[i].GetType(), "OnRenderImage", 2).Invoke(effects[i], new object[] { source, dest }); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
+                source = dest;
+            }
+        }
         public void RenderWithShader(Shader shader, string replacementTag) { }
         public void SetReplacementShader(Shader shader, string replacementTag) { }
         public void ResetReplacementShader() { }
@@ -324,7 +336,9 @@ namespace UnityEngine
             public float duration = 5f, startDelay, startLifetime = 5f, startSpeed = 5f, startSize = 1f, startRotation, gravity, simSpeed = 1f, rate = 10f;
             public MinMaxCurve startDelayCurve, startLifetimeCurve = 5f, startSpeedCurve = 5f, startSizeCurve = 1f, rateCurve = 10f;
             public MinMaxGradient startColor = Color.white;
-            public bool loop = true, playOnAwake = true, emission = true, shapeEnabled = true;
+            public bool loop = true, playOnAwake = true, emission = true, shapeEnabled = true, useMeshColors = true;
+            public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
+            public Mesh shapeMesh;
             public int maxParticles = 1000;
             public ParticleSystemSimulationSpace space;
             public ParticleSystemScalingMode scaling;
@@ -379,6 +393,9 @@ namespace UnityEngine
         {
             internal Settings s;
             public bool enabled { get => s.shapeEnabled; set => s.shapeEnabled = value; }
+            public ParticleSystemShapeType shapeType { get => s.shapeType; set => s.shapeType = value; }
+            public Mesh mesh { get => s.shapeMesh; set => s.shapeMesh = value; }
+            public bool useMeshColors { get => s.useMeshColors; set => s.useMeshColors = value; }
             public float radius { get; set; }
             public float angle { get; set; }
             public Vector3 scale { get; set; }
@@ -423,6 +440,7 @@ namespace UnityEngine
         public bool IsAlive() => IsAlive(true);
         public bool IsAlive(bool withChildren) => Systems(withChildren).Any(p => p.playing && (p.settings.loop || p.time < p.settings.duration + p.settings.startLifetime));
     }
+    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, Circle = 10, Edge = 12, Rectangle = 18 }
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
     public enum ParticleSystemSimulationSpace { Local, World, Custom }
     public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }
