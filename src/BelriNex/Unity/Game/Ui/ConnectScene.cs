@@ -243,7 +243,7 @@ namespace BelriNex.Unity.Game.Ui
 			{
 				_preinitedHomeScene = true;
 				_waitPrerenderHomeScene = true;
-				BuildingGameObject.PrerenderHomeBase.DoPreRender(Share.User.City, OnPrerenderDone);
+				Prerender.PrerenderHomeBase.DoPreRender(Share.User.City, OnPrerenderDone);
 
 				if(global::Unity.Social.GooglePlayAdapter.Enabled && global::Unity.Social.GooglePlayAdapter.LastAuthenticate)
 				{

@@ -206,7 +206,7 @@ namespace BelriNex.Unity.Game.Ui
 
 			// Offered only when the client setting exists, the tutorial finished less than a day
 			// ago and quest 200150 is still taken.
-			if (Client.ClientSettings("samsungWelcome") != null &&
+			if (Share.Client.ClientSettings("samsungWelcome") != null &&
 				(User.Now - Quests.TutorialCompleteTime) < TimeSpan.FromDays(1) &&
 				User.Pve.Quests.Taken.Contains(200150))
 			{
@@ -214,8 +214,8 @@ namespace BelriNex.Unity.Game.Ui
 				// OK, not when the popup opens.
 				var complete = new Action(() =>
 				{
-					Client.Pve.TapClose(200150);
-					Client.Pve.CollectReward(ConfigCity.Quest[200150]);
+					Share.Client.Pve.TapClose(200150);
+					Share.Client.Pve.CollectReward(ConfigCity.Quest[200150]);
 
 					PrimaryScenes.HomeScene.Layer.ShieldController.Set();
 

@@ -26,6 +26,12 @@ namespace BelriNex.Unity.Game.Ui
 {
 	public class MessageBoxLayer : UiLayerWithFrame
 	{
+		// LangUtils.Lang is an extension, which using static does not bring in by its plain name.
+		private static string Lang(string key, params object[] args)
+		{
+			return args.Length == 0 ? key.Lang() : key.Lang(args);
+		}
+
 		 public TMP_InputField InputField;
 		public TextMeshProUGUI InputTextTitle;
 		public TextMeshProUGUI MessageText;

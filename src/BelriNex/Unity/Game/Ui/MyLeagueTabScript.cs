@@ -2,6 +2,7 @@ using System;
 using Common.Nexus;
 using BelriNex.Model;
 using BelriNex.Model.Config;
+using BelriNex.Model.User;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Scroll;
 using TMPro;

@@ -1,6 +1,6 @@
 namespace BelriNex.Unity.Game.Ui
 {
-    using Unity.Utils;
+    using global::Unity.Utils;
     using UnityEngine;
     using UnityEngine.UI;
 
@@ -39,14 +39,14 @@ namespace BelriNex.Unity.Game.Ui
             // Plain mode casts to int before formatting, so values beyond the int range wrap.
             if (!mul10) {
                 if (plus > 0) {
-                    _text.text = nameprefix + Unity.Localization.TimeUtils.ToStringWithSpaces((int)val) + " + " + Unity.Localization.TimeUtils.ToStringWithSpaces((int)plus);
+                    _text.text = nameprefix + global::Unity.Localization.TimeUtils.ToStringWithSpaces((int)val) + " + " + global::Unity.Localization.TimeUtils.ToStringWithSpaces((int)plus);
                 }
                 else {
                     if (!useRatio) {
-                        _text.text = nameprefix + Unity.Localization.TimeUtils.ToStringWithSpaces((int) val);
+                        _text.text = nameprefix + global::Unity.Localization.TimeUtils.ToStringWithSpaces((int) val);
                     }
                     else {
-                        _text.text = nameprefix + Unity.Localization.TimeUtils.ToStringWithSpaces((int) val) + "/" + Unity.Localization.TimeUtils.ToStringWithSpaces((int) max);
+                        _text.text = nameprefix + global::Unity.Localization.TimeUtils.ToStringWithSpaces((int) val) + "/" + global::Unity.Localization.TimeUtils.ToStringWithSpaces((int) max);
                     }
                 }
             } else {

@@ -4,7 +4,7 @@ namespace BelriNex.Unity.Game.Ui
     using Common;
     using BelriNex.Unity.Game.Common;
     using UnityEngine;
-    using Unity.Social;
+    using global::Unity.Social;
 
     /// <summary>
     /// Shows only the sign-in buttons the caller enables and sends each click to the matching

@@ -12,9 +12,9 @@ using BelriNex.Unity.Game.Ui.Pve;
 using System;
 
 namespace BelriNex.Unity.Game.Ui {
-    using Model.Messages;
-    using Unity.GameEngine;
-    using Unity.Utils;
+    using global::Model.Messages;
+    using global::Unity.GameEngine;
+    using global::Unity.Utils;
     using UnityEngine;
     using UnityEngine.Events;
     using Object = UnityEngine.Object;

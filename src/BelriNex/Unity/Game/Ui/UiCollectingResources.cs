@@ -1,4 +1,4 @@
-using Utils;
+using Unity.Utils;
 using BelriNex.Model.Types;
 using UnityEngine;
 using System.Collections.Generic;

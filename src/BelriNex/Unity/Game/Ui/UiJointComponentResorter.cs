@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Unity.Utils;
 using UnityEngine;
-using Utils;
+using Unity.Utils;
 
 namespace BelriNex.Unity.Game.Ui
 {

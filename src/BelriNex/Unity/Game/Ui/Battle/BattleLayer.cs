@@ -1,4 +1,4 @@
-using Common;
+using BelriNex.Unity.Game.Ui.Common;
 using Unity.GameEngine;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace BelriNex.Unity.Game.Ui.ClanWar
 {
-    using Common;
+    using BelriNex.Unity.Game.Common;
     using ClanWar = Model.ClanWar.ClanWar;
     using Home;
 

@@ -1,7 +1,7 @@
 namespace BelriNex.Unity.Game.Ui.ClanWar
 {
     using System;
-    using Common;
+    using BelriNex.Unity.Game.Common;
     using global::Common.Nexus;
     using static global::BelriNex.Model.User.Layout;
     using Model.ClanWar;

@@ -1,6 +1,6 @@
 namespace BelriNex.Unity.Game.Ui.ClanWar
 {
-	using Common;
+	using BelriNex.Unity.Game.Common;
 	using Model.Clan;
 	using Model.Config;
 	using UnityEngine;

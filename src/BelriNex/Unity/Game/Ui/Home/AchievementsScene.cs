@@ -96,7 +96,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		{
 			if (Client == null ||
 				User == null ||
-				!Client.SessionActive ||
+				!Share.Client.SessionActive ||
 				!SocnetUtils.FacebookLastAuthenticated())
 			{
 				return;
@@ -156,7 +156,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			// The achievement value is only raised, never lowered, by the friend count.
 			if (User.Achievements[AchievementId.FacebookFriends].Value < count)
 			{
-				Client.UpdateAchievement(AchievementId.FacebookFriends, count);
+				Share.Client.UpdateAchievement(AchievementId.FacebookFriends, count);
 			}
 		}
 
@@ -204,14 +204,14 @@ namespace BelriNex.Unity.Game.Ui.Home
 				// Quest id 0 is ignored.
 				if (quest != 0)
 				{
-					Client.Pve.TapClose(quest);
+					Share.Client.Pve.TapClose(quest);
 					if (collectReward)
 					{
 						var q = ConfigCity.Quest[quest];
 						// A quest missing from config is closed without collecting a reward.
 						if (q != null)
 						{
-							Client.Pve.CollectReward(q);
+							Share.Client.Pve.CollectReward(q);
 						}
 					}
 				}
@@ -225,7 +225,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 				return Client != null &&
 						User != null &&
 						Client.SessionActiveAndReady &&
-						(Client.Battle == null || !Client.Battle.HasBattle);
+						(Share.Client.Battle == null || !Share.Client.Battle.HasBattle);
 			}
 		}
 

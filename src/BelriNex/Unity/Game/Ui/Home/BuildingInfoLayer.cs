@@ -1,7 +1,6 @@
 namespace BelriNex.Unity.Game.Ui.Home {
 	using System;
 	using Client;
-	using Client.UnitEvent;
 	using Model;
 	using Model.Config;
 	using Model.User;

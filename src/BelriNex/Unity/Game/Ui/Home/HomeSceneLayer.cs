@@ -7,6 +7,7 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Common;
+using BelriNex.Unity.Game.Ui.Common;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Pve;
 using TMPro;

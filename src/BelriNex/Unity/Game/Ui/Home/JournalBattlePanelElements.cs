@@ -1,5 +1,5 @@
 using System.Linq;
-using Model.Battle;
+using Common.Nexus;
 using Model.Messages;
 using Model.Types;
 using BelriNex.Model.Battle;

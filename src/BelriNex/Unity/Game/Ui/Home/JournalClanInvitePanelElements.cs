@@ -1,5 +1,4 @@
 using Common.Nexus;
-using Model.Clan;
 using Model.Messages;
 using Model.Types;
 using BelriNex.Model.Clan;

@@ -5,9 +5,9 @@ namespace BelriNex.Unity.Game.Ui.Home
 
     using global::Common.Nexus;
 
-    using Model.Messages;
+    using global::Model.Messages;
 
-    using Localization;
+    using global::Unity.Localization;
     using Scroll;
 
     using TMPro;

@@ -7,18 +7,20 @@ namespace BelriNex.Unity.Game.Ui.Home
     using UnityEngine;
 
     using Client.Net;
+    using global::Client.Net;
 
     using Model.Messages;
+    using global::Model.Messages;
     using Model.Types;
 
-    using Battle;
+    using Model.Battle;
 
     using global::Common.Nexus;
 
 
-    using Localization;
+    using global::Unity.Localization;
 
-    using GameEngine;
+    using global::Unity.GameEngine;
 
     /// <summary>
     /// Journal screen with defence, attack and mail tabs; only the shown tab is subscribed to live

@@ -12,8 +12,9 @@ namespace BelriNex.Unity.Game.Ui.Home
     using Model.Types;
     using Model.User;
 
-    using Localization;
+    using global::Unity.Localization;
     using Common;
+    using BelriNex.Unity.Game.Common;
 
     /// <summary>
     /// Laboratory screen: list of unit and spell upgrades, current research with countdown, and a

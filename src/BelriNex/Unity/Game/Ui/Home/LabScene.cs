@@ -6,7 +6,7 @@ namespace BelriNex.Unity.Game.Ui.Home
     using UnityEngine;
     using Model.Config;
     using Model.User;
-    using GameEngine;
+    using global::Unity.GameEngine;
     using Model.Types;
 
     /// <summary>

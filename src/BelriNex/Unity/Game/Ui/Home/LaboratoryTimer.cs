@@ -3,7 +3,7 @@ namespace BelriNex.Unity.Game.Ui.Home
     using UnityEngine;
     using UnityEngine.UI;
 
-    using Localization;
+    using global::Unity.Localization;
 
 	/// <summary>
 	/// Laboratory badge that switches between an idle marker and a progress bar with a timer icon.

@@ -5,9 +5,9 @@ namespace BelriNex.Unity.Game.Ui.Home
 
     using TMPro;
 
-    using GameEngine;
-    using Localization;
-    using Utils;
+    using global::Unity.GameEngine;
+    using global::Unity.Localization;
+    using global::Unity.Utils;
 
     /// <summary>
     /// Language picker popup, created once on first open and reused afterwards.

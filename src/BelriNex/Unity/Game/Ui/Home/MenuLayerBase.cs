@@ -3,8 +3,8 @@ namespace BelriNex.Unity.Game.Ui.Home
     using UnityEngine;
     using UnityEngine.UI;
 
-    using GameEngine;
-    using Utils;
+    using global::Unity.GameEngine;
+    using global::Unity.Utils;
 
     /// <summary>
     /// Base for popup menus shown next to a screen point, with an arrow pointing at the source.

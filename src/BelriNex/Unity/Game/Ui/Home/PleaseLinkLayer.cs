@@ -3,7 +3,7 @@ using TMPro;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Common;
-using Unity.Game;
+using BelriNex.Model.Types;
 using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Utils;

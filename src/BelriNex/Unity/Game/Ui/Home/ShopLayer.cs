@@ -9,6 +9,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 	using global::Unity.Localization;
 	using global::Unity.Statistics;
 	using global::Unity.Utils;
+	using Common;
 	using Model.Config;
 	using Model.Types;
 	using Model.User;

@@ -2,6 +2,8 @@ using System;
 using Common.Nexus;
 using BelriNex.Model;
 using BelriNex.Model.Config;
+using BelriNex.Model.Pve;
+using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using TMPro;
 using Unity.GameEngine;

@@ -2,8 +2,8 @@ namespace BelriNex.Unity.Game.Ui.Pve
 {
     using System;
     using System.Collections;
-    using Unity.GameEngine;
-    using Unity.Localization;
+    using global::Unity.GameEngine;
+    using global::Unity.Localization;
     using UnityEngine;
     using UnityEngine.UI;
 

@@ -4,7 +4,7 @@ using static global::Unity.Bundles.ConfigWithBundleList;
 using Unity.GameEngine;
 using Unity.Utils;
 using UnityEngine;
-using Utils;
+using Unity.Utils;
 using Debug = UnityEngine.Debug;
 using Touch = Unity.GameEngine.Touch;
 

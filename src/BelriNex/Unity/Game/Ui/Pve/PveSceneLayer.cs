@@ -1,8 +1,7 @@
 using System; using System.Collections.Generic; using System.Linq; using TMPro;
-using Common.Geometry; using Common.Lang; using Global;
-using BelriNex.Model.Config; using BelriNex.Model.Pve; using BelriNex.Model.Raid; using BelriNex.Model.Types; using BelriNex.Model.User; using BelriNex.Model.Chat;
-using BelriNex.Unity.Asts; using BelriNex.Unity.Assets;
-using BelriNex.Unity.Game.Chat; using BelriNex.Unity.Game.Clan; using BelriNex.Unity.Game.Common;
+using Common.Geometry;
+using BelriNex.Model.Config; using BelriNex.Model.Pve; using BelriNex.Model.Types; using BelriNex.Model.User;
+using BelriNex.Unity.Game.Common;
 using UnityEngine; using UnityEngine.UI; using Unity.GameEngine; using Unity.Utils;
 
 namespace BelriNex.Unity.Game.Ui.Pve

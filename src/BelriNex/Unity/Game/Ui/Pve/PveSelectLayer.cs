@@ -2,7 +2,6 @@ using System; using System.Collections;
 using UnityEngine; using UnityEngine.UI; using TMPro;
 using BelriNex.Model.Config;
 using BelriNex.Model.User; using BelriNex.Model.Clan; using BelriNex.Model.Types;
-using BelriNex.Unity.Asts; using BelriNex.Unity.Assets;
 using Unity.GameEngine; 
 namespace BelriNex.Unity.Game.Ui.Pve {
 /// <summary>

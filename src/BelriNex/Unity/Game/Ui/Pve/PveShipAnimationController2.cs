@@ -11,7 +11,6 @@ using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Components.Pve;
 using Unity.Localization;
 using Unity.Utils;
-using UnityUtils = Unity.Utils.UnityUtils;
 
 namespace BelriNex.Unity.Game.Ui.Pve
 {

@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using BelriNex.Model.Pve;
+using BelriNex.Unity.Game.Ui.Common;
 using BelriNex.Model;
 using BelriNex.Model.User;
 using Unity.Localization;

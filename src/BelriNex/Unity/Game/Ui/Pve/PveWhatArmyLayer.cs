@@ -1,5 +1,4 @@
 using System;
-using Extensions;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;

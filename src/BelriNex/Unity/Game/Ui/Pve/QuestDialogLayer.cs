@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ICSharpCode.SharpZipLib.Zip;
 using Common.Nexus;
 using static global::Common.Nexus.DebugLog;
 using BelriNex.Model;
@@ -12,7 +11,7 @@ using BelriNex.Unity.Game.Common;
 using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Utils;
-using Components;
+using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Audio;
 using TMPro;
 using UnityEngine;

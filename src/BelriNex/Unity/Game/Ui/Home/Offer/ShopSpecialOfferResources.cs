@@ -1,3 +1,4 @@
+using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Unity.Game.Common;
 using TMPro;
