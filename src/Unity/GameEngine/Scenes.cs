@@ -60,7 +60,7 @@ namespace Unity.GameEngine
         /// Removes every scene above the given one, and the scene itself when withIt is true; a
         /// scene not in the stack is only logged.
         /// </summary>
-        public void PopTill(SceneBase scene, bool withIt)
+        public void PopTill(SceneBase scene, bool withIt = false)
         {
             var i = _scenes.Count - 1;
             var last = i;

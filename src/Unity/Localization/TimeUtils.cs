@@ -140,7 +140,7 @@ namespace Unity.Localization
         /// Shows at most two adjacent non-zero-led units unless detailed, with each unit's suffix
         /// from Lang. If lang is given, the result is inserted into that format key.
         /// </summary>
-        public static string ToUiString(this TimeSpan ts, string lang, bool detailed, bool showZeroSeconds = true)
+        public static string ToUiString(this TimeSpan ts, string lang = null, bool detailed = false, bool showZeroSeconds = true)
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             // Adding 990 ms rounds a fractional second up, so 4.2 s shows as 5 s. A whole second

@@ -229,7 +229,7 @@ namespace Unity.Utils {
 			return obj;
 		}
 
-		public void AllChildrenToPool(Transform content, bool setParent, bool silentOnDestroy = false) {
+		public void AllChildrenToPool(Transform content, bool setParent = false, bool silentOnDestroy = false) {
 			TailChildrenToPool(content, 0, setParent, silentOnDestroy);
 		}
 
@@ -237,7 +237,7 @@ namespace Unity.Utils {
 		/// Walks backwards because returning a child may reparent it, which shifts the indices of
 		/// later siblings.
 		/// </summary>
-		public void TailChildrenToPool(Transform content, int fromIndex, bool setParent, bool silentOnDestroy = false) {
+		public void TailChildrenToPool(Transform content, int fromIndex = 0, bool setParent = false, bool silentOnDestroy = false) {
 			var count = content.childCount;
 			while (count-- > fromIndex) {
 				ReturnToPool(content.GetChild(count).gameObject, setParent, silentOnDestroy);

@@ -97,7 +97,7 @@ namespace BelriNex.Client.Net
 			_onRelease = null;
 		}
 
-		public AttackResult Attack(bool doIt, ObjectId victimId, bool war = false, long? messageId = null)
+		public AttackResult Attack(bool doIt, ObjectId victimId = default(ObjectId), bool war = false, long? messageId = null)
 		{
 			// Revenge and war attacks target a specific victim, so a stale request or invalid id
 			// is logged but not blocked.

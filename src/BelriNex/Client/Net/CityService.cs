@@ -79,7 +79,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//---------------------------------------------------------------------------------
-		public ChangeCityReply Build(BuildingDescription description, FVector p, Rotation rotation, bool doIt) {
+		public ChangeCityReply Build(BuildingDescription description, FVector p, Rotation rotation, bool doIt = true) {
 			WorkerBuilding worker;
 			ChangeCityReply reply = BuildingActions.Build(User, description, p, rotation, doIt, out worker);
 			if (doIt) {
@@ -93,7 +93,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//-----------------------------------------------------------------------------------
-		public ChangeCityReply ImmediateBuild(int workerIndex, bool doIt) {
+		public ChangeCityReply ImmediateBuild(int workerIndex, bool doIt = true) {
 			IWorker worker;
 			ChangeCityReply reply = BuildingActions.ImmediateBuild(User, workerIndex, doIt, out worker);
 			if (doIt) {
@@ -120,7 +120,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//-----------------------------------------------------------------------------------
-		public ChangeCityReply Collect(int index, bool doIt) {
+		public ChangeCityReply Collect(int index, bool doIt = true) {
 			ChangeCityReply reply = BuildingActions.Collect(User, index, doIt);
 			if (doIt) {
 				if (reply == ChangeCityReply.Success) {
@@ -132,7 +132,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//-----------------------------------------------------------------------------------
-		public ChangeCityReply Upgrade(int index, bool doIt) {
+		public ChangeCityReply Upgrade(int index, bool doIt = true) {
 			WorkerBuilding worker;
 			ChangeCityReply reply = BuildingActions.Upgrade(User, index, doIt, out worker);
 			if (doIt) {
@@ -146,7 +146,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//---------------------------------------------------------------------------------
-		public ChangeCityReply Produce(int index, IWeaponDescription description, int count, bool doIt) {
+		public ChangeCityReply Produce(int index, IWeaponDescription description, int count, bool doIt = true) {
 			// The producer state is read before the action runs, so the command carries the state
 			// as it was before the change. The cast throws if the building is not a producer.
 			ProducerState state = ((ProducerBuilding)User.City.Buildings[index]).State;
@@ -163,7 +163,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//---------------------------------------------------------------------------------
-		public ChangeCityReply Dequeue(int index, int unitIndex, int count, bool doIt) {
+		public ChangeCityReply Dequeue(int index, int unitIndex, int count, bool doIt = true) {
 			// State is captured before the dequeue changes it, as in Produce.
 			ProducerBuilding building = (ProducerBuilding)User.City.Buildings[index];
 			ProducerState state = building.State;
@@ -180,7 +180,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//-----------------------------------------------------------------------------------
-		public ChangeCityReply DestroyWeapon(Weapon weapon, bool clan, bool doIt) {
+		public ChangeCityReply DestroyWeapon(Weapon weapon, bool clan = false, bool doIt = true) {
 			ChangeCityReply reply = CityActions.DestroyWeapon(User, weapon, clan, doIt);
 			if (doIt) {
 				if (reply == ChangeCityReply.Success) {
@@ -207,7 +207,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//-----------------------------------------------------------------------------------
-		public ChangeCityReply ImmediateComplete(int index, bool doIt) {
+		public ChangeCityReply ImmediateComplete(int index, bool doIt = true) {
 			// Snapshot taken before completion; a non-producer sends a default state. The
 			// laboratory's research fields are read before the action clears them, so the cancel
 			// matches the scheduled notification.
@@ -228,7 +228,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//-----------------------------------------------------------------------------------
-		public ChangeCityReply Boost(int index, bool reuse, bool doIt) {
+		public ChangeCityReply Boost(int index, bool reuse, bool doIt = true) {
 			ChangeCityReply reply = BuildingActions.Boost(User, index, reuse, doIt);
 			if (doIt) {
 				if (reply == ChangeCityReply.Success) {
@@ -240,7 +240,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//-----------------------------------------------------------------------------------
-		public ChangeCityReply BoostAll(BuildingDescription description, out Cost cost, bool doIt) {
+		public ChangeCityReply BoostAll(BuildingDescription description, out Cost cost, bool doIt = true) {
 			ChangeCityReply reply = BuildingActions.BoostAll(User, description, out cost, doIt);
 			if (doIt) {
 				if (reply == ChangeCityReply.Success) {
@@ -252,7 +252,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//---------------------------------------------------------------------------------
-		public ChangeCityReply BuyResource(int count, ResourceId resource, bool featured, bool doIt) {
+		public ChangeCityReply BuyResource(int count, ResourceId resource, bool featured = false, bool doIt = true) {
 			ChangeCityReply reply = CityActions.BuyResource(User, count, resource, featured, doIt);
 			if (doIt) {
 				if (reply == ChangeCityReply.Success) {
@@ -277,7 +277,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//---------------------------------------------------------------------------------
-		public ChangeCityReply Cancel(int workerIndex, bool doIt) {
+		public ChangeCityReply Cancel(int workerIndex, bool doIt = true) {
 			// The worker is fetched before cancelling, so its notification can still be cancelled
 			// afterwards.
 			WorkerBuilding worker = User.City.Workers[workerIndex] as WorkerBuilding;
@@ -293,7 +293,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//-----------------------------------------------------------------------------------
-		public ChangeCityReply ReloadTrap(int index, out Cost cost, bool doIt) {
+		public ChangeCityReply ReloadTrap(int index, out Cost cost, bool doIt = true) {
 			ChangeCityReply reply = BuildingActions.ReloadTrap(User, index, out cost, doIt);
 			if (doIt) {
 				if (reply == ChangeCityReply.Success) {
@@ -319,7 +319,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//-----------------------------------------------------------------------------------
-		public ChangeCityReply RemoveObstacle(int index, bool doIt) {
+		public ChangeCityReply RemoveObstacle(int index, bool doIt = true) {
 			// Obstacle info is taken before removal and sent with the command.
 			var obstaclesInfo = CityActions.ObstaclesInfo(User);
 			ChangeCityReply reply = CityActions.RemoveObstacle(User, index, doIt);
@@ -436,7 +436,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//---------------------------------------------------------------------------------
-		public ChangeCityReply UpgradeWeaponOffer(WeaponType type, int weaponId, bool doIt) {
+		public ChangeCityReply UpgradeWeaponOffer(WeaponType type, int weaponId, bool doIt = true) {
 			var reply = User.UpgradeWeaponOffer(type, weaponId, doIt);
 			if (reply == ChangeCityReply.Success) {
 				if (doIt) {

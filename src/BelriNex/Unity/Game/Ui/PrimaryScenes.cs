@@ -384,7 +384,7 @@ namespace BelriNex.Unity.Game.Ui {
             }
         }
 
-        public void ShowPveScene(bool skipBattleChoise, bool pvpArrow = false, bool pveArrow = false)
+        public void ShowPveScene(bool skipBattleChoise = false, bool pvpArrow = false, bool pveArrow = false)
         {
             StatisticUtils.GotoWorld();
             var scene = PveScene;
@@ -427,7 +427,7 @@ namespace BelriNex.Unity.Game.Ui {
             get { return this._artifactScene ?? (this._artifactScene = new ArtifactScene()); }
         }
 
-        public void ShowArtifactScene(bool playAddNewPart) {
+        public void ShowArtifactScene(bool playAddNewPart = false) {
             // Pushed before Set, so Set runs on a scene already on the stack.
             ShareUtils.Push(this.ArtifactScene);
             this.ArtifactScene.Set(playAddNewPart);

@@ -183,7 +183,7 @@ namespace BelriNex.Unity.Game.Ui
             }
         }
 
-        public IInputState CreateMoverInputState(bool getAnyMovedTouch)
+        public IInputState CreateMoverInputState(bool getAnyMovedTouch = false)
         {
             // Dragging only starts for buildings; obstacles and an empty selection return no input
             // state.

@@ -205,7 +205,7 @@ namespace BelriNex.Unity.Game.Ui
 			return this;
 		}
 
-		public WeaponPanelScript SetSprite(WeaponType type, int descId, int level)
+		public WeaponPanelScript SetSprite(WeaponType type, int descId, int level = 0)
 		{
 			UnitIcon.sprite = Share.PrefabLinks.UnitLinks.GetWeaponSprite(type, descId, level);
 			Type = type;
@@ -550,7 +550,7 @@ namespace BelriNex.Unity.Game.Ui
 			return _clan;
 		}
 
-		public WeaponPanelScript EnablePressAndHold(Action<int, int, int> hold, Action<int, int> release, TimeSpan pause, bool zeroRelease)
+		public WeaponPanelScript EnablePressAndHold(Action<int, int, int> hold, Action<int, int> release, TimeSpan pause = default(TimeSpan), bool zeroRelease = false)
 		{
 			var button = ThisButton;
 			button.PressAndHold = true;

@@ -94,8 +94,8 @@ namespace BelriNex.Unity.Game.Ui.Home
 
 		private static void CheckInvitedFriendsAchieve()
 		{
-			if (Client == null ||
-				User == null ||
+			if (Share.Client == null ||
+				Share.User == null ||
 				!Share.Client.SessionActive ||
 				!SocnetUtils.FacebookLastAuthenticated())
 			{
@@ -147,8 +147,8 @@ namespace BelriNex.Unity.Game.Ui.Home
 
 		private static void OnMyInvitedFriends(int count)
 		{
-			if (Client == null ||
-				User == null)
+			if (Share.Client == null ||
+				Share.User == null)
 			{
 				return;
 			}
@@ -222,9 +222,9 @@ namespace BelriNex.Unity.Game.Ui.Home
 		{
 			get
 			{
-				return Client != null &&
-						User != null &&
-						Client.SessionActiveAndReady &&
+				return Share.Client != null &&
+						Share.User != null &&
+						Share.Client.SessionActiveAndReady &&
 						(Share.Client.Battle == null || !Share.Client.Battle.HasBattle);
 			}
 		}

@@ -2,6 +2,7 @@ using System;
 using Common.Nexus;
 using BelriNex.Client;
 using BelriNex.Model.Clan;
+using Unity.Localization;
 using BelriNex.Unity.Game.Common;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2636,7 +2636,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             }
         }
 
-        public void ShowDestroyedBuildings(BattleDamage damage, bool pause)
+        public void ShowDestroyedBuildings(BattleDamage damage, bool pause = false)
         {
             if (Share.Client == null)
                 return;

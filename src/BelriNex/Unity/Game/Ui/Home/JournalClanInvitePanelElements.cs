@@ -4,6 +4,7 @@ using Model.Types;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Messages;
 using BelriNex.Model.Types;
+using BelriNex.Model.User;
 using BelriNex.Unity.Game.Ui.Scroll;
 using TMPro;
 using Unity.Localization;

@@ -5,6 +5,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
     using global::Common.Nexus;
 
+    using Model.Messages;
     using global::Model.Messages;
 
     using global::Unity.Localization;

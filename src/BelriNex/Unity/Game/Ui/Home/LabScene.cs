@@ -90,7 +90,7 @@ namespace BelriNex.Unity.Game.Ui.Home
         {
         }
 
-        protected override IInputState CreateInputState(IList<GameEngine.Touch> touches)
+        protected override IInputState CreateInputState(IList<global::Unity.GameEngine.Touch> touches)
         {
             return null;
         }

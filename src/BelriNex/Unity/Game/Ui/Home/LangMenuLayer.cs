@@ -37,7 +37,7 @@ namespace BelriNex.Unity.Game.Ui.Home
         /// </summary>
         private void Init()
         {
-            var langs = Unity.Localization.Lang.Instance.KnownLangNames();
+            var langs = global::Unity.Localization.Lang.Instance.KnownLangNames();
 
             var text = Button.GetComponentInChildren<TextMeshProUGUI>();
             text.text = langs[0];
@@ -66,7 +66,7 @@ namespace BelriNex.Unity.Game.Ui.Home
         {
             Active = false;
 
-            var lang = Unity.Localization.Lang.Instance;
+            var lang = global::Unity.Localization.Lang.Instance;
             // Index i in the names list must match index i in KnownLangs.
             lang.Language = lang.KnownLangs()[index];
         }

@@ -278,7 +278,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		/// Counts how many more buildings can be placed; a null categoryName counts every category.
 		/// Example: limit 3 and 1 built adds 2, while a wall with room adds only 1.
 		/// </summary>
-		public static int CountAvailableInCategory (string categoryName)
+		public static int CountAvailableInCategory (string categoryName = null)
 		{
 			var config = Share.ConfigCity;
 			var buildings = Share.City.Buildings;

@@ -40,7 +40,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		private readonly List<DestroyedBuilding> _destroyedBuildings = new List<DestroyedBuilding>();
 
 		public ShowDestroyedBuildingsAtBase (bool doRestoring, Buildings buildings, int[] damages, PoolOne iconPoolProgressbar,
-			SelectedBuildingSimple.GetBuildingContainer getBuildingContainer, OnBuildingRestored onBuildingRestored)
+			SelectedBuildingSimple.GetBuildingContainer getBuildingContainer, OnBuildingRestored onBuildingRestored = null)
 		{
 			this._iconPoolProgressbar = iconPoolProgressbar;
 			this._getBuildingContainer = getBuildingContainer;

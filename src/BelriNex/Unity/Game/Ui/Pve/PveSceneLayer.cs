@@ -2,6 +2,7 @@ using System; using System.Collections.Generic; using System.Linq; using TMPro;
 using Common.Geometry;
 using BelriNex.Model.Config; using BelriNex.Model.Pve; using BelriNex.Model.Types; using BelriNex.Model.User;
 using BelriNex.Unity.Game.Common;
+using BelriNex.Unity.Game.Ui.Common;
 using UnityEngine; using UnityEngine.UI; using Unity.GameEngine; using Unity.Utils;
 
 namespace BelriNex.Unity.Game.Ui.Pve
