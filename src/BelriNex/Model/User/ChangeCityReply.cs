@@ -78,6 +78,8 @@ namespace BelriNex.Model.User {
         /// </summary>
         StorageFilled = 0x20_0000,
 
+        SpaceShortage = 0x40_0000,
+
         /// <summary>
         /// This jumps to 0x100_0000. The unassigned bits in between must not be reused without
         /// checking every mask test.

@@ -160,7 +160,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
         var key = string.Format("RobotsAttack {0} for {1}", level, Share.User.Id);
         var value = PlayerPrefs.GetInt(key, 0);
         PlayerPrefs.SetInt(key, value + 1);
-        return value == 0 ? FakeSetting.Tutorial03Lose : FakeSetting.Tutorial03Win;
+        return value == 0 ? FakeSetting.StrongBot : FakeSetting.WeakBot;
       }
 
       return FakeSetting.None;

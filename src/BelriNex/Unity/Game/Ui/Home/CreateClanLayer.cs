@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace BelriNex.Unity.Game.Ui.Home
 {
-    public class CreateClanLayer : UiLayerWithFrame
+    public partial class CreateClanLayer : UiLayerWithFrame
     {
         public TMP_InputField Name;
         public TextMeshProUGUI NameLabel;

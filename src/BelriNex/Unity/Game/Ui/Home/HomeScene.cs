@@ -1248,7 +1248,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // With no capacity, a weight of 0 would otherwise count as full.
             return capacity > 0 && weight == capacity
                 ? BuildingFill.Filled
-                : BuildingFill.NormalForArmy;
+                : BuildingFill.Full;
         }
 
         bool UpdateWeaponsFill()

@@ -200,7 +200,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
             var wave = NextWave;
             // Wave id 200 is started with WinTwoRounds; every other wave uses Real.
-            var setting = wave != null && wave.Id == 200 ? FakeSetting.WinTwoRounds : FakeSetting.Real;
+            var setting = wave != null && wave.Id == 200 ? FakeSetting.WeakBot : FakeSetting.None;
             StartWave(setting, null);
         }
 

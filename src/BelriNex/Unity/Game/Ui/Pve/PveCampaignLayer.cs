@@ -226,7 +226,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 			// First call with false to check the attack can be made. The real attack, with true,
 			// only runs inside the starter after the battle scene is prepared for this level.
 			var result = Share.Client.Battle.PveAttack(_battleLevel, shipArmy, false);
-			if (result == AttackResult.Ok)
+			if (result == AttackResult.Success)
 			{
 				_onPrepareToStartBattle?.Invoke();
 				StatisticUtils.PveStartBattle(shipArmy);
