@@ -72,6 +72,7 @@ namespace UnityEngine
             for (var j = 0; j < blockHeight; j++) for (var i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
         public void SetPixels32(Color32[] colors) => SetPixels(colors.Select(c => (Color)c).ToArray());
+        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors) => SetPixels(x, y, blockWidth, blockHeight, colors.Select(c => (Color)c).ToArray());
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
         public bool Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; return true; }

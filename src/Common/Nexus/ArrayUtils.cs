@@ -14,6 +14,11 @@ namespace Common.Nexus
                 array[i] = value;
         }
 
+        public static T[] Copy<T>(this T[] array)
+        {
+            return (T[])array.Clone();
+        }
+
         public static void Add<T>(ref T[] array, T value)
         {
             Insert(ref array, array == null ? 0 : array.Length, value);

@@ -207,7 +207,7 @@ namespace Unity.GameEngine
         /// Лэяеры сцен активируются и деактивируются при достижении сцены.
         /// Скрытие пустого лэяера (без работы) приводит к уменьшению нагрузки.
         /// </summary>
-        public void RegisterLayer(GameObject layer, bool active)
+        public void RegisterLayer(GameObject layer, bool active = true)
         {
             // A layer registered twice keeps its first state. It is shown only when both the scene
             // and the requested flag are active.
@@ -224,7 +224,7 @@ namespace Unity.GameEngine
             _layers.Remove(layer.gameObject);
         }
 
-        public void RegisterLayer(UiLayerBase layer, bool active)
+        public void RegisterLayer(UiLayerBase layer, bool active = true)
         {
             RegisterLayer(layer.gameObject, active);
             layer.AddedToScene(this);

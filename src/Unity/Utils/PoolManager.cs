@@ -229,7 +229,7 @@ namespace Unity.Utils {
 			return obj;
 		}
 
-		public void AllChildrenToPool(Transform content, bool setParent = false, bool silentOnDestroy = false) {
+		public void AllChildrenToPool(Transform content, bool setParent = true, bool silentOnDestroy = false) {
 			TailChildrenToPool(content, 0, setParent, silentOnDestroy);
 		}
 
@@ -237,7 +237,7 @@ namespace Unity.Utils {
 		/// Walks backwards because returning a child may reparent it, which shifts the indices of
 		/// later siblings.
 		/// </summary>
-		public void TailChildrenToPool(Transform content, int fromIndex = 0, bool setParent = false, bool silentOnDestroy = false) {
+		public void TailChildrenToPool(Transform content, int fromIndex = 0, bool setParent = true, bool silentOnDestroy = false) {
 			var count = content.childCount;
 			while (count-- > fromIndex) {
 				ReturnToPool(content.GetChild(count).gameObject, setParent, silentOnDestroy);
@@ -304,7 +304,7 @@ namespace Unity.Utils {
 		/// <summary>
 		/// Prefab keys and stored parents are kept in _parents. Only the instances and lists go.
 		/// </summary>
-		public void Clear(bool destroySpawnedObjects) {
+		public void Clear(bool destroySpawnedObjects = true) {
 			if (destroySpawnedObjects) {
 				foreach (var obj in _spawnedObjects.Keys) {
 					Object.Destroy(obj);

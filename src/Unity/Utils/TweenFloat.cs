@@ -57,7 +57,7 @@ namespace Unity.Utils
             }
         }
 
-        public bool StartTween(float duration, bool inverse)
+        public bool StartTween(float duration, bool inverse = false)
         {
             return StartTween(duration, inverse, Time.time);
         }

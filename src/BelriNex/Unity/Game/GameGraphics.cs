@@ -89,7 +89,7 @@ namespace BelriNex.Unity.Game
         /// Reuses one mover for the whole session and resets it, so settings like locks from the
         /// last caller must be set again by each caller.
         /// </summary>
-        public CameraMover MakeCameraMover(Action<Vector2> clickAction, bool locked = false)
+        public CameraMover MakeCameraMover(Action<Vector2> clickAction = null, bool locked = false)
         {
             if (CameraMover == null)
             {

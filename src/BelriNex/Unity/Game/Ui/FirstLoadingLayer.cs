@@ -119,8 +119,8 @@ namespace BelriNex.Unity.Game.Ui
 			}
 			else
 			{
-				ImageManager.StoreImage(Logo, PrefabLinks.SpritesLinks.LogoSpritePath);
-				ImageManager.StoreImage(Background, PrefabLinks.SpritesLinks.LoadingTexturePath);
+				ImageManager.StoreImage(Logo, Share.PrefabLinks.SpritesLinks.LogoSpritePath);
+				ImageManager.StoreImage(Background, Share.PrefabLinks.SpritesLinks.LoadingTexturePath);
 
 				Logo.sprite = null;
 				Background.texture = null;

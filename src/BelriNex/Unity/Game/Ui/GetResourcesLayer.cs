@@ -104,11 +104,11 @@ namespace BelriNex.Unity.Game.Ui
 				_onCollect();
 			}
 
-			if (PrimaryScenes.HomeSceneMade())
+			if (Share.PrimaryScenes.HomeSceneMade())
 			{
 				// Floating labels only appear if the home scene exists; the callback runs either
 				// way.
-				ResourceCollectingUtils.ShowCollectedResources(PrimaryScenes.HomeScene.Layer, _resources, 0.54f, 0.5f, -0.04f, 0.0f);
+				ResourceCollectingUtils.ShowCollectedResources(Share.PrimaryScenes.HomeScene.Layer, _resources, 0.54f, 0.5f, -0.04f, 0.0f);
 			}
 
 			Reset();
@@ -189,7 +189,7 @@ namespace BelriNex.Unity.Game.Ui
 			});
 		}
 
-		public static void Show(string text, BelriNex.Model.Types.Resources reward, Action onCollect)
+		public static void Show(string text, BelriNex.Model.Types.Resources reward, Action onCollect = null)
 		{
 			Show(LangUtils.Lang(DefaultTitleLangId), text, reward, onCollect);
 		}
@@ -217,7 +217,7 @@ namespace BelriNex.Unity.Game.Ui
 					Share.Client.Pve.TapClose(200150);
 					Share.Client.Pve.CollectReward(ConfigCity.Quest[200150]);
 
-					PrimaryScenes.HomeScene.Layer.ShieldController.Set();
+					Share.PrimaryScenes.HomeScene.Layer.ShieldController.Set();
 
 					if (onCollect != null)
 					{

@@ -9,6 +9,7 @@ using TMPro;
 using Unity.Localization;
 using Unity.Social;
 using Unity.Utils;
+using Utils = Unity.Utils.Utils;
 using BelriNex.Model;
 using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Ui.Home;

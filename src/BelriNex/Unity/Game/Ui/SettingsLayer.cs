@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Common.Nexus;
-using static global::Common.Nexus.DebugLog;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using static global::BelriNex.Model.User.Buildings;

@@ -20,9 +20,9 @@ namespace BelriNex.Unity.Game.Ui
 
 		public void LoadAndActivate()
 		{
-			var loader = ImageManager.SyncLoader();
-			ImageManager.AddTutorialSpriteToLoad(loader, Hand, TutorialSprite.Hand);
-			ImageManager.AddTutorialSpriteToLoad(loader, Trail, TutorialSprite.Area2);
+			var loader = Share.ImageManager.SyncLoader();
+			Share.ImageManager.AddTutorialSpriteToLoad(loader, Hand, TutorialSprite.Hand);
+			Share.ImageManager.AddTutorialSpriteToLoad(loader, Trail, TutorialSprite.Area2);
 			loader.Commit(OnLoaded);
 		}
 
@@ -52,8 +52,8 @@ namespace BelriNex.Unity.Game.Ui
 			_startTime = 0;
 			// Sprites are released on every disable, so the next show must go through
 			// LoadAndActivate again.
-			ImageManager.UnloadSpriteFromImage(Hand);
-			ImageManager.UnloadSpriteFromImage(Trail);
+			Share.ImageManager.UnloadSpriteFromImage(Hand);
+			Share.ImageManager.UnloadSpriteFromImage(Trail);
 		}
 	}
 }

@@ -233,7 +233,7 @@ namespace BelriNex.Unity.Game.Ui
 
 		public void Awake()
 		{
-			_resourcePrefab = PrefabLinks.UiLinks.GetPrefab("UiResource_" + (int)ResourceId);
+			_resourcePrefab = Share.PrefabLinks.UiLinks.GetPrefab("UiResource_" + (int)ResourceId);
 		}
 
 		public void Run(Vector2 targetPosition, float distance, int count, System.Action onEachParticleArrived = null)

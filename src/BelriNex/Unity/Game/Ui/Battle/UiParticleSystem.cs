@@ -1,4 +1,4 @@
-using UnityEngine.UI;
+using Unity.Utils.UiGraphics;
 
 namespace BelriNex.Unity.Game.Ui.Battle
 {
@@ -6,7 +6,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
     /// Particles drawn on the canvas as a UI graphic, so their sprite comes through ImageManager
     /// like an image's.
     /// </summary>
-    public class UiParticleSystem : MaskableGraphic
+    public class UiParticleSystem : GraphicWithTextureAndSprite
     {
     }
 }

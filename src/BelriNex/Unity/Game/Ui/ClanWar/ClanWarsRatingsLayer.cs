@@ -6,6 +6,7 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
     using UnityEngine;
     using UnityEngine.UI;
     using global::Unity.Utils;
+    using Utils = global::Unity.Utils.Utils;
 
     /// <summary>
     /// Top layer of the war ratings screen, switching between the war info tab and the divisions

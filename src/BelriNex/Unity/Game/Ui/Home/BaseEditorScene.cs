@@ -18,6 +18,7 @@ using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Utils;
 using UnityEngine;
+using Touch = Unity.GameEngine.Touch;
 
 namespace BelriNex.Unity.Game.Ui.Home {
     /// <summary>

@@ -13,6 +13,7 @@ using BelriNex.Unity.Game.Ui.Common;
 using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Utils;
+using Utils = Unity.Utils.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

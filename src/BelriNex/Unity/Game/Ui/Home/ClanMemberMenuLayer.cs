@@ -109,7 +109,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             VisitButton.SetActive(userElementsActive);
             ViewClanButton.SetActive(!userElementsActive);
             Line.SetActive(userElementsActive);
-            ClanWar war = Share.PrimaryScenes.ClanWars.MyClanWar;
+            Model.ClanWar.ClanWar war = Share.PrimaryScenes.ClanWars.MyClanWar;
             // A user-specific reason not to attack is checked first, and the general war check
             // only when there is none; null means an attack is allowed.
             string err = ClanWarClientUtils.CanAttackUser(war, UserLabelScript.GetUserId()) ?? ClanWarClientUtils.CanAttack(war);

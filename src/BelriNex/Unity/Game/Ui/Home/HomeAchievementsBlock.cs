@@ -234,7 +234,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			{
                 if (CanShowTipForQuest(qq.Id))
 				{
-					if (!qq.CompleteCondition(qq, Share.Quests, true))
+					if (!qq.CompleteCondition.Invoke(qq, Share.Quests, true))
 					{
 						best = qq;
 					}

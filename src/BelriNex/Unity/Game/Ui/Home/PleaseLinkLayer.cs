@@ -61,7 +61,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // Records the HQ level at open time so CheckShow skips this popup until the HQ level
             // changes; it is saved even if the player closes without linking.
             PlayerPrefs.SetInt("LastPleaseLinkHq",BuildingsUtils.HqLevel(Share.City.Buildings));
-            return Scene;
+            return (LayeredScene<PleaseLinkLayer>)Scene;
         }
 
         public bool OnlyFacebook

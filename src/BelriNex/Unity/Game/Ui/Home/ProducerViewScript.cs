@@ -436,13 +436,13 @@ namespace BelriNex.Unity.Game.Ui.Home
 		
 		void ClearProductionList()
 		{
-			Share.Pools.UiPool.AllChildrenToPool(ProductionList, checkChildren: true);
+			Share.Pools.UiPool.AllChildrenToPool(ProductionList);
 		}
 		
 		
 		void ClearQueueList()
 		{
-			Share.Pools.UiPool.AllChildrenToPool(Queue, checkChildren: true);
+			Share.Pools.UiPool.AllChildrenToPool(Queue);
 		}
 		
 
@@ -524,7 +524,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 				}
 				
 				// Extra children beyond queue.Count - 1 go back to the pool.
-				Share.Pools.UiPool.TailChildrenToPool(Queue, queue.Count - 1, resetPool: false, checkChildren: true);				
+				Share.Pools.UiPool.TailChildrenToPool(Queue, queue.Count - 1);				
 			}
 
 			// The layout is forced so the scroll position is clamped to 0..1 against the new
@@ -567,7 +567,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			if (cnt > 0)
 			{
 				_ordered.Increase(_bld.DescriptionInQueue(index), -1);
-				bool success = Share.Client.City.Dequeue(_bld.Index, index, cnt, optimistic: true) == ChangeCityReply.Success;
+				bool success = Share.Client.City.Dequeue(_bld.Index, index, cnt) == ChangeCityReply.Success;
 				
 				OnSomethingUpdated();				
 				return success;

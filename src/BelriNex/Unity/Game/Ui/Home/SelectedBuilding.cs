@@ -2119,10 +2119,10 @@ namespace BelriNex.Unity.Game.Ui.Home
 		{
 			if (FirstBuilding != null)
 			{
-				var reply = Share.Client.City.Boost(FirstBuilding.Index, FirstBuilding.Reuse(), false);
+				var reply = Share.Client.City.Boost(FirstBuilding.Index, ((IBoostable)FirstBuilding).Reuse(), false);
 				if (reply == ChangeCityReply.Success)
 				{
-					Share.Client.City.Boost(FirstBuilding.Index, FirstBuilding.Reuse());
+					Share.Client.City.Boost(FirstBuilding.Index, ((IBoostable)FirstBuilding).Reuse());
 				}
 				else
 				{

@@ -17,6 +17,7 @@ using Unity.Utils;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
+using Rect = UnityEngine.Rect;
 
 namespace BelriNex.Unity.Game.Ui.Home
 {
@@ -1511,7 +1512,7 @@ namespace BelriNex.Unity.Game.Ui.Home
       const int initialCapacity = 2; // dimensions of container
       var cont = new global::Unity.Utils.Container<IComponent>(initialCapacity);
       var fullComponent = new ObjectComponent(unit.ToString());
-      Share.PrefabLinks.UnitLinks.LoadWeaponPrefab(WeaponType.Unit, unit.Description.Id, unit.Level, fullComponent.OnPrefabLoaded, Share.PrefabLinks.UnitLinks.ModelType.Common);
+      Share.PrefabLinks.UnitLinks.LoadWeaponPrefab(WeaponType.Unit, unit.Description.Id, unit.Level, fullComponent.OnPrefabLoaded, UnitLinks.ModelType.Common);
       var modelComponent = cont.Add(fullComponent);
 
       unit.ChangeSource = (go) =>
@@ -1521,10 +1522,10 @@ namespace BelriNex.Unity.Game.Ui.Home
       };
       var unitPositionComponent = new HomeUnitPositionAndRotationComponent(modelComponent.Root, modelComponent.Source, unit, this);
       modelComponent.Root.transform.SetParent(_parentLayer, false);
-      var fakeLevel = Share.PrefabLinks.UnitLinks.GetWeaponPrefabLevel(WeaponType.Unit, unit.DescriptionId, unit.Level, Share.PrefabLinks.UnitLinks.ModelType.LowPoly);
+      var fakeLevel = Share.PrefabLinks.UnitLinks.GetWeaponPrefabLevel(WeaponType.Unit, unit.DescriptionId, unit.Level, UnitLinks.ModelType.LowPoly);
       if (fakeLevel > 0)
       {
-        Share.PrefabLinks.UnitLinks.LoadWeaponPrefab(WeaponType.Unit, unit.DescriptionId, fakeLevel, unitPositionComponent.OnFakePrefabLoaded, Share.PrefabLinks.UnitLinks.ModelType.LowPoly);
+        Share.PrefabLinks.UnitLinks.LoadWeaponPrefab(WeaponType.Unit, unit.DescriptionId, fakeLevel, unitPositionComponent.OnFakePrefabLoaded, UnitLinks.ModelType.LowPoly);
       }
       cont.Add(unitPositionComponent);
       cont.Add(unit);
@@ -1731,7 +1732,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
       var unitDescription = heroPlace.HeroUnit(Share.User.Config);
       var objectComponent = new ObjectComponent(unitDescription.ToString());
-      Share.PrefabLinks.UnitLinks.LoadWeaponPrefab(WeaponType.Unit, unitDescription.Id, heroPlace.HeroLevel, objectComponent.OnPrefabLoaded, Share.PrefabLinks.UnitLinks.ModelType.Common);
+      Share.PrefabLinks.UnitLinks.LoadWeaponPrefab(WeaponType.Unit, unitDescription.Id, heroPlace.HeroLevel, objectComponent.OnPrefabLoaded, UnitLinks.ModelType.Common);
 
       var modelComponent = cont.Add(objectComponent);
 

@@ -115,7 +115,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
             var time = Time.time;
             if (time > _nextUpdate && FastButton.activeSelf) {
                 _nextUpdate = time + 0.5f;
-                var cost = Share.User.Pve.Map.Path.ImmediateCompleteCost(forEnergy:true).Value;
+                var cost = Share.User.Pve.Map.Path.ImmediateCompleteCost(withExploring: true).Value;
                 if (_prevCost != cost) {
                     _prevCost = cost;
                     ImmediateCost.text = cost.ToString();

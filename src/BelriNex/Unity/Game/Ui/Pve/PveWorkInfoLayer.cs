@@ -8,6 +8,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
     using global::Common.Geometry;
     using Model.Types;
     using Model.User;
+    using Resources = BelriNex.Model.Types.Resources;
     using UnityEngine;
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common.Nexus;
-using static global::Common.Nexus.DebugLog;
 using BelriNex.Model;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using MessageHeaderUtils = BelriNex.Model.Messages.MessageHeaderUtils;
 using Client;
 using Common;
 using Common.Nexus;
