@@ -59,7 +59,7 @@ namespace Unity.Utils
             return k * k * ((s + 1) * k - s);
         }
 
-        public static float EaseOutBack(float k)
+        public static float EaseOutBack(this float k)
         {
             const float s = 1.70158f;
             return (--k) * k * ((s + 1) * k + s) + 1;

@@ -73,7 +73,7 @@ namespace BelriNex.Unity.Game
 			return null;
 		}
 
-		public static SocialBuyLot RealGoodToSocial(RealGood item)
+		public static SocialBuyLot RealGoodToSocial(this RealGood item)
 		{
 			float price;
 			if (Share.Socnet.Type == SocnetPlatform.Vkontakte)

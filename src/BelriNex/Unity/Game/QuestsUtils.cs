@@ -403,7 +403,7 @@ namespace BelriNex.Unity.Game
 			return null;
 		}
 
-        public static bool FirstInSausage(int quest)
+        public static bool FirstInSausage(this int quest)
         {
             var qq = Share.ConfigCity[quest];
             var firstName = Quest.CutName(qq.Name);
@@ -430,7 +430,7 @@ namespace BelriNex.Unity.Game
             return true;
         }
 
-        public static List<int> PreviousPveList(int quest)
+        public static List<int> PreviousPveList(this int quest)
         {
             var result = new List<int>();
             var qq = Share.ConfigCity.Quest[quest];

@@ -118,7 +118,7 @@ namespace BelriNex.Unity.Game
             return result == System.String.Empty ? level.Name : result;
         }
 
-        public static bool CheckChar(char ch)
+        public static bool CheckChar(this char ch)
         {
 	        return Share.PrefabLinks.GetFonts().HasCharacter(ch);
         }

@@ -185,7 +185,7 @@ namespace BelriNex.Unity.Game.Common
             return 0;
         }
 
-        public static string CanAttack(ClanWar clanWar)
+        public static string CanAttack(this ClanWar clanWar)
         {
             if (!Share.User.Clan.Valid)
                 return LangUtils.Lang("ChatLayer.NoClanHeader");
@@ -347,7 +347,7 @@ namespace BelriNex.Unity.Game.Common
             return Share.User.ClanWarEnd > Share.User.Now && (Share.User.ClanWarEnd - Share.User.ClanJoinTime) < dayLength;
         }
 
-        public static bool IsUsersBattle(ClanWarBattle battle, ObjectId user1, ObjectId user2)
+        public static bool IsUsersBattle(this ClanWarBattle battle, ObjectId user1, ObjectId user2)
         {
             return (battle.Attacker == user1 && battle.Defender == user2) ||
                    (battle.Attacker == user2 && battle.Defender == user1);

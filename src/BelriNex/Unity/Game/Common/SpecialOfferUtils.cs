@@ -171,12 +171,12 @@ namespace BelriNex.Unity.Game.Common
 			return 0;
 		}
 		
-		public static int GetGoldPackIdByAmount(int amount)
+		public static int GetGoldPackIdByAmount(this int amount)
 		{
 			return 2;
 		}
 		
-		public static int GetSteamPackIdByAmount(int amount)
+		public static int GetSteamPackIdByAmount(this int amount)
 		{
 			return 5;
 		}

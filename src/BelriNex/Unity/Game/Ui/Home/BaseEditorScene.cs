@@ -509,7 +509,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
                 if (collider != null) {
                     if (_moveBaseArrows != null) {
                         var arrow = _moveBaseArrows.IsClickToArrow(collider);
-                        if (arrow != MoveBaseArrows.Side.NoSide) {
+                        if (arrow != MoveBaseArrows.Side.None) {
                             OnMove(arrow);
                             return null;
                         }

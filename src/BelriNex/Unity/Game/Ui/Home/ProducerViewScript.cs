@@ -215,12 +215,12 @@ namespace BelriNex.Unity.Game.Ui.Home
 					// greyed out. Under a forced tutorial it shows as already owned.
 					if (_bld.MaxProduce(wp.Index) == 0 || TutorialLimit())
 					{
-						wp.SetState(ForceTutorialProduce > 0 ? WeaponPanelState.ArleadyHad : WeaponPanelState.Deactive);					
+						wp.SetState(ForceTutorialProduce > 0 ? WeaponPanelState.InactiveFake : WeaponPanelState.Inactive);					
 					}
 					else
 					{
 						bool cEnough = wp.Cost.DoCheckEnough();
-						wp.SetState(cEnough ? WeaponPanelState.Active : WeaponPanelState.NotEnough);
+						wp.SetState(cEnough ? WeaponPanelState.Active : WeaponPanelState.HighPrice);
 					}
 				}
 			}

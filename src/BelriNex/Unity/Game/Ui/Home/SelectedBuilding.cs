@@ -171,7 +171,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
 			public BuildingFill Fill
 			{
-				get { return Building != null ? Building.Fill : BuildingFill.NoFill; }
+				get { return Building != null ? Building.Fill : BuildingFill.Empty; }
 			}
 
 			public bool UnderConstruction
@@ -602,7 +602,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 				}
 
 				_buildingsGrid.BorderHome.Selected = !obstacle.IsFlyingObstacle()
-					 ? BorderUnderHomeBuildings.SelectMode.BigBuilding
+					 ? BorderUnderHomeBuildings.SelectMode.Obstacle
 					 : BorderUnderHomeBuildings.SelectMode.None;
 			}
 
