@@ -139,6 +139,11 @@ namespace Common.Nexus
         {
             WriteBytes(data, 0, data.Length);
         }
+        public void WriteBytes(IByteView view)
+        {
+            WriteBytes(view.Data, view.Offset, view.Count);
+        }
+
         public void WriteBytes(byte[] data, int offset, int count)
         {
             Ensure(count);
@@ -224,7 +229,7 @@ namespace Common.Nexus
                 write(this, value);
         }
 
-        public void WriteArray<TValue>(TValue[] values, Action<ByteWriter, TValue> write)
+        public void WriteArray<TValue>(IList<TValue> values, Action<ByteWriter, TValue> write)
         {
             WriteList(values, write);
         }

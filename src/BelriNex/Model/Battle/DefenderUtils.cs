@@ -5,9 +5,9 @@ namespace BelriNex.Model.Battle
     using global::Common.Geometry;
     using global::Common.Nexus;
     using Config;
+    using Config = global::BelriNex.Model.Config;
     using Types;
     using User;
-    using UpdateQueue;
     using System;
     using System.Collections.Generic;
 

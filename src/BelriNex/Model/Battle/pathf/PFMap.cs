@@ -1,9 +1,8 @@
 using System;
 using System.Text;
-using Battle;
 using Common.Nexus;
 using Common.Geometry;
-using Common.Nexus.DebugLog;
+using static Common.Nexus.DebugLog;
 
 namespace BelriNex.Model.Battle.pathf
 {
@@ -398,7 +397,7 @@ namespace BelriNex.Model.Battle.pathf
                             BelriNex.Model.Battle.Battle.DebugPoints[relx + rely * 89] = 0x0000FF00;
                         else
                             BelriNex.Model.Battle.Battle.DebugPoints[relx + rely * 89] = 0x0000FF00;
-                        Log.Info("{0} {1} {2},{3}",  _map[relx + rely * W], map[relx + rely*W], relx, rely);
+                        DebugLog.Log.Info("{0} {1} {2},{3}",  _map[relx + rely * W], map[relx + rely*W], relx, rely);
                     }
                     sb.Append(String.Format("{0}({1})", (map[relx + rely * W]), dif).PadLeft(12));
                 }
