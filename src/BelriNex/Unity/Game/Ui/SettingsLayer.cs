@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Common.Nexus;
+using static Common.Nexus.DebugLog;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using static global::BelriNex.Model.User.Buildings;

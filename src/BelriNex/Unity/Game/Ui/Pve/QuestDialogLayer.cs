@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common.Nexus;
+using static Common.Nexus.DebugLog;
 using BelriNex.Model;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
@@ -14,6 +15,7 @@ using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Audio;
 using TMPro;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
