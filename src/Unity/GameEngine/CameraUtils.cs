@@ -123,7 +123,7 @@ namespace Unity.GameEngine
             return 0f;
         }
 
-        public static ScreenEdge ItsScreenEdge(Vector2 screenPosition, float borderWidthInch)
+        public static ScreenEdge ItsScreenEdge(Vector2 screenPosition, float borderWidthInch = 0.2f)
         {
             var result = ScreenEdge.None;
 

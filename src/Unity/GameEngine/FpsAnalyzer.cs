@@ -20,7 +20,7 @@ namespace Unity.GameEngine
         {
         }
 
-        public void Frame(int scene)
+        public void Frame(int scene = 0)
         {
             if (_paused)
             {
@@ -36,7 +36,7 @@ namespace Unity.GameEngine
             _data[scene].Update();
         }
 
-        public void Pause(int scene)
+        public void Pause(int scene = 0)
         {
             if (_data.ContainsKey(scene))
             {

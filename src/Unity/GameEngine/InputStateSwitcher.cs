@@ -26,7 +26,7 @@ namespace Unity.GameEngine
 
         private readonly float _timeout;
 
-        public InputStateSwitcher(SceneBase scene, Action<Vector2> clickAction, IInputState inputStateMove, IInputState inputStateTimeout = null, float timeout = 0)
+        public InputStateSwitcher(SceneBase scene, Action<Vector2> clickAction, IInputState inputStateMove = null, IInputState inputStateTimeout = null, float timeout = 0)
         {
             _scene = scene;
             _click = clickAction;

@@ -14,7 +14,7 @@ namespace Unity.GameEngine
         private readonly List<GameObject> _layers = new List<GameObject>();
 
         /// <summary>Сцена - это контейнер для управления лэяерами.</summary>
-        protected SceneBase(string name, BackingSceneMode backing)
+        protected SceneBase(string name, BackingSceneMode backing = BackingSceneMode.Transparent)
         {
             Name = name;
             BackingStyle = backing;

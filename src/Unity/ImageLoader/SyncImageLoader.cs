@@ -301,7 +301,7 @@ namespace Unity.ImageLoader
         /// Runs the callback right away when nothing was added. Otherwise it runs once, after the
         /// last of _counter completions.
         /// </summary>
-        public void Commit(Action callback)
+        public void Commit(Action callback = null)
         {
             if (_counter == 0)
             {

@@ -17,7 +17,7 @@ namespace Unity.Social
 		bool CanInviteFriend { get; }
 		event Action<bool> OnLogin;
 		void DoPostWall(string text, string title, string imgUrl = null);
-		void DoInviteFriend(string text);
+		void DoInviteFriend(string text = null);
 		void IsGroupMember(string groupId, Action<bool> responseHandler);
 		void BuyLot(SocialBuyLot lot, Action onSuccess, Action onError);
 	}

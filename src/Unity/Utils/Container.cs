@@ -76,7 +76,7 @@ namespace Unity.Utils {
             }
         }
 
-        public void Remove<TObject>(TObject obj, bool destroy) where TObject : TComponent
+        public void Remove<TObject>(TObject obj, bool destroy = true) where TObject : TComponent
         {
             // Removes only the first equal entry. Destroy still runs when the object was not in
             // the list.
@@ -88,7 +88,7 @@ namespace Unity.Utils {
             }
         }
 
-        public void RemoveAllOf<TObject>(bool destroy) where TObject : class
+        public void RemoveAllOf<TObject>(bool destroy = true) where TObject : class
         {
             // Walks backwards so that RemoveAt does not shift entries that have not been visited
             // yet.

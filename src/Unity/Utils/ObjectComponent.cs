@@ -5,7 +5,7 @@ namespace Unity.Utils
 {
     public class ObjectComponent : IDestroyableComponent, I3DModelComponent
     {
-        public ObjectComponent(string name, GameObject source)
+        public ObjectComponent(string name, GameObject source = null)
         {
             // Root must exist before Source is set, because the Source setter instantiates the
             // model under Root.

@@ -142,7 +142,7 @@ namespace Unity.Utils {
 
 		public Transform DefaultParent { get { return _defaultParent; } }
 
-		public PoolOne CreatePool(GameObject prefab, int initialPoolSize, Transform parent = null) {
+		public PoolOne CreatePool(GameObject prefab, int initialPoolSize = 1, Transform parent = null) {
 			SetPoolMinCount(prefab, initialPoolSize, parent);
 			return new PoolOne(this, prefab);
 		}

@@ -29,7 +29,7 @@ namespace Unity.Utils {
 			if (_audio != null) _audio.Manual(true);
 		}
 
-		public void Events(Action<int, int> onHold, Action<int> onRelease, TimeSpan pause, bool zeroRelease) {
+		public void Events(Action<int, int> onHold, Action<int> onRelease, TimeSpan pause = default(TimeSpan), bool zeroRelease = false) {
 			Pause = pause;
 			ZeroRelease = zeroRelease;
 			_onHold = onHold;

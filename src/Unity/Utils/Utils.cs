@@ -243,7 +243,7 @@ namespace Unity.Utils
         /// Only renderers on active objects that are also enabled count. With none, the result is a
         /// zero Bounds at the world origin.
         /// </summary>
-        public static Bounds CalcBounds(this GameObject obj, bool includeParticles)
+        public static Bounds CalcBounds(this GameObject obj, bool includeParticles = false)
         {
             bool first = true;
             var result = new Bounds();

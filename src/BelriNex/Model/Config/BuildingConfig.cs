@@ -137,7 +137,7 @@ namespace BelriNex.Model.Config
         /// Tests whether the rect crosses a margin of `border` units inside the city edges.
         /// Touching the margin exactly still counts as inside.
         /// </summary>
-        public bool OutOfMap(FRect rect, int border)
+        public bool OutOfMap(FRect rect, int border = 0)
         {
             var size = CitySize;
             return rect.X1 < border || rect.X2 > size.Width - border || rect.Y1 < border ||
@@ -149,7 +149,7 @@ namespace BelriNex.Model.Config
         /// low edge, positive past the high edge and zero when inside. When the rect crosses both
         /// sides of an axis, the low side wins.
         /// </summary>
-        public FVector OutOfMapValue(FRect rect, int border)
+        public FVector OutOfMapValue(FRect rect, int border = 0)
         {
             var size = CitySize;
             FInt dx;

@@ -21,7 +21,7 @@ namespace BelriNex.Model.Config {
 
         public DialogItem() {}
 
-        public DialogItem(string npc, string text, string statId, int dark) {
+        public DialogItem(string npc, string text, string statId, int dark = 0) {
             Npc = npc;
             Text = text;
             StatId = statId;

@@ -170,7 +170,7 @@ namespace BelriNex.Model.Pve
             return result;
         }
 
-        public TimeSpan TimeLeft(bool withExploring)
+        public TimeSpan TimeLeft(bool withExploring = false)
         {
             TimeSpan result = (TimeStop(withExploring) - Now).Max(TimeSpan.Zero);
             return result;

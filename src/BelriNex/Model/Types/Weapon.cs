@@ -12,7 +12,7 @@ namespace BelriNex.Model.Types
         public int Level;
         public int Count;
 
-        public Weapon(WeaponType type, int desc, int level, int count)
+        public Weapon(WeaponType type, int desc, int level, int count = 1)
         {
             Type = type;
             DescriptionId = desc;

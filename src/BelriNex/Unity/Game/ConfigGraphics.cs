@@ -550,7 +550,7 @@ namespace BelriNex.Unity.Game
 		/// <summary>
 		/// unitLevel only goes into the warning message; every level of a unit gets the same entry.
 		/// </summary>
-		public static BattleUnitConfig GetUnitConfig (string unitDescriptionName, int unitLevel)
+		public static BattleUnitConfig GetUnitConfig (string unitDescriptionName, int unitLevel = 0)
 		{
 			BattleUnitConfig result;
 			// The same shared instance is returned on every call, so changing its fields changes

@@ -396,7 +396,7 @@ namespace BelriNex.Unity.Game
             return -1;
         }
 
-        public bool HasNewEvents(bool ignoreQuests)
+        public bool HasNewEvents(bool ignoreQuests = false)
         {
             // Max guards against a negative cursor.
             var currentEventInd = Mathf.Max(0, this.Map.Path.Seen.GetEventIndex());

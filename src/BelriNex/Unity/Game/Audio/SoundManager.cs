@@ -183,7 +183,7 @@ namespace BelriNex.Unity.Game.Audio
         /// A scene change stops every effect before the pause state is applied, so sounds from the
         /// old scene never resume.
         /// </summary>
-        public void PauseAllSounds(string sceneName, bool toPause)
+        public void PauseAllSounds(string sceneName, bool toPause = true)
         {
             if (_lastSceneName != sceneName)
                 StopAllSounds();

@@ -18,7 +18,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject {
         private IEnumerable<Obstacle> _obstacles;
 
 
-        public GridForBuildings(FSize baseSize, int borderSize) : base(baseSize, borderSize) {
+        public GridForBuildings(FSize baseSize, int borderSize = 2) : base(baseSize, borderSize) {
             BuildingRects = BuildingRectsFromBuildings;
             MovingBuildingsRects = MovingBuildings;
             WallsPoints = WallRectsFromBuildings;

@@ -197,7 +197,7 @@ namespace BelriNex.Unity.Game.Common
 			Linked2GooglePlay = false;
 		}
 
-		public static void FacebookLogin(Action<bool> onLogin, bool forceRelogin = false)
+		public static void FacebookLogin(Action<bool> onLogin = null, bool forceRelogin = false)
 		{
 			if(CanSocnetLogin())
 			{
@@ -257,7 +257,7 @@ namespace BelriNex.Unity.Game.Common
 			}, true, true);
 		}
 
-		public static void GooglePlayLogin(Action<bool> onLogin, Action<bool> onGetToken, bool silent = false)
+		public static void GooglePlayLogin(Action<bool> onLogin = null, Action<bool> onGetToken = null, bool silent = false)
 		{
 			if(CanSocnetLogin())
 			{
@@ -336,7 +336,7 @@ namespace BelriNex.Unity.Game.Common
 			}
 		}
 
-		public static void GameCenterLogin(Action<bool> onLogin, Action<bool> onGetToken)
+		public static void GameCenterLogin(Action<bool> onLogin = null, Action<bool> onGetToken = null)
 		{
 			if(CanSocnetLogin())
 			{

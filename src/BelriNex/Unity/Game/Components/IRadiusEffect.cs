@@ -3,6 +3,6 @@ namespace BelriNex.Unity.Game.Components {
     /// Both parameters are floats, so swapping the outer and inner radius still compiles.
     /// </summary>
     public interface IRadiusEffect {
-        void SetRadius(float radiusOuter, float radiusInner);
+        void SetRadius(float radiusOuter, float radiusInner = 0f);
     }
 }

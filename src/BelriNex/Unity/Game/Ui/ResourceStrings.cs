@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using BelriNex.Model.Types;
 using Unity.Localization;
 using UnityEngine;
+using Resources = BelriNex.Model.Types.Resources;
 
 namespace BelriNex.Unity.Game.Ui
 {

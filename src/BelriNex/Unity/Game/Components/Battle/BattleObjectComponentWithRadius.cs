@@ -14,7 +14,7 @@ namespace BelriNex.Unity.Game.Components.Battle
 
 		private readonly float _radiusOuter;
 
-		public BattleObjectComponentWithRadius(BattleObject obj, PoolManager.PoolOne pool, float radiusOuter, float radiusInner)
+		public BattleObjectComponentWithRadius(BattleObject obj, PoolManager.PoolOne pool, float radiusOuter, float radiusInner = 0f)
 			: base(obj, pool)
 		{
 			_radiusInner = radiusInner;
