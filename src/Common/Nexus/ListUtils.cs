@@ -14,6 +14,14 @@ namespace Common.Nexus
         }
 
         /// <summary>
+        /// The item at index, or the default when index is outside the list.
+        /// </summary>
+        public static T GetOrDefault<T>(this IList<T> list, int index)
+        {
+            return index >= 0 && index < list.Count ? list[index] : default(T);
+        }
+
+        /// <summary>
         /// Grows the list with default items until index is valid.
         /// </summary>
         public static void EnsureIndex<T>(this List<T> list, int index)

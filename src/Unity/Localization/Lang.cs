@@ -176,7 +176,7 @@ namespace Unity.Localization
             return GetKey(prefix, key, out r, true) ? r : def;
         }
         
-        public string GetOrDefault(string key, string def)
+        public string GetOrDefault(string key, string def = null)
         {
             string r;
             // Unlike the other lookups, this one checks for a null key and returns def instead of
