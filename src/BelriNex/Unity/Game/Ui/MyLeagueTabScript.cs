@@ -112,8 +112,8 @@ namespace BelriNex.Unity.Game.Ui
                 members.RemoveAt(UnityEngine.Random.Range(0, members.Count));
             }
             var u = Share.User;
-            int attackVictories = (int)u.Statistics[User.StatisticId.AttackVictories];
-            int defenceVictories = (int)u.Statistics[User.StatisticId.DefenceVictories];
+            int attackVictories = (int)u.Statistics[StatisticId.AttackVictories];
+            int defenceVictories = (int)u.Statistics[StatisticId.DefenceVictories];
             members.Add(new LeagueMember(u.Id, u.Rating, attackVictories, defenceVictories));
             return members;
         }

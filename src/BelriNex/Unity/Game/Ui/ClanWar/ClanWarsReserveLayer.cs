@@ -133,7 +133,7 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
 
         private void OnBuildingChanged(Building building, BuildingChangeReason reason)
         {
-            if (building.Description.SpecialType == SpecialBuilding.ClanBunker && reason == BuildingChangeReason.ChangedLevel)
+            if (building.Description.SpecialType == SpecialBuilding.ClanBunker && reason == BuildingChangeReason.Constructed)
                 PrepareBaseUnits();
         }
 

@@ -667,8 +667,8 @@ namespace BelriNex.Unity.Game.Ui.Home
             }
             
             BackgroundEnvironment.BackgroundType bgType = Share.IsPveEditor
-                ? BackgroundEnvironment.BackgroundType.PveBase1
-                : BackgroundEnvironment.BackgroundType.Base1;
+                ? BackgroundEnvironment.BackgroundType.PveMap
+                : BackgroundEnvironment.BackgroundType.Base;
 
             Share.Graphics.SwitchBackgroundTo(bgType);
             

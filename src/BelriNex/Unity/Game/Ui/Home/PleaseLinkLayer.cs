@@ -108,11 +108,11 @@ namespace BelriNex.Unity.Game.Ui.Home
         {
             // The game layer stays frozen while images load; only the load callback unfreezes it,
             // so a load that never calls back leaves the game frozen.
-            Share.UiEngine.Freezer.Freeze((int)FreezeLayer.Game, true);
+            Share.UiEngine.Freezer.Freeze((int)FreezeReason.WaitForDownloadSprites, true);
             Share.ImageManager.LoadLinkLayerImages(GirlImage, "helper_1", BonusImage, () =>
             {
                 Active = true; //Enabled with images
-                Share.UiEngine.Freezer.Unfreeze((int)FreezeLayer.Game);
+                Share.UiEngine.Freezer.Unfreeze((int)FreezeReason.WaitForDownloadSprites);
             });
         }
 

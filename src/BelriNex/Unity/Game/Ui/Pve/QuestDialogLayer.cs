@@ -502,7 +502,7 @@ namespace BelriNex.Unity.Game.Ui.Pve {
     private string GetRewardString(int quest) {
       Quest q = Share.ConfigCity.Quest[quest];
       if (q != null) {
-        if (q.RewardType == RewardType.None || q.RewardType == RewardType.Base) {
+        if (q.RewardType == RewardType.Ship || q.RewardType == RewardType.Base) {
           return q.Reward.ToResourcesStringWithSpace();
         }
       }
@@ -594,12 +594,12 @@ namespace BelriNex.Unity.Game.Ui.Pve {
         if (QuestsUtils.IsTutorialDup(Quest)) {
           Share.Client.Pve.TapClose(QuestsUtils.TutorialQuest());
         }
-        // Reward effects play only for completed quests outside the tutorial with None or Base
+        // Reward effects play only for completed quests outside the tutorial with Ship or Base
         // reward type, matching the reward line shown in ShowPosition.
         if (_complete && !QuestsUtils.InTutorial()) {
           Quest quest = Share.ConfigCity.Quest[Quest];
           if (quest != null) {
-            if (quest.RewardType == RewardType.None || quest.RewardType == RewardType.Base) {
+            if (quest.RewardType == RewardType.Ship || quest.RewardType == RewardType.Base) {
               ShowCollectReward(quest.Reward);
             }
           }

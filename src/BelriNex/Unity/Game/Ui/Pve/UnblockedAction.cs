@@ -3,6 +3,6 @@ namespace BelriNex.Unity.Game.Ui.Pve {
     /// Any is 0, so an unset action reads as Any.
     /// </summary>
     internal enum UnblockedAction {
-        Any, None, Home, Reveal, Campaign, MakePath
+        Any, None, Home, Reveal, Campaign, MakePath, RevealTutorial
     }
 }
