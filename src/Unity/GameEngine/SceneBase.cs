@@ -14,7 +14,7 @@ namespace Unity.GameEngine
         private readonly List<GameObject> _layers = new List<GameObject>();
 
         /// <summary>Сцена - это контейнер для управления лэяерами.</summary>
-        protected SceneBase(string name, BackingSceneMode backing = BackingSceneMode.Transparent)
+        protected SceneBase(string name, BackingSceneMode backing = BackingSceneMode.Default)
         {
             Name = name;
             BackingStyle = backing;
@@ -207,7 +207,7 @@ namespace Unity.GameEngine
         /// Лэяеры сцен активируются и деактивируются при достижении сцены.
         /// Скрытие пустого лэяера (без работы) приводит к уменьшению нагрузки.
         /// </summary>
-        public void RegisterLayer(GameObject layer, bool active = true)
+        public void RegisterLayer(GameObject layer, bool active)
         {
             // A layer registered twice keeps its first state. It is shown only when both the scene
             // and the requested flag are active.
@@ -224,7 +224,7 @@ namespace Unity.GameEngine
             _layers.Remove(layer.gameObject);
         }
 
-        public void RegisterLayer(UiLayerBase layer, bool active = true)
+        public void RegisterLayer(UiLayerBase layer, bool active)
         {
             RegisterLayer(layer.gameObject, active);
             layer.AddedToScene(this);

@@ -436,13 +436,13 @@ namespace BelriNex.Unity.Game.Ui.Home
 		
 		void ClearProductionList()
 		{
-			Share.Pools.UiPool.AllChildrenToPool(ProductionList);
+			Share.Pools.UiPool.AllChildrenToPool(ProductionList, checkChildren: true);
 		}
 		
 		
 		void ClearQueueList()
 		{
-			Share.Pools.UiPool.AllChildrenToPool(Queue);
+			Share.Pools.UiPool.AllChildrenToPool(Queue, checkChildren: true);
 		}
 		
 
@@ -524,7 +524,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 				}
 				
 				// Extra children beyond queue.Count - 1 go back to the pool.
-				Share.Pools.UiPool.TailChildrenToPool(Queue, queue.Count - 1);				
+				Share.Pools.UiPool.TailChildrenToPool(Queue, queue.Count - 1, resetPool: false, checkChildren: true);				
 			}
 
 			// The layout is forced so the scroll position is clamped to 0..1 against the new
