@@ -2,6 +2,7 @@ using System;
 using Common.Nexus;
 using BelriNex.Model;
 using BelriNex.Model.Config;
+using BelriNex.Model.User;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Scroll;
 using TMPro;
@@ -111,8 +112,8 @@ namespace BelriNex.Unity.Game.Ui
                 members.RemoveAt(UnityEngine.Random.Range(0, members.Count));
             }
             var u = Share.User;
-            int attackVictories = (int)u.Statistics[User.StatisticId.AttackVictories];
-            int defenceVictories = (int)u.Statistics[User.StatisticId.DefenceVictories];
+            int attackVictories = (int)u.Statistics[StatisticId.AttackVictories];
+            int defenceVictories = (int)u.Statistics[StatisticId.DefenceVictories];
             members.Add(new LeagueMember(u.Id, u.Rating, attackVictories, defenceVictories));
             return members;
         }

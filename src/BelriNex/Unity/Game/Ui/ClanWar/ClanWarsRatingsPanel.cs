@@ -1,9 +1,9 @@
 namespace BelriNex.Unity.Game.Ui.ClanWar
 {
     using System;
-    using Common;
+    using BelriNex.Unity.Game.Common;
     using global::Common.Nexus;
-    using Layout;
+    using static global::BelriNex.Model.User.Layout;
     using Model.ClanWar;
     using Model.Config;
     using System.Linq;

@@ -1,17 +1,13 @@
 using Common.Nexus;
-using Model.Clan;
 using Model.Messages;
 using Model.Types;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Messages;
 using BelriNex.Model.Types;
-using BelriNex.Unity.Game.Ui.Profile;
+using BelriNex.Model.User;
 using BelriNex.Unity.Game.Ui.Scroll;
-using BelriNex.Unity.Language.Core;
 using TMPro;
-using Unity.Language;
 using Unity.Localization;
-using Unity.Share;
 using TimeUtils = Unity.Localization.TimeUtils;
 using UnityEngine;
 using UnityEngine.UI;

@@ -171,7 +171,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
 			public BuildingFill Fill
 			{
-				get { return Building != null ? Building.Fill : BuildingFill.NoFill; }
+				get { return Building != null ? Building.Fill : BuildingFill.Empty; }
 			}
 
 			public bool UnderConstruction
@@ -602,7 +602,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 				}
 
 				_buildingsGrid.BorderHome.Selected = !obstacle.IsFlyingObstacle()
-					 ? BorderUnderHomeBuildings.SelectMode.BigBuilding
+					 ? BorderUnderHomeBuildings.SelectMode.Obstacle
 					 : BorderUnderHomeBuildings.SelectMode.None;
 			}
 
@@ -1258,8 +1258,8 @@ namespace BelriNex.Unity.Game.Ui.Home
 			_lastSelectionWrongPos = !canPlace;
 
 			SelectionState selState = canPlace
-				 ? (_isRealBuilding ? SelectionState.Success : SelectionState.SuccessColored)
-				 : SelectionState.Failure;
+				 ? (_isRealBuilding ? SelectionState.Ok : SelectionState.New)
+				 : SelectionState.Bad;
 			foreach (var bldsel in _selectedObjects)
 			{
 				UpdateSelectionComponent(bldsel.Container, selState);
@@ -2119,10 +2119,10 @@ namespace BelriNex.Unity.Game.Ui.Home
 		{
 			if (FirstBuilding != null)
 			{
-				var reply = Share.Client.City.Boost(FirstBuilding.Index, FirstBuilding.Reuse(), false);
+				var reply = Share.Client.City.Boost(FirstBuilding.Index, ((IBoostable)FirstBuilding).Reuse(), false);
 				if (reply == ChangeCityReply.Success)
 				{
-					Share.Client.City.Boost(FirstBuilding.Index, FirstBuilding.Reuse());
+					Share.Client.City.Boost(FirstBuilding.Index, ((IBoostable)FirstBuilding).Reuse());
 				}
 				else
 				{

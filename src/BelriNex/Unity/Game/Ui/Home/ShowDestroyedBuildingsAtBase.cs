@@ -3,10 +3,8 @@ using System.Linq;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Ui;
-using Unity.Animations;
-using Unity.I2;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static global::Unity.Utils.PoolManager;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Ui.Home
@@ -42,7 +40,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		private readonly List<DestroyedBuilding> _destroyedBuildings = new List<DestroyedBuilding>();
 
 		public ShowDestroyedBuildingsAtBase (bool doRestoring, Buildings buildings, int[] damages, PoolOne iconPoolProgressbar,
-			SelectedBuildingSimple.GetBuildingContainer getBuildingContainer, OnBuildingRestored onBuildingRestored)
+			SelectedBuildingSimple.GetBuildingContainer getBuildingContainer, OnBuildingRestored onBuildingRestored = null)
 		{
 			this._iconPoolProgressbar = iconPoolProgressbar;
 			this._getBuildingContainer = getBuildingContainer;

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Common.Algo;
 using Common.Geometry;
 using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Components.Pve;
-using BelriNex.Unity.Game.Entity;
-using BelriNex.Unity.Game.Entity.Descriptors;
-using BelriNex.Unity.Game.Ui.Scene;
 using Unity.Localization;
 using Unity.Utils;
 using UnityEngine;
@@ -776,7 +772,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
             if (ShipPosition == pos || Path.Contains(pos))
                 return FlyError.InPlace;
 
-            if (Map.Path.Status != PveStatus.Init && Map.Path.Status != PveStatus.Explore)
+            if (Map.Path.Status != PveStatus.Idle && Map.Path.Status != PveStatus.Explore)
                 return FlyError.InSailing;
 
             if (!_root.activeSelf || !Share.PveAnimator.EditMode)
