@@ -1,6 +1,6 @@
 using System;
 using Common.Nexus;
-using static Share;
+using static BelriNex.Unity.Game.Share;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Unity.Game.Audio;
@@ -104,11 +104,11 @@ namespace BelriNex.Unity.Game.Ui
 				_onCollect();
 			}
 
-			if (PrimaryScenes.HomeSceneMade())
+			if (Share.PrimaryScenes.HomeSceneMade())
 			{
 				// Floating labels only appear if the home scene exists; the callback runs either
 				// way.
-				ResourceCollectingUtils.ShowCollectedResources(PrimaryScenes.HomeScene.Layer, _resources, 0.54f, 0.5f, -0.04f, 0.0f);
+				ResourceCollectingUtils.ShowCollectedResources(Share.PrimaryScenes.HomeScene.Layer, _resources, 0.54f, 0.5f, -0.04f, 0.0f);
 			}
 
 			Reset();
@@ -189,7 +189,7 @@ namespace BelriNex.Unity.Game.Ui
 			});
 		}
 
-		public static void Show(string text, BelriNex.Model.Types.Resources reward, Action onCollect)
+		public static void Show(string text, BelriNex.Model.Types.Resources reward, Action onCollect = null)
 		{
 			Show(LangUtils.Lang(DefaultTitleLangId), text, reward, onCollect);
 		}
@@ -206,7 +206,7 @@ namespace BelriNex.Unity.Game.Ui
 
 			// Offered only when the client setting exists, the tutorial finished less than a day
 			// ago and quest 200150 is still taken.
-			if (Client.ClientSettings("samsungWelcome") != null &&
+			if (Share.Client.ClientSettings("samsungWelcome") != null &&
 				(User.Now - Quests.TutorialCompleteTime) < TimeSpan.FromDays(1) &&
 				User.Pve.Quests.Taken.Contains(200150))
 			{
@@ -214,10 +214,10 @@ namespace BelriNex.Unity.Game.Ui
 				// OK, not when the popup opens.
 				var complete = new Action(() =>
 				{
-					Client.Pve.TapClose(200150);
-					Client.Pve.CollectReward(ConfigCity.Quest[200150]);
+					Share.Client.Pve.TapClose(200150);
+					Share.Client.Pve.CollectReward(ConfigCity.Quest[200150]);
 
-					PrimaryScenes.HomeScene.Layer.ShieldController.Set();
+					Share.PrimaryScenes.HomeScene.Layer.ShieldController.Set();
 
 					if (onCollect != null)
 					{

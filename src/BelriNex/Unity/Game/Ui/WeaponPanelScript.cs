@@ -205,7 +205,7 @@ namespace BelriNex.Unity.Game.Ui
 			return this;
 		}
 
-		public WeaponPanelScript SetSprite(WeaponType type, int descId, int level)
+		public WeaponPanelScript SetSprite(WeaponType type, int descId, int level = 0)
 		{
 			UnitIcon.sprite = Share.PrefabLinks.UnitLinks.GetWeaponSprite(type, descId, level);
 			Type = type;
@@ -230,7 +230,7 @@ namespace BelriNex.Unity.Game.Ui
 		/// The text is rewritten only when the count changes. A zero hidden with showZero false
 		/// keeps its old text until a later change.
 		/// </summary>
-		public WeaponPanelScript SetCount(int cnt, bool showZero)
+		public WeaponPanelScript SetCount(int cnt, bool showZero = false)
 		{
 			if (cnt != _count)
 			{
@@ -550,7 +550,7 @@ namespace BelriNex.Unity.Game.Ui
 			return _clan;
 		}
 
-		public WeaponPanelScript EnablePressAndHold(Action<int, int, int> hold, Action<int, int> release, TimeSpan pause, bool zeroRelease)
+		public WeaponPanelScript EnablePressAndHold(Action<int, int, int> hold, Action<int, int> release, TimeSpan pause = default(TimeSpan), bool zeroRelease = false)
 		{
 			var button = ThisButton;
 			button.PressAndHold = true;

@@ -1,12 +1,10 @@
-using Common;
-using Common.Data;
+using BelriNex.Unity.Game.Ui.Common;
 using Unity.GameEngine;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Model.User.Buildings;
-using BelriNex.Model.User.Units;
-using BelriNex.Model.User.Weapons;
+using static global::BelriNex.Model.User.Buildings;
+using static global::BelriNex.Model.User.Weapons;
 using BelriNex.Unity.Game.Components;
 using Unity.Localization;
 using Unity.Utils;
@@ -67,7 +65,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 			}
 		}
 
-		public void ShowAlert(string text, float timeout) {
+		public void ShowAlert(string text, float timeout = 3f) {
 			RedAlert.ShowText(text, timeout);
 		}
 
