@@ -102,7 +102,7 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Level n costs n times the base gold and takes n minutes, from HQ level n.
+        /// Level n costs n times the base gold and takes n minutes, from HQ level n - 1.
         /// </summary>
         private static BuildingDescription Building(int id, string name, string type, int size, int count, int levels, int cost, int hitPoints, Func<BuildingLevel, BuildingLevel> fill)
         {
@@ -118,7 +118,7 @@ namespace GameServer
                 var level = description.CreateLevel();
                 level.Cost = new Cost(ResourceId.Gold, cost * n);
                 level.BuildTime = TimeSpan.FromMinutes(cost == 0 ? 0 : n);
-                level.RequiresHq = n;
+                level.RequiresHq = Math.Max(1, n - 1);
                 level.HitPoints = hitPoints * n;
                 level.Colliders = new[] { FRect.FromCenterAndSize(FVector.Zero, new FSize(size, size, false)) };
                 level.CollidersUnderConstruction = level.Colliders;

@@ -1,4 +1,5 @@
 using System;
+using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Common.Geometry;
@@ -9,22 +10,104 @@ namespace Game.Tests.Model
 {
     public class CityTests
     {
-        [Fact]
-        public void BuildThenUpgradeTakesGoldAndNeedsHqAndResources()
+        private readonly Config _config = ModelWorld.MakeConfig();
+        private readonly User _user;
+
+        public CityTests()
         {
-            var config = ModelWorld.MakeConfig();
-            var user = ModelWorld.NewUser(config);
-            var barracks = config.Building[PlainConfig.Barracks];
-            var gold = user.City.Resources.Value[ResourceId.Gold];
+            _user = ModelWorld.NewUser(_config);
+        }
+
+        private int Gold { get { return _user.City.Resources.Value[ResourceId.Gold]; } }
+
+        private int Index(int description)
+        {
+            return _user.City.Buildings.IndexOf(_user.City.Buildings.FindByDescripitionId(description));
+        }
+
+        private int BuildAndFinish(int description, float x, float y)
+        {
+            WorkerBuilding worker;
+            Assert.Equal(ChangeCityReply.Success, _user.Build(_config.Building[description], new FVector(x, y), Rotation.R0, true, out worker));
+            _user.Complete(_user.Now + TimeSpan.FromMinutes(3));
+            return Index(description);
+        }
+
+        [Fact]
+        public void BuildThenUpgradeTakeGoldAndAreRefusedWithoutIt()
+        {
+            var index = BuildAndFinish(PlainConfig.Barracks, 30.5f, 30.5f);
+            Assert.Equal(800, Gold);
+            Assert.Equal(1, _user.City.Buildings[index].Level);
 
             WorkerBuilding worker;
-            Assert.Equal(ChangeCityReply.Success, user.Build(barracks, new FVector(30.5f, 30.5f), Rotation.R0, true, out worker));
-            Assert.Equal(gold - 200, user.City.Resources.Value[ResourceId.Gold]);
-            user.Complete(ModelWorld.Start + TimeSpan.FromMinutes(2));
-            var index = user.City.Buildings.IndexOf(user.City.Buildings.FindByDescripitionId(PlainConfig.Barracks));
-            Assert.Equal(1, user.City.Buildings[index].Level);
+            Assert.Equal(ChangeCityReply.Success, _user.Upgrade(index, true, out worker));
+            Assert.Equal(400, Gold);
+            Assert.True((_user.Upgrade(Index(PlainConfig.Hq), false, out worker) & ChangeCityReply.NoResources) != 0);
+            _user.Complete(_user.Now + TimeSpan.FromMinutes(3));
+            Assert.Equal(2, _user.City.Buildings[index].Level);
+        }
 
-            Assert.NotEqual(ChangeCityReply.Success, user.Upgrade(index, false, out worker));
+        [Fact]
+        public void BuildOverAnotherBuildingIsRefused()
+        {
+            WorkerBuilding worker;
+            var hq = _user.City.Buildings.FindByDescripitionId(PlainConfig.Hq).Position;
+            Assert.True((_user.Build(_config.Building[PlainConfig.Barracks], hq + new FVector(1.5f, 1.5f), Rotation.R0, true, out worker) & ChangeCityReply.Overlap) != 0);
+            Assert.Equal(1000, Gold);
+        }
+
+        [Fact]
+        public void MineCollectsIntoStorage()
+        {
+            BuildAndFinish(PlainConfig.GoldStorage, 30.5f, 30.5f);
+            var gold = Gold;
+            var mine = Index(PlainConfig.GoldMine);
+            _user.Complete(_user.Now + TimeSpan.FromHours(1));
+            Assert.Equal(ChangeCityReply.Success, _user.Collect(mine, true));
+            Assert.True(Gold > gold);
+            Assert.Equal(ChangeCityReply.NothingToCollect, _user.Collect(mine, true));
+        }
+
+        [Fact]
+        public void TrainedUnitsJoinTheArmyWhenDone()
+        {
+            var barracks = BuildAndFinish(PlainConfig.Barracks, 30.5f, 30.5f);
+            int level;
+            Assert.Equal(ChangeCityReply.Success, _user.Produce(barracks, PlainConfig.Melee, 3, out level, true));
+            Assert.Equal(800 - 75, Gold);
+            Assert.Equal(ChangeCityReply.InvalidCount, _user.Produce(barracks, PlainConfig.Melee, 0, out level, true));
+            _user.Complete(_user.Now + TimeSpan.FromMinutes(5));
+            Assert.Equal(3, _user.City.Weapons[WeaponType.Unit].Weight);
+        }
+
+        [Fact]
+        public void ResearchRaisesTheLearnedLevel()
+        {
+            var lab = BuildAndFinish(PlainConfig.Laboratory, 30.5f, 30.5f);
+            DateTime finish;
+            Assert.Equal(ChangeCityReply.Success, _user.Research(lab, WeaponType.Unit, PlainConfig.Melee, true, out finish));
+            DateTime busy;
+            Assert.Equal(ChangeCityReply.Busy, _user.Research(lab, WeaponType.Unit, PlainConfig.Archer, true, out busy));
+            _user.Complete(finish + TimeSpan.FromSeconds(1));
+            Assert.Equal(2, _user.City.Research.LearnedLevel(WeaponType.Unit, PlainConfig.Melee));
+            Assert.Equal(ChangeCityReply.NotAvailable, _user.Research(lab, WeaponType.Unit, PlainConfig.Melee, true, out finish));
+        }
+
+        [Fact]
+        public void RemovingAnObstacleTakesTheBuilder()
+        {
+            var count = _user.City.Obstacles.Count;
+            var tree = -1;
+            for (var i = 0; i != count; i++)
+                if (_user.City.Obstacles[i].DescriptionId == PlainConfig.Tree)
+                    tree = i;
+            Assert.Equal(ChangeCityReply.Success, _user.RemoveObstacle(tree, true));
+            Assert.Equal(900, Gold);
+            WorkerBuilding worker;
+            Assert.True((_user.Build(_config.Building[PlainConfig.Barracks], new FVector(30.5f, 30.5f), Rotation.R0, true, out worker) & ChangeCityReply.Busy) != 0 || worker == null);
+            _user.Complete(_user.Now + TimeSpan.FromMinutes(1));
+            Assert.Equal(count - 1, _user.City.Obstacles.Count);
         }
     }
 }
