@@ -96,7 +96,7 @@ namespace Game.Tests.Protocol
         private readonly BelriNex.Client.Net.Client _client;
         private readonly DateTime _start = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
         private MemoryConnection _connection;
-        private ByteReader LastEnter;
+        private ByteReader _lastEnter;
 
         public ClientTests()
         {
@@ -176,7 +176,7 @@ namespace Game.Tests.Protocol
             var sealedReply = Crypt.Encrypt(authKey, _iv, reply);
             _connection.Feed(Frame(3, w => w.WriteBytes(sealedReply)));
 
-            LastEnter = Call(2, 2, 10, 3492047233u);
+            _lastEnter = Call(2, 2, 10, 3492047233u);
 
             // The config as ConfigItem data, then the player's city as the server's own User
             // writes it: [block][Int32 size][bytes] for every block.
@@ -246,10 +246,15 @@ namespace Game.Tests.Protocol
             Assert.Equal(PlainConfig.Barracks, build.Read7BitEncodedInt());
             Assert.Equal(new FVector(30.5f, 30.5f), build.ReadFVector());
 
+            // A PvE command takes the next serial of the same sequence.
+            Assert.Equal(PveReply.Success, _client.Pve.ClearEvents(true));
+            Assert.Equal(12, Call(_connection.Sent.Count - 1, 23, 7, 329431209u).Read7BitEncodedInt());
+
             Event(16, 1, w => w.Write7BitEncodedInt(11));
+            Event(16, 1, w => w.Write7BitEncodedInt(12));
             Assert.True(_client.HasConnection);
             // Nothing is pending any more, so the same acknowledgement again is a wrong one.
-            Event(16, 1, w => w.Write7BitEncodedInt(11));
+            Event(16, 1, w => w.Write7BitEncodedInt(12));
             Assert.False(_client.HasConnection);
         }
 
@@ -257,23 +262,23 @@ namespace Game.Tests.Protocol
         public void AnEnterAgainGoesOnFromTheLastCommandAndNamesTheStoredCity()
         {
             Enter();
-            Assert.Equal(10, LastEnter.Read7BitEncodedInt());
+            Assert.Equal(10, _lastEnter.Read7BitEncodedInt());
             var barracks = _client.City.Config.Building[PlainConfig.Barracks];
             _client.City.Build(barracks, new FVector(30.5f, 30.5f), Rotation.R0, true);
             Event(16, 1, w => w.Write7BitEncodedInt(11));
             _client.Disconnect();
 
             Enter();
-            Assert.Equal(11, LastEnter.Read7BitEncodedInt());
-            LastEnter.ReadDateTime();
-            Assert.NotEmpty(LastEnter.ReadArray(r => r.ReadUInt32()));
-            var cityHash = LastEnter.ReadArray(r => r.ReadUInt32());
+            Assert.Equal(11, _lastEnter.Read7BitEncodedInt());
+            _lastEnter.ReadDateTime();
+            Assert.NotEmpty(_lastEnter.ReadArray(r => r.ReadUInt32()));
+            var cityHash = _lastEnter.ReadArray(r => r.ReadUInt32());
             Assert.Equal(EnumUtils.MapSize<UserBlock>(), cityHash.Length);
             Assert.Contains(cityHash, h => h != 0);
         }
 
         [Fact]
-        public void ClanChatAndMailArriveThroughTheirHandlers()
+        public void ClanChatMailAndOtherEventsArriveThroughTheirHandlers()
         {
             Enter();
             var chat = ThisThread.Writer();
@@ -304,6 +309,15 @@ namespace Game.Tests.Protocol
                 w.WriteStoredMessage(new StoredMessage(31, DateTime.UtcNow, mailData));
             }));
             Assert.Equal("welcome", _client.Messages(MessageList.Mail).Single().Header.Text);
+            // Removed ids come first and end with 0.
+            _connection.Feed(Frame(2, w => { w.Write7BitEncodedLong(31); w.Write7BitEncodedLong(0); }));
+            Assert.Empty(_client.Mail.Generic);
+
+            // Chat (19) and PvE (23) events reach their services too.
+            Event(19, 1, w => w.Write7BitEncodedInt(250));
+            Assert.Equal(250, _client.Chat.MaxMessageLen);
+            Event(23, 1);
+            Assert.False(_client.HasConnection);
         }
     }
 }
