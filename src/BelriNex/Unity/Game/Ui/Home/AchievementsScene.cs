@@ -1,5 +1,5 @@
 using Common.Nexus;
-using static Share;
+using static BelriNex.Unity.Game.Share;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.Common;
 using UnityEngine;
@@ -94,9 +94,9 @@ namespace BelriNex.Unity.Game.Ui.Home
 
 		private static void CheckInvitedFriendsAchieve()
 		{
-			if (Client == null ||
-				User == null ||
-				!Client.SessionActive ||
+			if (Share.Client == null ||
+				Share.User == null ||
+				!Share.Client.SessionActive ||
 				!SocnetUtils.FacebookLastAuthenticated())
 			{
 				return;
@@ -147,8 +147,8 @@ namespace BelriNex.Unity.Game.Ui.Home
 
 		private static void OnMyInvitedFriends(int count)
 		{
-			if (Client == null ||
-				User == null)
+			if (Share.Client == null ||
+				Share.User == null)
 			{
 				return;
 			}
@@ -156,7 +156,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			// The achievement value is only raised, never lowered, by the friend count.
 			if (User.Achievements[AchievementId.FacebookFriends].Value < count)
 			{
-				Client.UpdateAchievement(AchievementId.FacebookFriends, count);
+				Share.Client.UpdateAchievement(AchievementId.FacebookFriends, count);
 			}
 		}
 
@@ -204,14 +204,14 @@ namespace BelriNex.Unity.Game.Ui.Home
 				// Quest id 0 is ignored.
 				if (quest != 0)
 				{
-					Client.Pve.TapClose(quest);
+					Share.Client.Pve.TapClose(quest);
 					if (collectReward)
 					{
 						var q = ConfigCity.Quest[quest];
 						// A quest missing from config is closed without collecting a reward.
 						if (q != null)
 						{
-							Client.Pve.CollectReward(q);
+							Share.Client.Pve.CollectReward(q);
 						}
 					}
 				}
@@ -222,10 +222,10 @@ namespace BelriNex.Unity.Game.Ui.Home
 		{
 			get
 			{
-				return Client != null &&
-						User != null &&
-						Client.SessionActiveAndReady &&
-						(Client.Battle == null || !Client.Battle.HasBattle);
+				return Share.Client != null &&
+						Share.User != null &&
+						Share.Client.SessionActiveAndReady &&
+						(Share.Client.Battle == null || !Share.Client.Battle.HasBattle);
 			}
 		}
 

@@ -7,19 +7,20 @@ namespace BelriNex.Unity.Game.Ui.Home
     using UnityEngine;
 
     using Client.Net;
+    using global::Client.Net;
 
     using Model.Messages;
+    using global::Model.Messages;
     using Model.Types;
 
-    using Battle;
+    using Model.Battle;
 
     using global::Common.Nexus;
 
-    using Input;
 
-    using Localization;
+    using global::Unity.Localization;
 
-    using GameEngine;
+    using global::Unity.GameEngine;
 
     /// <summary>
     /// Journal screen with defence, attack and mail tabs; only the shown tab is subscribed to live
@@ -258,7 +259,7 @@ namespace BelriNex.Unity.Game.Ui.Home
         {
         }
 
-        protected override IInputState CreateInputState(IList<GameEngine.Touch> touches)
+        protected override IInputState CreateInputState(IList<global::Unity.GameEngine.Touch> touches)
         {
             return null;
         }

@@ -1,14 +1,12 @@
 using System;
-using Assets.Scripts.BelriNex.Model.Types;
 using TMPro;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Common;
-using Unity.Game;
+using BelriNex.Model.Types;
 using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Utils;
-using Unity.UiEngine;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -63,7 +61,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // Records the HQ level at open time so CheckShow skips this popup until the HQ level
             // changes; it is saved even if the player closes without linking.
             PlayerPrefs.SetInt("LastPleaseLinkHq",BuildingsUtils.HqLevel(Share.City.Buildings));
-            return Scene;
+            return (LayeredScene<PleaseLinkLayer>)Scene;
         }
 
         public bool OnlyFacebook
@@ -110,11 +108,11 @@ namespace BelriNex.Unity.Game.Ui.Home
         {
             // The game layer stays frozen while images load; only the load callback unfreezes it,
             // so a load that never calls back leaves the game frozen.
-            Share.UiEngine.Freezer.Freeze((int)FreezeLayer.Game, true);
+            Share.UiEngine.Freezer.Freeze((int)FreezeReason.WaitForDownloadSprites, true);
             Share.ImageManager.LoadLinkLayerImages(GirlImage, "helper_1", BonusImage, () =>
             {
                 Active = true; //Enabled with images
-                Share.UiEngine.Freezer.Unfreeze((int)FreezeLayer.Game);
+                Share.UiEngine.Freezer.Unfreeze((int)FreezeReason.WaitForDownloadSprites);
             });
         }
 

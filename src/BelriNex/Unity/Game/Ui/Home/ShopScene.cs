@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Common.Nexus;
 using BelriNex.Model;
 using BelriNex.Model.Config;
-using BelriNex.Model.Ext;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Common;
@@ -173,7 +172,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			// true when the check returns Ok; any other reply goes to ShowBuyForGemsReply.
 			Action action = () => {
 				var err = Share.CityService.BuyShield (shield, false);
-				if (err == ChangeCityReply.Ok) {
+				if (err == ChangeCityReply.Success) {
 					Share.CityService.BuyShield (shield, true);
 				} else {
 					ShowBuyForGemsReply (err, "ShieldBuy " + shield + " cost=" + cost);
@@ -199,7 +198,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		private void TreasureBuy (int count, int cost, ResourceId resource)
 		{
 			var err = Share.CityService.BuyResource (count, resource, false, false);
-			if (err == ChangeCityReply.Ok) {
+			if (err == ChangeCityReply.Success) {
 				Share.CityService.BuyResource (count, resource, false, true);
 			} else {
 				ShowBuyForGemsReply (err, "TreasureBuy count=" + count + ", cost=" + cost + ", res=" + resource);
@@ -279,7 +278,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		/// Counts how many more buildings can be placed; a null categoryName counts every category.
 		/// Example: limit 3 and 1 built adds 2, while a wall with room adds only 1.
 		/// </summary>
-		public static int CountAvailableInCategory (string categoryName)
+		public static int CountAvailableInCategory (string categoryName = null)
 		{
 			var config = Share.ConfigCity;
 			var buildings = Share.City.Buildings;

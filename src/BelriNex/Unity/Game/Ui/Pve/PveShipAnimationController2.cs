@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using BelriNex.Unity.Episodes.Ui.Pve;
 using UnityEngine;
 using Common.Geometry;
 using BelriNex.Model;
@@ -8,16 +7,10 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Unity.Episodes;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Components.Pve;
-using BelriNex.Unity.Game.Ui.Dialogs;
-using BelriNex.Unity.Game.Ui.Dialogs.Commons;
-using BelriNex.Unity.Primary;
 using Unity.Localization;
-using Assets.Scripts.Unity.Episodes.Pve;
 using Unity.Utils;
-using UnityUtils = Unity.Utils.UnityUtils;
 
 namespace BelriNex.Unity.Game.Ui.Pve
 {
@@ -378,7 +371,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 
 						// At the end of the animation a Step path that is partway along its points
 						// is reset on the server.
-						if (path.Status == PveStatus.Step && path.Points.Count > 0 && path.Seen.GetPointIndex() > 0)
+						if (path.Status == PveStatus.Sail && path.Points.Count > 0 && path.Seen.GetPointIndex() > 0)
 							Service.ResetPath(true);
 						
 						Share.PveAnimator.GetShipTransform(path.Seen, out pos, out rot, out endAnimation,

@@ -1,38 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ICSharpCode.SharpZipLib.Zip;
 using Common.Nexus;
 using static Common.Nexus.DebugLog;
 using BelriNex.Model;
 using BelriNex.Model.Config;
-using BelriNex.Model.Launcher;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using Server.Nexus;
-using Service.Devkit;
-using BelriNex.Unity.Client;
-using BelriNex.Unity.Client.Service;
 using BelriNex.Unity.Game.Common;
-using BelriNex.Unity.Game.Common.Ui.Merketing;
-using BelriNex.Unity.Game.Facebook;
-using BelriNex.Unity.Game.Tests;
-using Unity.Banners;
-using Unity.Binary;
 using Unity.GameEngine;
-using Unity.GameEngine.Audio;
-using Unity.GameEngine.Graphics;
-using Unity.GameEngine.Graphics.CameraModule;
 using Unity.Localization;
-using Unity.Nexus.Threading;
-using Unity.Prefab;
 using Unity.Utils;
-using Unity.Utils.CrossPlatformInput;
-using Unity.Web;
-using Components;
+using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Audio;
 using TMPro;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -519,7 +502,7 @@ namespace BelriNex.Unity.Game.Ui.Pve {
     private string GetRewardString(int quest) {
       Quest q = Share.ConfigCity.Quest[quest];
       if (q != null) {
-        if (q.RewardType == RewardType.None || q.RewardType == RewardType.Base) {
+        if (q.RewardType == RewardType.Ship || q.RewardType == RewardType.Base) {
           return q.Reward.ToResourcesStringWithSpace();
         }
       }
@@ -611,12 +594,12 @@ namespace BelriNex.Unity.Game.Ui.Pve {
         if (QuestsUtils.IsTutorialDup(Quest)) {
           Share.Client.Pve.TapClose(QuestsUtils.TutorialQuest());
         }
-        // Reward effects play only for completed quests outside the tutorial with None or Base
+        // Reward effects play only for completed quests outside the tutorial with Ship or Base
         // reward type, matching the reward line shown in ShowPosition.
         if (_complete && !QuestsUtils.InTutorial()) {
           Quest quest = Share.ConfigCity.Quest[Quest];
           if (quest != null) {
-            if (quest.RewardType == RewardType.None || quest.RewardType == RewardType.Base) {
+            if (quest.RewardType == RewardType.Ship || quest.RewardType == RewardType.Base) {
               ShowCollectReward(quest.Reward);
             }
           }
