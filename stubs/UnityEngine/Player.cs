@@ -272,12 +272,23 @@ namespace UnityEngine
         }
     }
 
-    // nothing ships in a Resources folder here: Load answers what something registered under the path, else null
+    // Load answers what something registered under the path, else a text file shipped in the Resources folder beside the
+    // program (path.txt, .json or .bytes) as a TextAsset, else null
     public static class Resources
     {
         static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
+        public static string Folder { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
         public static void Register(string path, Object asset) => assets[path] = asset;
-        public static Object Load(string path) => assets.TryGetValue(path, out var a) ? a : null;
+        public static Object Load(string path)
+        {
+            if (assets.TryGetValue(path, out var a)) return a;
+            foreach (var ext in new[] { ".txt", ".json", ".bytes" })
+            {
+                var file = Path.Combine(Folder, path + ext);
+                if (File.Exists(file)) return assets[path] = new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+            }
+            return null;
+        }
         public static T Load<T>(string path) where T : Object => Load(path) as T;
         public static Object Load(string path, Type type) => type.IsInstanceOfType(Load(path)) ? Load(path) : null;
         public static T[] LoadAll<T>(string path) where T : Object

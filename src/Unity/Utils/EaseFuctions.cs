@@ -12,7 +12,7 @@ namespace Unity.Utils
         private const float HalfPi = Mathf.PI / 2;
 
         public static float EaseInQuad(float k){ return k * k; }
-        public static float EaseOutQuad(float k){ return -k * (k - 2); }
+        public static float EaseOutQuad(this float k){ return -k * (k - 2); }
         /// <summary>
         /// The assignment k *= 2 inside the condition changes k for both branches. The second half
         /// then decrements it again, giving a range of 0..1.
@@ -59,7 +59,7 @@ namespace Unity.Utils
             return k * k * ((s + 1) * k - s);
         }
 
-        public static float EaseOutBack(float k)
+        public static float EaseOutBack(this float k)
         {
             const float s = 1.70158f;
             return (--k) * k * ((s + 1) * k + s) + 1;

@@ -17,6 +17,34 @@ namespace Unity.Utils
             rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
         }
 
+        public static void SetSize(this RectTransform rt, Vector2 size)
+        {
+            rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, size.x);
+            rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, size.y);
+        }
+
+        /// <summary>Puts the pivot and both anchors at the same point of the parent.</summary>
+        public static void SetPivotAndAnchors(this RectTransform rt, Vector2 point)
+        {
+            rt.pivot = point;
+            rt.anchorMin = point;
+            rt.anchorMax = point;
+        }
+
+        /// <summary>Moves the object so its pivot lands on the given point of the parent's space.</summary>
+        public static void SetPositionOfPivot(this RectTransform rt, Vector2 position)
+        {
+            rt.localPosition = new Vector3(position.x, position.y, rt.localPosition.z);
+        }
+
+        /// <summary>The rectangle the object covers in world space, which is the screen for an overlay canvas.</summary>
+        public static Rect ScreenRect(this RectTransform rt)
+        {
+            var corners = new Vector3[4];
+            rt.GetWorldCorners(corners);
+            return Rect.MinMaxRect(corners[0].x, corners[0].y, corners[2].x, corners[2].y);
+        }
+
         public static float LeftWorld(this GameObject obj) { return WorldMin(obj).x; }
         public static float RightWorld(this GameObject obj) { return WorldMax(obj).x; }
         public static float BottomWorld(this GameObject obj) { return WorldMin(obj).y; }
