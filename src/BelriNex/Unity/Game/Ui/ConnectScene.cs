@@ -4,8 +4,6 @@ using Common.Net;
 using Common.Nexus;
 using BelriNex.Client.Net;
 using BelriNex.Common.Net;
-using BelriNex.Diag;
-using BelriNex.Diag.Diag;
 using BelriNex.Model.Types;
 using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Ui.ClanWar;
@@ -245,7 +243,7 @@ namespace BelriNex.Unity.Game.Ui
 			{
 				_preinitedHomeScene = true;
 				_waitPrerenderHomeScene = true;
-				BuildingGameObject.PrerenderHomeBase.DoPreRender(Share.User.City, OnPrerenderDone);
+				Prerender.PrerenderHomeBase.DoPreRender(Share.User.City, OnPrerenderDone);
 
 				if(global::Unity.Social.GooglePlayAdapter.Enabled && global::Unity.Social.GooglePlayAdapter.LastAuthenticate)
 				{

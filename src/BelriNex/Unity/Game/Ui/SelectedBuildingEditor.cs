@@ -10,7 +10,6 @@ using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Home;
 using BelriNex.Unity.Game.Islands;
 using BelriNex.Unity.Game.Ui.Home;
-using Unity.Core;
 using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Utils;
@@ -184,7 +183,7 @@ namespace BelriNex.Unity.Game.Ui
             }
         }
 
-        public IInputState CreateMoverInputState(bool getAnyMovedTouch)
+        public IInputState CreateMoverInputState(bool getAnyMovedTouch = false)
         {
             // Dragging only starts for buildings; obstacles and an empty selection return no input
             // state.
@@ -452,7 +451,7 @@ namespace BelriNex.Unity.Game.Ui
                 if (!objIsCorrect) _movingCorrectPosition = false;
 
                 Container<IComponent> container = _getObjectContainer(obj);
-                UpdateSelectionComponent(container, !objIsCorrect ? SelectionState.MoveTo : SelectionState.Select);
+                UpdateSelectionComponent(container, !objIsCorrect ? SelectionState.Bad : SelectionState.Ok);
             }
 
             if (doneMove) {
@@ -467,7 +466,7 @@ namespace BelriNex.Unity.Game.Ui
                         if (delta.SMagnitude <= 2) {
                             _movingCorrectPosition = _buildingMover(_selected[0], _lastCorrectMovePosition);
                             Container<IComponent> container = _getObjectContainer(_selected[0]);
-                            UpdateSelectionComponent(container, !_movingCorrectPosition ? SelectionState.MoveTo : SelectionState.Select);
+                            UpdateSelectionComponent(container, !_movingCorrectPosition ? SelectionState.Bad : SelectionState.Ok);
                         }
                     }
                 }

@@ -1,9 +1,9 @@
-using Utils;
+using Unity.Utils;
 using BelriNex.Model.Types;
 using UnityEngine;
 using System.Collections.Generic;
 using Unity.Utils;
-using Share;
+using static global::BelriNex.Unity.Game.Share;
 
 namespace BelriNex.Unity.Game.Ui
 {
@@ -233,7 +233,7 @@ namespace BelriNex.Unity.Game.Ui
 
 		public void Awake()
 		{
-			_resourcePrefab = PrefabLinks.UiLinks.GetPrefab("UiResource_" + (int)ResourceId);
+			_resourcePrefab = Share.PrefabLinks.UiLinks.GetPrefab("UiResource_" + (int)ResourceId);
 		}
 
 		public void Run(Vector2 targetPosition, float distance, int count, System.Action onEachParticleArrived = null)

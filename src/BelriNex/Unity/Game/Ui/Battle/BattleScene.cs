@@ -4,19 +4,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Geometry;
 using Common.Nexus;
-using CompositeBundle;
-using BelriNex.Bundles;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.BuildingGameObject;
-using BelriNex.Unity.Game.Camera;
 using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Battle;
-using BelriNex.Unity.Game.Geometry;
-using BelriNex.Unity.Game.Ui.Debug;
-using BelriNex.Unity.Game.UserDataObjects;
 using BelriNex.Unity.Game.UserScenes;
-using BelriNex.Client.Math;
 using BelriNex.Model;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
@@ -30,9 +23,6 @@ using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using Screen = UnityEngine.Screen;
 using Touch = Unity.GameEngine.Touch;
-using Unity.CorePrefabs;
-using Unity.CorePrefabs.Dialogs;
-using Unity.CorePrefabs.Layers;
 
 namespace BelriNex.Unity.Game.Ui.Battle
 {
@@ -170,7 +160,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
         var key = string.Format("RobotsAttack {0} for {1}", level, Share.User.Id);
         var value = PlayerPrefs.GetInt(key, 0);
         PlayerPrefs.SetInt(key, value + 1);
-        return value == 0 ? FakeSetting.Tutorial03Lose : FakeSetting.Tutorial03Win;
+        return value == 0 ? FakeSetting.StrongBot : FakeSetting.WeakBot;
       }
 
       return FakeSetting.None;
@@ -187,7 +177,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
       ShareUtils.Push(_loadingReplayLayer);
     }
 
-    public void FindEnemy(Boolean insteadOfCurrent) { DoFindEnemy(insteadOfCurrent); }
+    public void FindEnemy(Boolean insteadOfCurrent = false) { DoFindEnemy(insteadOfCurrent); }
 
     public void StartClanWar(ObjectId victimId)
     {
@@ -213,7 +203,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
       }
     }
 
-    public void PrepareForPve(CampaignLevel level, Boolean insteadOfCurrentScene = false)
+    public void PrepareForPve(CampaignLevel level = null, Boolean insteadOfCurrentScene = false)
     {
       Share.Scenes.Push2(this, _searchingVictimLayer, insteadOfCurrentScene);
       PveLevel = level;

@@ -2,13 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Common.BigInt;
 using Common.Geometry;
-using Common.Geometry.Fixed;
 using Common.Nexus;
-using Nexus.BattleLayer;
 using BelriNex.Model.Config;
-using BelriNex.Model.Procedures;
 using BelriNex.Model.Pve;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
@@ -21,8 +17,6 @@ using BelriNex.Unity.Game.Components.Home;
 using BelriNex.Unity.Game.Components.Ui;
 using BelriNex.Unity.Game.Islands;
 using BelriNex.Unity.Game.ObstacleQuests;
-using BelriNex.Unity.Game.Ui.Army;
-using BelriNex.Unity.Game.Ui.Chat;
 using BelriNex.Unity.Game.UserScenes;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
@@ -673,8 +667,8 @@ namespace BelriNex.Unity.Game.Ui.Home
             }
             
             BackgroundEnvironment.BackgroundType bgType = Share.IsPveEditor
-                ? BackgroundEnvironment.BackgroundType.PveBase1
-                : BackgroundEnvironment.BackgroundType.Base1;
+                ? BackgroundEnvironment.BackgroundType.PveMap
+                : BackgroundEnvironment.BackgroundType.Base;
 
             Share.Graphics.SwitchBackgroundTo(bgType);
             
@@ -1254,7 +1248,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // With no capacity, a weight of 0 would otherwise count as full.
             return capacity > 0 && weight == capacity
                 ? BuildingFill.Filled
-                : BuildingFill.NormalForArmy;
+                : BuildingFill.Full;
         }
 
         bool UpdateWeaponsFill()
@@ -1900,7 +1894,7 @@ namespace BelriNex.Unity.Game.Ui.Home
         {
             // Only storages holding a single resource, gold or steam, can show the crowded icon.
             // Multi-resource storages never do.
-            CapacityValue[] capacities = building.StorageLevelDescription.Capacities;
+            ResourceCapacity[] capacities = building.StorageLevelDescription.Capacities;
             if (capacities.Length == 1)
             {
                 switch (capacities[0].Resource)
@@ -2228,7 +2222,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // Nothing is marked dead or queued unless this first call returns Ok. The second call
             // with `true` runs only after every grave model has been flagged.
             ChangeCityReply rez = Share.CityService.CollectGraves(false);
-            if (rez != ChangeCityReply.Ok)
+            if (rez != ChangeCityReply.Success)
                 return;
 
             int obstaclesCount = _obstacleContainers.Count;
@@ -2642,7 +2636,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             }
         }
 
-        public void ShowDestroyedBuildings(BattleDamage damage, bool pause)
+        public void ShowDestroyedBuildings(BattleDamage damage, bool pause = false)
         {
             if (Share.Client == null)
                 return;
