@@ -44,7 +44,7 @@ namespace BelriNex.Unity.Game
 		public static void Start(string appVersion) { Send("start", "version", appVersion); }
 		public static void Exit() { Send("exit", "session_sec", (int)(DateTime.UtcNow - Share.StartTime).TotalSeconds); }
 		public static void SdHdChange(bool hd, bool manual) { Send("sd_hd", "hd", hd, "manual", manual); }
-		public static void SceneChange(string name) { Share.Statistic.SetScene(name); }
+		public static void SceneChange(string name) { Send("scene_change", "scene", name); }
 		public static void Lag(TimeSpan sinceAuth) { Send("lag", "authed_sec", (int)sinceAuth.TotalSeconds); }
 		public static void Switched() { Send("switched"); }
 		public static void Disconnect(DateTime lastConnect, DateTime firstConnect)
