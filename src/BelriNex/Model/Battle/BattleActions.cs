@@ -1,10 +1,7 @@
 using Common;
 using Common.Nexus;
 using Common.Geometry;
-using BelriNex.Model.Bootstrap;
 using BelriNex.Model.Config;
-using BelriNex.Model.Data;
-using BelriNex.Model.Rand;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 
@@ -52,7 +49,7 @@ namespace BelriNex.Model.Battle
 
 		}
 
-		public void WriteStop(int ticksLeft)
+		public void WriteStop(int ticksLeft = 0)
 		{
 			_actions.Write7BitEncodedInt(ticksLeft);
 			_actions.WriteUInt8((int)BattleAction.Stop);
