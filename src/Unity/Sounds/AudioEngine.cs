@@ -202,7 +202,7 @@ namespace Unity.Sounds {
             PlayEffect(GetEffectAudioSource(obj), snd, loop, volume);
         }
 
-        public void PlayEffect(AudioSource audioSource, AudioClip snd, bool loop, float volume = 1f) {
+        public void PlayEffect(AudioSource audioSource, AudioClip snd, bool loop, float volume = 1f, bool checkIfLimitExceeded = true) {
             if (snd == null) {
                 Debug.LogWarning("Play null effect at " + audioSource.gameObject, audioSource.gameObject);
                 return;
@@ -211,7 +211,7 @@ namespace Unity.Sounds {
                 Debug.LogWarning("Trying to play sound {0} on null source", snd);
                 return;
             }
-            if (!CanPlayEffect(snd.name)) {
+            if (checkIfLimitExceeded && !CanPlayEffect(snd.name)) {
                 return;
             }
             audioSource.loop = loop;
@@ -220,7 +220,7 @@ namespace Unity.Sounds {
             audioSource.Play();
         }
 
-        public int PlayEffect(AudioClip sound, float volume, bool important, bool loop = false) {
+        public int PlayEffect(AudioClip sound, float volume, bool important, bool loop = false, bool checkIfLimitExceeded = true) {
             // Returns -1 when muted, too quiet, or when no source could be had.
             if (EffectsMute || volume < 0.01f) {
                 return -1;
@@ -228,7 +228,7 @@ namespace Unity.Sounds {
             int sourceId;
             var source = GetEffectAudioSource(sound.name, important, out sourceId);
             if (source != null) {
-                PlayEffect(source, sound, loop, volume);
+                PlayEffect(source, sound, loop, volume, checkIfLimitExceeded);
             }
             return sourceId;
         }

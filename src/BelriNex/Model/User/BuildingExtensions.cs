@@ -42,7 +42,7 @@ namespace BelriNex.Model.User
             return building.Description.Level(building.Level);
         }
 
-        public static int FillToIndex(BuildingFill fill)
+        public static int FillToIndex(this BuildingFill fill)
         {
             // Filled maps to index 3; every other fill uses its enum value.
             var index = fill != BuildingFill.Filled ? (int)fill : 3;

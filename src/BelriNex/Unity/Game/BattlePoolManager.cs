@@ -363,7 +363,7 @@ namespace BelriNex.Unity.Game
         /// above use a separate explosion. Any other bullet type logs a warning and returns
         /// Undefined, and GetPool returns null for Undefined.
         /// </summary>
-        public Effect GetTrapEffect(BulletType bulletType, int level)
+        public Effect GetTrapEffect(BulletType bulletType, int level = 0)
         {
             switch (bulletType)
             {

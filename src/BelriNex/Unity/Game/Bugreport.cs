@@ -377,7 +377,7 @@ namespace BelriNex.Unity.Game
 
 		private static string GetCompName()
 		{
-			var s = GamePlatform.Current != GamePlatformType.Undefined ? GamePlatform.Current.ToString() :
+			var s = GamePlatform.Current != GamePlatformType.None ? GamePlatform.Current.ToString() :
 				(Share.Socnet != null ? Share.Socnet.Type.ToString() : Application.platform.ToString());
 			if (SceneManager.GetActiveScene().name.ToLowerInvariant().Contains("release"))
 				s += " release";

@@ -297,7 +297,7 @@ namespace BelriNex.Unity.Game
 			MoveToEx(position, 0.5f, speedMul);
 		}
 
-		public void MoveToWithCorrectHeight(FVector position, float minHeight, float maxHeight, float speedMul = 1.0f)
+		public void MoveToWithCorrectHeight(FVector position, float minHeight = 19.0f, float maxHeight = 30.0f, float speedMul = 1.0f)
 		{
 			var delta = View.Model2View(position) - CameraUtils.ProjectViewportToPlane(_camera, 0.5f, 0.5f);
 			minHeight = Mathf.Clamp(minHeight, CameraMinDist, CameraMaxDist);
@@ -329,7 +329,7 @@ namespace BelriNex.Unity.Game
 			Vector3 toPos = prevPosition;
 			// The current centre distance is held to 19..30, and the height is scaled so the new
 			// rotation views from that distance. xx is the height change, added to the delta.
-			float distance = (prevPosition-a).magnitude.Clamp(19.0f, 30.0f);
+			float distance = MathUtils.Clamp((prevPosition-a).magnitude, 19.0f, 30.0f);
 			toPos.y *= (distance / (prevPosition - b).magnitude);
 			float xx = toPos.y - prevPosition.y;
 			

@@ -2,6 +2,7 @@ namespace BelriNex.Unity.Game
 {
     using UnityEngine;
     using global::Unity.GameEngine;
+    using global::Unity.GameEngine.MouseInput;
     using global::Unity.Utils;
     using System;
     using System.IO;

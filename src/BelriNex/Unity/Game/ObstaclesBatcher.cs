@@ -23,7 +23,7 @@ namespace BelriNex.Unity.Game
 			sw.Start();
 			Transform obstaclesRoot = GameObject.Find("Obstacles").transform;
 			List<GameObject> childs = new List<GameObject>();
-			MeshFilter[] comps = global::Unity.Utils.Utils.ComponentInAllChildren<MeshFilter>(obstaclesRoot);
+			var comps = global::Unity.Utils.Utils.ComponentInAllChildren<MeshFilter>(obstaclesRoot);
 			foreach (MeshFilter m in comps)
 			{
 				UnityEngine.Debug.Log(m.gameObject.name);

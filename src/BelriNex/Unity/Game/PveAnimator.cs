@@ -81,7 +81,7 @@ namespace BelriNex.Unity.Game
                 var path = this.Map.Path;
                 // Editing is allowed only before departure or while exploring, with no animation
                 // running and no events pending.
-                return (path.Status == PveStatus.NotCreated || path.Status == PveStatus.Explore) &&
+                return (path.Status == PveStatus.Idle || path.Status == PveStatus.Explore) &&
                        !this.InAnimation &&
                        path.Events.Count == 0;
             }

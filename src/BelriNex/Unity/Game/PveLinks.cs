@@ -155,7 +155,7 @@ namespace BelriNex.Unity.Game
                 case BelriNex.Model.User.PveReply.StorageFilled:
                     Ui.MessageBoxLayer.Warning("Warning.StorageFilled".Lang(), true);
                     break;
-                case BelriNex.Model.User.PveReply.Ok:
+                case BelriNex.Model.User.PveReply.Success:
                     // The hold is read before the real unload, so the difference gives what was
                     // moved out. Calling this after the true call would always give zero.
                     var was = Share.User.Pve.Map.Ship.Hold;

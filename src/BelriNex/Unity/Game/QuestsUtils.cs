@@ -96,7 +96,7 @@ namespace BelriNex.Unity.Game
         public static bool TutoriaNeedSelection()
         {
             int quest = TutorialQuest();
-            var conf = Share.ConfigCity[quest];
+            var conf = Share.ConfigCity.Quest[quest];
             var action = conf.CompleteCondition as MakeArmyCondition;
             if (action != null) {
                 return true;
@@ -123,14 +123,14 @@ namespace BelriNex.Unity.Game
         public static bool TutorialNeedUpgradeHighlight(Building bld)
         {
             int quest = TutorialQuest();
-            var bldCode = Share.ConfigCity[quest];
+            var bldCode = Share.ConfigCity.Quest[quest];
             var buildC = bldCode.CompleteCondition as BuildCondition;
             return buildC != null && buildC.Descriptions[0] == bld.DescriptionId;
         }
 
         public static Building TutorialHighlightedBuilding()
         {
-            var quest = Share.ConfigCity[TutorialQuest()];
+            var quest = Share.ConfigCity.Quest[TutorialQuest()];
             var buildC = quest.CompleteCondition as BuildCondition;
             if (quest.CompleteCondition is MakeArmyCondition) {
                 return Share.City.Buildings.FindBarracks();
@@ -404,7 +404,7 @@ namespace BelriNex.Unity.Game
 
         public static bool FirstInSausage(int quest)
         {
-            var qq = Share.ConfigCity[quest];
+            var qq = Share.ConfigCity.Quest[quest];
             var firstName = Quest.CutName(qq.Name);
             // This walks back through the chain of quests whose start condition is completing an
             // earlier quest, following only the first id. It stays inside quests whose name is the

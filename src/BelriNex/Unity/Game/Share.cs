@@ -100,7 +100,7 @@ namespace BelriNex.Unity.Game {
             // Demo mode swaps in the city from the DemoBase resource before the scene starts; a
             // missing resource only logs an error and the normal city is used.
             if(IsDemo) {
-	            var cityAsset = Resources.Load<TextAsset>("DemoBase");
+	            var cityAsset = UnityEngine.Resources.Load<TextAsset>("DemoBase");
 	            if(cityAsset == null) {
 		            Debug.LogErrorFormat("cant find Demo_Base in resources");
 	            } else {

@@ -167,7 +167,7 @@ namespace BelriNex.Unity.Game
             }
         }
 
-        public Sprite GetWeaponSprite(WeaponType type, int wId, int wLevel)
+        public Sprite GetWeaponSprite(WeaponType type, int wId, int wLevel = 0)
         {
             switch (type)
             {

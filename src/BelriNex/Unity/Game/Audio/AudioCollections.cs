@@ -21,16 +21,16 @@ namespace BelriNex.Unity.Game.Audio
 		{
 			int usages = 0;
 			if (UsingInHome)
-				usages |= (int) SoundSet.HomeSet;
+				usages |= (int) SoundSet.HomeScene;
 
 			if (UsingInBattle)
-				usages |= (int) SoundSet.BattleSet;
+				usages |= (int) SoundSet.BattleScene;
 
 			if (UsingInPve)
-				usages |= (int) SoundSet.PveSet;
+				usages |= (int) SoundSet.PveScene;
 
 			if (UsingAtStart)
-				usages |= (int) SoundSet.StartSet;
+				usages |= (int) SoundSet.Preload;
 
 			return usages;
 		}

@@ -62,7 +62,7 @@ namespace BelriNex.Unity.Game.Audio
 				if (Pause)
 					_audio.Pause();
 				else
-					_audio.PlayScheduled(Random.value);
+					_audio.PlayScheduled(UnityEngine.Random.value);
 			}
 		}
 

@@ -38,7 +38,7 @@ namespace BelriNex.Unity.Game.Audio
             SoundSourcesLimits(out initialSourcesNum, out maxSourcesNum, out maxSameSounds);
             // The engine is static, so creating a second SoundManager replaces the engine every
             // other instance uses.
-            AudioEngine = new AudioEngine(initialSourcesNum, maxSourcesNum, maxSameSounds, memoryRestricted: SystemInfo.systemMemorySize < 1024, sdForAndroid: !Platform.Mobile || SystemInfo.systemMemorySize > 600, archivedStreaming: false, musicOn: SplitUtils.MusicOn(), soundOn: SplitUtils.SoundOn());
+            AudioEngine = new AudioEngine(initialSourcesNum, maxSourcesNum, maxSameSounds, muteAtStart: false, enabled: true, storeMusic: SystemInfo.systemMemorySize >= 1024, defaultMusicMute: !SplitUtils.MusicOn(), defaultSoundsMute: !SplitUtils.SoundOn());
 
             _camera = camera;
             // Ambient and effect volumes are recomputed on every camera height change.

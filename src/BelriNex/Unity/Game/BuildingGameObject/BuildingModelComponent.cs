@@ -78,8 +78,8 @@ namespace BelriNex.Unity.Game.BuildingGameObject
             // Battle and ruined-home buildings use the base prefabs; otherwise home prefabs are
             // used. Each picks its construction variant while the building is under construction.
             var prefabType = _forBattle || RuinedAtHomeBase
-                ? (Building.UnderConstruction ? BuildingDestination.WasteBase : BuildingDestination.Base)
-                : (Building.UnderConstruction ? BuildingDestination.UpgradeInHome : BuildingDestination.Home);
+                ? (Building.UnderConstruction ? BuildingDestination.WarConstruction : BuildingDestination.War)
+                : (Building.UnderConstruction ? BuildingDestination.Construction : BuildingDestination.Home);
 
             var prefabId = Share.PrefabLinks.Buildings.GetBuildingPrefabId(Building.Description, Building.Level, prefabType, _pveHqId);
 

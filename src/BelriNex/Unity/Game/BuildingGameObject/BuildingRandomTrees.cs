@@ -114,7 +114,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject
                 {
                     // Each visible tree is replaced in the ruins by a random dead-tree prefab at
                     // the same position.
-                    var clone = Object.Instantiate(deathTrees[Random.Range(0, deathTrees.Length)]).transform;
+                    var clone = Object.Instantiate(deathTrees[UnityEngine.Random.Range(0, deathTrees.Length)]).transform;
                     clone.SetParent(ruinedContainer, false);
                     clone.position = tree.transform.position;
                 }

@@ -46,9 +46,9 @@ namespace BelriNex.Unity.Game.Common {
 				txt = StringUtils.RemoveTextMeshProTags(txt, false);
 				// A null immediate means an immediate request.
 				var reply = Share.Client.Clan.RequestHelp(txt, immediate == null || immediate(), RequestHelpCallback(callback), false);
-				if (reply == ClanReply.NotNow) {
-					// On NotNow the request is sent again with the last argument true; that result
-					// is not checked.
+				if (reply == ClanReply.Success) {
+					// On Success of the check the request is sent with the last argument true; that
+					// result is not checked.
 					Share.Client.Clan.RequestHelp(txt, immediate == null || immediate(), RequestHelpCallback(callback), true);
 				} else if (reply == ClanReply.NoResources) {
 					MessageBoxLayer.ShowNotEnough(Share.City.Weapons.ImmediateRequestHelpCost(), null, null);

@@ -171,7 +171,7 @@ namespace BelriNex.Unity.Game.Common {
 				// Every city change is done in two calls. The false call only checks the result,
 				// and the true call applies the change once the check returned Ok.
 				var changeReply = Share.CityService.ImmediateBuild( i, false );
-				if ( changeReply == ChangeCityReply.Ok ) {
+				if ( changeReply == ChangeCityReply.Success ) {
 					Share.CityService.ImmediateBuild( i, true );
 				} else {
 					Debug.LogWarning( "Error immediate worker " + changeReply );
@@ -205,7 +205,7 @@ namespace BelriNex.Unity.Game.Common {
 						changeReply = Share.CityService.Upgrade( building.Index, false );
 					}
 
-					if ( changeReply == ChangeCityReply.Ok ) {
+					if ( changeReply == ChangeCityReply.Success ) {
 						repeat = true;
 						result = true;
 						Share.CityService.Upgrade( building.Index, true );
@@ -273,7 +273,7 @@ namespace BelriNex.Unity.Game.Common {
 		private static bool BuildBuilding ( BuildingDescription description ) {
 			FVector hqPosition = Share.City.Buildings.Hq().Position;
 			FVector? position = Share.City.FindNearFreePlace( description, Rotation.R0, hqPosition,
-				withWalls: false, rotationRequired: true, onShipDeck: false );
+				nearest: true );
 
 			// A spot near the Hq is preferred. If none is free, any random free place is tried
 			// before throwing.
@@ -291,7 +291,7 @@ namespace BelriNex.Unity.Game.Common {
 				changeReply = Share.CityService.Build( description, position.Value, Rotation.R0, false );
 			}
 
-			if ( changeReply == ChangeCityReply.Ok ) {
+			if ( changeReply == ChangeCityReply.Success ) {
 				Share.CityService.Build( description, position.Value, Rotation.R0, true );
 				ImmediateAll();
 				return true;
@@ -582,7 +582,7 @@ namespace BelriNex.Unity.Game.Common {
 			Uri link = new Uri( "https://apps.facebook.com/example_game/" );
 
 			Uri uriImg = imgUrl == null ? null : new Uri( imgUrl );
-			FacebookAdapter.FeedShare( link, title, text, uriImg );
+			FacebookAdapter.FeedShare( link.AbsoluteUri, title, text, uriImg?.AbsoluteUri );
 		}
 
 		#endregion

@@ -175,14 +175,14 @@ namespace BelriNex.Unity.Game.Common
 
             string str = null;
             int sec;
-            if (option == CountDownTimerOptions.Default || option == CountDownTimerOptions.Detailed)
+            if (option == CountDownTimerOptions.MinSec || option == CountDownTimerOptions.Detailed)
             {
                 sec = remainingTime.Seconds;
                 // The text is rebuilt only when the displayed unit changes, not on every frame.
                 if (sec != _prevsec)
                 {
                     _prevsec = sec;
-                    str = option == CountDownTimerOptions.Default ? TimeUtils.ToUiStringMinSec(remainingTime) : remainingTime.ToUiString(string.Empty, true, true);
+                    str = option == CountDownTimerOptions.MinSec ? TimeUtils.ToUiStringMinSec(remainingTime) : remainingTime.ToUiString(string.Empty, true, true);
                 }
             }
             else if (option == CountDownTimerOptions.TwoLeading)

@@ -485,12 +485,12 @@ namespace BelriNex.Unity.Game.Common
 			{
 				MonoBehaviourEvents.Instance.OnAppPause -= OnAppPause;
 				MonoBehaviourEvents.Instance.OnAppPause += OnAppPause;
-				Share.UiEngine.Freezer.Freeze(Ui.Layer.Freeze, true);
+				Share.UiEngine.Freezer.Freeze((int)Ui.FreezeReason.LinkingDevice, true);
 			}
 			else
 			{
 				MonoBehaviourEvents.Instance.OnAppPause -= OnAppPause;
-				Share.UiEngine.Freezer.Unfreeze(Ui.Layer.Freeze);
+				Share.UiEngine.Freezer.Unfreeze((int)Ui.FreezeReason.LinkingDevice);
 			}
 		}
 

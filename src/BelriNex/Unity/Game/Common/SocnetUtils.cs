@@ -158,7 +158,7 @@ namespace BelriNex.Unity.Game.Common
 		private static Action _invitedAction;
 		
 #region FB Invite
-		public static void OpenFacebookInviteFriend(Action invitedAction)
+		public static void OpenFacebookInviteFriend(Action invitedAction = null)
 		{
 			// Only one pending callback is kept; a second invite before the first finishes
 			// replaces it.

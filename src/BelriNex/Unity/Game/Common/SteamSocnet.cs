@@ -156,7 +156,7 @@ namespace BelriNex.Unity.Game.Common
 		{
 			List<SocialFriend> res = new List<SocialFriend>();
 
-			ulong[] steamIds = SteamAdapter.Instance.GetFriends(friendFlags);
+			var steamIds = SteamAdapter.Instance.GetFriends(friendFlags);
 			foreach (ulong steamId in steamIds)
 			{
 				res.Add(CreateSocialInfo(steamId));

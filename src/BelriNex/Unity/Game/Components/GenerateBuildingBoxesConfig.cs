@@ -62,7 +62,7 @@ namespace BelriNex.Unity.Game.Components
                         waitCount[0]++;
                         Share.PrefabLinks.Buildings.LoadBuildingPrefab(d,
                             i1,
-                            isUc ? BuildingDestination.City : BuildingDestination.UserCity,
+                            isUc ? BuildingDestination.Construction : BuildingDestination.Home,
                             (prefabName, prefab) =>
                             {
                                 waitCount[0]--;

@@ -49,7 +49,7 @@ namespace BelriNex.Unity.Game.Components
     /// </summary>
     public void ShowExplosion(float pause)
     {
-      if (ExplosionEffect != BattlePoolManager.Effect.None && _explosionTime <= 0)
+      if (ExplosionEffect != BattlePoolManager.Effect.Undefined && _explosionTime <= 0)
         _explosionTime = Time.time + pause;
     }
 

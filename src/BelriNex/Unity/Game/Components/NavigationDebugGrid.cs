@@ -94,7 +94,7 @@ namespace BelriNex.Unity.Game.Components
                         int debugColor;
                         // Keys are indexed as column + row * Size, so they must be built with the
                         // same Size.
-                        if (Battle.DebugPoints.TryGetValue(column + row * Size, out debugColor))
+                        if (Model.Battle.Battle.DebugPoints.TryGetValue(column + row * Size, out debugColor))
                             color = new Color(debugColor >> 16, (debugColor >> 8) & 0xFF, debugColor & 0xFF);
                         net[column, row].GetComponent<Renderer>().material.color = color;
                         if (value2 > 0)

@@ -13,7 +13,7 @@ namespace BelriNex.Unity.Game.Components
     {
         private bool _death;
         private IRemovableModel _deathAnimation;
-        public ObjectComponentWithDeath(string name, GameObject source) : base(name, source)
+        public ObjectComponentWithDeath(string name, GameObject source = null) : base(name, source)
         {
         }
 

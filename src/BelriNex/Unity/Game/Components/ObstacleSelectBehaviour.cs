@@ -18,13 +18,13 @@ namespace BelriNex.Unity.Game.Components
             {
                 if (value != _state)
                 {
-                    // Effects start only on the move from Staying to Ok, not when entering Ok from
+                    // Effects start only on the move from None to Ok, not when entering Ok from
                     // any other state.
-                    if (_state == SelectionState.Staying && value == SelectionState.Ok)
+                    if (_state == SelectionState.None && value == SelectionState.Ok)
                     {
                         StartShowingActions();
                     }
-                    if (value == SelectionState.Staying)
+                    if (value == SelectionState.None)
                     {
                         EnableEffects(false);
                     }

@@ -127,7 +127,7 @@ namespace BelriNex.Unity.Game.Components {
           // default pose.
           this._kickbackStartTime = 0f;
         }
-        var calc = 1f - percent.EaseOutQuad();
+        var calc = 1f - EaseFuctions.EaseOutQuad(percent);
         {
           var angles = this.transform.localRotation.eulerAngles;
           angles.x = this._defRotateX + (calc * this.KickbackAngle);

@@ -43,7 +43,7 @@ namespace BelriNex.Unity.Game.Components {
       // In the battle pool, flashes of the same effect close together in place and time can be
       // skipped, but the bullet pause is still returned.
       if ((this.SkipMassEffectDelay > 0)
-          && (this.PoolUsing == WhatPoolUsing.BattlePool)
+          && (this.PoolUsing == WhatPoolUsing.Battle)
           && (Share.Pools != null)
           && (Share.Pools.BattlePool != null)
           && (!Share.Pools.BattlePool.SkipMassEffect.CanPlay(this.EffectId, this.transform.position,

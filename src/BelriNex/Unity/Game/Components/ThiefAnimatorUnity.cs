@@ -34,7 +34,7 @@ namespace BelriNex.Unity.Game.Components
 
 			// Random.onUnitSphere has length 1, so each effect starts one unit from the target in
 			// a random direction.
-			var startPos = worldPosTarget + Random.onUnitSphere;
+			var startPos = worldPosTarget + UnityEngine.Random.onUnitSphere;
 			if (Share.Pools.BattlePool.SkipMassEffect.CanPlay("Thief" + res, transform.position, 0.2f, 0.1f))
 			{
 				_anims.Add(new OneAnim

@@ -11,6 +11,7 @@ using Unity.Bundles;
 using Unity.GameEngine;
 using Unity.Utils;
 using UnityEngine;
+using BelriNex.Unity.Game.Components;
 
 namespace BelriNex.Unity.Game.Prerender {
 	/// <summary>
@@ -96,7 +97,7 @@ namespace BelriNex.Unity.Game.Prerender {
 		private static void CreateFirstBattle() {
 			Debug.Log("Add first fake battle effects to prerender");
 			var links = Share.PrefabLinks.Buildings;
-			links.LoadBuildingPrefab(Share.ConfigCity.Building[SpecialBuilding.TurretCannon], 1, BuildingDestination.Battle, OnPrefabLoadedWar);
+			links.LoadBuildingPrefab(Share.ConfigCity.Building[SpecialBuilding.TurretCannon], 1, BuildingDestination.War, OnPrefabLoadedWar);
 			
 			//при начале и остановке боя этот материал используется
 			MaterialWarmUp.AddMaterial(Share.PrefabLinks.SepiaMaterial);
@@ -174,7 +175,7 @@ namespace BelriNex.Unity.Game.Prerender {
 		/// </summary>
 		/// <param name="building"></param>
 		private static void AddBuilding(Building building) {
-			var destination = building.UnderConstruction ? BuildingDestination.UnderConstruction : BuildingDestination.Normal;
+			var destination = building.UnderConstruction ? BuildingDestination.Construction : BuildingDestination.Home;
 			var links = Share.PrefabLinks.Buildings;
 			links.LoadBuildingPrefab(building.Description, building.Level, destination, OnPrefabLoaded);
 			

@@ -497,7 +497,7 @@ namespace BelriNex.Unity.Game.UserScenes
 							// grown by the villager's radius, so the jump does not land inside it.
 							var rect = collider.Expand(_human.Radius);
 							var endPos = NavigationUtils.GetNearestOutOfBounds(rect, new FVector(v3));
-							JumpPath(new FVector(v1), endPos, path, _human.Radius);
+							JumpPath(new FVector(v1), endPos, path, _human.Radius.ToFloat());
 							path.Add(View.Model2View(endPos));
 
 							currPos = View.Model2View(v3);
@@ -790,7 +790,7 @@ namespace BelriNex.Unity.Game.UserScenes
 			// Walls are jumped over with an arc rather than walked round.
 			if (canJump && isWall)
 			{
-				JumpPath(start, end, collider, result, radius);
+				JumpPath(start, end, collider, result, radius.ToFloat());
 			}
 			else
 			{

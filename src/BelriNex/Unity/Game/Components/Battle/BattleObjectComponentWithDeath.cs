@@ -33,7 +33,7 @@ namespace BelriNex.Unity.Game.Components.Battle
 				_createdModel = true;
 				SetModel(_pool.GetFromPool(0));
 			}
-			base.Root.transform.position = base.View.Model2View(_obj.Position);
+			base.Root.transform.position = View.Model2View(_obj.Position);
 		}
 
 		protected override void AnimateDeath()

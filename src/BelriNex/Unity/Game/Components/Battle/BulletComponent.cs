@@ -116,7 +116,7 @@ namespace BelriNex.Unity.Game.Components.Battle {
             get {
                 // Throttled effects skip the hit effect when the same id played nearby too
                 // recently.
-                return (_effectAtTargetPos != BattlePoolManager.Effect.None && (String.IsNullOrEmpty(MassEffectId) || Share.Pools.BattlePool.SkipMassEffect.CanPlay(MassEffectId, _mover.LastPos))
+                return (_effectAtTargetPos != BattlePoolManager.Effect.Undefined && (String.IsNullOrEmpty(MassEffectId) || Share.Pools.BattlePool.SkipMassEffect.CanPlay(MassEffectId, _mover.LastPos))
                     );
             }
         }

@@ -9,7 +9,7 @@ namespace BelriNex.Unity.Game.Components.Battle {
         private bool _inited;
         private ShoterUnityBase _shoter;
 
-        public ShoterComponent(string name, GameObject source)
+        public ShoterComponent(string name, GameObject source = null)
             : base(name, source) {
             this.ModelUpdated += OnModelUpdated;
         }

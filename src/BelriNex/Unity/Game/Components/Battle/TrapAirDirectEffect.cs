@@ -61,8 +61,8 @@ namespace BelriNex.Unity.Game.Components.Battle
                 if (shaderName.Contains("building/"))
                 {
                     material.shader = shaderName.Contains("transparent")
-                        ? UnitLinks.UnitCollapsingTransparent
-                        : UnitLinks.UnitCollapsingOpaque;
+                        ? Share.PrefabLinks.UnitLinks.UnitCollapsingTransparent
+                        : Share.PrefabLinks.UnitLinks.UnitCollapsingOpaque;
                     
                     list.Add(material);
                     // The first bounds are copied, not joined, because a default Bounds sits at

@@ -114,7 +114,7 @@ namespace BelriNex.Unity.Game.Components.Battle
         {
             _mover = null;
 
-            if (_effectAtDone != BattlePoolManager.Effect.None)
+            if (_effectAtDone != BattlePoolManager.Effect.Undefined)
             {
                 // The effect is placed at the model's final position before Root is hidden.
                 var effect = Share.Pools.BattlePool.GetEffect(_effectAtDone);

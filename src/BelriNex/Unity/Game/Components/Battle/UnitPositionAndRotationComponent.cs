@@ -212,7 +212,7 @@ namespace BelriNex.Unity.Game.Components.Battle
 			    if (comp != null)
 			    {
 			        _scene.SetLastTarget(id);
-			        _scene.AddComponent(id, new UnitTargetComponent(id, comp.Root, Pools.BattlePool.GetPooledObject(BattlePoolManager.Effect.UnitTargetIcon, 4)));
+			        _scene.AddComponent(id, new UnitTargetComponent(id, comp.Root, Share.Pools.BattlePool.GetPooledObject(BattlePoolManager.Effect.UnitTargetIcon, 4)));
 			    }
 			}
 		}

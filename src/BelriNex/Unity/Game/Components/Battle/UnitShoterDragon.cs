@@ -58,7 +58,7 @@ namespace BelriNex.Unity.Game.Components.Battle
         {
             if (Unit != null) Unit.OnEffect -= OnEffect;
             // Clears the rage look before the model goes back to the pool.
-            OnEffect(BattleModelEffects.None);
+            OnEffect(BattleModelEffects.Normal);
             base.Destroy();
         }
 

@@ -67,7 +67,7 @@ namespace BelriNex.Unity.Game.Components.Home
                 return;
             }
             StartCoroutine(FlyAway());
-            StartCoroutine(FallPieces.Update(gameObject, null));
+            StartCoroutine(FallPieces.Update(gameObject, null, true));
         }
 
         public void SetPartVisible(int partIndex, bool visible)

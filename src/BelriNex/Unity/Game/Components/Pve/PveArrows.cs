@@ -24,7 +24,7 @@ namespace BelriNex.Unity.Game.Components.Pve
         {
             // Arrow positions are indexed Right, Up, Down, Left. ApplyClick returns that index, or
             // -1 for any other collider.
-            transform.localPosition = pos.CellCenter2View();
+            transform.localPosition = ViewPve.CellCenter2View(pos);
 
             RightArrow.SetActive(showRight);
             UpArrow.SetActive(showUp);

@@ -62,7 +62,7 @@ namespace BelriNex.Unity.Game.Components.Pve
             var obj = Model;
             if (obj != null)
             {
-                obj.transform.localPosition = Position.CellCenter2View();
+                obj.transform.localPosition = ViewPve.CellCenter2View(Position);
             }
         }
     }

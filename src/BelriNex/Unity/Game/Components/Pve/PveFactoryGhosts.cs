@@ -120,7 +120,7 @@ namespace BelriNex.Unity.Game.Components.Pve
     private string GetFactoryGhostsPrefabName(PveMapIsland.PveFactoryType factoryType)
     {
       // Unknown type yields a null name.
-      return factoryType == PveMapIsland.PveFactoryType.Unknown ? null : "GhostFactory_" + factoryType;
+      return factoryType == PveMapIsland.PveFactoryType.None ? null : "GhostFactory_" + factoryType;
     }
 
     private void DelFactory(Vector pos)

@@ -213,7 +213,7 @@ namespace BelriNex.Unity.Game.UserScenes.ArmyCamp
 
 		public void CampBuildingChanged(CampBuilding camp, BuildingChangeReason changeReason)
 		{
-			if (changeReason == BuildingChangeReason.Added && !Contains(camp))
+			if (changeReason == BuildingChangeReason.Constructed && !Contains(camp))
 			{
 				AddCamp(camp);
 				RearrangeAll();

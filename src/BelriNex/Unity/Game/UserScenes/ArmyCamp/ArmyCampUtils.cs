@@ -36,7 +36,7 @@ namespace BelriNex.Unity.Game.UserScenes.ArmyCamp
 
 		private static List<IUnitAtHome> _tmpList;
 
-		public static bool IsLand(int unit)
+		public static bool IsLand(this int unit)
 		{
 			return IsSmallLand(unit) || IsBigLand(unit);
 		}
@@ -47,7 +47,7 @@ namespace BelriNex.Unity.Game.UserScenes.ArmyCamp
 		}
 
 
-		public static bool IsSmall(int unit)
+		public static bool IsSmall(this int unit)
 		{
 			return IsSmallAir(unit) || IsSmallLand(unit);
 		}
@@ -57,7 +57,7 @@ namespace BelriNex.Unity.Game.UserScenes.ArmyCamp
 			return IsBigAir(unit) || IsBigLand(unit);
 		}
 
-		public static bool IsHuge(int unit)
+		public static bool IsHuge(this int unit)
 		{
 			return unit == LeTank;
 		}
@@ -75,24 +75,24 @@ namespace BelriNex.Unity.Game.UserScenes.ArmyCamp
 			return unit == ZeppelinUnit || unit == HealerUnit || unit == BabyDragon;
 		}
 
-		public static bool IsHugeLand(int unit)
+		public static bool IsHugeLand(this int unit)
 		{
 			return unit == LeTank;
 		}
 
-		public static bool IsBigLand(int unit)
+		public static bool IsBigLand(this int unit)
 		{
 			// LeTank also counts as big land, so IsBig and IsLand hold for it as well as IsHuge.
 			return unit == TitanUnit || unit == GirocopterUnit || unit == LeTank;
 		}
 
-		public static bool IsSmallLand(int unit)
+		public static bool IsSmallLand(this int unit)
 		{
 			return unit == BarbarianUnit || unit == ArcherUnit || unit == ThiefUnit || unit == KamikadzeUnit;
 		}
 
 
-		internal static UnitSize Size(int unit)
+		internal static UnitSize Size(this int unit)
 		{
 			switch (unit)
 			{
@@ -152,7 +152,7 @@ namespace BelriNex.Unity.Game.UserScenes.ArmyCamp
 
 
 
-		internal static void AddToDic(IUnitAtHome unit, Dictionary<int, List<IUnitAtHome>> dic)
+		internal static void AddToDic(this IUnitAtHome unit, Dictionary<int, List<IUnitAtHome>> dic)
 		{
 			if (unit == null) return;
 			var id = unit.DescriptionId;

@@ -211,7 +211,7 @@ namespace BelriNex.Unity.Game.UserScenes.ArmyCamp
 
         protected override bool IsBorderPlace(int x, int y)
         {
-            return Placer.Type == LandPlacerType.WideCorner
+            return Placer.Type == LandPlacerType.Wide
                 ? (((x == 0 || x == 6) && (y != 3))
                 ||  ((y == 0 || y == 6) && (x != 3)))
                 : (((x == 0 || x == 8) && (y != 3 && y != 4 && y != 5))

@@ -288,7 +288,7 @@ namespace BelriNex.Unity.Game.UserScenes.ArmyCamp
 			for (var i = 0; i < Units.Count; i++)
 				Units[i].CampUnderConstraction = _underConstruction;
 
-			if (changeReason == BuildingChangeReason.Added)
+			if (changeReason == BuildingChangeReason.Constructed)
 			{
 				// Read before ReorderLand, since reordering rebuilds the land infos.
 				var cornered = _landPlacer.UpdateFilledCoords();

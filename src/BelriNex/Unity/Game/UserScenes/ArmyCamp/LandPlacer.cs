@@ -488,9 +488,9 @@ namespace BelriNex.Unity.Game.UserScenes.ArmyCamp
                 return false;
             }
 
-            // Cell budget for big and huge units together; the limit is lower in the WideCorner
+            // Cell budget for big and huge units together; the limit is lower in the Wide
             // layout.
-            var border = Type != LandPlacerType.WideCorner ? 65 : 48;
+            var border = Type != LandPlacerType.Wide ? 65 : 48;
 
             if (size != UnitSize.Small && _hugePlacer.Placed*ArmyCampUtils.Places(UnitSize.Huge, Type) +
                 _bigPlacer.Placed*ArmyCampUtils.Places(UnitSize.Big, Type) +

@@ -399,7 +399,7 @@ namespace BelriNex.Unity.Game.UserScenes.ArmyCamp
 
         protected override bool IsBorderPlace(int x, int y)
         {
-            return Placer.Type == LandPlacerType.WideCorner
+            return Placer.Type == LandPlacerType.Wide
                 ? (((x == 0  || x == 7) && (y != 3 && y != 4))
                 || ((y == 0 || y == 7) && (x != 3 && x != 4)))
                 : (((x == 0  || x == 9) && (y != 3 && y != 4 && y != 5 && y != 6))
