@@ -2,8 +2,8 @@ using System;
 using Common.Nexus;
 using BelriNex.Client;
 using BelriNex.Model.Clan;
+using Unity.Localization;
 using BelriNex.Unity.Game.Common;
-using BelriNex.Unity.Game.Scenes;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -176,7 +176,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 // Unfreezes whatever the reply; the screen opens only on success while the home
                 // scene is still active.
                 Share.UiEngine.Freezer.Unfreeze(Freezer.Id.ClanWarRequested);
-                if (reply == ClanReply.Ok && Share.PrimaryScenes.HomeScene.Active)
+                if (reply == ClanReply.Success && Share.PrimaryScenes.HomeScene.Active)
                 {
                     ShareUtils.Push(Share.PrimaryScenes.ClanWars);
                 }

@@ -2,6 +2,8 @@ using System;
 using Common.Nexus;
 using BelriNex.Model;
 using BelriNex.Model.Config;
+using BelriNex.Model.Pve;
+using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using TMPro;
 using Unity.GameEngine;
@@ -10,7 +12,6 @@ using Unity.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Math = System.Math;
-using State = BelriNex.Unity.Game.St.State;
 
 namespace BelriNex.Unity.Game.Ui.OPve
 {
