@@ -220,7 +220,7 @@ namespace Unity.Sounds {
             audioSource.Play();
         }
 
-        public int PlayEffect(AudioClip sound, float volume, bool important, bool loop = false, bool checkIfLimitExceeded = true) {
+        public int PlayEffect(AudioClip sound, float volume, bool important = false, bool loop = false, bool checkIfLimitExceeded = true) {
             // Returns -1 when muted, too quiet, or when no source could be had.
             if (EffectsMute || volume < 0.01f) {
                 return -1;
