@@ -1,12 +1,144 @@
-// Stands in for the game's server: the calls it reads and the events it answers them with.
+// Stands in for the game's server: the calls it reads ([ordinal][hash][args], as the project's
+// proxies write them) and the events it answers them with.
+using System;
+using System.Linq;
+using BelriNex.Model.Battle;
+using BelriNex.Model.Clan;
+using BelriNex.Model.Types;
+using BelriNex.Common.Net.RPC;
+using BelriNex.Model.Config;
+using BelriNex.Model.User;
 using Common.Nexus;
+using Common.Objects;
 
 namespace GameServer
 {
     internal sealed partial class World
     {
+        private static readonly System.Random Random = new System.Random();
+        private static readonly LogMaker.Factory LogFactory = LogMaker.Console;
+        private readonly UserSerialization UserSerialization = new UserSerialization(LogFactory, new SerializationIo(), true, false);
+        private readonly Config Config = PlainConfig.Make(LogFactory, new ConfigIo());
+
+        public World()
+        {
+            foreach (var item in Config)
+                item.UpdateDataSource();
+        }
+
         public void Call(Connection connection, int kind, ByteReader reader)
         {
+            var player = connection.Player;
+            var ordinal = reader.Read7BitEncodedInt();
+            reader.ReadUInt32();
+            // The kinds IVoidInvoker sends: User 2, City 16, Clan 17, Battle 18, Chat 19, League 22, ...
+            switch (kind)
+            {
+                case 2 when ordinal == 1:
+                    EnterChat(connection);
+                    break;
+                case 2 when ordinal == 10:
+                    Enter(player, reader);
+                    break;
+                case 2 when ordinal == 13:
+                    Attack(player, reader);
+                    break;
+                case 17:
+                    Clan(player, ordinal, reader);
+                    break;
+                case 19 when ordinal == 1:
+                    Chat(player, reader.ReadString());
+                    break;
+                case 16 when ordinal != 26 && ordinal != 38:
+                    // Every city command but ServerCity and ChangeHero starts with its header:
+                    // each is acknowledged in order.
+                    var command = reader.Read7BitEncodedInt();
+                    connection.Send(16, 1, 3255964743u, w => w.Write7BitEncodedInt(command));
+                    break;
+                default:
+                    // Purchases (User 5 and 9) stay unpaid: no Payment event is ever sent.
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// EnterData as UserIo writes it: the config items the client lacks, the player's city and
+        /// Entered.
+        /// </summary>
+        private void Enter(Player player, ByteReader reader)
+        {
+            reader.Read7BitEncodedInt();
+            var clientTime = reader.ReadDateTime();
+            var hashes = reader.ReadArray(r => r.ReadUInt32());
+            var connection = player.Connection;
+            foreach (var item in Config)
+            {
+                if (hashes == null || hashes.Length <= item.Index || hashes[item.Index] != item.DataHash)
+                    connection.Send(1, 1, 3269618778u, w => { w.Write7BitEncodedInt(item.Index); w.WriteBytesWithLen(item.DataSource); });
+            }
+            var now = DateTime.UtcNow;
+            if (player.User == null)
+                player.User = MakeUser(player.Id);
+            player.User.Complete(now);
+            var city = new ByteWriter();
+            BlockSerializationUtils.WriteAll(UserSerialization, player.User, city);
+            connection.Send(1, 2, 2342578427u, w =>
+            {
+                w.WriteDateTime(clientTime);
+                w.WriteTimeSpan(now - clientTime);
+                w.Write7BitEncodedInt(Random.Next());
+                w.WriteBool(false);
+                // Every block as [u8 block][Int32 size][bytes], without the signature in front.
+                w.WriteBytesWithLen(city.Data, 4, city.Position - 4);
+            });
+            connection.Send(1, 4, 3472063381u, null);
+            if (player.Clan != null)
+                connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, player.Clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(DateTime.MinValue); });
+        }
+
+        /// <summary>
+        /// The victim is another player it holds, or else a fresh one made with the project's own
+        /// User; Victim carries the attacker and the defender built from its city.
+        /// </summary>
+        private void Attack(Player player, ByteReader reader)
+        {
+            var requestId = reader.Read7BitEncodedInt();
+            reader.ReadArray(r => r.ReadDateTime());
+            reader.Read7BitEncodedInt();
+            reader.Read7BitEncodedLong();
+            reader.ReadObjectId();
+            var weapons = reader.ReadArray(r => r.ReadWeapon());
+            var victim = Players.Values.FirstOrDefault(p => p != player && p.User != null) ?? NewPlayer();
+            if (victim.User == null)
+                victim.User = MakeUser(victim.Id);
+            var user = player.User;
+            var attacker = new Attacker
+            {
+                Id = player.Id, HqLevel = user.HqLevel, Clan = user.Clan, League = user.League, Rating = user.Rating, Level = user.Level,
+                Weapons = weapons, ClanUnits = Weapon.EmptyWeapons, Heroes = Attacker.MakeHeroes(user.City.Buildings)
+            };
+            var city = victim.User.City;
+            var setting = new Victim { Id = victim.Id, Rating = victim.User.Rating, HqLevel = victim.User.HqLevel, Level = victim.User.Level };
+            var defender = DefenderUtils.Make(victim.User.CreateInfo(), user.HqLevel, setting, city, Weapon.EmptyWeapons, city.Resources.Value, 0, false);
+            var battle = new ObjectId(++_serial);
+            player.Connection.Send(18, 1, 2499759124u, w =>
+            {
+                w.Write7BitEncodedInt(requestId);
+                w.WriteObjectId(battle);
+                w.WriteUInt32(Config.DataHash ^ Config.Campaign.DataHash);
+                w.WriteAttacker(attacker);
+                w.WriteDefender(defender);
+                InfoIo.WriteClanInfo(w, victim.Clan?.Info ?? new ClanInfo());
+                w.Write7BitEncodedInt(0);
+                w.Write7BitEncodedInt(0);
+            });
+        }
+
+        private User MakeUser(ObjectId id)
+        {
+            var user = new User(LogFactory, UserSerialization, Config, id);
+            user.MakeDefault(0, false);
+            return user;
         }
     }
 }

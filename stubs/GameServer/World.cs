@@ -56,6 +56,9 @@ namespace GameServer
         public readonly ObjectId Id;
         public readonly byte[] Token;
         public Connection Connection;
+        public BelriNex.Model.User.User User;
+        public Clan Clan;
+        public BelriNex.Model.Clan.ClanRank Rank;
 
         public Player(ObjectId id, byte[] token)
         {

@@ -1,0 +1,90 @@
+// Stands in for the game's server: the chat and the clans, carrying back to their members what
+// was sent.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BelriNex.Common.Net.RPC;
+using BelriNex.Model.Clan;
+using BelriNex.Model.Messages;
+using Common.Nexus;
+using Model.Messages;
+
+namespace GameServer
+{
+    internal sealed class Clan
+    {
+        public readonly ClanInfo Info = new ClanInfo();
+        public readonly List<Player> Members = new List<Player>();
+    }
+
+    internal sealed partial class World
+    {
+        private readonly List<StoredMessage> _chat = new List<StoredMessage>();
+        private readonly Dictionary<ObjectId, Clan> _clans = new Dictionary<ObjectId, Clan>();
+        private long _serial;
+
+        private void EnterChat(Connection connection)
+        {
+            connection.Send(19, 1, 4127362812u, w => w.Write7BitEncodedInt(250));
+            connection.Send(19, 5, 1628601159u, w => w.WriteEnumerable(_chat, StoredMessageIo.WriteStoredMessage));
+        }
+
+        private void Chat(Player player, string text)
+        {
+            var message = Message(MessageType.None, player, text, null);
+            _chat.Add(message);
+            foreach (var other in Players.Values.Where(p => p.Connection != null))
+                other.Connection.Send(19, 2, 3385879776u, w => w.WriteStoredMessage(message));
+        }
+
+        private StoredMessage Message(MessageType type, Player from, string text, Action<ByteWriter> body)
+        {
+            var writer = new ByteWriter();
+            writer.WriteMessageHeader(type, from.Id, text);
+            body?.Invoke(writer);
+            return new StoredMessage(++_serial, DateTime.UtcNow, writer.MakeData());
+        }
+
+        /// <summary>
+        /// Create (1), Join (5) and ChatMessage (9); the other clan calls go unanswered.
+        /// </summary>
+        private void Clan(Player player, int ordinal, ByteReader reader)
+        {
+            var connection = player.Connection;
+            switch (ordinal)
+            {
+                case 1:
+                case 5:
+                    var serial = reader.Read7BitEncodedInt();
+                    reader.ReadArray(r => r.ReadDateTime());
+                    Clan clan;
+                    if (ordinal == 1)
+                    {
+                        var options = reader.ReadClanOptions();
+                        clan = new Clan();
+                        clan.Info.Id = new ObjectId(++_serial);
+                        clan.Info.Name = options.Name;
+                        clan.Info.Icon = options.Icon;
+                        _clans.Add(clan.Info.Id, clan);
+                    }
+                    else if (!_clans.TryGetValue(reader.ReadObjectId(), out clan))
+                    {
+                        connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(serial); w.Write7BitEncodedInt((int)ClanReply.ServerFailure); });
+                        return;
+                    }
+                    clan.Members.Add(player);
+                    clan.Info.Members = clan.Members.Count;
+                    player.Clan = clan;
+                    var rank = player.Rank = ordinal == 1 ? ClanRank.Leader : ClanRank.Newbie;
+                    connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(serial); w.Write7BitEncodedInt((int)ClanReply.Success); });
+                    connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, clan.Info); w.Write7BitEncodedInt((int)rank); w.WriteDateTime(DateTime.MinValue); });
+                    break;
+                case 9 when player.Clan != null:
+                    var message = Message(MessageType.ClanChatMessage, player, reader.ReadString(), w => w.WriteObjectId(player.Id));
+                    foreach (var member in player.Clan.Members.Where(p => p.Connection != null))
+                        member.Connection.Send(17, 5, 4219856271u, w => w.WriteStoredMessage(message));
+                    break;
+            }
+        }
+    }
+}
