@@ -67,7 +67,7 @@ namespace GameServer
                 new Quest { Id = BuildBarracksQuest, Name = "build_barracks", Points = new Vector[0], ExtraData = string.Empty,
                     CompleteCondition = new BuildCondition(new[] { Barracks }, 1, 1), Reward = new Resources { Gems = 7 }, RewardType = RewardType.Base },
                 new Quest { Id = TreasureQuest, Name = "treasure", Points = new[] { PveTreasure }, ExtraData = string.Empty,
-                    CompleteCondition = TakeTreasureCondition.Instance, Reward = new Resources { Gold = 50 }, RewardType = RewardType.Delayed },
+                    CompleteCondition = TakeTreasureCondition.Instance, Reward = new Resources { Gems = 3 }, RewardType = RewardType.Delayed },
             };
             config.Campaign.Descriptions = new[] { CampaignOne() };
             return config;
@@ -194,7 +194,11 @@ namespace GameServer
             config.Shield = new Dictionary<TimeSpan, ShieldInfo> { { TimeSpan.FromDays(1), new ShieldInfo { Price = 100, Cooldown = TimeSpan.FromDays(2) } } };
             config.Treasure = new TreasureInfo[0];
             config.ResourcePrices = new[] { new ResourcePrice { Count = 1, Price = 1 }, new ResourcePrice { Count = 1000, Price = 10 } };
-            config.RealGoods = new[] { new RealGood { Id = "gems_100", Amount = 100, Price = 99 } };
+            config.RealGoods = new[]
+            {
+                new RealGood { Id = "gems_100", Amount = 100, Price = 99 },
+                new RealGood { Id = "builder_pack", Amount = 50, Price = 199, Extra = RealGoodExtra.Builder },
+            };
         }
 
         private static void Misc(MiscConfig config)

@@ -14,11 +14,11 @@ namespace Game.Tests.Model
     {
         public static readonly DateTime Start = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
         public static readonly LogMaker.Factory Log = LogMaker.Console;
-        private static readonly NoIo Io = new NoIo();
+        public static readonly IVersionedIoProvider Io = new NoIo();
 
         public static Config MakeConfig()
         {
-            return PlainConfig.Make(Log, Io);
+            return PlainConfig.Make(Log, (IIoProvider) Io);
         }
 
         public static User NewUser(Config config, int id = 1)
