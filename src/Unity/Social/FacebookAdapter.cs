@@ -11,7 +11,7 @@ namespace Unity.Social
 	{
 		private const string FacebookKey = "FacebookAuth";
 
-		public class UserShortInfo
+		public struct UserShortInfo
 		{
 			public string Id;
 			public string Name;
@@ -26,7 +26,7 @@ namespace Unity.Social
 		public static string ServerAuthCode { get { return null; } }
 		public static string Email { get { return null; } }
 		public static bool Opened { get; private set; }
-		public static UserShortInfo MyInfo { get { return null; } }
+		public static UserShortInfo? MyInfo { get { return null; } }
 
 		public static event Action<string> OnEmailChanged;
 
