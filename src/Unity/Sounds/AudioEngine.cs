@@ -220,13 +220,13 @@ namespace Unity.Sounds {
             audioSource.Play();
         }
 
-        public int PlayEffect(AudioClip sound, float volume, bool important, bool loop = false) {
+        public int PlayEffect(AudioClip sound, float volume, bool important = false, bool loop = false, bool checkIfLimitExceeded = true) {
             // Returns -1 when muted, too quiet, or when no source could be had.
             if (EffectsMute || volume < 0.01f) {
                 return -1;
             }
             int sourceId;
-            var source = GetEffectAudioSource(sound.name, important, out sourceId);
+            var source = GetEffectAudioSource(sound.name, important || !checkIfLimitExceeded, out sourceId);
             if (source != null) {
                 PlayEffect(source, sound, loop, volume);
             }
