@@ -31,7 +31,7 @@ namespace BelriNex.Client.Net
 
 		public PveReply SetPath(IList<Vector> path, bool doIt)
 		{
-			var before = Map.Path.State();
+			var before = doIt ? Map.Path.State() : default(PveState);
 			var reply = Map.Path.SetPath(path, User.Now, doIt);
 			if (Done(reply, doIt, "set path"))
 			{
@@ -51,7 +51,7 @@ namespace BelriNex.Client.Net
 
 		public PveReply Reveal(Vector point, bool doIt)
 		{
-			var before = Map.Path.State();
+			var before = doIt ? Map.Path.State() : default(PveState);
 			var reply = Map.Reveal(point, doIt);
 			if (Done(reply, doIt, "reveal"))
 				_pve.Reveal(point, City.PushCommand(), before, Map.Path.State());
