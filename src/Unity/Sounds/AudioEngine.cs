@@ -226,7 +226,7 @@ namespace Unity.Sounds {
                 return -1;
             }
             int sourceId;
-            var source = GetEffectAudioSource(sound.name, important, out sourceId);
+            var source = GetEffectAudioSource(sound.name, important || !checkIfLimitExceeded, out sourceId);
             if (source != null) {
                 PlayEffect(source, sound, loop, volume, checkIfLimitExceeded);
             }
