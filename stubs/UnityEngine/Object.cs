@@ -411,33 +411,40 @@ namespace UnityEngine
             return copy;
         }
 
-        internal static IEnumerable<FieldInfo> Fields(Type type)
+        internal static IEnumerable<FieldInfo> Fields(Type type, bool withReadonly = false)
         {
             for (var t = type; t != null && t != typeof(Object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && f.Name != "<gameObject>k__BackingField") yield return f;
+                    if (!f.IsDefined(typeof(NonSerializedAttribute)) && (!f.IsInitOnly || withReadonly && f.DeclaringType.Assembly == typeof(Object).Assembly)
+                        && f.Name != "<gameObject>k__BackingField")
+                        yield return f;
         }
 
+        // a copied component gets its own collections and events (runtime listeners stay with the original), and its
+        // references into the copied tree point at the copies
         static void Remap(Component c, Dictionary<Object, Object> map)
         {
-            if (c.GetType().Assembly == typeof(Object).Assembly && !(c is MonoBehaviour)) return;
-            foreach (var f in Fields(c.GetType()))
+            foreach (var f in Fields(c.GetType(), true))
             {
                 var v = f.GetValue(c);
-                if (v is Object o && map.TryGetValue(o, out var m)) f.SetValue(c, m);
+                if (v is Object o) { if (map.TryGetValue(o, out var m)) f.SetValue(c, m); }
+                else if (v is Events.UnityEventBase e) f.SetValue(c, Activator.CreateInstance(e.GetType()));
                 else if (v is Array a)
                 {
                     var copy = (Array)a.Clone();
                     for (var i = 0; i < copy.Length; i++)
-                        if (copy.GetValue(i) is Object e && map.TryGetValue(e, out var me)) copy.SetValue(me, i);
+                        if (copy.GetValue(i) is Object item && map.TryGetValue(item, out var mi)) copy.SetValue(mi, i);
                     f.SetValue(c, copy);
                 }
                 else if (v is IList list && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>))
                 {
                     var copy = (IList)Activator.CreateInstance(v.GetType());
-                    foreach (var e in list) copy.Add(e is Object eo && map.TryGetValue(eo, out var me) ? me : e);
+                    foreach (var item in list) copy.Add(item is Object io && map.TryGetValue(io, out var mi) ? mi : item);
                     f.SetValue(c, copy);
                 }
+                else if (v != null && v.GetType().IsGenericType &&
+                         (v.GetType().GetGenericTypeDefinition() == typeof(Dictionary<,>) || v.GetType().GetGenericTypeDefinition() == typeof(HashSet<>)))
+                    f.SetValue(c, Activator.CreateInstance(v.GetType(), v));
             }
         }
     }
