@@ -101,7 +101,7 @@ public class BattleCompleteLayer : BattleCompleteLayerBase {
         RatingChange.color = !battleOk ? RatingDefeatColor : Color.white;
 
         ResultLabel.text = !battleOk ? "BattleComplete.Defeated".Lang() : "BattleComplete.Victory".Lang();
-        (!battleOk ? AudioSounds.BattleCompleteDefeat : AudioSounds.BattleCompleteVictory).Play();
+        (!battleOk ? AudioSounds.Loose : AudioSounds.Victory).Play();
         _allImageLoaded = false;
         Share.ImageManager.LoadWinLoseImages(battleOk, ResultImageL, ResultImageR, ShapesLeft, ShapesRight, VictoryShineParticles, () => {
             // s/fix cases, when the panel just refuse to open

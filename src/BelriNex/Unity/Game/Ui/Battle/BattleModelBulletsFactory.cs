@@ -35,25 +35,25 @@ namespace BelriNex.Unity.Game.Ui.Battle
 			switch (bullet.ShooterDesc.BulletType)
 			{
 				case BulletType.Turret:
-					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletTurret1, 2, GetStandartEffectAtTargetPos(bullet), MoverTransform.TrajectoryLinear, MoverTransform.RotateToTarget, null, true);
+					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletTurret, 2, GetStandartEffectAtTargetPos(bullet), MoverTransform.TrajectoryLinear, MoverTransform.RotateToTarget, null, true);
 
 				case BulletType.TurretCrossBow:
-					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletCrossbow, 4, GetStandartEffectAtTargetPos(bullet), MoverTransform.TrajectoryLinear, MoverTransform.RotateToTarget);
+					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletTurretCrossbow, 4, GetStandartEffectAtTargetPos(bullet), MoverTransform.TrajectoryLinear, MoverTransform.RotateToTarget);
 
 				case BulletType.TurretSniper:
-					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletTurretSniper, 2, BattlePoolManager.Effect.ExplosionSniper, MoverTransform.TrajectoryLinear, MoverTransform.RotateToTarget);
+					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletTurretSniper, 2, BattlePoolManager.Effect.BulletSniperHit, MoverTransform.TrajectoryLinear, MoverTransform.RotateToTarget);
 
 				case BulletType.TurretMortar:
 					// The mortar has no impact effect and shakes the camera on arrival instead.
 					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletTurretMortar, 2, BattlePoolManager.Effect.Undefined, TrajectoryMortarParabola, MoverTransform.RotateIdentity, null, false, true);
 
 				case BulletType.TurretAir:
-					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletTurretAir, 2, BattlePoolManager.Effect.ExplosionMicroRocket, TrajectoryTurretAirRocket, MoverTransform.RotateByMove);
+					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletTurretAir, 2, BattlePoolManager.Effect.BulletHitOnHelicopter, TrajectoryTurretAirRocket, MoverTransform.RotateByMove);
 
 				case BulletType.TurretSungun:
 					// Advances the shooter to its next target before the shot is built.
 					DisablePrepareAttackEffect(bullet, scene);
-					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletSungun, 2, BattlePoolManager.Effect.SungunExplosion, MoverTransform.TrajectoryLinear, null);
+					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletTurretSungun, 2, BattlePoolManager.Effect.ExplosionSungun, MoverTransform.TrajectoryLinear, null);
 
 				case BulletType.TurretTesla:
 					return CreateContainerTesla(bullet, scene);
@@ -62,10 +62,10 @@ namespace BelriNex.Unity.Game.Ui.Battle
 					return CreateFlame(bullet, scene);
 
 				case BulletType.UnitArcher:
-					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletUnitArcher, 8, BattlePoolManager.Effect.ExplosionArcher, TrajectoryArcherParabola, null, null, true);
+					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletUnitArcher, 8, BattlePoolManager.Effect.ExplosionUnitArcher, TrajectoryArcherParabola, null, null, true);
 
 				case BulletType.UnitBazooka:
-					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletUnitBazooka, 2, BattlePoolManager.Effect.ExplosionBazooka, TrajectoryRocket, MoverTransform.RotateByMoveSmoth, null, true);
+					return StandartBullet(bullet, scene, BattlePoolManager.Effect.BulletUnitBazooka, 2, BattlePoolManager.Effect.ExplosionUnitBazooka, TrajectoryRocket, MoverTransform.RotateByMoveSmoth, null, true);
 
 				case BulletType.UnitDragon:
 					return CreateContainerDragonBullet(bullet, scene);
@@ -143,8 +143,8 @@ namespace BelriNex.Unity.Game.Ui.Battle
 		private static BattlePoolManager.Effect GetStandartEffectAtTargetPos(Bullet bullet)
 		{
 			var hero = bullet.Target as BattleUnit;
-			// Targets with description id 10 get the hero explosion instead of the standard one.
-			return hero != null && hero.Description.Id == 10 ? BattlePoolManager.Effect.ExplosionHero : BattlePoolManager.Effect.Explosion;
+			// Targets with description id 10 get the bullet hit instead of the standard one.
+			return hero != null && hero.Description.Id == 10 ? BattlePoolManager.Effect.BulletHit : BattlePoolManager.Effect.Explosion;
 		}
 
 		private static Container<IComponent> StandartBullet(Bullet bullet, BattleScene scene, BattlePoolManager.Effect startEffect,

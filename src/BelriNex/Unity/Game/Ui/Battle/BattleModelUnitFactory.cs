@@ -108,7 +108,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
                 unit,
                 unitShoterComponent.Root,
                 Share.Pools.BattlePool.GetPool(
-                    allyes ? BattlePoolManager.Effect.HitPointsBarA : BattlePoolManager.Effect.HitPointsBarD, 8),
+                    allyes ? BattlePoolManager.Effect.UnitHitPointsBar : BattlePoolManager.Effect.UnitDefenderHitPointsBar, 8),
                 uo.BiggerHpBar,
                 allyes,
                 false));

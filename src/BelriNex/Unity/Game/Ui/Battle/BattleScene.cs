@@ -787,7 +787,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
       yield return new WaitForSeconds(0.7f);
       if (Battle != null && Active)
       {
-        AudioSoundExt.PlayEffect(!Battle.Pve ? AudioSounds.szp_eto_reid : AudioSounds.szp_otracka , true);
+        AudioSoundExt.PlayEffect(!Battle.Pve ? AudioSounds.PvpStart : AudioSounds.PveStart , true);
       }
     }
 
@@ -901,7 +901,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
       {
         if (res == ResourceId.Gold || res == ResourceId.Steam)
         {
-          var effect = (res == ResourceId.Gold) ? BattlePoolManager.Effect.ResourceGold : BattlePoolManager.Effect.ResourceSteam;
+          var effect = (res == ResourceId.Gold) ? BattlePoolManager.Effect.GoldCollecting : BattlePoolManager.Effect.SteamCollecting;
           float now = Time.realtimeSinceStartup;
           float lastTime;
           // The key joins the building id and resource id in its top byte; ids must stay below

@@ -704,7 +704,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             Image.color = color;
             ResourceIcon.color = color;
             TimeIcon.color = color;
-            Sound.Type = value ? AudioSounds.Click : AudioSounds.UnableSound;
+            Sound.Type = value ? AudioSounds.ButtonClick : AudioSounds.DisabledButtonClick;
 
             UpdateBackground();
         }

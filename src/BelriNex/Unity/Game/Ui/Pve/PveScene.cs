@@ -7,6 +7,7 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
+using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Components.Pve;
 using BelriNex.Unity.Game.Ui.Home;

@@ -475,7 +475,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 				playerWon +
 				" MarkEventAsDone and show result");
 
-			AudioSoundExt.Play(playerWon ? AudioSounds.BelriNex2_Fight_Success : AudioSounds.BelriNex2_Fight_Fail);
+			AudioSoundExt.Play(playerWon ? AudioSounds.PveWinMonster : AudioSounds.PveLooseMonster);
 			Share.PveAnimator.MarkEventAsDone(eventIndex);
 
 			if (!playerWon)
