@@ -12,7 +12,7 @@ namespace Unity.Utils
         private const float HalfPi = Mathf.PI / 2;
 
         public static float EaseInQuad(float k){ return k * k; }
-        public static float EaseOutQuad(float k){ return -k * (k - 2); }
+        public static float EaseOutQuad(this float k){ return -k * (k - 2); }
         /// <summary>
         /// The assignment k *= 2 inside the condition changes k for both branches. The second half
         /// then decrements it again, giving a range of 0..1.
