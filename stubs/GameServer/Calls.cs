@@ -8,6 +8,7 @@ using BelriNex.Model.Types;
 using BelriNex.Common.Net.RPC;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
+using Common.Geometry;
 using Common.Nexus;
 using Common.Objects;
 
@@ -40,11 +41,21 @@ namespace GameServer
                 case 2 when ordinal == 10:
                     Enter(player, reader);
                     break;
+                case 2 when ordinal == 12:
+                    var removed = reader.Read7BitEncodedLong();
+                    player.Mail.RemoveAll(m => m.Id == removed);
+                    break;
                 case 2 when ordinal == 13:
                     Attack(player, reader);
                     break;
                 case 17:
                     Clan(player, ordinal, reader);
+                    break;
+                case 20:
+                    Informer(connection, ordinal, reader);
+                    break;
+                case 22 when ordinal == 1:
+                    League(connection, reader);
                     break;
                 case 19 when ordinal == 1:
                     Chat(player, reader.ReadString());
@@ -52,13 +63,43 @@ namespace GameServer
                 case 16 when ordinal != 26 && ordinal != 38:
                     // Every city command but ServerCity and ChangeHero starts with its header:
                     // each is acknowledged in order.
-                    var command = reader.Read7BitEncodedInt();
-                    connection.Send(16, 1, 3255964743u, w => w.Write7BitEncodedInt(command));
+                    Processed(connection, reader);
+                    break;
+                case 23 when ordinal != 8:
+                    // A PvE command's header follows its leading arguments.
+                    if (ordinal == 1)
+                        reader.ReadList(r => r.ReadVector());
+                    else if (ordinal == 3 || ordinal == 4 || ordinal == 10)
+                        reader.ReadVector();
+                    else if (ordinal == 5)
+                    {
+                        reader.ReadArray(r => r.ReadWeapon());
+                        reader.ReadArray(r => r.ReadWeapon());
+                        reader.ReadBool();
+                    }
+                    else if (ordinal == 6)
+                    {
+                        reader.Read7BitEncodedInt();
+                        reader.Read7BitEncodedInt();
+                        reader.Read7BitEncodedInt();
+                        reader.ReadBool();
+                    }
+                    else if (ordinal == 9)
+                        reader.Read7BitEncodedInt();
+                    else if (ordinal == 12)
+                        reader.ReadBool();
+                    Processed(connection, reader);
                     break;
                 default:
                     // Purchases (User 5 and 9) stay unpaid: no Payment event is ever sent.
                     break;
             }
+        }
+
+        private static void Processed(Connection connection, ByteReader reader)
+        {
+            var command = reader.Read7BitEncodedInt();
+            connection.Send(16, 1, 3255964743u, w => w.Write7BitEncodedInt(command));
         }
 
         /// <summary>
@@ -70,6 +111,10 @@ namespace GameServer
             reader.Read7BitEncodedInt();
             var clientTime = reader.ReadDateTime();
             var hashes = reader.ReadArray(r => r.ReadUInt32());
+            reader.ReadArray(r => r.ReadUInt32());
+            reader.ReadObjectId();
+            reader.Read7BitEncodedLong();
+            var mail = reader.ReadArray(r => { var id = r.Read7BitEncodedLong(); r.ReadNullable(x => x.ReadUInt32()); return id; });
             var connection = player.Connection;
             foreach (var item in Config)
             {
@@ -92,6 +137,7 @@ namespace GameServer
                 w.WriteBytesWithLen(city.Data, 4, city.Position - 4);
             });
             connection.Send(1, 4, 3472063381u, null);
+            SendMail(player, player.Mail.Where(m => mail == null || !mail.Contains(m.Id)));
             if (player.Clan != null)
                 connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, player.Clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(DateTime.MinValue); });
         }

@@ -41,10 +41,18 @@ namespace GameServer
         /// </summary>
         public void Send(int code, int ordinal, uint hash, Action<ByteWriter> args)
         {
+            Send(code, w =>
+            {
+                w.Write7BitEncodedInt(ordinal);
+                w.WriteUInt32(hash);
+                args?.Invoke(w);
+            });
+        }
+
+        public void Send(int code, Action<ByteWriter> payload)
+        {
             var writer = PacketUtils.ResetPacketWriter(new ByteWriter());
-            writer.Write7BitEncodedInt(ordinal);
-            writer.WriteUInt32(hash);
-            args?.Invoke(writer);
+            payload(writer);
             _connection.SendPacket(code, writer);
         }
 

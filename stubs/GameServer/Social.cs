@@ -46,7 +46,21 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Create (1), Join (5) and ChatMessage (9); the other clan calls go unanswered.
+        /// A mail packet: the ids of removed mail up to 0 (none here), then the messages.
+        /// </summary>
+        private static void SendMail(Player player, IEnumerable<StoredMessage> mail)
+        {
+            player.Connection.Send(2, w =>
+            {
+                w.Write7BitEncodedLong(0);
+                foreach (var message in mail)
+                    w.WriteStoredMessage(message);
+            });
+        }
+
+        /// <summary>
+        /// Create (1), Join (5), ChatMessage (9) and MailMessage (14); the other clan calls go
+        /// unanswered.
         /// </summary>
         private void Clan(Player player, int ordinal, ByteReader reader)
         {
@@ -78,6 +92,17 @@ namespace GameServer
                     var rank = player.Rank = ordinal == 1 ? ClanRank.Leader : ClanRank.Newbie;
                     connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(serial); w.Write7BitEncodedInt((int)ClanReply.Success); });
                     connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, clan.Info); w.Write7BitEncodedInt((int)rank); w.WriteDateTime(DateTime.MinValue); });
+                    break;
+                case 14 when player.Clan != null:
+                    var mailSerial = reader.Read7BitEncodedInt();
+                    var mail = Message(MessageType.MailClan, player, reader.ReadString(), w => w.WriteObjectId(player.Clan.Info.Id));
+                    connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(mailSerial); w.Write7BitEncodedInt((int)ClanReply.Success); });
+                    foreach (var member in player.Clan.Members)
+                    {
+                        member.Mail.Add(mail);
+                        if (member.Connection != null)
+                            SendMail(member, new[] { mail });
+                    }
                     break;
                 case 9 when player.Clan != null:
                     var message = Message(MessageType.ClanChatMessage, player, reader.ReadString(), w => w.WriteObjectId(player.Id));

@@ -59,6 +59,7 @@ namespace GameServer
         public BelriNex.Model.User.User User;
         public Clan Clan;
         public BelriNex.Model.Clan.ClanRank Rank;
+        public readonly List<global::Model.Messages.StoredMessage> Mail = new List<global::Model.Messages.StoredMessage>();
 
         public Player(ObjectId id, byte[] token)
         {
