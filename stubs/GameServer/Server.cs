@@ -61,8 +61,9 @@ namespace GameServer
             {
                 socket = _listener.EndAcceptSocket(result);
             }
-            catch (ObjectDisposedException)
+            catch (Exception e) when (e is ObjectDisposedException || e is SocketException)
             {
+                // Stopped.
                 return;
             }
             _listener.BeginAcceptSocket(Accepted, null);
