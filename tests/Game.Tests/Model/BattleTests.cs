@@ -74,5 +74,34 @@ namespace Game.Tests.Model
             Assert.True(battle.Summary.Damage > 0);
             Assert.Contains("wave 1", bot.Report);
         }
+
+        /// <summary>
+        /// A wall line west of the base: with a short way round its end the melee unit walks round
+        /// and never strikes a wall; with the line spanning the map it breaks through.
+        /// </summary>
+        [Theory]
+        [InlineData(18, 26, false)]
+        [InlineData(1, 42, true)]
+        public void UnitWalksRoundAWallOrBreaksThrough(int wallStart, int wallEnd, bool blocked)
+        {
+            var config = ModelWorld.MakeConfig();
+            var defender = ModelWorld.NewUser(config, 2);
+            for (var y = wallStart; y <= wallEnd; y++)
+                defender.City.Buildings.AddBuilding(config.Building[PlainConfig.Wall], new FVector(12.5f, y + 0.5f), 1);
+            var battle = NewBattle(config, defender, BattleMode.Battle, new[] { new Weapon(WeaponType.Unit, PlainConfig.Melee, 1, 1) });
+            battle.Init();
+            battle.Start();
+            var hits = 0;
+            battle.HittingWall += p => hits++;
+            var walls = battle.Objs.Objs[(int) BattleObjectType.BldWall].Count;
+            Assert.Equal(BattleActionResult.Success, battle.UseWeapon(0, new FVector(6.5f, 22.5f), true));
+            for (var t = 0; t < 800; t++)
+                battle.Tick();
+
+            var unit = (BattleUnit) battle.Objs.Objs[(int) BattleObjectType.AttackerUnit][0];
+            Assert.True(unit.Position.X > (FInt) 13);
+            Assert.Equal(blocked, hits > 0);
+            Assert.Equal(blocked, battle.Objs.Objs[(int) BattleObjectType.BldWall].Count < walls);
+        }
     }
 }
