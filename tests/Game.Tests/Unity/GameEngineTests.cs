@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using Common.Nexus;
 using Unity.GameEngine;
 using Unity.ImageLoader;
 using Unity.Utils;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -17,9 +19,46 @@ namespace Game.Tests.Unity
         class TestScene : SceneBase
         {
             public int Inits;
+            public System.Func<IInputState> Input = () => null;
             public TestScene(string name) : base(name) { }
             protected override void Init() => Inits++;
-            protected override IInputState CreateInputState(IList<Touch> touches) => null;
+            protected override IInputState CreateInputState(IList<Touch> touches) => Input();
+        }
+
+        static void Click(UiEngine engine, Vector2 at)
+        {
+            UnityEngine.Input.mousePosition = at;
+            UnityEngine.Input.SetKey(KeyCode.Mouse0, true);
+            FrameLoop.Step();
+            engine.Update();
+            UnityEngine.Input.SetKey(KeyCode.Mouse0, false);
+            FrameLoop.Step();
+            engine.Update();
+        }
+
+        [Fact]
+        public void AClickReachesTheTopSceneUnlessItStartsOverTheUi()
+        {
+            var root = new GameObject("ui");
+            var canvas = root.AddComponent<UiCanvas>();
+            var events = root.AddComponent<EventSystem>();
+            var freezePrefab = new GameObject("FreezeLayer");
+            freezePrefab.AddComponent<FreezeLayer>();
+            var engine = new UiEngine(LogMaker.Console, canvas, events, name => name == "FreezeLayer" ? freezePrefab : null, false);
+            var clicks = 0;
+            engine.Scenes.Push(new TestScene("Home") { Input = () => new InputStateOnUp(() => clicks++) });
+
+            Click(engine, new Vector2(10, 10));
+            Assert.Equal(1, clicks);
+
+            root.AddComponent<GraphicRaycaster>();
+            var button = new GameObject("button").AddComponent<Image>();
+            button.transform.SetParent(canvas.BaseUiLayer, false);
+            Click(engine, new Vector2(10, 10));
+            Assert.Equal(1, clicks);
+
+            Object.DestroyImmediate(root);
+            Object.DestroyImmediate(freezePrefab);
         }
 
         [Fact]
