@@ -42,7 +42,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject {
 		/// <param name="obstacle">препятствие</param>
 		/// <param name="forBattle">для боя - убирает коллайдеры</param>
 		/// <param name="neighborsController"></param>
-		public ObstacleModelComponent(Obstacle obstacle, bool forBattle, NeighborsController2 neighborsController) : this((ICityObject)obstacle, obstacle.Description, forBattle, neighborsController) {
+		public ObstacleModelComponent(Obstacle obstacle, bool forBattle = false, NeighborsController2 neighborsController = null) : this((ICityObject)obstacle, obstacle.Description, forBattle, neighborsController) {
 			Obstacle = obstacle;
 		}
 

@@ -8,9 +8,10 @@ using Random = UnityEngine.Random;
 namespace BelriNex.Unity.Game.UserScenes
 {
 	/// <summary>
-	/// The grid villagers find their way on: each node (x, y) holds the city object whose rect
-	/// contains the point (x, y), the objects other than walls first. A node without one is abyss.
-	/// Walls and single abyss nodes between two objects are passed only by jumping.
+	/// The city's objects on a grid: each node (x, y) holds the object whose rect contains the
+	/// point (x, y), buildings other than walls first. Villagers walk the islands, the buildings
+	/// other than walls; a node with no building is abyss. Walls and single abyss nodes between two
+	/// islands are passed only by jumping.
 	/// </summary>
 	public class CityNavigationMap : IPathFinderContext
 	{
@@ -40,6 +41,8 @@ namespace BelriNex.Unity.Game.UserScenes
 			var objects = new List<ICityObject>();
 			foreach (var building in city.Buildings)
 				objects.Add(building);
+			foreach (var obstacle in city.Obstacles)
+				objects.Add(obstacle);
 			Init(city.Config.Building.CitySize, objects);
 		}
 
@@ -72,12 +75,12 @@ namespace BelriNex.Unity.Game.UserScenes
 					_hq = obj;
 				_objects.Add(obj);
 			}
-			// Walls are placed last, so a node covered by an island and a wall keeps the island.
-			foreach (var wall in new[] { false, true })
+			// Walls and obstacles are placed last, so a node covered by an island keeps the island.
+			foreach (var island in new[] { true, false })
 			{
 				foreach (var obj in _objects)
 				{
-					if (NavigationUtils.IsWall(obj) != wall)
+					if (IsIsland(obj) != island)
 						continue;
 					var rect = obj.Rect();
 					for (int x = Mathf.Max(0, rect.X1.IntValue); x < Cols && x <= rect.X2.IntValue; x++)
@@ -92,6 +95,17 @@ namespace BelriNex.Unity.Game.UserScenes
 			}
 		}
 
+		private static bool IsIsland(ICityObject obj)
+		{
+			return !(obj is Obstacle) && !NavigationUtils.IsWall(obj);
+		}
+
+		private ICityObject Island(int x, int y)
+		{
+			var obj = GetCityObj(x, y);
+			return obj != null && IsIsland(obj) ? obj : null;
+		}
+
 		private bool InMap(int x, int y)
 		{
 			return x >= 0 && y >= 0 && x < Cols && y < Rows;
@@ -103,35 +117,32 @@ namespace BelriNex.Unity.Game.UserScenes
 		}
 
 		/// <summary>
-		/// With ignoreWalls a wall node gives null; with clamp a node off the map gives the object
-		/// at the nearest edge node, otherwise null.
+		/// The object at the node, null off the map; with buildingsOnly an obstacle gives null, and
+		/// with ignoreWallsAndTraps a wall or a trap does.
 		/// </summary>
-		public ICityObject GetCityObj(int x, int y, bool ignoreWalls = false, bool clamp = true)
+		public ICityObject GetCityObj(int x, int y, bool buildingsOnly = false, bool ignoreWallsAndTraps = false)
 		{
-			if (!InMap(x, y))
-			{
-				if (!clamp || Cols == 0 || Rows == 0)
-					return null;
-				x = Mathf.Clamp(x, 0, Cols - 1);
-				y = Mathf.Clamp(y, 0, Rows - 1);
-			}
-			var obj = _nodes[x, y];
-			return ignoreWalls && obj != null && NavigationUtils.IsWall(obj) ? null : obj;
+			var obj = InMap(x, y) ? _nodes[x, y] : null;
+			if (obj == null || buildingsOnly && obj is Obstacle)
+				return null;
+			if (ignoreWallsAndTraps && (NavigationUtils.IsWall(obj) || NavigationUtils.SpecialType(obj) == SpecialBuilding.Trap))
+				return null;
+			return obj;
 		}
 
-		public ICityObject GetCityObj(Vector3 viewPos)
+		public ICityObject GetCityObj(Vector3 viewPos, bool buildingsOnly = false, bool ignoreWallsAndTraps = false)
 		{
 			var node = Node(viewPos);
-			return GetCityObj(node.X, node.Y, false, false);
+			return GetCityObj(node.X, node.Y, buildingsOnly, ignoreWallsAndTraps);
 		}
 
 		/// <summary>
-		/// The island object under viewPos, walls left out.
+		/// The island under viewPos.
 		/// </summary>
 		public ICityObject GetBuilding(Vector3 viewPos)
 		{
 			var node = Node(viewPos);
-			return GetCityObj(node.X, node.Y, true, false);
+			return Island(node.X, node.Y);
 		}
 
 		/// <summary>
@@ -148,7 +159,8 @@ namespace BelriNex.Unity.Game.UserScenes
 
 		public bool IsAbyss(int x, int y)
 		{
-			return !InMap(x, y) || _nodes[x, y] == null;
+			var obj = GetCityObj(x, y);
+			return obj == null || obj is Obstacle;
 		}
 
 		public bool IsInColliders(FVector pos)
@@ -160,6 +172,8 @@ namespace BelriNex.Unity.Game.UserScenes
 		{
 			foreach (var obj in _objects)
 			{
+				if (obj is Obstacle)
+					continue;
 				var collider = NavigationUtils.GetCityObjectCollider(obj);
 				if (collider.Contains(pos))
 					return collider;
@@ -188,7 +202,7 @@ namespace BelriNex.Unity.Game.UserScenes
 				return;
 			x = Mathf.Clamp(x, 0, Cols - 1);
 			y = Mathf.Clamp(y, 0, Rows - 1);
-			if (GetCityObj(x, y, true) != null)
+			if (Island(x, y) != null)
 				return;
 			for (int r = 1; r < Mathf.Max(Cols, Rows); r++)
 			{
@@ -196,7 +210,7 @@ namespace BelriNex.Unity.Game.UserScenes
 				{
 					for (int dy = -r; dy <= r; dy++)
 					{
-						if (Mathf.Max(Mathf.Abs(dx), Mathf.Abs(dy)) != r || !InMap(x + dx, y + dy) || GetCityObj(x + dx, y + dy, true) == null)
+						if (Mathf.Max(Mathf.Abs(dx), Mathf.Abs(dy)) != r || Island(x + dx, y + dy) == null)
 							continue;
 						x += dx;
 						y += dy;
@@ -224,9 +238,10 @@ namespace BelriNex.Unity.Game.UserScenes
 		/// </summary>
 		public bool Walkable(Vector node)
 		{
-			var obj = GetCityObj(node.X, node.Y, false, false);
-			if (obj != null)
-				return _jumpsAllowed || !NavigationUtils.IsWall(obj);
+			if (IsWallCell(node.X, node.Y, false))
+				return _jumpsAllowed;
+			if (Island(node.X, node.Y) != null)
+				return true;
 			if (!_jumpsAllowed)
 				return false;
 			return Bridges(node, new Vector(1, 0)) || Bridges(node, new Vector(0, 1));
@@ -234,8 +249,10 @@ namespace BelriNex.Unity.Game.UserScenes
 
 		private bool Bridges(Vector node, Vector axis)
 		{
-			var a = GetCityObj(node.X - axis.X, node.Y - axis.Y, true, false);
-			var b = GetCityObj(node.X + axis.X, node.Y + axis.Y, true, false);
+			if (!IsAbyss(node.X, node.Y))
+				return false;
+			var a = Island(node.X - axis.X, node.Y - axis.Y);
+			var b = Island(node.X + axis.X, node.Y + axis.Y);
 			return a != null && b != null && a != b;
 		}
 
@@ -255,7 +272,7 @@ namespace BelriNex.Unity.Game.UserScenes
 			{
 				for (int y = 0; y < Rows; y++)
 				{
-					if (GetCityObj(x, y, true, false) != null && !IsInColliders(new FVector(x, y)))
+					if (Island(x, y) != null && !IsInColliders(new FVector(x, y)))
 						nodes.Add(new Vector(x, y));
 				}
 			}
@@ -278,7 +295,7 @@ namespace BelriNex.Unity.Game.UserScenes
 			if (!InMap(from.X, from.Y))
 				return false;
 			_jumpsAllowed = allowJump;
-			var own = GetCityObj(from.X, from.Y, true, false);
+			var own = Island(from.X, from.Y);
 			var reachable = new List<Vector>();
 			var inside = new List<Vector>();
 			var visited = new bool[Cols, Rows];
@@ -288,7 +305,7 @@ namespace BelriNex.Unity.Game.UserScenes
 			while (queue.Count > 0)
 			{
 				var node = queue.Dequeue();
-				var obj = GetCityObj(node.X, node.Y, true, false);
+				var obj = Island(node.X, node.Y);
 				if (obj != null && !IsInColliders(new FVector(node)))
 				{
 					reachable.Add(node);
