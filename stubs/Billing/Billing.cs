@@ -1,0 +1,69 @@
+// Stands in for the platform stores' in-app billing (Google Play, App Store, ...): there is no
+// store here, so no lot has a price and every purchase answers unpaid. Only a test's own call may
+// set Paid, to see the paid path.
+using System;
+using BelriNex.Model.Config;
+
+namespace BelriNex.Unity.Game.Ui.Home
+{
+	public static class Billing
+	{
+		/// <summary>
+		/// The store is connected once Init ran.
+		/// </summary>
+		public static bool Ready { get; private set; }
+
+		/// <summary>
+		/// True while a purchase is in the store's hands.
+		/// </summary>
+		public static bool BillingStarted { get; private set; }
+
+		/// <summary>
+		/// Set by tests only: the next purchases are paid.
+		/// </summary>
+		public static bool Paid { get; set; }
+
+		/// <summary>
+		/// Raised when the store has quoted the lots' prices; this store quotes none.
+		/// </summary>
+		public static event Action OnCostsUpdated;
+
+		public static void Init()
+		{
+			Ready = true;
+		}
+
+		/// <summary>
+		/// After entering the game the store would hand over purchases left unfinished; there are
+		/// none.
+		/// </summary>
+		public static void OnEntered()
+		{
+		}
+
+		public static void BuyLot(RealGood? lot, Action onSuccess, Action onError, Action onDone)
+		{
+			BillingStarted = true;
+			try
+			{
+				if (Paid)
+					onSuccess();
+				else
+					onError();
+			}
+			finally
+			{
+				BillingStarted = false;
+				onDone();
+			}
+		}
+
+		/// <summary>
+		/// The price the store shows for the lot, or null while it has quoted none.
+		/// </summary>
+		public static string GetCost(RealGood lot)
+		{
+			return null;
+		}
+	}
+}
