@@ -15,6 +15,7 @@ namespace UnityEngine
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
 
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public static event Action willRenderCanvases;
@@ -249,7 +250,7 @@ namespace UnityEngine.UI
         }
     }
 
-    [RequireComponent(typeof(CanvasRenderer))]
+    [RequireComponent(typeof(RectTransform)), RequireComponent(typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour, ICanvasElement
     {
         protected static Material s_DefaultUI;
@@ -714,6 +715,7 @@ namespace UnityEngine.UI
         public virtual void GraphicUpdateComplete() { }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler, ICanvasElement, ILayoutElement, ILayoutGroup
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
@@ -949,6 +951,7 @@ namespace UnityEngine.UI
         public Rect Remove(Rect rect) => new Rect(rect.x + left, rect.y + bottom, rect.width - horizontal, rect.height - vertical);
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
@@ -1185,6 +1188,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
     {
         [SerializeField] bool m_IgnoreLayout;
@@ -1200,6 +1204,7 @@ namespace UnityEngine.UI
         public virtual void CalculateLayoutInputVertical() { }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
@@ -1277,6 +1282,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class Mask : UIBehaviour, IMaterialModifier
     {
         [SerializeField] bool m_ShowMaskGraphic = true;
@@ -1287,6 +1293,7 @@ namespace UnityEngine.UI
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => true;
         public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
     }
+    [RequireComponent(typeof(RectTransform))]
     public class RectMask2D : UIBehaviour
     {
         public Rect canvasRect => ((RectTransform)transform).rect;
