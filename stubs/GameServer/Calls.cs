@@ -48,6 +48,11 @@ namespace GameServer
                 case 2 when ordinal == 13:
                     Attack(player, reader);
                     break;
+                case 2 when ordinal == 15:
+                case 18 when ordinal == 3:
+                    // A cancelled or finished battle is released.
+                    connection.Send(1, 7, 2748080103u, w => { w.Write7BitEncodedInt(player.User.League); w.Write7BitEncodedInt(0); w.Write7BitEncodedInt(player.User.Rating); });
+                    break;
                 case 17:
                     Clan(player, ordinal, reader);
                     break;
@@ -62,8 +67,14 @@ namespace GameServer
                     break;
                 case 16 when ordinal != 26 && ordinal != 38:
                     // Every city command but ServerCity and ChangeHero starts with its header:
-                    // each is acknowledged in order.
-                    Processed(connection, reader);
+                    // each is acknowledged in order. Build, move, collect and upgrade are done on
+                    // the city it holds too, at the command's time.
+                    var command = reader.Read7BitEncodedInt();
+                    var ticks = reader.ReadArray(r => r.ReadDateTime());
+                    connection.Send(16, 1, 3255964743u, w => w.Write7BitEncodedInt(command));
+                    if (ticks != null && ticks.Length > 0)
+                        player.User.Complete(ticks[ticks.Length - 1]);
+                    City(player.User, ordinal, reader);
                     break;
                 case 23 when ordinal != 8:
                     // A PvE command's header follows its leading arguments.
@@ -94,6 +105,19 @@ namespace GameServer
                     // Purchases (User 5 and 9) stay unpaid: no Payment event is ever sent.
                     break;
             }
+        }
+
+        private static void City(User user, int ordinal, ByteReader reader)
+        {
+            WorkerBuilding worker;
+            if (ordinal == 1)
+                BuildingActions.Build(user, user.Config.Building[reader.Read7BitEncodedInt()], reader.ReadFVector(), (Rotation)reader.Read7BitEncodedInt(), true, out worker);
+            else if (ordinal == 2)
+                BuildingActions.Move(user, reader.Read7BitEncodedInt(), reader.ReadFVector(), (Rotation)reader.Read7BitEncodedInt(), true);
+            else if (ordinal == 3)
+                BuildingActions.Collect(user, reader.Read7BitEncodedInt(), true);
+            else if (ordinal == 4)
+                BuildingActions.Upgrade(user, reader.Read7BitEncodedInt(), true, out worker);
         }
 
         private static void Processed(Connection connection, ByteReader reader)
