@@ -21,16 +21,16 @@ namespace UnityEngine
         {
             Time.Advance(deltaTime);
             Input.NewFrame();
-            foreach (var b in Live()) if (!b.started && b.isActiveAndEnabled)
+            foreach (var b in Live()) if (!b.started && Ready(b))
                 {
                     b.started = true;
                     if (Invoke(b, "Start", null) is IEnumerator routine) b.StartCoroutine(routine);
                 }
-            foreach (var b in Live()) if (b.started && b.isActiveAndEnabled) Invoke(b, "FixedUpdate", null);
-            foreach (var b in Live()) if (b.started && b.isActiveAndEnabled) Invoke(b, "Update", null);
+            foreach (var b in Live()) if (b.started && Ready(b)) Invoke(b, "FixedUpdate", null);
+            foreach (var b in Live()) if (b.started && Ready(b)) Invoke(b, "Update", null);
             RunInvokes();
             RunCoroutines(false);
-            foreach (var b in Live()) if (b.started && b.isActiveAndEnabled) Invoke(b, "LateUpdate", null);
+            foreach (var b in Live()) if (b.started && Ready(b)) Invoke(b, "LateUpdate", null);
             foreach (var camera in Camera.allCameras) camera.Render();
             RunCoroutines(true);
             foreach (var (obj, _) in pendingDestroy.Where(p => p.time <= Time.time).ToArray())
@@ -43,10 +43,12 @@ namespace UnityEngine
         /// <summary>Sends a message (e.g. OnApplicationPause) to every active behaviour, as the player does.</summary>
         public static void Broadcast(string methodName, object value = null)
         {
-            foreach (var b in Live()) if (b.isActiveAndEnabled) Call(b, methodName, value);
+            foreach (var b in Live()) if (Ready(b)) Call(b, methodName, value);
         }
 
         static MonoBehaviour[] Live() => behaviours.Where(b => !b.destroyed).ToArray();
+        // a behaviour destroyed earlier in the same pass is skipped
+        static bool Ready(MonoBehaviour b) => !b.destroyed && b.isActiveAndEnabled;
 
         internal static void Register(Component c)
         {
