@@ -60,6 +60,8 @@ namespace Game.Tests.Model
         [Fact]
         public void MineCollectsIntoStorage()
         {
+            _user.Complete(_user.Now + TimeSpan.FromMinutes(10));
+            Assert.Equal(ChangeCityReply.StorageFilled, _user.Collect(Index(PlainConfig.GoldMine), true));
             BuildAndFinish(PlainConfig.GoldStorage, 30.5f, 30.5f);
             var gold = Gold;
             var mine = Index(PlainConfig.GoldMine);

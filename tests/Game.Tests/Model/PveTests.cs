@@ -67,5 +67,39 @@ namespace Game.Tests.Model
             Assert.DoesNotContain(PlainConfig.PveFight, path);
             Assert.False(Map.FindPath(path, PlainConfig.PveHq, new Vector(0, 3)));
         }
+
+        [Fact]
+        public void HiddenCellOpensOnlyAfterTheShipExploresNextToIt()
+        {
+            var hidden = new Vector(1, 3);
+            var revealed = new System.Collections.Generic.List<Vector>();
+            Map.CellRevealed += revealed.Add;
+            Assert.False(Map.Revealed(hidden));
+            Assert.Equal(PveReply.NotExplored, Map.Reveal(hidden, true));
+            Map.Ship.LoadUnits(new[] { new Weapon(WeaponType.Unit, PlainConfig.Archer, 1, 5) }, Weapon.EmptyWeapons, true, true);
+            Assert.Equal(PveReply.NotRevealed, Map.Path.SetPath(Cells(0, 1, 1, 1, 1, 2, 1, 3), _user.Now, false));
+            Assert.Equal(PveReply.Success, Map.Path.SetPath(Cells(0, 1, 1, 1, 1, 2), _user.Now, true));
+            _user.Complete(_user.Now + TimeSpan.FromMinutes(30));
+            Assert.True(Map.Explored(hidden));
+            Assert.Equal(PveReply.Success, Map.Reveal(hidden, true));
+            Assert.True(Map.Revealed(hidden));
+            Assert.Equal(new[] { hidden }, revealed);
+            Assert.Equal(PveReply.NotAvailable, Map.Reveal(hidden, true));
+        }
+
+        [Fact]
+        public void ShipArmyRules()
+        {
+            Assert.Equal(PveReply.NoRoom, Map.Ship.LoadUnits(new[] { new Weapon(WeaponType.Unit, PlainConfig.Archer, 1, 21) }, Weapon.EmptyWeapons, true, false));
+            Assert.Equal(PveReply.Success, Map.Ship.LoadUnits(new[] { new Weapon(WeaponType.Unit, PlainConfig.Archer, 1, 5) }, Weapon.EmptyWeapons, true, true));
+
+            var level = _config.Campaign[PlainConfig.Campaign].FindById(1);
+            CampaignLevelStatus status;
+            Assert.Equal(AttackResult.TooFar, _user.Pve.CheckAttack(level, true, out status, true));
+            Assert.Equal(PveReply.Success, Map.Path.SetPath(Cells(0, 1, 1, 1, 2, 1), _user.Now, true));
+            Assert.Equal(AttackResult.Sailing, _user.Pve.CheckAttack(level, true, out status, true));
+            Assert.Equal(PveReply.NotHome, Map.Ship.LoadUnits(new[] { new Weapon(WeaponType.Unit, PlainConfig.Archer, 1, 1) }, Weapon.EmptyWeapons, true, false));
+            Assert.Equal(PveReply.NotHome, Map.Ship.UnloadHold(false));
+        }
     }
 }
