@@ -103,5 +103,22 @@ namespace Game.Tests.Model
             Assert.Equal(blocked, hits > 0);
             Assert.Equal(blocked, battle.Objs.Objs[(int) BattleObjectType.BldWall].Count < walls);
         }
+
+        [Fact]
+        public void RaidRatingIsZeroSumAndShieldFollowsDamage()
+        {
+            var raid = ModelWorld.MakeConfig().Raid;
+            int attacker, defender;
+            raid.RatingChange(1, 100, 1, 100, false, 0, out attacker, out defender);
+            Assert.Equal(-20, attacker);
+            Assert.Equal(20, defender);
+            raid.RatingChange(1, 100, 1, 100, true, 3, out attacker, out defender);
+            Assert.Equal(30, attacker);
+            Assert.Equal(-30, defender);
+
+            Assert.Equal(System.TimeSpan.Zero, raid.ShieldTiming(1, 10));
+            Assert.Equal(System.TimeSpan.FromHours(16), raid.ShieldTiming(1, 50));
+            Assert.Equal(System.TimeSpan.FromHours(12), raid.ShieldTiming(5, 50));
+        }
     }
 }
