@@ -17,7 +17,7 @@ namespace GameServer
             Camp = 7, Mortar = 8, Wall = 9, Trap = 10, ClanBunker = 11, Cannon = 12, Builder = 13, Ship = 14,
             HeroPlace = 15;
         // Unit, spell, hero, obstacle, quest and campaign ids.
-        public const int Melee = 1, Archer = 2, HeroUnit = 19, Explosion = 1, Hero = 1;
+        public const int Melee = 1, Archer = 2, Robot = 10, HeroUnit = 19, Explosion = 1, Hero = 1;
         public const int Grave = 1, Tree = 3;
         public const int BuildBarracksQuest = 1, TreasureQuest = 2;
         public const int Campaign = 1;
@@ -32,9 +32,11 @@ namespace GameServer
             Buildings(config.Building);
             config.Unit.Descriptions = new[]
             {
-                Unit(Melee, "melee", DamageBits.Ground, 1, 1, 60, 40, 10),
-                Unit(Archer, "archer", DamageBits.Ground, 1, 4, 30, 20, 8),
-                Unit(HeroUnit, "hero", DamageBits.Ground, 0, 1, 400, 80, 50),
+                Unit(Melee, "melee", DamageBits.Ground, 1, 1, 60, 40, 10, Barracks),
+                Unit(Archer, "archer", DamageBits.Ground, 1, 4, 30, 20, 8, Barracks),
+                // The tutorial's robots attack with this unit; nothing produces it.
+                Unit(Robot, "robot", DamageBits.Ground, 1, 1, 80, 30, 0, 0),
+                Unit(HeroUnit, "hero", DamageBits.Ground, 0, 1, 400, 80, 50, 0),
             };
             config.Spell.Descriptions = new[] { Spell() };
             var hero = new HeroDescription { Id = Hero, Name = "hero", UnitDescription = HeroUnit };
@@ -148,11 +150,11 @@ namespace GameServer
             };
         }
 
-        private static UnitDescription Unit(int id, string name, DamageBits bits, int weight, int range, int hitPoints, int damage, int pvePower)
+        private static UnitDescription Unit(int id, string name, DamageBits bits, int weight, int range, int hitPoints, int damage, int pvePower, int producer)
         {
             var unit = new UnitDescription
             {
-                Id = id, Name = name, ReceiveDamageBits = bits, Weight = weight, Producer = Barracks, ProducerLevel = 1,
+                Id = id, Name = name, ReceiveDamageBits = bits, Weight = weight, Producer = producer, ProducerLevel = 1,
                 ProduceTime = TimeSpan.FromSeconds(20), ModelSpeed = (FInt) 1, ModelRange = (FInt) range, RealShotRange = (FInt) range,
                 PrimaryTarget = 112, PrimaryTargetDamageMuliplier = (FInt) 1,
             };

@@ -120,5 +120,30 @@ namespace Game.Tests.Model
             Assert.Equal(System.TimeSpan.FromHours(16), raid.ShieldTiming(1, 50));
             Assert.Equal(System.TimeSpan.FromHours(12), raid.ShieldTiming(5, 50));
         }
+
+        /// <summary>
+        /// As BattleService.FakeReplay writes the tutorial robots: drops, then a stop that holds
+        /// until the end, so the robots fight until they fall or the base does.
+        /// </summary>
+        [Fact]
+        public void WrittenRobotWaveIsReplayedUntilTheFightEnds()
+        {
+            var config = ModelWorld.MakeConfig();
+            var defender = ModelWorld.NewUser(config, 2);
+            var battle = NewBattle(config, defender, BattleMode.Replay, new[] { new Weapon(WeaponType.Unit, PlainConfig.Robot, 1, 2) });
+            battle.FakeLevel = 1;
+            battle.Actions.WriteUnit(battle.TotalTicks, 0, new FVector(1f, 21f));
+            battle.Actions.WriteUnit(battle.TotalTicks - 5, 0, new FVector(1f, 23f));
+            battle.Actions.WriteStop();
+            battle.Init();
+            battle.Start();
+            var ticks = 0;
+            for (; ticks < 100000 && !battle.Stopped; ticks++)
+                battle.Tick();
+
+            Assert.True(battle.Stopped);
+            Assert.True(ticks > 100);
+            Assert.Equal(2, battle.Summary.UsedUnits[0].Count);
+        }
     }
 }
