@@ -33,6 +33,16 @@ namespace Game.Tests.Screens
 		};
 
 		[Fact]
+		public void ARewardedVideoAskedForWhereAdsDontRunGivesNoReward()
+		{
+			bool? rewarded = null;
+			BelriNex.Unity.Game.Common.AdsHelper.Show(success => rewarded = success, 1);
+
+			Assert.False(rewarded);
+			Assert.False(BelriNex.Unity.Game.Common.AdsHelper.IsShow);
+		}
+
+		[Fact]
 		public void TheAdNetworksStandInsHaveNoVideoSoTheRewardFails()
 		{
 			var controller = new AdsController();
