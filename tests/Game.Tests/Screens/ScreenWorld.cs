@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using BelriNex.Client.Net;
+using BelriNex.Unity.Game;
+using Client.Net;
+using Common.Net;
+using Common.Nexus;
+using Common.Objects;
+using LocalStorage;
+using Unity.Statistics;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests.Screens
+{
+    /// <summary>
+    /// A player entered over TCP into the game-server stand-in, handed to the screens through
+    /// Share as Main would; screens are built as their prefabs would be, blank objects in every
+    /// serialized field.
+    /// </summary>
+    internal sealed class ScreenWorld : IDisposable
+    {
+        private readonly string _keyFile = Path.GetTempFileName();
+        private readonly GameServer.Server _server;
+        private readonly Context _context;
+
+        public ScreenWorld()
+        {
+            File.Delete(_keyFile);
+            _server = new GameServer.Server(_keyFile);
+            var port = _server.Start(0);
+            _context = new Context(port, GameServer.Server.PublicKey(_keyFile));
+            Client = new BelriNex.Client.Net.Client(_context);
+            var entered = false;
+            Client.Entered += () => entered = true;
+            Client.Enter();
+            RunUntil(() => entered);
+            SetShare("Client", Client);
+            SetShare("Statistic", new StatisticClientEmpty());
+        }
+
+        public BelriNex.Client.Net.Client Client { get; }
+
+        public void RunUntil(Func<bool> done)
+        {
+            _context.RunUntil(done);
+        }
+
+        public static T Screen<T>() where T : Component
+        {
+            var component = new GameObject(typeof(T).Name).AddComponent<T>();
+            Fill(component, 0);
+            return component;
+        }
+
+        public void Dispose()
+        {
+            SetShare("Client", null);
+            _server.Stop();
+            File.Delete(_keyFile);
+        }
+
+        private static void SetShare(string property, object value)
+        {
+            typeof(Share).GetProperty(property).SetValue(null, value);
+        }
+
+        private static void Fill(Component component, int depth)
+        {
+            if (depth > 2)
+                return;
+            var fields = component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .Where(f => (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField)));
+            foreach (var field in fields)
+            {
+                var type = field.FieldType;
+                if (field.GetValue(component) != null || type.IsAbstract)
+                    continue;
+                if (type == typeof(GameObject))
+                    field.SetValue(component, Child(component, field.Name));
+                else if (typeof(Component).IsAssignableFrom(type))
+                {
+                    var child = Child(component, field.Name);
+                    var value = child.GetComponent(type) ?? child.AddComponent(type);
+                    Fill(value, depth + 1);
+                    field.SetValue(component, value);
+                }
+                else if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()))
+                    field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
+            }
+        }
+
+        private static GameObject Child(Component parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        private sealed class Context : IClientContext, IConnectorContext, INotificationContext, IStorage
+        {
+            private readonly Connector _connector;
+            private readonly List<KeyValuePair<DateTime, Action>> _queue = new List<KeyValuePair<DateTime, Action>>();
+            private readonly Dictionary<string, byte[]> _entries = new Dictionary<string, byte[]>();
+            public event Action<IConnection> SendHandshake;
+
+            public Context(int port, string rootKey)
+            {
+                RootKey = rootKey;
+                _connector = new Connector(LogMaker.Console, new[] { "127.0.0.1" }, new[] { new KeyValuePair<int, string>(port, "tcp") }, this);
+            }
+
+            public string RootKey { get; }
+            public int Platform => 0;
+            public string DataFolder => Path.GetTempPath();
+            public string DeviceId => "device-screens";
+            public bool Local => false;
+
+            public void Enqueue(Action action, TimeSpan delay)
+            {
+                lock (_queue) _queue.Add(new KeyValuePair<DateTime, Action>(DateTime.UtcNow + delay, action));
+            }
+
+            public void RunUntil(Func<bool> done)
+            {
+                var watch = Stopwatch.StartNew();
+                while (!done() && watch.Elapsed < TimeSpan.FromSeconds(20))
+                {
+                    Action next = null;
+                    lock (_queue)
+                    {
+                        var index = _queue.FindIndex(p => p.Key <= DateTime.UtcNow);
+                        if (index >= 0)
+                        {
+                            next = _queue[index].Value;
+                            _queue.RemoveAt(index);
+                        }
+                    }
+                    if (next != null) next(); else System.Threading.Thread.Sleep(5);
+                }
+            }
+
+            public void Connect(string redirect, Action<IConnection, string, byte[]> callback) => _connector.Connect(c => SendHandshake?.Invoke(c), callback);
+            public IConnection CreateConnection(Uri uri, Socket socket) => new ThreadedConnection(LogMaker.Console, socket);
+            public byte[] ParseHandshake(ByteReader reader) => PacketProcessor.Parse(reader);
+            public IStorage CreateStorage() => this;
+            public INotificationContext CreateNotificationContext() => this;
+            public LogMaker.Factory CreateLogFactory() => LogMaker.Console;
+            public string Add(int id, DateTime when, string text) => text;
+            public void Remove(int id) { }
+            public string Render(INotification notification) => notification.ToString();
+            public void Store(string entry, byte[] data, int offset, int count) => _entries[entry] = data.Skip(offset).Take(count).ToArray();
+            public byte[] Load(string entry) => _entries.TryGetValue(entry, out var data) ? data : null;
+            public void ListAdd(int list, long id, byte[] data, int offset, int count) { }
+            public void ListDelete(int list, long id) { }
+            public IEnumerable<ListItem> ListLoad(int list) => Enumerable.Empty<ListItem>();
+        }
+    }
+}
