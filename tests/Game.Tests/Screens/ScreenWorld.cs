@@ -13,7 +13,9 @@ using Common.Nexus;
 using Common.Objects;
 using LocalStorage;
 using Unity.Statistics;
+using Unity.GameEngine;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Object = UnityEngine.Object;
 
 namespace Game.Tests.Screens
@@ -42,7 +44,30 @@ namespace Game.Tests.Screens
             RunUntil(() => entered);
             SetShare("Client", Client);
             SetShare("Statistic", new StatisticClientEmpty());
+            var canvas = new GameObject("UiCanvas").AddComponent<UiCanvas>();
+            Fill(canvas, 0);
+            SetShare("UiEngine", new UiEngine(LogMaker.Console, canvas, new GameObject("EventSystem").AddComponent<EventSystem>(), Prefab, false));
         }
+
+        /// <summary>
+        /// A layer's prefab found by its class name, as UiLinks finds it: a blank placeholder
+        /// carrying that component.
+        /// </summary>
+        private static GameObject Prefab(string name)
+        {
+            if (!Prefabs.TryGetValue(name, out var prefab))
+            {
+                var type = typeof(Share).Assembly.GetTypes().First(t => t.Name == name && typeof(MonoBehaviour).IsAssignableFrom(t));
+                prefab = new GameObject(name);
+                prefab.SetActive(false);
+                prefab.AddComponent<RectTransform>();
+                Fill(prefab.AddComponent(type), 0);
+                Prefabs[name] = prefab;
+            }
+            return prefab;
+        }
+
+        private static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
 
         public BelriNex.Client.Net.Client Client { get; }
 
@@ -53,7 +78,13 @@ namespace Game.Tests.Screens
 
         public static T Screen<T>() where T : Component
         {
-            var component = new GameObject(typeof(T).Name).AddComponent<T>();
+            // On the canvas, as a layer is: under a parent, with a rect.
+            var canvas = new GameObject("Canvas");
+            canvas.AddComponent<RectTransform>();
+            var screen = new GameObject(typeof(T).Name);
+            screen.AddComponent<RectTransform>();
+            screen.transform.SetParent(canvas.transform, false);
+            var component = screen.AddComponent<T>();
             Fill(component, 0);
             return component;
         }
@@ -61,6 +92,7 @@ namespace Game.Tests.Screens
         public void Dispose()
         {
             SetShare("Client", null);
+            SetShare("UiEngine", null);
             _server.Stop();
             File.Delete(_keyFile);
         }
