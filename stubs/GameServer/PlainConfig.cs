@@ -59,8 +59,10 @@ namespace GameServer
             config.Achievement.Achievements = new AchievementLevel[EnumUtils.MapSize<AchievementId>()][];
             for (var i = 0; i != config.Achievement.Achievements.Length; ++i)
                 config.Achievement.Achievements[i] = new AchievementLevel[0];
+            // Entry n is level n; level 0 is the start.
             config.Achievement.Achievements[(int) AchievementId.Obstacles] = new[]
             {
+                new AchievementLevel(),
                 new AchievementLevel { Value = 1, Gems = 5, Exp = 10 },
                 new AchievementLevel { Value = 5, Gems = 10, Exp = 20 },
             };

@@ -97,7 +97,7 @@ namespace Game.Tests.Model
         }
 
         [Fact]
-        public void RemovingAnObstacleTakesTheBuilder()
+        public void RemovingAnObstacleTakesTheBuilderAndCountsForItsAchievement()
         {
             var count = _user.City.Obstacles.Count;
             var tree = -1;
@@ -110,6 +110,11 @@ namespace Game.Tests.Model
             Assert.True((_user.Build(_config.Building[PlainConfig.Barracks], new FVector(30.5f, 30.5f), Rotation.R0, true, out worker) & ChangeCityReply.Busy) != 0 || worker == null);
             _user.Complete(_user.Now + TimeSpan.FromMinutes(1));
             Assert.Equal(count - 1, _user.City.Obstacles.Count);
+
+            var gems = _user.City.Resources.Value[ResourceId.Gems];
+            Assert.Equal(ChangeCityReply.Success, _user.Achievements.Collect(AchievementId.Obstacles, true));
+            Assert.Equal(gems + 5, _user.City.Resources.Value[ResourceId.Gems]);
+            Assert.Equal(ChangeCityReply.NotAvailable, _user.Achievements.Collect(AchievementId.Obstacles, true));
         }
     }
 }
