@@ -145,7 +145,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//---------------------------------------------------------------------------------
-		public ChangeCityReply Produce(int index, IWeaponDescription description, int count, bool doIt = true) {
+		public ChangeCityReply Produce(int index, IWeaponDescription description, int count, bool doIt = false) {
 			// The producer state is read before the action runs, so the command carries the state
 			// as it was before the change. The cast throws if the building is not a producer.
 			ProducerState state = ((ProducerBuilding)User.City.Buildings[index]).State;
@@ -162,7 +162,7 @@ namespace BelriNex.Client.Net {
 			return reply;
 		}
 		//---------------------------------------------------------------------------------
-		public ChangeCityReply Dequeue(int index, int unitIndex, int count, bool doIt = true) {
+		public ChangeCityReply Dequeue(int index, int unitIndex, int count, bool doIt = false) {
 			// State is captured before the dequeue changes it, as in Produce.
 			ProducerBuilding building = (ProducerBuilding)User.City.Buildings[index];
 			ProducerState state = building.State;

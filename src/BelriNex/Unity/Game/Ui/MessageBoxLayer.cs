@@ -536,7 +536,7 @@ namespace BelriNex.Unity.Game.Ui
 			{
 				var state = new BuildUpdateState
 				{
-					Result = Share.CityService.RemoveObstacle(obstacle.Index),
+					Result = Share.CityService.RemoveObstacle(obstacle.Index, false),
 					Description = obstacle.Description,
 					Action = removeObstacle,
 					Building = null,
@@ -555,7 +555,7 @@ namespace BelriNex.Unity.Game.Ui
 				var cost = Share.City.Buildings.Cost(building.BuildingDescription, 1);
 				var state = new BuildUpdateState
 				{
-					Result = Share.CityService.Build(building.BuildingDescription, pos, rot),
+					Result = Share.CityService.Build(building.BuildingDescription, pos, rot, false),
 					Description = building.BuildingDescription,
 					Action = build,
 					Building = building,

@@ -567,7 +567,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			if (cnt > 0)
 			{
 				_ordered.Increase(_bld.DescriptionInQueue(index), -1);
-				bool success = Share.Client.City.Dequeue(_bld.Index, index, cnt) == ChangeCityReply.Success;
+				bool success = Share.Client.City.Dequeue(_bld.Index, index, cnt, true) == ChangeCityReply.Success;
 				
 				OnSomethingUpdated();				
 				return success;
