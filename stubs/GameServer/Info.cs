@@ -36,7 +36,7 @@ namespace GameServer
             if (kind == UserKind && player?.User != null && ordinal == 2)
             {
                 BlockSerializationUtils.WriteAll(UserSerialization, player.User, writer);
-                connection.Send(20, 2, 3686212482u, w => { w.WriteBytesWithLen(writer.Data, 0, writer.Position); InfoIo.WriteClanInfo(w, player.Clan?.Info ?? new ClanInfo()); });
+                connection.Send(20, 2, 3686212482u, w => { w.WriteObjectId(id); w.WriteBytesWithLen(writer.Data, 0, writer.Position); InfoIo.WriteClanInfo(w, player.Clan?.Info ?? new ClanInfo()); });
             }
             else if (kind == UserKind && player?.User != null)
                 InfoIo.WriteUserInfo(writer, player.User.CreateInfo());

@@ -24,7 +24,7 @@ namespace Game.Tests.Protocol
     {
         // The server's end of the socket: what the client sends is kept, what the test feeds goes
         // through ConnectionBase's receive buffer like received bytes.
-        private class MemoryConnection : ConnectionBase
+        internal class MemoryConnection : ConnectionBase
         {
             public readonly List<byte[]> Sent = new List<byte[]>();
 
@@ -59,7 +59,7 @@ namespace Game.Tests.Protocol
 
         // Runs queued work at once (delayed work is left alone); Accept plays the connector:
         // handshake out, then the server's first packet in.
-        private class TestContext : IClientContext, INotificationContext
+        internal class TestContext : IClientContext, INotificationContext
         {
             public event Action<IConnection> SendHandshake;
             private Action<IConnection, string, byte[]> _callback;
@@ -90,12 +90,12 @@ namespace Game.Tests.Protocol
         }
 
         private readonly RSACryptoServiceProvider _root = new RSACryptoServiceProvider(1024);
-        private readonly RSACryptoServiceProvider _server = new RSACryptoServiceProvider(1024);
-        private readonly byte[] _iv = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
-        private readonly TestContext _context;
-        private readonly BelriNex.Client.Net.Client _client;
+        internal readonly RSACryptoServiceProvider _server = new RSACryptoServiceProvider(1024);
+        internal readonly byte[] _iv = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+        internal readonly TestContext _context;
+        internal readonly BelriNex.Client.Net.Client _client;
         private readonly DateTime _start = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
-        private MemoryConnection _connection;
+        internal MemoryConnection _connection;
         private ByteReader _lastEnter;
 
         public ClientTests()
@@ -110,7 +110,7 @@ namespace Game.Tests.Protocol
             _server.Dispose();
         }
 
-        private static byte[] Frame(int code, Action<ByteWriter> write)
+        internal static byte[] Frame(int code, Action<ByteWriter> write)
         {
             var writer = PacketUtils.PacketWriter();
             write(writer);
@@ -118,7 +118,7 @@ namespace Game.Tests.Protocol
         }
 
         // A server event: [ordinal][hash 0, always taken][args].
-        private void Event(int code, int ordinal, Action<ByteWriter> args = null)
+        internal void Event(int code, int ordinal, Action<ByteWriter> args = null)
         {
             _connection.Feed(Frame(code, w =>
             {
@@ -129,7 +129,7 @@ namespace Game.Tests.Protocol
         }
 
         // A client call: [kind][object id][ordinal][hash][args]; returns the reader at the args.
-        private ByteReader Call(int index, int kind, int ordinal, uint hash)
+        internal ByteReader Call(int index, int kind, int ordinal, uint hash)
         {
             var reader = new ByteReader(_connection.Sent[index]);
             reader.Read7BitEncodedInt();
@@ -140,7 +140,7 @@ namespace Game.Tests.Protocol
             return reader;
         }
 
-        private byte[] ServerHandshake(bool forge)
+        internal byte[] ServerHandshake(bool forge)
         {
             var writer = PacketUtils.PacketWriter();
             writer.WriteInt8(_iv.Length);
@@ -158,7 +158,7 @@ namespace Game.Tests.Protocol
 
         // Connects, checks the server key, authenticates and answers the Enter that follows with
         // the player's city and Entered.
-        private void Enter()
+        internal void Enter()
         {
             _client.Enter();
             _connection = new MemoryConnection();
