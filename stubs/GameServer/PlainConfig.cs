@@ -198,6 +198,9 @@ namespace GameServer
             {
                 new RealGood { Id = "gems_100", Amount = 100, Price = 99 },
                 new RealGood { Id = "builder_pack", Amount = 50, Price = 199, Extra = RealGoodExtra.Builder },
+                // The builder offers the client makes (Offers.ClientOfferChoose).
+                new RealGood { Id = "builder1", Amount = 50, Price = 199, Extra = RealGoodExtra.Builder },
+                new RealGood { Id = "builder2", Amount = 100, Price = 299, Extra = RealGoodExtra.Builder },
             };
         }
 

@@ -192,7 +192,9 @@ namespace UnityEngine
 
         IEnumerable<GameObject> InTree(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            // The search starts here whatever the parents' state: layers look up their children in
+            // Init while their scene still hides them.
+            if (!includeInactive && !activeSelf) yield break;
             yield return this;
             foreach (var child in transform.children.ToArray())
                 foreach (var g in child.gameObject.InTree(includeInactive)) yield return g;

@@ -1,0 +1,223 @@
+// Does Unity's part for the game's first scene: the camera, the Main object with its inspector
+// fields, its UiCanvas and EventSystem children, and the Config prefab with PrefabLinks and the
+// *Links components. Where a prefab is asked for, a blank placeholder carrying the right
+// component stands in; its fields that hold Unity objects get blank objects of those types.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Components;
+using BelriNex.Unity.Game.Components.Ui;
+using BelriNex.Unity.Game.Storage;
+using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Battle;
+using BelriNex.Unity.Game.Ui.Home;
+using BelriNex.Unity.Game.Ui.Pve;
+using Unity.Bundles;
+using TMPro;
+using Unity.GameEngine;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+    public static class FirstScene
+    {
+        private static readonly Type[] LinkTypes =
+        {
+            typeof(AudioLinks), typeof(BackgroundEnvironment), typeof(BuildingLinks), typeof(CreaturesLinks), typeof(IntroLinks),
+            typeof(PrefabBattleLinks), typeof(PveLinks), typeof(SpriteLinks), typeof(UiLinks), typeof(UnitLinks)
+        };
+
+        // Children that components look up by name in their prefab (FindRecursive), with the
+        // component each lookup asks of them.
+        private static readonly Dictionary<Type, (string, Type)[]> NamedChildren = new Dictionary<Type, (string, Type)[]>
+        {
+            { typeof(WindowHeader), new[] { ("Text", typeof(TextMeshProUGUI)), ("BackButton", typeof(Button)), ("CloseButton", typeof(Button)), ("Title", typeof(Transform)) } },
+            { typeof(ResourceAmount), new[] { ("Amount", typeof(TextMeshProUGUI)), ("Icon", typeof(Image)) } },
+            { typeof(CostButton), new[] { ("Cost", typeof(TextMeshProUGUI)), ("Icon", typeof(Image)), ("Button", typeof(Image)) } },
+            { typeof(MineBuildingCollectIconSwitcher), new[] { ("Jump", typeof(AnimJump)) } },
+        };
+
+        // Game-object fields whose object a component searches for a component of its own
+        // (GetComponentInChildren), with that component.
+        private static readonly Dictionary<string, Type> FieldComponents = new Dictionary<string, Type>
+        {
+            { "UnseenObj", typeof(UnseenNotifierIndicator) },
+            { "UnseenLeagueChanged", typeof(UnseenNotifierIndicator) },
+            { "ShopButtonNotifier", typeof(UnseenNotifierIndicator) },
+            { "GlobalMessagesContent", typeof(ChatMessagesScrollOptimizer) },
+            { "ClanMessagesContent", typeof(ChatMessagesScrollOptimizer) },
+        };
+
+        // Prefabs the code asks for by a name of their own, with the component asked of them.
+        private static readonly Dictionary<string, Type> NamedPrefabs = new Dictionary<string, Type>
+        {
+            { "SelectedBuildingName", typeof(SelectedBuildingNameAnimator) }, { "PveShipStatus", typeof(PveShipTimer) },
+            { "HitPointsBar", typeof(HitPointsBar) }, { "HitPointsBarBuilding", typeof(HitPointsBar) }, { "HitPointsBarDefender", typeof(HitPointsBar) },
+            { "LaboratoryTimer", typeof(LaboratoryTimer) }, { "BarraksTimer", typeof(BarracksTimer) }, { "SpellTimer", typeof(BarracksTimer) },
+            { "IconCollectGold", typeof(MineBuildingCollectIconSwitcher) }, { "IconCollectSteam", typeof(MineBuildingCollectIconSwitcher) },
+            { "ObservatoryClickme", typeof(Button) }, { "ProgressBar", typeof(BuildingProgressBar) }, { "IconVideoAds", typeof(VideoAdsIcon) },
+            { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", null }, { "RectLightsShopButton", null },
+            { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", null }, { "TargetIcon", null }, { "TipPanel", null },
+            { "UnitInfoPanel", null }, { "WeaponPanelWithHeader", null }, { "WeaponProductionPanel", null }, { "WorkersTipPanel", null },
+            { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", null }, { "UiCollect_1", null }, { "UiCollect_2", null },
+        };
+
+        private static GameObject _prefabs;
+
+        /// <summary>
+        /// The public half of the server stand-in's key file, as Main.RootKey carries it.
+        /// </summary>
+        public static string RootKey(string keyFile)
+        {
+            using (var key = new RSACryptoServiceProvider())
+            {
+                key.ImportCspBlob(File.ReadAllBytes(keyFile));
+                return Convert.ToBase64String(key.ExportCspBlob(false));
+            }
+        }
+
+        public static Main Create(string host, int port, string rootKey)
+        {
+            // Prefabs live under an inactive root, as assets do: nothing in them runs until
+            // instantiated.
+            _prefabs = new GameObject("Prefabs");
+            _prefabs.SetActive(false);
+            var placeholders = typeof(Main).Assembly.GetTypes()
+                .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType)
+                .Select(Placeholder).Where(p => p != null)
+                .Concat(NamedPrefabs.Select(p => Named(p.Key, p.Value))).ToArray();
+            var withoutBundles = ScriptableObject.CreateInstance<ConfigWithBundleLinks>();
+            withoutBundles.Links = placeholders.ToArray<Object>();
+
+            var camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+
+            var config = new GameObject("Config");
+            config.transform.SetParent(_prefabs.transform, false);
+            var links = (PrefabLinks)Add(config, typeof(PrefabLinks), 0);
+            links.UiBackgroundPrefab = Placeholder(typeof(BackingLayer));
+            foreach (var type in LinkTypes)
+            {
+                Add(Child(config, type.Name), type, 0);
+            }
+            config.GetComponentInChildren<UiLinks>(true).CoreUiLayerPrefabs = placeholders;
+
+            var launcher = new GameObject("Main");
+            Child(launcher, "UiCanvas").AddComponent<UiCanvas>();
+            Child(launcher, "EventSystem").AddComponent<EventSystem>();
+            var main = launcher.AddComponent<Main>();
+            main.Endpoints = new[] { host };
+            main.TcpPort = port;
+            main.WsPort = 0;
+            main.WssPort = 0;
+            main.RootKey = rootKey;
+            main.GameMode = GameMode.Release;
+            main.AuthMode = AuthMode.Default;
+            main.Config = config;
+            main.Config3Pve = main.Config4Buildings = main.Config5Intro = main.Config6Units = main.Config7Ui = withoutBundles;
+            return main;
+        }
+
+        private static GameObject Placeholder(Type type)
+        {
+            try
+            {
+                var prefab = Child(_prefabs, type.Name);
+                Add(prefab, type, 0);
+                return prefab;
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarning("No placeholder for " + type.Name + ": " + e.Message);
+                return null;
+            }
+        }
+
+        private static GameObject Named(string name, Type component)
+        {
+            var prefab = Child(_prefabs, name);
+            if (component != null)
+                Add(prefab, component, 0);
+            return prefab;
+        }
+
+        private static Component Add(GameObject go, Type type, int depth)
+        {
+            var component = go.GetComponent(type) ?? go.AddComponent(type);
+            if (NamedChildren.TryGetValue(type, out var children))
+            {
+                foreach (var (name, childType) in children)
+                {
+                    var child = Child(go, name);
+                    if (child.GetComponent(childType) == null)
+                        child.AddComponent(childType);
+                }
+            }
+            Fill(component, go, depth);
+            return component;
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        /// <summary>
+        /// The serialized fields a loaded prefab has set: Unity objects become blank ones (children
+        /// for game objects and components), arrays and lists empty, strings "", serializable
+        /// classes new.
+        /// </summary>
+        private static void Fill(object target, GameObject owner, int depth)
+        {
+            if (depth > 2)
+                return;
+            var fields = target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .Where(f => (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField)));
+            foreach (var field in fields)
+            {
+                var type = field.FieldType;
+                if (field.GetValue(target) != null || type.IsAbstract || type.IsInterface)
+                    continue;
+                object value = null;
+                if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+                {
+                    var child = Child(owner ?? _prefabs, field.Name);
+                    if (FieldComponents.TryGetValue(field.Name, out var carried))
+                        Add(child, carried, depth + 1);
+                    value = type == typeof(GameObject) ? child : (object)Add(child, type, depth + 1);
+                }
+                else if (typeof(ScriptableObject).IsAssignableFrom(type))
+                {
+                    value = ScriptableObject.CreateInstance(type);
+                    Fill(value, null, depth + 1);
+                }
+                else if (type == typeof(Material))
+                    value = new Material((Shader)null);
+                else if (type == typeof(Texture2D))
+                    value = new Texture2D(1, 1);
+                else if (type == typeof(string))
+                    value = "";
+                else if (type.IsArray)
+                    value = Array.CreateInstance(type.GetElementType(), 0);
+                else if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null && (typeof(Object).IsAssignableFrom(type) || type.IsSerializable))
+                {
+                    value = Activator.CreateInstance(type);
+                    if (!typeof(Object).IsAssignableFrom(type))
+                        Fill(value, owner, depth + 1);
+                }
+                if (value != null)
+                    field.SetValue(target, value);
+            }
+        }
+    }
+}
