@@ -84,7 +84,7 @@ namespace BelriNex.Unity.Game.Ui
             if ((Time.time - _lastHintTime) > HintDuration)
             {
                 _lastHintTime = Time.time;
-                if (_hints.Count > 0)
+                if (_hints != null && _hints.Count > 0)
                 {
                     _hintIndex = (_hintIndex + 1) % _hints.Count;
                     Hint.text = global::Unity.Localization.Lang.Instance[string.Format("Loader.Hint{0}", _hints[_hintIndex])];
