@@ -69,6 +69,20 @@ namespace Player
             { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", null }, { "UiCollect_1", null }, { "UiCollect_2", null },
         };
 
+        // Components that a component asks of its own object (GetComponent), as its prefab carries
+        // them.
+        private static readonly Dictionary<Type, Type[]> Carried = new Dictionary<Type, Type[]>
+        {
+            { typeof(SelectedBuildingNameAnimator), new[] { typeof(CanvasGroup) } },
+        };
+
+        // Assets the code loads by name from a bundle, with their fields filled as for a prefab.
+        private static readonly Type[] Assets = { typeof(UiSprites), typeof(UiNpcs) };
+
+        // Sprite tables are indexed by ids (resources, leagues, stars): each holds this many blank
+        // sprites.
+        private const int SpriteTableLength = 32;
+
         private static GameObject _prefabs;
 
         /// <summary>
@@ -94,7 +108,7 @@ namespace Player
                 .Select(Placeholder).Where(p => p != null)
                 .Concat(NamedPrefabs.Select(p => Named(p.Key, p.Value))).ToArray();
             var withoutBundles = ScriptableObject.CreateInstance<ConfigWithBundleLinks>();
-            withoutBundles.Links = placeholders.ToArray<Object>();
+            withoutBundles.Links = placeholders.Concat<Object>(Assets.Select(Asset)).ToArray();
 
             var camera = new GameObject("Main Camera");
             camera.tag = "MainCamera";
@@ -149,9 +163,22 @@ namespace Player
             return prefab;
         }
 
+        private static Object Asset(Type type)
+        {
+            var asset = ScriptableObject.CreateInstance(type);
+            asset.name = type.Name;
+            Fill(asset, null, 0);
+            return asset;
+        }
+
         private static Component Add(GameObject go, Type type, int depth)
         {
             var component = go.GetComponent(type) ?? go.AddComponent(type);
+            foreach (var carried in Carried.TryGetValue(type, out var types) ? types : Type.EmptyTypes)
+            {
+                if (go.GetComponent(carried) == null)
+                    go.AddComponent(carried);
+            }
             if (NamedChildren.TryGetValue(type, out var children))
             {
                 foreach (var (name, childType) in children)
@@ -207,6 +234,8 @@ namespace Player
                     value = new Texture2D(1, 1);
                 else if (type == typeof(string))
                     value = "";
+                else if (type == typeof(Sprite[]))
+                    value = Enumerable.Range(0, SpriteTableLength).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
                 else if (type.IsArray)
                     value = Array.CreateInstance(type.GetElementType(), 0);
                 else if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null && (typeof(Object).IsAssignableFrom(type) || type.IsSerializable))

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using BelriNex.Client.Net;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui.Home;
 using Client.Net;
 using Common.Net;
 using Common.Nexus;
@@ -30,12 +31,24 @@ namespace Game.Tests.Screens
         private readonly string _keyFile = Path.GetTempFileName();
         private readonly GameServer.Server _server;
         private readonly Context _context;
+        private readonly Main _main;
 
-        public ScreenWorld()
+        public ScreenWorld() : this(false)
+        {
+        }
+
+        private ScreenWorld(bool fromMain)
         {
             File.Delete(_keyFile);
             _server = new GameServer.Server(_keyFile);
             var port = _server.Start(0);
+            if (fromMain)
+            {
+                _main = Player.FirstScene.Create("127.0.0.1", port, Player.FirstScene.RootKey(_keyFile));
+                RunUntil(() => Share.UiEngine?.Scenes.TopScene is HomeScene);
+                Client = Share.Client;
+                return;
+            }
             _context = new Context(port, GameServer.Server.PublicKey(_keyFile));
             Client = new BelriNex.Client.Net.Client(_context);
             var entered = false;
@@ -69,11 +82,27 @@ namespace Game.Tests.Screens
 
         private static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
 
+        /// <summary>
+        /// The program as the player example starts it: Main against the server stand-in, on the
+        /// frame loop, up to the home scene.
+        /// </summary>
+        public static ScreenWorld Home() => new ScreenWorld(true);
+
         public BelriNex.Client.Net.Client Client { get; }
 
         public void RunUntil(Func<bool> done)
         {
-            _context.RunUntil(done);
+            if (_main == null)
+            {
+                _context.RunUntil(done);
+                return;
+            }
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                FrameLoop.Step(1f / 30f);
+                System.Threading.Thread.Sleep(5);
+            }
         }
 
         public static T Screen<T>() where T : Component
@@ -91,6 +120,8 @@ namespace Game.Tests.Screens
 
         public void Dispose()
         {
+            if (_main != null)
+                Object.DestroyImmediate(_main.gameObject);
             SetShare("Client", null);
             SetShare("UiEngine", null);
             _server.Stop();
