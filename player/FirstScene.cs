@@ -9,7 +9,9 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Components;
+using BelriNex.Unity.Game.Components.Home;
 using BelriNex.Unity.Game.Components.Ui;
 using BelriNex.Unity.Game.Storage;
 using BelriNex.Unity.Game.Ui;
@@ -19,6 +21,7 @@ using BelriNex.Unity.Game.Ui.Pve;
 using Unity.Bundles;
 using TMPro;
 using Unity.GameEngine;
+using Unity.Utils.Animations;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -46,13 +49,15 @@ namespace Player
 
         // Game-object fields whose object a component searches for a component of its own
         // (GetComponentInChildren), with that component.
-        private static readonly Dictionary<string, Type> FieldComponents = new Dictionary<string, Type>
+        private static readonly Dictionary<string, Type[]> FieldComponents = new Dictionary<string, Type[]>
         {
-            { "UnseenObj", typeof(UnseenNotifierIndicator) },
-            { "UnseenLeagueChanged", typeof(UnseenNotifierIndicator) },
-            { "ShopButtonNotifier", typeof(UnseenNotifierIndicator) },
-            { "GlobalMessagesContent", typeof(ChatMessagesScrollOptimizer) },
-            { "ClanMessagesContent", typeof(ChatMessagesScrollOptimizer) },
+            { "UnseenObj", new[] { typeof(UnseenNotifierIndicator) } },
+            { "UnseenLeagueChanged", new[] { typeof(UnseenNotifierIndicator) } },
+            { "ShopButtonNotifier", new[] { typeof(UnseenNotifierIndicator) } },
+            { "GlobalMessagesContent", new[] { typeof(ChatMessagesScrollOptimizer) } },
+            { "ClanMessagesContent", new[] { typeof(ChatMessagesScrollOptimizer) } },
+            { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
+            { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
         };
 
         // Prefabs the code asks for by a name of their own, with the component asked of them.
@@ -156,9 +161,7 @@ namespace Player
             {
                 foreach (var (name, childType) in children)
                 {
-                    var child = Child(go, name);
-                    if (child.GetComponent(childType) == null)
-                        child.AddComponent(childType);
+                    Add(Child(go, name), childType, depth + 1);
                 }
             }
             Fill(component, go, depth);
@@ -193,7 +196,8 @@ namespace Player
                 {
                     var child = Child(owner ?? _prefabs, field.Name);
                     if (FieldComponents.TryGetValue(field.Name, out var carried))
-                        Add(child, carried, depth + 1);
+                        foreach (var component in carried)
+                            Add(child, component, depth + 1);
                     value = type == typeof(GameObject) ? child : (object)Add(child, type, depth + 1);
                 }
                 else if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -209,7 +213,7 @@ namespace Player
                     value = "";
                 else if (type.IsArray)
                     value = Array.CreateInstance(type.GetElementType(), 0);
-                else if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null && (typeof(Object).IsAssignableFrom(type) || type.IsSerializable))
+                else if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null && (typeof(Object).IsAssignableFrom(type) || type.IsSerializable || type.Namespace == "UnityEngine"))
                 {
                     value = Activator.CreateInstance(type);
                     if (!typeof(Object).IsAssignableFrom(type))

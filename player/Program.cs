@@ -3,7 +3,6 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
-using BelriNex.Unity.Game;
 using UnityEngine;
 
 namespace Player
@@ -31,14 +30,9 @@ namespace Player
             }
             FirstScene.Create(host, port, FirstScene.RootKey(keyFile));
             var watch = Stopwatch.StartNew();
-            object top = null;
             for (var frame = 0; frame < frames && watch.Elapsed.TotalSeconds < seconds; ++frame)
             {
                 FrameLoop.Step(1f / 30f);
-                var scene = Share.UiEngine?.Scenes.TopScene;
-                if (scene != null && scene != top)
-                    Console.WriteLine("Player: reached scene {0} ({1})", scene.Name, scene.GetType().Name);
-                top = scene;
                 Thread.Sleep(33);
             }
         }
