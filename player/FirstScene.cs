@@ -9,7 +9,9 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Components;
+using BelriNex.Unity.Game.Components.Home;
 using BelriNex.Unity.Game.Components.Ui;
 using BelriNex.Unity.Game.Storage;
 using BelriNex.Unity.Game.Ui;
@@ -19,6 +21,7 @@ using BelriNex.Unity.Game.Ui.Pve;
 using Unity.Bundles;
 using TMPro;
 using Unity.GameEngine;
+using Unity.Utils.Animations;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -46,13 +49,15 @@ namespace Player
 
         // Game-object fields whose object a component searches for a component of its own
         // (GetComponentInChildren), with that component.
-        private static readonly Dictionary<string, Type> FieldComponents = new Dictionary<string, Type>
+        private static readonly Dictionary<string, Type[]> FieldComponents = new Dictionary<string, Type[]>
         {
-            { "UnseenObj", typeof(UnseenNotifierIndicator) },
-            { "UnseenLeagueChanged", typeof(UnseenNotifierIndicator) },
-            { "ShopButtonNotifier", typeof(UnseenNotifierIndicator) },
-            { "GlobalMessagesContent", typeof(ChatMessagesScrollOptimizer) },
-            { "ClanMessagesContent", typeof(ChatMessagesScrollOptimizer) },
+            { "UnseenObj", new[] { typeof(UnseenNotifierIndicator) } },
+            { "UnseenLeagueChanged", new[] { typeof(UnseenNotifierIndicator) } },
+            { "ShopButtonNotifier", new[] { typeof(UnseenNotifierIndicator) } },
+            { "GlobalMessagesContent", new[] { typeof(ChatMessagesScrollOptimizer) } },
+            { "ClanMessagesContent", new[] { typeof(ChatMessagesScrollOptimizer) } },
+            { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
+            { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
         };
 
         // Prefabs the code asks for by a name of their own, with the component asked of them.
@@ -68,6 +73,20 @@ namespace Player
             { "UnitInfoPanel", null }, { "WeaponPanelWithHeader", null }, { "WeaponProductionPanel", null }, { "WorkersTipPanel", null },
             { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", null }, { "UiCollect_1", null }, { "UiCollect_2", null },
         };
+
+        // Components that a component asks of its own object (GetComponent), as its prefab carries
+        // them.
+        private static readonly Dictionary<Type, Type[]> Carried = new Dictionary<Type, Type[]>
+        {
+            { typeof(SelectedBuildingNameAnimator), new[] { typeof(CanvasGroup) } },
+        };
+
+        // Assets the code loads by name from a bundle, with their fields filled as for a prefab.
+        private static readonly Type[] Assets = { typeof(UiSprites), typeof(UiNpcs) };
+
+        // Sprite tables are indexed by ids (resources, leagues, stars): each holds this many blank
+        // sprites.
+        private const int SpriteTableLength = 32;
 
         private static GameObject _prefabs;
 
@@ -94,7 +113,7 @@ namespace Player
                 .Select(Placeholder).Where(p => p != null)
                 .Concat(NamedPrefabs.Select(p => Named(p.Key, p.Value))).ToArray();
             var withoutBundles = ScriptableObject.CreateInstance<ConfigWithBundleLinks>();
-            withoutBundles.Links = placeholders.ToArray<Object>();
+            withoutBundles.Links = placeholders.Concat<Object>(Assets.Select(Asset)).ToArray();
 
             var camera = new GameObject("Main Camera");
             camera.tag = "MainCamera";
@@ -149,16 +168,27 @@ namespace Player
             return prefab;
         }
 
+        private static Object Asset(Type type)
+        {
+            var asset = ScriptableObject.CreateInstance(type);
+            asset.name = type.Name;
+            Fill(asset, null, 0);
+            return asset;
+        }
+
         private static Component Add(GameObject go, Type type, int depth)
         {
             var component = go.GetComponent(type) ?? go.AddComponent(type);
+            foreach (var carried in Carried.TryGetValue(type, out var types) ? types : Type.EmptyTypes)
+            {
+                if (go.GetComponent(carried) == null)
+                    go.AddComponent(carried);
+            }
             if (NamedChildren.TryGetValue(type, out var children))
             {
                 foreach (var (name, childType) in children)
                 {
-                    var child = Child(go, name);
-                    if (child.GetComponent(childType) == null)
-                        child.AddComponent(childType);
+                    Add(Child(go, name), childType, depth + 1);
                 }
             }
             Fill(component, go, depth);
@@ -193,7 +223,8 @@ namespace Player
                 {
                     var child = Child(owner ?? _prefabs, field.Name);
                     if (FieldComponents.TryGetValue(field.Name, out var carried))
-                        Add(child, carried, depth + 1);
+                        foreach (var component in carried)
+                            Add(child, component, depth + 1);
                     value = type == typeof(GameObject) ? child : (object)Add(child, type, depth + 1);
                 }
                 else if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -207,9 +238,11 @@ namespace Player
                     value = new Texture2D(1, 1);
                 else if (type == typeof(string))
                     value = "";
+                else if (type == typeof(Sprite[]))
+                    value = Enumerable.Range(0, SpriteTableLength).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
                 else if (type.IsArray)
                     value = Array.CreateInstance(type.GetElementType(), 0);
-                else if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null && (typeof(Object).IsAssignableFrom(type) || type.IsSerializable))
+                else if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null && (typeof(Object).IsAssignableFrom(type) || type.IsSerializable || type.Namespace == "UnityEngine"))
                 {
                     value = Activator.CreateInstance(type);
                     if (!typeof(Object).IsAssignableFrom(type))
