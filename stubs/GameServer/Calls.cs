@@ -56,6 +56,9 @@ namespace GameServer
                 case 17:
                     Clan(player, ordinal, reader);
                     break;
+                case 24:
+                    Debug(player, ordinal, reader);
+                    break;
                 case 20:
                     Informer(connection, ordinal, reader);
                     break;
@@ -145,13 +148,22 @@ namespace GameServer
                 if (hashes == null || hashes.Length <= item.Index || hashes[item.Index] != item.DataHash)
                     connection.Send(1, 1, 3269618778u, w => { w.Write7BitEncodedInt(item.Index); w.WriteBytesWithLen(item.DataSource); });
             }
-            var now = DateTime.UtcNow;
             if (player.User == null)
                 player.User = MakeUser(player.Id);
+            SendCity(player, clientTime);
+            connection.Send(1, 4, 3472063381u, null);
+            SendMail(player, player.Mail.Where(m => mail == null || !mail.Contains(m.Id)));
+            if (player.Clan != null)
+                connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, player.Clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(DateTime.MinValue); });
+        }
+
+        private void SendCity(Player player, DateTime clientTime)
+        {
+            var now = DateTime.UtcNow;
             player.User.Complete(now);
             var city = new ByteWriter();
             BlockSerializationUtils.WriteAll(UserSerialization, player.User, city);
-            connection.Send(1, 2, 2342578427u, w =>
+            player.Connection.Send(1, 2, 2342578427u, w =>
             {
                 w.WriteDateTime(clientTime);
                 w.WriteTimeSpan(now - clientTime);
@@ -160,10 +172,23 @@ namespace GameServer
                 // Every block as [u8 block][Int32 size][bytes], without the signature in front.
                 w.WriteBytesWithLen(city.Data, 4, city.Position - 4);
             });
-            connection.Send(1, 4, 3472063381u, null);
-            SendMail(player, player.Mail.Where(m => mail == null || !mail.Contains(m.Id)));
-            if (player.Clan != null)
-                connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, player.Clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(DateTime.MinValue); });
+        }
+
+        /// <summary>
+        /// Debug calls: Reset (2) starts the player's city afresh and sends it; ChangeLevel (12) and
+        /// AddResource (13) are done on the city it holds, as the client does on its own.
+        /// </summary>
+        private void Debug(Player player, int ordinal, ByteReader reader)
+        {
+            if (ordinal == 2)
+            {
+                player.User = MakeUser(player.Id);
+                SendCity(player, DateTime.UtcNow);
+            }
+            else if (ordinal == 12)
+                BuildingActions.ChangeLevel(player.User, reader.Read7BitEncodedInt(), reader.Read7BitEncodedInt(), true);
+            else if (ordinal == 13)
+                player.User.City.Resources.Add((ResourceId)reader.Read7BitEncodedInt(), reader.Read7BitEncodedInt(), ResourceChangeReason.Admin);
         }
 
         /// <summary>
