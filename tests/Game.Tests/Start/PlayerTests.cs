@@ -15,8 +15,11 @@ namespace Game.Tests.Start
         [Fact]
         public void MainBootsConnectsAndReachesTheHomeSceneWithTheCityTheServerSent()
         {
-            var keyFile = Path.GetTempFileName();
-            File.Delete(keyFile);
+            // A data folder of its own: the client's storage and PlayerPrefs start empty, and no
+            // other run holds them.
+            var dataPath = Application.persistentDataPath;
+            Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+            var keyFile = Path.Combine(Application.persistentDataPath, "gameserver.key");
             var server = new GameServer.Server(keyFile);
             var port = server.Start(0);
             try
@@ -35,7 +38,8 @@ namespace Game.Tests.Start
             finally
             {
                 server.Stop();
-                File.Delete(keyFile);
+                Directory.Delete(Application.persistentDataPath, true);
+                Application.persistentDataPath = dataPath;
             }
         }
     }
