@@ -18,6 +18,7 @@ namespace GameServer
     {
         private static readonly System.Random Random = new System.Random();
         private static readonly LogMaker.Factory LogFactory = LogMaker.Console;
+        private static readonly ILogger Log = LogFactory.GetClassLogger(typeof(World));
         private readonly UserSerialization UserSerialization = new UserSerialization(LogFactory, new SerializationIo(), true, false);
         private readonly Config Config = PlainConfig.Make(LogFactory, new ConfigIo());
 
@@ -32,6 +33,7 @@ namespace GameServer
             var player = connection.Player;
             var ordinal = reader.Read7BitEncodedInt();
             reader.ReadUInt32();
+            Log.Info("Player {0}: call {1} of kind {2}", player.Id, ordinal, kind);
             // The kinds IVoidInvoker sends: User 2, City 16, Clan 17, Battle 18, Chat 19, League 22, ...
             switch (kind)
             {
