@@ -1,4 +1,7 @@
 using System;
+using System.Linq;
+using BelriNex.Model.Messages;
+using Model.Messages;
 using BelriNex.Common.Net.RPC;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Clan;
@@ -6,6 +9,7 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Common.Nexus;
+using Common.Objects;
 using Game.Tests.Protocol;
 using Game.Tests.Screens;
 using GameServer;
@@ -98,12 +102,20 @@ namespace Game.Tests.Services
                 var gold = client.User.City.Resources.Value.Gold;
                 bool? revenge = null;
                 client.Battle.VictimFound += (battle, r) => revenge = r;
+                // The defence mail it answers.
+                var mail = ThisThread.Writer();
+                mail.WriteMessageHeader(MessageType.MailDefence, ObjectId.None, string.Empty);
+                mail.WriteBattleSummaryEx(new BattleSummaryEx { Id = new ObjectId(300), Summary = new BattleSummary() });
+                var mailData = mail.MakeData();
+                net._connection.Feed(ClientTests.Frame(2, w => { w.Write7BitEncodedLong(0); w.WriteStoredMessage(new StoredMessage(42, DateTime.UtcNow, mailData)); }));
 
                 Assert.Equal(AttackResult.Success, client.Battle.Attack(true, new ObjectId(5), false, 42));
                 Victim(net, AttackCall(net, 42, ObjectId.None));
 
                 Assert.True(revenge);
                 Assert.Equal(gold, client.User.City.Resources.Value.Gold);
+                client.Battle.Start();
+                Assert.True(((BattleSummaryEx)client.Mail.Defences.Single().Body).Flags.HasFlag(BattleFlags.Revenged));
                 client.Battle.Close(null);
                 Assert.False(client.Battle.ReplayLastBattle());
 
@@ -113,6 +125,30 @@ namespace Game.Tests.Services
                 Battle replay = null;
                 client.Battle.ReplayReceived += battle => replay = battle;
                 Assert.True(client.Battle.ReplayLastBattle());
+                Assert.Equal(BattleMode.Replay, replay.Mode);
+            }
+        }
+
+        [Fact]
+        public void AReplayAskedForByItsBattleIdPlaysOnceItsRecordArrives()
+        {
+            using (var net = new ClientTests())
+            {
+                net.Enter();
+                var client = net._client;
+                var record = new ByteWriter();
+                BlockSerializationUtils.WriteAll(new BattleSerialization(LogMaker.Console, true), client.Battle.CreateFakeBattle(1, Weapon.EmptyWeapons, BattleMode.Replay), record);
+                var data = record.MakeData();
+                Battle replay = null;
+                client.Battle.ReplayReceived += battle => replay = battle;
+
+                client.Battle.Replay(new ObjectId(300));
+                var profile = net.Call(net._connection.Sent.Count - 1, 20, 2, 209780248u);
+                Assert.Equal((int)ObjectKind.Battle, profile.Read7BitEncodedInt());
+                Assert.Equal(new ObjectId(300), profile.ReadObjectId());
+                net.Event(20, 4, w => { w.WriteObjectId(new ObjectId(300)); w.WriteBytesWithLen(data); });
+
+                Assert.Equal(new ObjectId(300), replay.Id);
                 Assert.Equal(BattleMode.Replay, replay.Mode);
             }
         }
