@@ -42,8 +42,9 @@ namespace GameServer
                 InfoIo.WriteUserInfo(writer, player.User.CreateInfo());
             else if (kind == ClanKind && _clans.TryGetValue(id, out var clan))
                 InfoIo.WriteClanInfo(writer, clan.Info);
-            if (ordinal == 1 && writer.Position > 0)
-                connection.Send(20, 1, 4274225317u, w => { w.Write7BitEncodedInt(kind); w.WriteObjectId(id); w.WriteBytesWithLen(writer.Data, 0, writer.Position); });
+            // An id it doesn't hold is answered with no data: the client marks it missing.
+            if (ordinal == 1)
+                connection.Send(20, 1, 4274225317u, w => { w.Write7BitEncodedInt(kind); w.WriteObjectId(id); w.WriteBytesWithLen(writer.Position > 0 ? writer.MakeData() : null); });
         }
 
         /// <summary>

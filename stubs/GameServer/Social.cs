@@ -105,7 +105,7 @@ namespace GameServer
                     }
                     break;
                 case 9 when player.Clan != null:
-                    var message = Message(MessageType.ClanChatMessage, player, reader.ReadString(), w => w.WriteObjectId(player.Id));
+                    var message = Message(MessageType.ClanChatMessage, player, reader.ReadString(), w => w.WriteObjectId(player.Clan.Info.Id));
                     foreach (var member in player.Clan.Members.Where(p => p.Connection != null))
                         member.Connection.Send(17, 5, 4219856271u, w => w.WriteStoredMessage(message));
                     break;
