@@ -58,6 +58,9 @@ namespace Player
             { "ClanMessagesContent", new[] { typeof(ChatMessagesScrollOptimizer) } },
             { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
             { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
+            { "BattlePrefab", new[] { typeof(JournalBattlePanelElements) } },
+            { "ClanInvitePrefab", new[] { typeof(JournalClanInvitePanelElements) } },
+            { "MessagePrefab", new[] { typeof(JournalMessagePanelElements) } },
         };
 
         // Prefabs the code asks for by a name of their own, with the component asked of them.
@@ -109,7 +112,8 @@ namespace Player
             _prefabs = new GameObject("Prefabs");
             _prefabs.SetActive(false);
             var placeholders = typeof(Main).Assembly.GetTypes()
-                .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType)
+                // The fog mask is added by code, and its type initializer reads the links Main loads.
+                .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType && t != typeof(PveFogWarMask))
                 .Select(Placeholder).Where(p => p != null)
                 .Concat(NamedPrefabs.Select(p => Named(p.Key, p.Value))).ToArray();
             var withoutBundles = ScriptableObject.CreateInstance<ConfigWithBundleLinks>();

@@ -32,6 +32,7 @@ namespace Game.Tests.Screens
         private readonly GameServer.Server _server;
         private readonly Context _context;
         private readonly Main _main;
+        private readonly string _dataPath;
 
         public ScreenWorld() : this(false)
         {
@@ -44,6 +45,9 @@ namespace Game.Tests.Screens
             var port = _server.Start(0);
             if (fromMain)
             {
+                // A data folder of its own, as the start test has: no other run holds the storage.
+                _dataPath = Application.persistentDataPath;
+                Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
                 _main = Player.FirstScene.Create("127.0.0.1", port, Player.FirstScene.RootKey(_keyFile));
                 RunUntil(() => Share.UiEngine?.Scenes.TopScene is HomeScene);
                 Client = Share.Client;
@@ -121,7 +125,11 @@ namespace Game.Tests.Screens
         public void Dispose()
         {
             if (_main != null)
+            {
                 Object.DestroyImmediate(_main.gameObject);
+                Directory.Delete(Application.persistentDataPath, true);
+                Application.persistentDataPath = _dataPath;
+            }
             SetShare("Client", null);
             SetShare("UiEngine", null);
             _server.Stop();
