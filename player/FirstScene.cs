@@ -44,6 +44,7 @@ namespace Player
             { typeof(WindowHeader), new[] { ("Text", typeof(TextMeshProUGUI)), ("BackButton", typeof(Button)), ("CloseButton", typeof(Button)), ("Title", typeof(Transform)) } },
             { typeof(ResourceAmount), new[] { ("Amount", typeof(TextMeshProUGUI)), ("Icon", typeof(Image)) } },
             { typeof(CostButton), new[] { ("Cost", typeof(TextMeshProUGUI)), ("Icon", typeof(Image)), ("Button", typeof(Image)) } },
+            { typeof(Unity.Utils.TouchToggle), new[] { ("Background", typeof(Image)), ("Shadow", typeof(Transform)), ("Image", typeof(Image)), ("Status", typeof(Image)) } },
             { typeof(MineBuildingCollectIconSwitcher), new[] { ("Jump", typeof(AnimJump)) } },
         };
 
@@ -56,6 +57,10 @@ namespace Player
             { "ShopButtonNotifier", new[] { typeof(UnseenNotifierIndicator) } },
             { "GlobalMessagesContent", new[] { typeof(ChatMessagesScrollOptimizer) } },
             { "ClanMessagesContent", new[] { typeof(ChatMessagesScrollOptimizer) } },
+            { "SummaryTabButton", new[] { typeof(Unity.Utils.TouchToggle) } },
+            { "LevelPanel", new[] { typeof(Image) } },
+            { "FactoryTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
+            { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
             { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
         };
@@ -70,7 +75,7 @@ namespace Player
             { "ObservatoryClickme", typeof(Button) }, { "ProgressBar", typeof(BuildingProgressBar) }, { "IconVideoAds", typeof(VideoAdsIcon) },
             { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", null }, { "RectLightsShopButton", null },
             { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", null }, { "TargetIcon", null }, { "TipPanel", null },
-            { "UnitInfoPanel", null }, { "WeaponPanelWithHeader", null }, { "WeaponProductionPanel", null }, { "WorkersTipPanel", null },
+            { "UnitInfoPanel", null }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
             { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", null }, { "UiCollect_1", null }, { "UiCollect_2", null },
         };
 
@@ -84,9 +89,19 @@ namespace Player
         // Assets the code loads by name from a bundle, with their fields filled as for a prefab.
         private static readonly Type[] Assets = { typeof(UiSprites), typeof(UiNpcs) };
 
-        // Sprite tables are indexed by ids (resources, leagues, stars): each holds this many blank
-        // sprites.
+        // Sprite and colour tables are indexed by ids (resources, leagues, stars, panel states):
+        // each holds this many blank entries.
         private const int SpriteTableLength = 32;
+
+        // Arrays of objects whose slots the code indexes (tabs), with the slots their prefab holds.
+        private static readonly Dictionary<string, int> Slots = new Dictionary<string, int>
+        {
+            { "FactoryTabButtons", 4 }, { "SpellsTabButtons", 2 },
+        };
+
+        // Objects that sit in a scroll view (ScrollRect / Viewport / object), as their code looks
+        // for the ScrollRect two levels up.
+        private static readonly HashSet<string> Scrolled = new HashSet<string> { "Queue" };
 
         private static GameObject _prefabs;
 
@@ -222,6 +237,13 @@ namespace Player
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                 {
                     var child = Child(owner ?? _prefabs, field.Name);
+                    if (Scrolled.Contains(field.Name))
+                    {
+                        var scroll = Child(owner ?? _prefabs, field.Name + "Scroll");
+                        var viewport = Child(scroll, "Viewport");
+                        child.transform.SetParent(viewport.transform, false);
+                        scroll.AddComponent<ScrollRect>().content = (RectTransform)child.transform;
+                    }
                     if (FieldComponents.TryGetValue(field.Name, out var carried))
                         foreach (var component in carried)
                             Add(child, component, depth + 1);
@@ -240,8 +262,20 @@ namespace Player
                     value = "";
                 else if (type == typeof(Sprite[]))
                     value = Enumerable.Range(0, SpriteTableLength).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+                else if (type == typeof(Color[]))
+                    value = Enumerable.Repeat(Color.white, SpriteTableLength).ToArray();
                 else if (type.IsArray)
-                    value = Array.CreateInstance(type.GetElementType(), 0);
+                {
+                    var slots = Array.CreateInstance(type.GetElementType(), Slots.TryGetValue(field.Name, out var length) ? length : 0);
+                    for (var i = 0; i < length; ++i)
+                    {
+                        var child = Child(owner ?? _prefabs, field.Name + i);
+                        foreach (var component in FieldComponents[field.Name])
+                            Add(child, component, depth + 1);
+                        slots.SetValue(type.GetElementType() == typeof(GameObject) ? child : (object)Add(child, type.GetElementType(), depth + 1), i);
+                    }
+                    value = slots;
+                }
                 else if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null && (typeof(Object).IsAssignableFrom(type) || type.IsSerializable || type.Namespace == "UnityEngine"))
                 {
                     value = Activator.CreateInstance(type);

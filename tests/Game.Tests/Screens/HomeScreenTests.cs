@@ -1,9 +1,13 @@
 using System.Linq;
+using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
+using Common.Geometry;
 using GameServer;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests.Screens
@@ -28,6 +32,28 @@ namespace Game.Tests.Screens
                 Assert.Same(barracks, built.Description);
                 Assert.Equal(cell, built.Position);
                 Assert.Same(built, home.SelectedCityObject);
+            }
+        }
+
+        [Fact]
+        public void TheArmyScreensTrainButtonQueuesTheUnitInTheBarracks()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var description = Share.ConfigCity.Building[PlainConfig.Barracks];
+                var cell = BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, description, new FVector(20, 20), null).Value;
+                Share.CityService.Build(description, cell, Rotation.R0);
+                var barracks = (ProducerBuilding)Share.City.Buildings[Share.City.Buildings.Count - 1];
+                Share.CityService.ImmediateBuild(barracks.Worker().Owner.FindIndex(barracks));
+
+                Share.PrimaryScenes.ShowArmy(barracks);
+                var layer = Assert.IsType<ArmyScene>(Share.Scenes.TopScene).Layer;
+                var train = layer.ProducerView.ProductionList.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
+                var press = new PointerEventData(EventSystem.current);
+                train.OnPointerDown(press);
+                train.OnPointerUp(press);
+
+                Assert.Equal(1, barracks.QueueCount);
             }
         }
     }
