@@ -18,6 +18,7 @@ namespace GameServer
     {
         private static readonly System.Random Random = new System.Random();
         private static readonly LogMaker.Factory LogFactory = LogMaker.Console;
+        private static readonly ILogger Log = LogFactory.GetClassLogger(typeof(World));
         private readonly UserSerialization UserSerialization = new UserSerialization(LogFactory, new SerializationIo(), true, false);
         private readonly Config Config = PlainConfig.Make(LogFactory, new ConfigIo());
 
@@ -32,6 +33,7 @@ namespace GameServer
             var player = connection.Player;
             var ordinal = reader.Read7BitEncodedInt();
             reader.ReadUInt32();
+            Log.Info("Player {0}: call {1} of kind {2}", player.Id, ordinal, kind);
             // The kinds IVoidInvoker sends: User 2, City 16, Clan 17, Battle 18, Chat 19, League 22, ...
             switch (kind)
             {
@@ -55,6 +57,9 @@ namespace GameServer
                     break;
                 case 17:
                     Clan(player, ordinal, reader);
+                    break;
+                case 24:
+                    Debug(player, ordinal, reader);
                     break;
                 case 20:
                     Informer(connection, ordinal, reader);
@@ -145,13 +150,22 @@ namespace GameServer
                 if (hashes == null || hashes.Length <= item.Index || hashes[item.Index] != item.DataHash)
                     connection.Send(1, 1, 3269618778u, w => { w.Write7BitEncodedInt(item.Index); w.WriteBytesWithLen(item.DataSource); });
             }
-            var now = DateTime.UtcNow;
             if (player.User == null)
                 player.User = MakeUser(player.Id);
+            SendCity(player, clientTime);
+            connection.Send(1, 4, 3472063381u, null);
+            SendMail(player, player.Mail.Where(m => mail == null || !mail.Contains(m.Id)));
+            if (player.Clan != null)
+                connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, player.Clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(DateTime.MinValue); });
+        }
+
+        private void SendCity(Player player, DateTime clientTime)
+        {
+            var now = DateTime.UtcNow;
             player.User.Complete(now);
             var city = new ByteWriter();
             BlockSerializationUtils.WriteAll(UserSerialization, player.User, city);
-            connection.Send(1, 2, 2342578427u, w =>
+            player.Connection.Send(1, 2, 2342578427u, w =>
             {
                 w.WriteDateTime(clientTime);
                 w.WriteTimeSpan(now - clientTime);
@@ -160,10 +174,23 @@ namespace GameServer
                 // Every block as [u8 block][Int32 size][bytes], without the signature in front.
                 w.WriteBytesWithLen(city.Data, 4, city.Position - 4);
             });
-            connection.Send(1, 4, 3472063381u, null);
-            SendMail(player, player.Mail.Where(m => mail == null || !mail.Contains(m.Id)));
-            if (player.Clan != null)
-                connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, player.Clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(DateTime.MinValue); });
+        }
+
+        /// <summary>
+        /// Debug calls: Reset (2) starts the player's city afresh and sends it; ChangeLevel (12) and
+        /// AddResource (13) are done on the city it holds, as the client does on its own.
+        /// </summary>
+        private void Debug(Player player, int ordinal, ByteReader reader)
+        {
+            if (ordinal == 2)
+            {
+                player.User = MakeUser(player.Id);
+                SendCity(player, DateTime.UtcNow);
+            }
+            else if (ordinal == 12)
+                BuildingActions.ChangeLevel(player.User, reader.Read7BitEncodedInt(), reader.Read7BitEncodedInt(), true);
+            else if (ordinal == 13)
+                player.User.City.Resources.Add((ResourceId)reader.Read7BitEncodedInt(), reader.Read7BitEncodedInt(), ResourceChangeReason.Admin);
         }
 
         /// <summary>
