@@ -32,6 +32,7 @@ namespace Game.Tests.Screens
         private readonly GameServer.Server _server;
         private readonly Context _context;
         private readonly Main _main;
+        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "screens-" + Guid.NewGuid());
 
         public ScreenWorld() : this(false)
         {
@@ -44,6 +45,11 @@ namespace Game.Tests.Screens
             var port = _server.Start(0);
             if (fromMain)
             {
+                // A fresh install: its own data folder, and a first scene where nothing an earlier
+                // test left runs in its frames.
+                Application.persistentDataPath = _dataFolder;
+                foreach (var root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
+                    Object.DestroyImmediate(root);
                 _main = Player.FirstScene.Create("127.0.0.1", port, Player.FirstScene.RootKey(_keyFile));
                 RunUntil(() => Share.UiEngine?.Scenes.TopScene is HomeScene);
                 Client = Share.Client;
@@ -120,8 +126,12 @@ namespace Game.Tests.Screens
 
         public void Dispose()
         {
+            // What Main built stops with the world, so no frame of a later test runs it.
             if (_main != null)
-                Object.DestroyImmediate(_main.gameObject);
+                foreach (var root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
+                    Object.DestroyImmediate(root);
+            if (Directory.Exists(_dataFolder))
+                Directory.Delete(_dataFolder, true);
             SetShare("Client", null);
             SetShare("UiEngine", null);
             _server.Stop();
