@@ -63,9 +63,6 @@ namespace Player
             { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
             { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
-            { "BattlePrefab", new[] { typeof(JournalBattlePanelElements) } },
-            { "ClanInvitePrefab", new[] { typeof(JournalClanInvitePanelElements) } },
-            { "MessagePrefab", new[] { typeof(JournalMessagePanelElements) } },
         };
 
         // Prefabs the code asks for by a name of their own, with the component asked of them.
