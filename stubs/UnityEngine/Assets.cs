@@ -41,30 +41,11 @@ namespace UnityEngine
         public Object asset => null;
         public Object[] allAssets => new Object[0];
     }
-    public class AssetBundleManifest : Object
-    {
-        public string[] GetAllAssetBundles() => new string[0];
-        public string[] GetAllDependencies(string assetBundleName) => new string[0];
-        public string[] GetDirectDependencies(string assetBundleName) => new string[0];
-        public Hash128 GetAssetBundleHash(string assetBundleName) => default;
-        public string[] GetAllAssetBundlesWithVariant() => new string[0];
-    }
     public struct Hash128
     {
         public bool isValid => false;
         public static Hash128 Parse(string hashString) => default;
         public override string ToString() => "00000000000000000000000000000000";
-    }
-    public static class Caching
-    {
-        public static bool ready => true;
-        public static bool compressionEnabled { get; set; }
-        public static long spaceOccupied => 0;
-        public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
-        public static bool ClearCache() => true;
-        public static bool IsVersionCached(string url, int version) => false;
-        public static bool IsVersionCached(string url, Hash128 hash) => false;
-        public static bool CleanCache() => true;
     }
 
     // no network: a request finishes at once with an error
@@ -115,21 +96,6 @@ namespace UnityEngine
         public bool isDone => false;
         public int time => -1;
         public void DestroyPing() { }
-    }
-
-    public static class JsonUtility
-    {
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint) =>
-            System.Text.Json.JsonSerializer.Serialize(obj, obj?.GetType() ?? typeof(object), new System.Text.Json.JsonSerializerOptions { IncludeFields = true, WriteIndented = prettyPrint });
-        public static T FromJson<T>(string json) => System.Text.Json.JsonSerializer.Deserialize<T>(json, new System.Text.Json.JsonSerializerOptions { IncludeFields = true });
-        public static object FromJson(string json, Type type) => System.Text.Json.JsonSerializer.Deserialize(json, type, new System.Text.Json.JsonSerializerOptions { IncludeFields = true });
-    }
-
-    public interface ISerializationCallbackReceiver
-    {
-        void OnBeforeSerialize();
-        void OnAfterDeserialize();
     }
 
     public static class GUI

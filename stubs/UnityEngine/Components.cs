@@ -178,7 +178,6 @@ namespace UnityEngine
     {
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
-    public class AnimatorOverrideController : RuntimeAnimatorController { }
     public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
     public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
 

@@ -74,7 +74,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left, Right, Middle }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public GameObject pointerEnter { get; set; }
         public GameObject lastPress { get; private set; }
@@ -125,20 +124,11 @@ namespace UnityEngine.EventSystems
         public virtual int sortOrderPriority => int.MinValue;
         public virtual int renderOrderPriority => int.MinValue;
     }
-    public class PhysicsRaycaster : BaseRaycaster
-    {
-        public override Camera eventCamera => GetComponent<Camera>();
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
-    }
 
     public abstract class BaseInputModule : UIBehaviour
     {
         public abstract void Process();
         public virtual bool IsPointerOverGameObject(int pointerId) => false;
-    }
-    public class StandaloneInputModule : BaseInputModule
-    {
-        public override void Process() { }
     }
 
     public class EventSystem : UIBehaviour

@@ -96,11 +96,4 @@ namespace UnityEngine
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType type = TouchScreenKeyboardType.Default, bool autocorrection = true,
             bool multiline = false, bool secure = false, bool alert = false, string textPlaceholder = "") => new TouchScreenKeyboard { text = text };
     }
-
-    public enum CursorLockMode { None, Locked, Confined }
-    public static class Cursor
-    {
-        public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
-    }
 }

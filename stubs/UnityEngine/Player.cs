@@ -196,12 +196,6 @@ namespace UnityEngine
         public static void SetResolution(int w, int h, bool full, int preferredRefreshRate) => SetResolution(w, h, full);
     }
 
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
-    }
-
     public static class SystemInfo
     {
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
@@ -319,15 +313,6 @@ namespace UnityEngine
         public static void SetActivityIndicatorStyle(AndroidActivityIndicatorStyle style) { }
     }
     public enum AndroidActivityIndicatorStyle { DontShow = -1, Large, Inversed, Small, InversedSmall }
-
-    public static class QualitySettings
-    {
-        public static int vSyncCount { get; set; }
-        public static int antiAliasing { get; set; }
-        public static int masterTextureLimit { get; set; }
-        public static int GetQualityLevel() => 0;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { }
-    }
 
     public static class GUIUtility
     {

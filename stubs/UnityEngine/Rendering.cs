@@ -18,9 +18,6 @@ namespace UnityEngine
     public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
     public enum LightType { Spot, Directional, Point, Area }
     public enum LightShadows { None, Hard, Soft }
-    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
-    public enum LineAlignment { View, Local, TransformZ = 1 }
-    public enum ColorSpace { Uninitialized = -1, Gamma, Linear }
 
     public class Texture : Object
     {
@@ -567,32 +564,6 @@ namespace UnityEngine
         public SpriteMaskInteraction maskInteraction { get; set; }
     }
     public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
-    public sealed class LineRenderer : Renderer
-    {
-        Vector3[] points = new Vector3[2];
-        public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
-        public int numPositions { get => positionCount; set => positionCount = value; }
-        public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public AnimationCurve widthCurve { get; set; } = new AnimationCurve();
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public Gradient colorGradient { get; set; } = new Gradient();
-        public LineTextureMode textureMode { get; set; }
-        public LineAlignment alignment { get; set; }
-        public int numCapVertices { get; set; }
-        public int numCornerVertices { get; set; }
-        public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points[index];
-        public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
-        public int GetPositions(Vector3[] positions) { Array.Copy(points, positions, Math.Min(points.Length, positions.Length)); return points.Length; }
-        public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
-        public void SetVertexCount(int count) => positionCount = count;
-    }
     public sealed class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
@@ -678,21 +649,8 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
     public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
     public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume = 2, CustomProvided = 4 }
-    public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
-    public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
-    public enum CullMode { Off, Front, Back }
-    public enum StencilOp { Keep, Zero, Replace, IncrementSaturate, DecrementSaturate, Invert, IncrementWrap, DecrementWrap }
-    public enum ColorWriteMask { Alpha = 1, Blue = 2, Green = 4, Red = 8, All = 15 }
     public enum IndexFormat { UInt16, UInt32 }
     public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
     public enum OpaqueSortMode { Default, FrontToBack, NoDistanceSort }
     public enum PassType { Normal = 0, Vertex = 1, VertexLM = 2, ForwardBase = 4, ForwardAdd = 5, ShadowCaster = 8, Deferred = 10, Meta = 11, MotionVectors = 12 }
-    public enum CameraEvent { BeforeDepthTexture, AfterDepthTexture, BeforeForwardOpaque = 4, AfterForwardOpaque, BeforeImageEffects = 18, AfterEverything = 19 }
-    public class CommandBuffer : IDisposable
-    {
-        public string name { get; set; }
-        public void Clear() { }
-        public void Release() { }
-        public void Dispose() { }
-    }
 }

@@ -12,20 +12,4 @@ namespace UnityEngine.SocialPlatforms
         bool hidden { get; }
         DateTime lastReportedDate { get; }
     }
-
-    public interface IUserProfile
-    {
-        string userName { get; }
-        string id { get; }
-        bool isFriend { get; }
-        Texture2D image { get; }
-    }
-
-    public interface ILocalUser : IUserProfile
-    {
-        void Authenticate(Action<bool> callback);
-        bool authenticated { get; }
-        bool underage { get; }
-        IUserProfile[] friends { get; }
-    }
 }

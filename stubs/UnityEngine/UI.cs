@@ -167,17 +167,6 @@ namespace UnityEngine.UI
     public interface IMaskable { void RecalculateMasking(); }
     public interface IClippable { GameObject gameObject { get; } void RecalculateClipping(); RectTransform rectTransform { get; } void Cull(Rect clipRect, bool validRect); void SetClipRect(Rect value, bool validRect); }
 
-    public static class CanvasUpdateRegistry
-    {
-        public static void RegisterCanvasElementForLayoutRebuild(ICanvasElement element) { }
-        public static bool TryRegisterCanvasElementForLayoutRebuild(ICanvasElement element) => true;
-        public static void RegisterCanvasElementForGraphicRebuild(ICanvasElement element) { }
-        public static bool TryRegisterCanvasElementForGraphicRebuild(ICanvasElement element) => true;
-        public static void UnRegisterCanvasElementForRebuild(ICanvasElement element) { }
-        public static bool IsRebuildingLayout() => false;
-        public static bool IsRebuildingGraphics() => false;
-    }
-
     public struct UIVertex
     {
         public Vector3 position;
@@ -352,11 +341,6 @@ namespace UnityEngine.UI
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
-        public enum Origin90 { BottomLeft, TopLeft, TopRight, BottomRight }
-        public enum Origin180 { Bottom, Left, Top, Right }
-        public enum Origin360 { Bottom, Right, Top, Left }
         [SerializeField] Sprite m_Sprite;
         Sprite m_OverrideSprite;
         public Sprite sprite { get => m_Sprite; set { if (m_Sprite == value) return; m_Sprite = value; SetAllDirty(); } }
@@ -829,7 +813,6 @@ namespace UnityEngine.UI
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class EndEditEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [SerializeField] protected string m_Text = "";
         public Text textComponent { get; set; }
@@ -1121,13 +1104,6 @@ namespace UnityEngine.UI
             }
         }
     }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-        public override void CalculateLayoutInputHorizontal() { base.CalculateLayoutInputHorizontal(); CalcAlongAxis(0, false); }
-        public override void CalculateLayoutInputVertical() => CalcAlongAxis(1, false);
-        public override void SetLayoutHorizontal() => SetChildrenAlongAxis(0, false);
-        public override void SetLayoutVertical() => SetChildrenAlongAxis(1, false);
-    }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
         public override void CalculateLayoutInputHorizontal() { base.CalculateLayoutInputHorizontal(); CalcAlongAxis(0, true); }
@@ -1204,30 +1180,6 @@ namespace UnityEngine.UI
         public virtual void CalculateLayoutInputVertical() { }
     }
 
-    [RequireComponent(typeof(RectTransform))]
-    public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
-    {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
-        public virtual void SetLayoutHorizontal() => Fit(0, horizontalFit);
-        public virtual void SetLayoutVertical() => Fit(1, verticalFit);
-        void Fit(int axis, FitMode mode)
-        {
-            if (mode == FitMode.Unconstrained) return;
-            var rt = (RectTransform)transform;
-            rt.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, mode == FitMode.MinSize ? LayoutUtility.GetMinSize(rt, axis) : LayoutUtility.GetPreferredSize(rt, axis));
-        }
-    }
-    public class AspectRatioFitter : UIBehaviour, ILayoutSelfController
-    {
-        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
-        public AspectMode aspectMode { get; set; }
-        public float aspectRatio { get; set; } = 1f;
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
-    }
-
     public static class LayoutUtility
     {
         static float Get(RectTransform rect, Func<ILayoutElement, float> prop, float fallback)
@@ -1293,16 +1245,6 @@ namespace UnityEngine.UI
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => true;
         public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
     }
-    [RequireComponent(typeof(RectTransform))]
-    public class RectMask2D : UIBehaviour
-    {
-        public Rect canvasRect => ((RectTransform)transform).rect;
-        public RectTransform rectTransform => (RectTransform)transform;
-        public Vector4 padding { get; set; }
-        public void AddClippable(IClippable clippable) { }
-        public void RemoveClippable(IClippable clippable) { }
-        public virtual void PerformClipping() { }
-    }
 
     public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
     {
@@ -1346,41 +1288,7 @@ namespace UnityEngine.UI
             vh.AddUIVertexTriangleStream(output);
         }
     }
-    public class Outline : Shadow
-    {
-        public override void ModifyMesh(VertexHelper vh)
-        {
-            if (!IsActive()) return;
-            var verts = new List<UIVertex>();
-            vh.GetUIVertexStream(verts);
-            var n = verts.Count;
-            ApplyShadow(verts, effectColor, 0, n, effectDistance.x, effectDistance.y);
-            ApplyShadow(verts, effectColor, n, verts.Count, effectDistance.x, -effectDistance.y);
-            vh.Clear();
-            vh.AddUIVertexTriangleStream(verts);
-        }
-    }
-    public class PositionAsUV1 : BaseMeshEffect
-    {
-        public override void ModifyMesh(VertexHelper vh)
-        {
-            var v = new UIVertex();
-            for (var i = 0; i < vh.currentVertCount; i++) { vh.PopulateUIVertex(ref v, i); v.uv1 = new Vector2(v.position.x, v.position.y); vh.SetUIVertex(v, i); }
-        }
-    }
 
-    public class CanvasScaler : UIBehaviour
-    {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
-        public ScaleMode uiScaleMode { get; set; }
-        public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
-        public ScreenMatchMode screenMatchMode { get; set; }
-        public float matchWidthOrHeight { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public float dynamicPixelsPerUnit { get; set; } = 1f;
-    }
     public class GraphicRaycaster : BaseRaycaster
     {
         public enum BlockingObjects { None, TwoD, ThreeD, All }

@@ -97,10 +97,6 @@ namespace Common.Nexus
             _data[_position++] = unchecked((byte)value);
             _data[_position++] = unchecked((byte)(value >> 8));
         }
-        public void WriteUInt16(int value)
-        {
-            WriteInt16(value);
-        }
         public void WriteInt32(int value)
         {
             Ensure(4);
@@ -117,10 +113,6 @@ namespace Common.Nexus
             WriteInt32(_data, _position, unchecked((int)value));
             WriteInt32(_data, _position + 4, unchecked((int)(value >> 32)));
             _position += 8;
-        }
-        public void WriteUInt64(ulong value)
-        {
-            WriteInt64(unchecked((long)value));
         }
 
         public static void WriteInt32(byte[] data, int position, int value)

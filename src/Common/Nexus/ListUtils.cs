@@ -67,8 +67,7 @@ namespace Common.Nexus
 
         public static TValue FindOrValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue value)
         {
-            TValue found;
-            return dictionary.TryGetValue(key, out found) ? found : value;
+            return dictionary.GetOrDefault(key, value);
         }
     }
 

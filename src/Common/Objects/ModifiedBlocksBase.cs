@@ -14,11 +14,6 @@ namespace Common.Objects
             Flags[block] = true;
         }
 
-        public bool IsSet(int block)
-        {
-            return Flags[block];
-        }
-
         public void Reset(bool modified)
         {
             for (var i = 0; i != MaxBlocks; ++i)

@@ -9,45 +9,12 @@ using Common.Net.RPC;
 using Common.Nexus;
 using LocalStorage;
 using Xunit;
+using static Game.Tests.Protocol.ClientTests;
 
 namespace Game.Tests.Net
 {
     public class SessionTests
     {
-        // The server's end of the socket: what the client sends is kept, what the test feeds goes
-        // through ConnectionBase's receive buffer like received bytes.
-        private class MemoryConnection : ConnectionBase
-        {
-            public readonly List<byte[]> Sent = new List<byte[]>();
-            public bool Stopped;
-
-            public MemoryConnection() : base(LogMaker.Console) { }
-
-            public override IPEndPoint RemoteEndPoint => null;
-            public override IPEndPoint LocalEndPoint => null;
-            public override void SendData(byte[] data, int offset, int count) => Sent.Add(data.Skip(offset).Take(count).ToArray());
-            public override void Start() { }
-            public override void StopReceiving() => Stopped = true;
-
-            public void Feed(byte[] bytes)
-            {
-                var free = PrepareReader(bytes.Length);
-                Buffer.BlockCopy(bytes, 0, free.Data, free.Offset, bytes.Length);
-                ExtendReader(bytes.Length);
-                ProcessData();
-            }
-        }
-
-        private class MemoryStorage : IStorage
-        {
-            public readonly Dictionary<string, byte[]> Entries = new Dictionary<string, byte[]>();
-            public void Store(string entry, byte[] data, int offset, int count) => Entries[entry] = data.Skip(offset).Take(count).ToArray();
-            public byte[] Load(string entry) => Entries.TryGetValue(entry, out var data) ? data : null;
-            public void ListAdd(int list, long id, byte[] data, int offset, int count) { }
-            public void ListDelete(int list, long id) { }
-            public IEnumerable<ListItem> ListLoad(int list) => Enumerable.Empty<ListItem>();
-        }
-
         // Runs queued work at once; Accept plays the connector: handshake out, then the server's
         // first packet in.
         private class TestContext : IClientContextBase

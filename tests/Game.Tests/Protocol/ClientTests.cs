@@ -27,6 +27,7 @@ namespace Game.Tests.Protocol
         internal class MemoryConnection : ConnectionBase
         {
             public readonly List<byte[]> Sent = new List<byte[]>();
+            public bool Stopped;
 
             public MemoryConnection() : base(LogMaker.Console) { }
 
@@ -34,7 +35,7 @@ namespace Game.Tests.Protocol
             public override IPEndPoint LocalEndPoint => null;
             public override void SendData(byte[] data, int offset, int count) => Sent.Add(data.Skip(offset).Take(count).ToArray());
             public override void Start() { }
-            public override void StopReceiving() { }
+            public override void StopReceiving() => Stopped = true;
 
             public void Feed(byte[] bytes)
             {
@@ -45,12 +46,12 @@ namespace Game.Tests.Protocol
             }
         }
 
-        private class MemoryStorage : IStorage
+        internal class MemoryStorage : IStorage
         {
-            private readonly Dictionary<string, byte[]> _entries = new Dictionary<string, byte[]>();
+            public readonly Dictionary<string, byte[]> Entries = new Dictionary<string, byte[]>();
             private readonly Dictionary<int, SortedDictionary<long, byte[]>> _lists = new Dictionary<int, SortedDictionary<long, byte[]>>();
-            public void Store(string entry, byte[] data, int offset, int count) => _entries[entry] = data.Skip(offset).Take(count).ToArray();
-            public byte[] Load(string entry) => _entries.TryGetValue(entry, out var data) ? data : null;
+            public void Store(string entry, byte[] data, int offset, int count) => Entries[entry] = data.Skip(offset).Take(count).ToArray();
+            public byte[] Load(string entry) => Entries.TryGetValue(entry, out var data) ? data : null;
             public void ListAdd(int list, long id, byte[] data, int offset, int count) => List(list)[id] = data.Skip(offset).Take(count).ToArray();
             public void ListDelete(int list, long id) => List(list).Remove(id);
             public IEnumerable<ListItem> ListLoad(int list) => List(list).Select(p => new ListItem { Id = p.Key, Data = p.Value }).ToList();
