@@ -124,7 +124,8 @@ namespace Player
             _prefabs = new GameObject("Prefabs");
             _prefabs.SetActive(false);
             var placeholders = typeof(Main).Assembly.GetTypes()
-                .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType)
+                // The fog mask is added by code, and its type initializer reads the links Main loads.
+                .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType && t != typeof(PveFogWarMask))
                 .Select(Placeholder).Where(p => p != null)
                 .Concat(NamedPrefabs.Select(p => Named(p.Key, p.Value))).ToArray();
             var withoutBundles = ScriptableObject.CreateInstance<ConfigWithBundleLinks>();
