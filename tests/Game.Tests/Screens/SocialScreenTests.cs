@@ -1,6 +1,7 @@
 using BelriNex.Model.Clan;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Scroll;
 using Xunit;
 
 namespace Game.Tests.Screens
@@ -10,11 +11,13 @@ namespace Game.Tests.Screens
         [Fact]
         public void TheClanSearchFindsAClanByItsWordsAndSaysSoWhenNoneMatches()
         {
-            using (var world = new ScreenWorld())
+            using (var world = ScreenWorld.Home())
             {
                 world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
                 world.RunUntil(() => Share.User.Clan.Valid);
                 var search = ScreenWorld.Screen<ClanSearchScript>();
+                // The row prefab the list is built from carries its item.
+                search.ScrollOptimizer.Prefab = ScreenWorld.Screen<LeaderboardItem>().gameObject;
                 search.ShowRecommendedClans();
 
                 search.SearchString.text = " fox ";
