@@ -44,6 +44,7 @@ namespace Player
             { typeof(WindowHeader), new[] { ("Text", typeof(TextMeshProUGUI)), ("BackButton", typeof(Button)), ("CloseButton", typeof(Button)), ("Title", typeof(Transform)) } },
             { typeof(ResourceAmount), new[] { ("Amount", typeof(TextMeshProUGUI)), ("Icon", typeof(Image)) } },
             { typeof(CostButton), new[] { ("Cost", typeof(TextMeshProUGUI)), ("Icon", typeof(Image)), ("Button", typeof(Image)) } },
+            { typeof(TimeLeftScript), new[] { ("BigCounterText", typeof(TextMeshProUGUI)), ("TimeText", typeof(TextMeshProUGUI)) } },
             { typeof(Unity.Utils.TouchToggle), new[] { ("Background", typeof(Image)), ("Shadow", typeof(Transform)), ("Image", typeof(Image)), ("Status", typeof(Image)) } },
             { typeof(MineBuildingCollectIconSwitcher), new[] { ("Jump", typeof(AnimJump)) } },
         };
@@ -59,6 +60,7 @@ namespace Player
             { "ClanMessagesContent", new[] { typeof(ChatMessagesScrollOptimizer) } },
             { "SummaryTabButton", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "LevelPanel", new[] { typeof(Image) } },
+            { "ContentPanel", new[] { typeof(Unity.Utils.HorizontalLayoutWithAspect) } },
             { "FactoryTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
@@ -102,6 +104,9 @@ namespace Player
         // Objects that sit in a scroll view (ScrollRect / Viewport / object), as their code looks
         // for the ScrollRect two levels up.
         private static readonly HashSet<string> Scrolled = new HashSet<string> { "Queue" };
+
+        // Named prefabs that are toggles too (the battle's weapon buttons).
+        private static readonly HashSet<string> Toggles = new HashSet<string> { "WeaponPanelWithHeader" };
 
         private static GameObject _prefabs;
 
@@ -178,6 +183,8 @@ namespace Player
         private static GameObject Named(string name, Type component)
         {
             var prefab = Child(_prefabs, name);
+            if (Toggles.Contains(name))
+                Add(prefab, typeof(Unity.Utils.TouchToggle), 0);
             if (component != null)
                 Add(prefab, component, 0);
             return prefab;

@@ -40,11 +40,7 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                var description = Share.ConfigCity.Building[PlainConfig.Barracks];
-                var cell = BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, description, new FVector(20, 20), null).Value;
-                Share.CityService.Build(description, cell, Rotation.R0);
-                var barracks = (ProducerBuilding)Share.City.Buildings[Share.City.Buildings.Count - 1];
-                Share.CityService.ImmediateBuild(barracks.Worker().Owner.FindIndex(barracks));
+                var barracks = world.Barracks();
 
                 Share.PrimaryScenes.ShowArmy(barracks);
                 var layer = Assert.IsType<ArmyScene>(Share.Scenes.TopScene).Layer;

@@ -6,10 +6,13 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
 using BelriNex.Client.Net;
+using BelriNex.Model.Types;
+using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui.Home;
 using Client.Net;
 using Common.Net;
+using Common.Geometry;
 using Common.Nexus;
 using Common.Objects;
 using LocalStorage;
@@ -96,6 +99,19 @@ namespace Game.Tests.Screens
 
         public BelriNex.Client.Net.Client Client { get; }
 
+        /// <summary>
+        /// A barracks built and finished at once, through the city service.
+        /// </summary>
+        public ProducerBuilding Barracks()
+        {
+            var description = Share.ConfigCity.Building[GameServer.PlainConfig.Barracks];
+            var cell = BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, description, new FVector(20, 20), null).Value;
+            Share.CityService.Build(description, cell, Rotation.R0);
+            var barracks = (ProducerBuilding)Share.City.Buildings[Share.City.Buildings.Count - 1];
+            Share.CityService.ImmediateBuild(barracks.Worker().Owner.FindIndex(barracks));
+            return barracks;
+        }
+
         public void RunUntil(Func<bool> done)
         {
             if (_main == null)
@@ -109,6 +125,27 @@ namespace Game.Tests.Screens
                 FrameLoop.Step(1f / 30f);
                 System.Threading.Thread.Sleep(5);
             }
+        }
+
+        public void Frames(int count)
+        {
+            RunUntil(() => --count < 0);
+        }
+
+        /// <summary>
+        /// A finger on the screen at a point for a few frames, as a device reports it.
+        /// </summary>
+        public void Tap(Vector2 point)
+        {
+            Input.mousePresent = false;
+            Input.touchSupported = true;
+            Input.Touches.Add(new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Began });
+            Frames(2);
+            Input.Touches[0] = new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Ended };
+            Frames(1);
+            Input.Touches.Clear();
+            Input.touchSupported = false;
+            Input.mousePresent = true;
         }
 
         public static T Screen<T>() where T : Component
