@@ -51,7 +51,7 @@ namespace Game.Tests.Screens
                 // A fresh install: its own data folder, and a first scene where nothing an earlier
                 // test left runs in its frames.
                 Application.persistentDataPath = _dataFolder;
-                foreach (var root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
+                foreach (var root in LiveRoots())
                     Object.DestroyImmediate(root);
                 _main = Player.FirstScene.Create("127.0.0.1", port, Player.FirstScene.RootKey(_keyFile));
                 RunUntil(() => Share.UiEngine?.Scenes.TopScene is HomeScene);
@@ -165,7 +165,7 @@ namespace Game.Tests.Screens
         {
             // What Main built stops with the world, so no frame of a later test runs it.
             if (_main != null)
-                foreach (var root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
+                foreach (var root in LiveRoots())
                     Object.DestroyImmediate(root);
             if (Directory.Exists(_dataFolder))
                 Directory.Delete(_dataFolder, true);
@@ -174,6 +174,9 @@ namespace Game.Tests.Screens
             _server.Stop();
             File.Delete(_keyFile);
         }
+
+        // Every live root, those kept across scene loads (DontDestroyOnLoad) included.
+        private static GameObject[] LiveRoots() => Object.FindObjectsOfType<Transform>().Select(t => t.root.gameObject).Distinct().ToArray();
 
         private static void SetShare(string property, object value)
         {
