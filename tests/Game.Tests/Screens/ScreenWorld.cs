@@ -6,10 +6,13 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
 using BelriNex.Client.Net;
+using BelriNex.Model.Types;
+using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui.Home;
 using Client.Net;
 using Common.Net;
+using Common.Geometry;
 using Common.Nexus;
 using Common.Objects;
 using LocalStorage;
@@ -48,7 +51,7 @@ namespace Game.Tests.Screens
                 // A fresh install: its own data folder, and a first scene where nothing an earlier
                 // test left runs in its frames.
                 Application.persistentDataPath = _dataFolder;
-                foreach (var root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
+                foreach (var root in LiveRoots())
                     Object.DestroyImmediate(root);
                 _main = Player.FirstScene.Create("127.0.0.1", port, Player.FirstScene.RootKey(_keyFile));
                 RunUntil(() => Share.UiEngine?.Scenes.TopScene is HomeScene);
@@ -96,6 +99,19 @@ namespace Game.Tests.Screens
 
         public BelriNex.Client.Net.Client Client { get; }
 
+        /// <summary>
+        /// A barracks built and finished at once, through the city service.
+        /// </summary>
+        public ProducerBuilding Barracks()
+        {
+            var description = Share.ConfigCity.Building[GameServer.PlainConfig.Barracks];
+            var cell = BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, description, new FVector(20, 20), null).Value;
+            Share.CityService.Build(description, cell, Rotation.R0);
+            var barracks = (ProducerBuilding)Share.City.Buildings[Share.City.Buildings.Count - 1];
+            Share.CityService.ImmediateBuild(barracks.Worker().Owner.FindIndex(barracks));
+            return barracks;
+        }
+
         public void RunUntil(Func<bool> done)
         {
             if (_main == null)
@@ -109,6 +125,27 @@ namespace Game.Tests.Screens
                 FrameLoop.Step(1f / 30f);
                 System.Threading.Thread.Sleep(5);
             }
+        }
+
+        public void Frames(int count)
+        {
+            RunUntil(() => --count < 0);
+        }
+
+        /// <summary>
+        /// A finger on the screen at a point for a few frames, as a device reports it.
+        /// </summary>
+        public void Tap(Vector2 point)
+        {
+            Input.mousePresent = false;
+            Input.touchSupported = true;
+            Input.Touches.Add(new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Began });
+            Frames(2);
+            Input.Touches[0] = new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Ended };
+            Frames(1);
+            Input.Touches.Clear();
+            Input.touchSupported = false;
+            Input.mousePresent = true;
         }
 
         public static T Screen<T>() where T : Component
@@ -128,7 +165,7 @@ namespace Game.Tests.Screens
         {
             // What Main built stops with the world, so no frame of a later test runs it.
             if (_main != null)
-                foreach (var root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
+                foreach (var root in LiveRoots())
                     Object.DestroyImmediate(root);
             if (Directory.Exists(_dataFolder))
                 Directory.Delete(_dataFolder, true);
@@ -137,6 +174,9 @@ namespace Game.Tests.Screens
             _server.Stop();
             File.Delete(_keyFile);
         }
+
+        // Every live root, those kept across scene loads (DontDestroyOnLoad) included.
+        private static GameObject[] LiveRoots() => Object.FindObjectsOfType<Transform>().Select(t => t.root.gameObject).Distinct().ToArray();
 
         private static void SetShare(string property, object value)
         {
