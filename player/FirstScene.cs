@@ -44,6 +44,7 @@ namespace Player
             { typeof(WindowHeader), new[] { ("Text", typeof(TextMeshProUGUI)), ("BackButton", typeof(Button)), ("CloseButton", typeof(Button)), ("Title", typeof(Transform)) } },
             { typeof(ResourceAmount), new[] { ("Amount", typeof(TextMeshProUGUI)), ("Icon", typeof(Image)) } },
             { typeof(CostButton), new[] { ("Cost", typeof(TextMeshProUGUI)), ("Icon", typeof(Image)), ("Button", typeof(Image)) } },
+            { typeof(ParameterBar), new[] { ("Label", typeof(TextMeshProUGUI)), ("Icon", typeof(Image)), ("MainBar", typeof(Image)), ("UpgradeBar", typeof(Image)) } },
             { typeof(TimeLeftScript), new[] { ("BigCounterText", typeof(TextMeshProUGUI)), ("TimeText", typeof(TextMeshProUGUI)) } },
             { typeof(Unity.Utils.TouchToggle), new[] { ("Background", typeof(Image)), ("Shadow", typeof(Transform)), ("Image", typeof(Image)), ("Status", typeof(Image)) } },
             { typeof(MineBuildingCollectIconSwitcher), new[] { ("Jump", typeof(AnimJump)) } },
@@ -60,6 +61,7 @@ namespace Player
             { "ClanMessagesContent", new[] { typeof(ChatMessagesScrollOptimizer) } },
             { "SummaryTabButton", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "LevelPanel", new[] { typeof(Image) } },
+            { "RequirementText", new[] { typeof(TextMeshProUGUI) } },
             { "ContentPanel", new[] { typeof(Unity.Utils.HorizontalLayoutWithAspect) } },
             { "FactoryTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
@@ -77,7 +79,7 @@ namespace Player
             { "ObservatoryClickme", typeof(Button) }, { "ProgressBar", typeof(BuildingProgressBar) }, { "IconVideoAds", typeof(VideoAdsIcon) },
             { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", null }, { "RectLightsShopButton", null },
             { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", null }, { "TargetIcon", null }, { "TipPanel", null },
-            { "UnitInfoPanel", null }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
+            { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
             { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", null }, { "UiCollect_1", null }, { "UiCollect_2", null },
         };
 
@@ -98,7 +100,7 @@ namespace Player
         // Arrays of objects whose slots the code indexes (tabs), with the slots their prefab holds.
         private static readonly Dictionary<string, int> Slots = new Dictionary<string, int>
         {
-            { "FactoryTabButtons", 4 }, { "SpellsTabButtons", 2 },
+            { "FactoryTabButtons", 4 }, { "SpellsTabButtons", 2 }, { "Bars", 4 },
         };
 
         // Objects that sit in a scroll view (ScrollRect / Viewport / object), as their code looks
@@ -278,7 +280,7 @@ namespace Player
                     for (var i = 0; i < length; ++i)
                     {
                         var child = Child(owner ?? _prefabs, field.Name + i);
-                        foreach (var component in FieldComponents[field.Name])
+                        foreach (var component in FieldComponents.TryGetValue(field.Name, out var carried) ? carried : Type.EmptyTypes)
                             Add(child, component, depth + 1);
                         slots.SetValue(type.GetElementType() == typeof(GameObject) ? child : (object)Add(child, type.GetElementType(), depth + 1), i);
                     }

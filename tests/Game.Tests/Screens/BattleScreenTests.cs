@@ -1,3 +1,4 @@
+using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using GameServer;
 using UnityEngine;
@@ -12,15 +13,18 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                var barracks = world.Barracks();
+                var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
                 Share.CityService.Produce(barracks.Index, Share.ConfigCity.Unit[PlainConfig.Melee], 3, true);
                 Share.CityService.ImmediateComplete(barracks.Index);
                 var scene = Share.PrimaryScenes.BattleScene;
                 scene.FindEnemy();
                 world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle != null);
-                world.Frames(30);
-
-                world.Tap(new Vector2(5, 5));
+                // The scene takes taps a moment after it is ready; until then a tap moves the camera.
+                world.RunUntil(() =>
+                {
+                    world.Tap(new Vector2(5, 5));
+                    return Share.Client.Battle.Fighting;
+                });
                 world.RunUntil(() => scene.Battle.CurrentTick > 10);
 
                 Assert.True(Share.Client.Battle.Fighting);

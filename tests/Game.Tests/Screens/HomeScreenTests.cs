@@ -40,7 +40,7 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                var barracks = world.Barracks();
+                var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
 
                 Share.PrimaryScenes.ShowArmy(barracks);
                 var layer = Assert.IsType<ArmyScene>(Share.Scenes.TopScene).Layer;
@@ -50,6 +50,24 @@ namespace Game.Tests.Screens
                 train.OnPointerUp(press);
 
                 Assert.Equal(1, barracks.QueueCount);
+            }
+        }
+
+        [Fact]
+        public void TheLabsResearchButtonStartsResearchingTheChosenUnit()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Built<ProducerBuilding>(PlainConfig.Barracks);
+                var lab = world.Built<LaboratoryBuilding>(PlainConfig.Laboratory);
+
+                Share.PrimaryScenes.ShowLaboratory(lab);
+                var layer = Object.FindObjectOfType<LabLayer>();
+                layer.WeaponList.transform.GetChild(0).GetComponent<WeaponPanelScript>().OnButton();
+                layer.UnitInfoContainer.GetComponentInChildren<UnitInfoScript>(true).ResearchCostButton.OnClick();
+
+                Assert.Equal(WeaponType.Unit, lab.ResearchType);
+                Assert.Equal(PlainConfig.Melee, lab.ResearchId);
             }
         }
     }

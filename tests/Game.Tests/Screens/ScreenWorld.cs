@@ -100,16 +100,16 @@ namespace Game.Tests.Screens
         public BelriNex.Client.Net.Client Client { get; }
 
         /// <summary>
-        /// A barracks built and finished at once, through the city service.
+        /// A building built and finished at once, through the city service.
         /// </summary>
-        public ProducerBuilding Barracks()
+        public T Built<T>(int description) where T : Building
         {
-            var description = Share.ConfigCity.Building[GameServer.PlainConfig.Barracks];
-            var cell = BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, description, new FVector(20, 20), null).Value;
-            Share.CityService.Build(description, cell, Rotation.R0);
-            var barracks = (ProducerBuilding)Share.City.Buildings[Share.City.Buildings.Count - 1];
-            Share.CityService.ImmediateBuild(barracks.Worker().Owner.FindIndex(barracks));
-            return barracks;
+            var building = Share.ConfigCity.Building[description];
+            var cell = BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, building, new FVector(20, 20), null).Value;
+            Share.CityService.Build(building, cell, Rotation.R0);
+            var built = (T)Share.City.Buildings[Share.City.Buildings.Count - 1];
+            Share.CityService.ImmediateBuild(built.Worker().Owner.FindIndex(built));
+            return built;
         }
 
         public void RunUntil(Func<bool> done)
