@@ -127,27 +127,6 @@ namespace Game.Tests.Screens
             }
         }
 
-        public void Frames(int count)
-        {
-            RunUntil(() => --count < 0);
-        }
-
-        /// <summary>
-        /// A finger on the screen at a point for a few frames, as a device reports it.
-        /// </summary>
-        public void Tap(Vector2 point)
-        {
-            Input.mousePresent = false;
-            Input.touchSupported = true;
-            Input.Touches.Add(new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Began });
-            Frames(2);
-            Input.Touches[0] = new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Ended };
-            Frames(1);
-            Input.Touches.Clear();
-            Input.touchSupported = false;
-            Input.mousePresent = true;
-        }
-
         public static T Screen<T>() where T : Component
         {
             // On the canvas, as a layer is: under a parent, with a rect.
