@@ -88,6 +88,7 @@ namespace Player
         private static readonly Dictionary<Type, Type[]> Carried = new Dictionary<Type, Type[]>
         {
             { typeof(SelectedBuildingNameAnimator), new[] { typeof(CanvasGroup) } },
+            { typeof(LeaderboardScrollOptimizer), new[] { typeof(ScrollRect) } },
         };
 
         // Assets the code loads by name from a bundle, with their fields filled as for a prefab.
@@ -207,8 +208,11 @@ namespace Player
             foreach (var carried in Carried.TryGetValue(type, out var types) ? types : Type.EmptyTypes)
             {
                 if (go.GetComponent(carried) == null)
-                    go.AddComponent(carried);
+                    Add(go, carried, depth + 1);
             }
+            // A scroll view holds its content, however deep it sits.
+            if (component is ScrollRect scroll && scroll.content == null)
+                scroll.content = (RectTransform)Child(go, "Content").transform;
             if (NamedChildren.TryGetValue(type, out var children))
             {
                 foreach (var (name, childType) in children)

@@ -1,7 +1,13 @@
+using System.Linq;
 using BelriNex.Model.Clan;
+using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Scroll;
+using Game.Tests.Services;
+using TMPro;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Screens
@@ -32,6 +38,66 @@ namespace Game.Tests.Screens
                 world.Client.Info.FindClans("owl", null, _ => answered = true);
                 world.RunUntil(() => answered);
                 Assert.True(search.NoteText.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void TheTopPlayersTabListsThePlayersRowsFromTheLeague()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Object.FindObjectOfType<HomeSceneLayer>().OnRatings();
+                var panel = Object.FindObjectOfType<InfoAndRatingsLayer>().LeaderboardPanel;
+                panel.TopPlayersScrollOptimizer.Prefab = ScreenWorld.Screen<LeaderboardItem>().gameObject;
+
+                // The tabs share a toggle group, as in their prefab: one turns the others off.
+                panel.TopPlayersTab.group = panel.MyLeagueTab.group;
+                panel.TopPlayersTab.isOn = true;
+                panel.OnTopPlayersTabChanged(true);
+                world.RunUntil(() => panel.TopPlayersPanel.activeSelf);
+
+                var row = panel.TopPlayersScrollOptimizer.ScrollRect.content.GetComponentInChildren<LeaderboardItem>();
+                Assert.Equal(Share.User.Id, row.Content.Id);
+                Assert.True(row.OwnBackground.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void AVisitShowsTheOtherPlayersCity()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var other = BattleServiceTests.Raid(world).Defender.Id;
+                world.Client.Battle.Close(null);
+
+                var scene = Share.PrimaryScenes.ShowSeeUser(other, true);
+                world.RunUntil(() => scene.UserProfile != null);
+
+                Assert.Equal(other, scene.UserProfile.Id);
+                Assert.NotNull(BuildingsUtils.Hq(scene.UserCity.Buildings));
+            }
+        }
+
+        [Fact]
+        public void TheJournalsMailTabShowsClanMail()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+                world.RunUntil(() => Share.User.Clan.Valid);
+                world.Client.Clan.Mail("muster at dawn", r => { });
+                world.RunUntil(() => world.Client.Mail.Generic.Any());
+
+                Object.FindObjectOfType<HomeSceneLayer>().OnJournal();
+                var journal = Object.FindObjectOfType<JournalLayer>();
+                var panel = ScreenWorld.Screen<JournalMessagePanelElements>();
+                panel.TimeAgo.gameObject.AddComponent<TextMeshProUGUI>();
+                journal.ScrollOptimizer.MessagePrefab = panel.gameObject;
+                journal.MailButton.isOn = true;
+                journal.OnMail(true);
+
+                var row = journal.ScrollOptimizer.GetComponentInChildren<JournalMessagePanelElements>();
+                Assert.Equal("muster at dawn", row.Message.text);
             }
         }
     }
