@@ -67,6 +67,9 @@ namespace Player
             { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
             { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
+            { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
+            { "ShopButtonPrefab", new[] { typeof(ShopButton) } },
+            { "ShopOfferButton", new[] { typeof(ShopSpecialOfferButton) } },
         };
 
         // Prefabs the code asks for by a name of their own, with the component asked of them.
@@ -106,6 +109,18 @@ namespace Player
         // Objects that sit in a scroll view (ScrollRect / Viewport / object), as their code looks
         // for the ScrollRect two levels up.
         private static readonly HashSet<string> Scrolled = new HashSet<string> { "Queue" };
+
+        // Objects that sit in a panel of their own, as their code shows and hides that panel.
+        private static readonly Dictionary<Type, string[]> Panelled = new Dictionary<Type, string[]>
+        {
+            { typeof(ShopButton), new[] { "BuiltText", "BuildTime", "Cooldown", "Available" } },
+        };
+
+        // Scroll views whose content carries the layout their code asks of it.
+        private static readonly Dictionary<string, Type> ScrollContents = new Dictionary<string, Type>
+        {
+            { "CategoryContent", typeof(FlexGridLayoutUnity) },
+        };
 
         // Named prefabs that are toggles too (the battle's weapon buttons).
         private static readonly HashSet<string> Toggles = new HashSet<string> { "WeaponPanelWithHeader" };
@@ -247,6 +262,8 @@ namespace Player
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                 {
                     var child = Child(owner ?? _prefabs, field.Name);
+                    if (Panelled.TryGetValue(target.GetType(), out var panelled) && panelled.Contains(field.Name))
+                        child.transform.SetParent(Child(owner, field.Name + "Panel").transform, false);
                     if (Scrolled.Contains(field.Name))
                     {
                         var scroll = Child(owner ?? _prefabs, field.Name + "Scroll");
@@ -258,6 +275,8 @@ namespace Player
                         foreach (var component in carried)
                             Add(child, component, depth + 1);
                     value = type == typeof(GameObject) ? child : (object)Add(child, type, depth + 1);
+                    if (value is ScrollRect scrollView && ScrollContents.TryGetValue(field.Name, out var layout))
+                        Add(scrollView.content.gameObject, layout, depth + 2);
                 }
                 else if (typeof(ScriptableObject).IsAssignableFrom(type))
                 {

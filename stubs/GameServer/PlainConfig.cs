@@ -194,7 +194,11 @@ namespace GameServer
 
         private static void Shop(ShopConfig config)
         {
-            config.Categories = new Dictionary<string, int[]>();
+            config.Categories = new Dictionary<string, int[]>
+            {
+                { "resources", new[] { GoldMine, GoldStorage, Builder } }, { "army", new[] { Barracks, SpellFactory, Laboratory, Camp } },
+                { "defence", new[] { Cannon, Mortar, Wall, Trap } },
+            };
             config.Shield = new Dictionary<TimeSpan, ShieldInfo> { { TimeSpan.FromDays(1), new ShieldInfo { Price = 100, Cooldown = TimeSpan.FromDays(2) } } };
             config.Treasure = new TreasureInfo[0];
             config.ResourcePrices = new[] { new ResourcePrice { Count = 1, Price = 1 }, new ResourcePrice { Count = 1000, Price = 10 } };
