@@ -23,12 +23,5 @@ namespace BelriNex.Unity.Game.Ui
             color.a = image.color.a;
             image.color = color;
         }
-
-        public static void SetSize(this RectTransform rect, Vector2 size)
-        {
-            var delta = size - rect.rect.size;
-            rect.offsetMin -= new Vector2(delta.x * rect.pivot.x, delta.y * rect.pivot.y);
-            rect.offsetMax += new Vector2(delta.x * (1f - rect.pivot.x), delta.y * (1f - rect.pivot.y));
-        }
     }
 }
