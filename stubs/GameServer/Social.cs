@@ -59,8 +59,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Create (1), Join (5), ChatMessage (9) and MailMessage (14); the other clan calls go
-        /// unanswered.
+        /// Create (1), Join (5), ChatMessage (9), RequestHelp (11) and MailMessage (14); the other
+        /// clan calls go unanswered.
         /// </summary>
         private void Clan(Player player, int ordinal, ByteReader reader)
         {
@@ -103,6 +103,16 @@ namespace GameServer
                         if (member.Connection != null)
                             SendMail(member, new[] { mail });
                     }
+                    break;
+                case 11 when player.Clan != null:
+                    var helpSerial = reader.Read7BitEncodedInt();
+                    reader.ReadArray(r => r.ReadDateTime());
+                    var weapons = player.User.City.Weapons;
+                    var space = player.User.City.Buildings.ClanBunker().ClanBunkerLevelDescription.UnitCapacity - weapons.ClanUnits.Weight;
+                    var request = Message(MessageType.ClanChatHelpRequest, player, reader.ReadString(), w => { w.WriteObjectId(player.Clan.Info.Id); w.Write7BitEncodedInt(0); w.Write7BitEncodedInt(space); });
+                    connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(helpSerial); w.Write7BitEncodedInt((int)ClanReply.Success); });
+                    foreach (var member in player.Clan.Members.Where(p => p.Connection != null))
+                        member.Connection.Send(17, 5, 4219856271u, w => w.WriteStoredMessage(request));
                     break;
                 case 9 when player.Clan != null:
                     var message = Message(MessageType.ClanChatMessage, player, reader.ReadString(), w => w.WriteObjectId(player.Clan.Info.Id));

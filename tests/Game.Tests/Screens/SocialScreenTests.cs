@@ -1,5 +1,6 @@
 using System.Linq;
 using BelriNex.Model.Clan;
+using BelriNex.Model.Messages;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
@@ -98,6 +99,29 @@ namespace Game.Tests.Screens
 
                 var row = journal.ScrollOptimizer.GetComponentInChildren<JournalMessagePanelElements>();
                 Assert.Equal("muster at dawn", row.Message.text);
+            }
+        }
+
+        [Fact]
+        public void TheClanChatsRequestButtonPostsAHelpRequestToTheClan()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+                world.RunUntil(() => Share.User.Clan.Valid);
+
+                var dialog = MessageBoxLayer.Instantiate();
+                // The cancel button's label, as its prefab holds it.
+                new GameObject("Text").AddComponent<TextMeshProUGUI>().transform.SetParent(dialog.CancelButton.transform, false);
+                Share.PrimaryScenes.Chat.OnRequestTroopsClick();
+                dialog.InputField.text = "need archers";
+                dialog.OnAction();
+                world.RunUntil(() => world.Client.Clan.Chat.Any());
+
+                var request = world.Client.Clan.Chat.Single();
+                Assert.Equal("need archers", request.Header.Text);
+                Assert.Equal(10, ((RequestHelpMessageBody)request.Body).Total);
+                Assert.True(Share.City.Weapons.ClanUnits.NextRequest > Share.City.Now);
             }
         }
     }
