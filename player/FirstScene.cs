@@ -12,6 +12,7 @@ using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Home;
+using BelriNex.Unity.Game.Components.Pve;
 using BelriNex.Unity.Game.Components.Ui;
 using BelriNex.Unity.Game.Storage;
 using BelriNex.Unity.Game.Ui;
@@ -67,6 +68,8 @@ namespace Player
             { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
             { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
+            { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } },
+            { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } },
         };
 
         // Prefabs the code asks for by a name of their own, with the component asked of them.
@@ -80,6 +83,8 @@ namespace Player
             { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", null }, { "RectLightsShopButton", null },
             { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", null }, { "TargetIcon", null }, { "TipPanel", null },
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
+            { "PveWarning", typeof(TextMeshProUGUI) }, { "PveShipIcons", typeof(PveShipIcon) }, { "PveExploreTimer", typeof(PveIconExploreCell) },
+            { "PveCampaing", typeof(PveIcon) }, { "PveCollectTreasure", typeof(PveIcon) }, { "PveNpc", typeof(PveIcon) }, { "PveWork", typeof(PveIconWork) }, { "PveQuestPoint", typeof(Button) },
             { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", null }, { "UiCollect_1", null }, { "UiCollect_2", null },
         };
 
@@ -88,6 +93,7 @@ namespace Player
         private static readonly Dictionary<Type, Type[]> Carried = new Dictionary<Type, Type[]>
         {
             { typeof(SelectedBuildingNameAnimator), new[] { typeof(CanvasGroup) } },
+            { typeof(PveQuestButton), new[] { typeof(Animator) } },
         };
 
         // Assets the code loads by name from a bundle, with their fields filled as for a prefab.
@@ -100,7 +106,7 @@ namespace Player
         // Arrays of objects whose slots the code indexes (tabs), with the slots their prefab holds.
         private static readonly Dictionary<string, int> Slots = new Dictionary<string, int>
         {
-            { "FactoryTabButtons", 4 }, { "SpellsTabButtons", 2 }, { "Bars", 4 },
+            { "FactoryTabButtons", 4 }, { "SpellsTabButtons", 2 }, { "Bars", 4 }, { "ShipsByLevel", 1 },
         };
 
         // Objects that sit in a scroll view (ScrollRect / Viewport / object), as their code looks

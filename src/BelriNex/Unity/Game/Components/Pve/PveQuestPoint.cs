@@ -19,7 +19,7 @@ namespace BelriNex.Unity.Game.Components.Pve
             : base(model, worldPosition, icon)
         {
             _onCLick = onCLick;
-            var button = icon.Model.GetComponentInChildren<Button>();
+            var button = icon.Model.GetComponentInChildren<Button>(true);
             // The pooled icon may still hold the listener of a previous user, so it is cleared
             // first.
             button.onClick.RemoveAllListeners();
