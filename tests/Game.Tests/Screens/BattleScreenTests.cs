@@ -1,0 +1,52 @@
+using BelriNex.Model.User;
+using BelriNex.Unity.Game;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Screens
+{
+    public class BattleScreenTests
+    {
+        [Fact]
+        public void ATapOnTheFoundBaseStartsTheFightAndEachFrameTicksIt()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
+                Share.CityService.Produce(barracks.Index, Share.ConfigCity.Unit[PlainConfig.Melee], 3, true);
+                Share.CityService.ImmediateComplete(barracks.Index);
+                var scene = Share.PrimaryScenes.BattleScene;
+                scene.FindEnemy();
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle != null);
+                // The scene takes taps 0.3 s after its first frame warms the effects up; the
+                // victim's base is laid out at random, the field's corner is free.
+                Frames(world, 11);
+                Tap(world, Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(new Vector3(1, 0, 1)));
+                Assert.True(Share.Client.Battle.Fighting);
+                var tick = scene.Battle.CurrentTick;
+                Frames(world, 30);
+
+                Assert.Equal(2, scene.Battle.Weapons[0].Count);
+                // A tick is 50 ms, a frame here 33 ms.
+                Assert.InRange(scene.Battle.CurrentTick - tick, 19, 21);
+            }
+        }
+
+        private static void Frames(ScreenWorld world, int count) => world.RunUntil(() => --count < 0);
+
+        // A finger on the screen at a point for a few frames, as a device reports it.
+        private static void Tap(ScreenWorld world, Vector2 point)
+        {
+            Input.mousePresent = false;
+            Input.touchSupported = true;
+            Input.Touches.Add(new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Began });
+            Frames(world, 2);
+            Input.Touches[0] = new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Ended };
+            Frames(world, 1);
+            Input.Touches.Clear();
+            Input.touchSupported = false;
+            Input.mousePresent = true;
+        }
+    }
+}
