@@ -54,8 +54,10 @@ namespace BelriNex.Unity.Game.Ui.Home
 			finally
 			{
 				BillingStarted = false;
-				onDone();
 			}
+			// Done follows a paid purchase only: PaymentUtils ends the offer as bought on it.
+			if (Paid)
+				onDone();
 		}
 
 		/// <summary>

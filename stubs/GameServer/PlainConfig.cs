@@ -204,10 +204,13 @@ namespace GameServer
             config.ResourcePrices = new[] { new ResourcePrice { Count = 1, Price = 1 }, new ResourcePrice { Count = 1000, Price = 10 } };
             config.RealGoods = new[]
             {
-                new RealGood { Id = "gems_100", Amount = 100, Price = 99 },
+                // A gem pack is sold at any time; the others are offers.
+                new RealGood { Id = "gems_100", Amount = 100, Price = 99, Limit = TimeSpan.MaxValue },
                 new RealGood { Id = "builder_pack", Amount = 50, Price = 199, Extra = RealGoodExtra.Builder },
                 // The builder offers the client makes (Offers.ClientOfferChoose).
-                new RealGood { Id = "builder1", Amount = 50, Price = 199, Extra = RealGoodExtra.Builder },
+                new RealGood { Id = "builder1", Amount = 50, Price = 199, Extra = RealGoodExtra.Builder, Limit = TimeSpan.FromDays(1) },
+                // The builder1 offer as the client sells it where offers are cheap (PaymentUtils.PatchOffer).
+                new RealGood { Id = "builder1plus", Amount = 80, Price = 199, Extra = RealGoodExtra.Builder, Limit = TimeSpan.FromDays(1) },
                 new RealGood { Id = "builder2", Amount = 100, Price = 299, Extra = RealGoodExtra.Builder },
             };
         }

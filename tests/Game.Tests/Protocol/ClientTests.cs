@@ -79,6 +79,8 @@ namespace Game.Tests.Protocol
             public INotificationContext CreateNotificationContext() => this;
             public LogMaker.Factory CreateLogFactory() => LogMaker.Console;
             public bool Local => true;
+            // The level editor's calls run here too.
+            public bool IsEditor => true;
             public string Add(int id, DateTime when, string text) { Scheduled.Add(id); return string.Empty; }
             public void Remove(int id) { }
             public string Render(INotification notification) => notification.Type.ToString();

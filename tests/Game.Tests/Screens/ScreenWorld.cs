@@ -212,6 +212,7 @@ namespace Game.Tests.Screens
             public string DataFolder => Path.GetTempPath();
             public string DeviceId => "device-screens";
             public bool Local => false;
+            public bool IsEditor => false;
 
             public void Enqueue(Action action, TimeSpan delay)
             {

@@ -1,8 +1,11 @@
 using System.Linq;
+using BelriNex.Model.Config;
 using BelriNex.Model.Types;
+using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
+using Common.Geometry;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -20,14 +23,78 @@ namespace Game.Tests.Screens
 
                 Share.PrimaryScenes.HomeScene.Layer.ShieldController.OnBuyShield();
                 world.RunUntil(() => Share.Scenes.TopScene is ShopScene);
-                var layer = Object.FindObjectOfType<ShopLayer>();
-                layer.CategoryContent.content.GetComponentInChildren<ShopButton>().OnClick();
+                Object.FindObjectOfType<ShopLayer>().CategoryContent.content.GetComponentInChildren<ShopButton>().OnClick();
                 Object.FindObjectOfType<MessageBoxLayer>().OnAction();
                 world.RunUntil(() => Share.User.Shield > Share.User.Now);
 
                 Assert.Equal(gems - 100, (int)Share.City.Resources.Value.Gems);
                 Assert.False(Share.Scenes.TopScene is ShopScene);
             }
+        }
+
+        [Fact]
+        public void AGemPackFromTheShopGoesToTheStoreWhichLeavesItUnpaid()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                int gems = Share.City.Resources.Value.Gems;
+
+                // The gems bar takes clicks from its panel's first frame (Start) on.
+                AfterHalfASecond(world);
+                Share.PrimaryScenes.HomeScene.Layer.ResourcesController[ResourceId.Gems].OnClick();
+                world.RunUntil(() => Share.Scenes.TopScene is ShopScene);
+                Object.FindObjectOfType<ShopLayer>().CategoryContent.content.GetComponentInChildren<ShopButton>().OnClick();
+
+                Assert.Equal(gems, (int)Share.City.Resources.Value.Gems);
+                Assert.Equal(0, Share.User.Payments.Count);
+                Assert.False(Share.UiEngine.Freezer.GemsWaiting.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void TheShopsSpecialOfferStaysOnWhileTheStoreLeavesItUnpaidAndEndsBoughtOncePaid()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                // The builder pack is offered to a player with two builders.
+                var builder = Share.ConfigCity.Building[PlainConfig.Builder];
+                Share.CityService.Build(builder, BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, builder, new FVector(20, 20), null).Value, Rotation.R0);
+                Share.Client.City.OfferStart(SpecialOffer.FromGood("builder1"));
+                int gems = Share.City.Resources.Value.Gems;
+
+                Share.PrimaryScenes.HomeScene.Layer.OnShop();
+                world.RunUntil(() => Share.Scenes.TopScene is ShopScene);
+                var offer = Object.FindObjectOfType<ShopLayer>().ShopOfferButton;
+                Assert.True(offer.activeSelf);
+                AfterHalfASecond(world);
+                offer.GetComponent<ShopSpecialOfferButton>().OnClick();
+
+                Assert.False(Share.User.Offers.CurrentOffer.IsNone);
+                Assert.Equal(gems, (int)Share.City.Resources.Value.Gems);
+                Assert.True(offer.activeSelf);
+
+                AfterHalfASecond(world);
+                try
+                {
+                    Billing.Paid = true;
+                    offer.GetComponent<ShopSpecialOfferButton>().OnClick();
+                }
+                finally
+                {
+                    Billing.Paid = false;
+                }
+                Assert.True(Share.User.Offers.CurrentOffer.IsNone);
+                Assert.True(Share.User.Offers.PreviousOfferResults.Last());
+                Assert.False(offer.activeSelf);
+            }
+        }
+
+        // PaymentUtils.GoodsBuy drops a second buy within half a second of real time; each frame
+        // moves that time on by at least its step.
+        private static void AfterHalfASecond(ScreenWorld world)
+        {
+            var until = Time.realtimeSinceStartup + 0.5f;
+            world.RunUntil(() => Time.realtimeSinceStartup > until);
         }
     }
 }

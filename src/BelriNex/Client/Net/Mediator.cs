@@ -69,7 +69,9 @@ namespace BelriNex.Client.Net {
 			Config = new ConfigService(this, UserProxy);
 			Info = new InfoService(this);
 			City = new CityService(this);
-			Editor = new EditorService(this, context.DataFolder);
+			// Outside the level editor there is none (Share.IsEditor).
+			if (context.IsEditor)
+				Editor = new EditorService(this, context.DataFolder);
 			Clan = new ClanService(this);
 			Mail = new MailService(this);
 			Battle = new BattleService(this);
