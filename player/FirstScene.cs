@@ -69,7 +69,7 @@ namespace Player
             { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
             { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
             { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } },
-            { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } },
+            { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } }, { "UiBackground3DPrefab", new[] { typeof(MeshRenderer) } },
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
             { "ShopButtonPrefab", new[] { typeof(ShopButton) } },
             { "ShopOfferButton", new[] { typeof(ShopSpecialOfferButton) } },
@@ -234,6 +234,9 @@ namespace Player
             // A scroll view holds its content, however deep it sits.
             if (component is ScrollRect scroll && scroll.content == null)
                 scroll.content = (RectTransform)Child(go, "Content").transform;
+            // A renderer draws with its blank material.
+            if (component is Renderer renderer && renderer.sharedMaterial == null)
+                renderer.sharedMaterial = new Material((Shader)null);
             if (NamedChildren.TryGetValue(type, out var children))
             {
                 foreach (var (name, childType) in children)

@@ -71,7 +71,7 @@ namespace GameServer
                 new Quest { Id = BuildBarracksQuest, Name = "build_barracks", Points = new Vector[0], ExtraData = string.Empty,
                     CompleteCondition = new BuildCondition(new[] { Barracks }, 1, 1), Reward = new Resources { Gems = 7 }, RewardType = RewardType.Base },
                 new Quest { Id = TreasureQuest, Name = "treasure", Points = new[] { PveTreasure }, ExtraData = string.Empty,
-                    CompleteCondition = TakeTreasureCondition.Instance, Reward = new Resources { Gems = 3 }, RewardType = RewardType.Delayed },
+                    CompleteCondition = TakeTreasureCondition.Instance, FinishAction = new GiveArtifactAction(1), Reward = new Resources { Gems = 3 }, RewardType = RewardType.Delayed },
             };
             config.Campaign.Descriptions = new[] { CampaignOne() };
             return config;

@@ -6,6 +6,7 @@ using Common.Geometry;
 using GameServer;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 using Touch = Unity.GameEngine.Touch;
 
 namespace Game.Tests.Screens
@@ -58,6 +59,22 @@ namespace Game.Tests.Screens
                 scene.Layer.OnClickButtonImmediate();
                 Assert.Equal(PlainConfig.PveTreasure, map.Path.Position);
                 Assert.Equal(100, map.Ship.Hold.Gold.Value);
+            }
+        }
+
+        [Fact]
+        public void TheSeaShowsTheArtifactPieceACompletedQuestGaveAndClosesBackToTheMap()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                // The treasure quest's finish action gives the first piece.
+                world.Client.Debug.CompleteQuest(PlainConfig.TreasureQuest);
+                Share.PrimaryScenes.ShowPveScene(true);
+                world.RunUntil(() => Share.Scenes.TopScene is ArtifactScene);
+
+                Assert.Equal(1, ArtifactScene.ArtifactCollectedPieces);
+                Object.FindObjectOfType<ArtifactLayer>().Close();
+                Assert.Same(Share.PrimaryScenes.PveScene, Share.Scenes.TopScene);
             }
         }
 
