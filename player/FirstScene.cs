@@ -175,7 +175,8 @@ namespace Player
             config.GetComponentInChildren<UiLinks>(true).CoreUiLayerPrefabs = placeholders;
 
             var launcher = new GameObject("Main");
-            Child(launcher, "UiCanvas").AddComponent<UiCanvas>();
+            // The root canvas, with the Canvas its layers size themselves by.
+            Child(launcher, "UiCanvas").AddComponent<Canvas>().gameObject.AddComponent<UiCanvas>();
             Child(launcher, "EventSystem").AddComponent<EventSystem>();
             var main = launcher.AddComponent<Main>();
             main.Endpoints = new[] { host };

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using BelriNex.Model.Config;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui.Pve;
 using Common.Geometry;
@@ -44,21 +45,35 @@ namespace Game.Tests.Screens
                 var scene = OpenSea(world);
                 var map = Share.User.Pve.Map;
 
-                Touch(scene, PlainConfig.PveHq, TouchPhase.Began);
-                foreach (var cell in new[] { new Vector(0, 1), new Vector(1, 1), new Vector(2, 1), PlainConfig.PveTreasure })
-                    Touch(scene, cell, TouchPhase.Moved);
-                Touch(scene, PlainConfig.PveTreasure, TouchPhase.Ended);
-                scene.Layer.OnClickButtonStart();
-                // The ship sails short of troops, so the picker comes first and its OK sets sail.
-                world.RunUntil(() => Share.Scenes.TopScene == Share.PrimaryScenes.PveArmyPickerScene);
-                Share.PrimaryScenes.PveArmyPickerScene.Layer.OnMax();
-                Share.PrimaryScenes.PveArmyPickerScene.Layer.OnOk();
+                Sail(world, scene, new Vector(0, 1), new Vector(1, 1), new Vector(2, 1), PlainConfig.PveTreasure);
 
                 Assert.True(map.Path.Sailing);
                 Assert.Equal(PlainConfig.PveTreasure, map.Path.Points.Last());
                 scene.Layer.OnClickButtonImmediate();
                 Assert.Equal(PlainConfig.PveTreasure, map.Path.Position);
                 Assert.Equal(100, map.Ship.Hold.Gold.Value);
+            }
+        }
+
+        [Fact]
+        public void TheWrecksTipStartsWorkOnlyWithTheShipBesideIt()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Archer], 1, 5);
+                world.RunUntil(() => Share.City.Weapons.ClanUnits.Weight > 0);
+                var scene = OpenSea(world);
+                var map = Share.User.Pve.Map;
+
+                Object.FindObjectOfType<PveIconWork>().OnClickButton();
+                Object.FindObjectOfType<PveWorkInfoLayer>().OnButton();
+                Assert.Equal(PveStatus.Idle, map.Path.Status);
+
+                Sail(world, scene, new Vector(0, 1), new Vector(1, 1), new Vector(2, 1));
+                scene.Layer.OnClickButtonImmediate();
+                Object.FindObjectOfType<PveIconWork>().OnClickButton();
+                Object.FindObjectOfType<PveWorkInfoLayer>().OnButton();
+                Assert.Equal(PveStatus.Work, map.Path.Status);
             }
         }
 
@@ -88,6 +103,22 @@ namespace Game.Tests.Screens
             var scene = Share.PrimaryScenes.PveScene;
             world.RunUntil(() => Share.Scenes.TopScene == scene && Share.PveAnimator.EditMode && !Share.Graphics.Camera3D.Moving && Time.time > 2);
             return scene;
+        }
+
+        /// <summary>
+        /// A finger drawn from the ship along the cells, then Start; the ship is short of troops,
+        /// so the picker comes first and its OK sets sail.
+        /// </summary>
+        private static void Sail(ScreenWorld world, PveScene scene, params Vector[] cells)
+        {
+            Touch(scene, Share.User.Pve.Map.Path.Position, TouchPhase.Began);
+            foreach (var cell in cells)
+                Touch(scene, cell, TouchPhase.Moved);
+            Touch(scene, cells.Last(), TouchPhase.Ended);
+            scene.Layer.OnClickButtonStart();
+            world.RunUntil(() => Share.Scenes.TopScene == Share.PrimaryScenes.PveArmyPickerScene);
+            Share.PrimaryScenes.PveArmyPickerScene.Layer.OnMax();
+            Share.PrimaryScenes.PveArmyPickerScene.Layer.OnOk();
         }
 
         // A finger on a map cell: cells are four units wide on the sea plane.
