@@ -1,14 +1,19 @@
 using System.Linq;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Messages;
+using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.ClanWar;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Scroll;
 using Game.Tests.Services;
+using GameServer;
 using TMPro;
+using Unity.GameEngine;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests.Screens
@@ -122,6 +127,34 @@ namespace Game.Tests.Screens
                 Assert.Equal("need archers", request.Header.Text);
                 Assert.Equal(10, ((RequestHelpMessageBody)request.Body).Total);
                 Assert.True(Share.City.Weapons.ClanUnits.NextRequest > Share.City.Now);
+            }
+        }
+
+        [Fact]
+        public void TheReserveScreenSendsATappedUnitToTheClanWarReserve()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+                world.RunUntil(() => Share.User.Clan.Valid);
+                var bunker = Share.City.Buildings.ClanBunker();
+                world.Client.Debug.AddResource(ResourceId.Gold, 5000);
+                Share.CityService.Upgrade(Share.City.Buildings.IndexOf(bunker));
+                Share.CityService.ImmediateBuild(bunker.Worker().Owner.FindIndex(bunker));
+                var barracks = Share.City.Buildings.IndexOf(world.Built<ProducerBuilding>(PlainConfig.Barracks));
+                Share.CityService.Produce(barracks, Share.ConfigCity.Unit[PlainConfig.Melee], 1, true);
+                Share.CityService.ImmediateComplete(barracks);
+
+                // Nothing in the code opens the reserve screen: it is hosted as the program hosts
+                // its other windows.
+                ShareUtils.Push(new LayeredScene<ClanWarsReserveLayer>(Share.UiLayerManager, "ClanWarsReserve", BackingSceneMode.Transparent, LayerUiMode.Base));
+                var unit = Object.FindObjectOfType<ClanWarsReserveLayer>().BaseArmyContent.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
+                var tap = new PointerEventData(EventSystem.current);
+                unit.OnPointerDown(tap);
+                unit.OnPointerUp(tap);
+
+                Assert.Equal(Share.ConfigCity.Unit[PlainConfig.Melee].Weight, Share.City.Weapons.SentToClanReserve);
+                Assert.Equal(0, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
             }
         }
     }
