@@ -1,3 +1,6 @@
+using BelriNex.Model.Battle;
+using BelriNex.Model.Config;
+using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using GameServer;
@@ -30,6 +33,25 @@ namespace Game.Tests.Screens
                 Assert.Equal(2, scene.Battle.Weapons[0].Count);
                 // A tick is 50 ms, a frame here 33 ms.
                 Assert.InRange(scene.Battle.CurrentTick - tick, 19, 21);
+            }
+        }
+
+        [Fact]
+        public void TheRobotWaveButtonPlaysTheWaveOnTheBaseAndTheSceneTicksIt()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                // The next wave after HQ level 1's.
+                Share.ConfigCity.Raid.RoboWaves = new[] { new RoboWave { Id = 100, Army = new[] { new Weapon(WeaponType.Unit, PlainConfig.Robot, 1, 3) } } };
+                var scene = Share.PrimaryScenes.BattleScene;
+
+                Share.PrimaryScenes.HomeScene.Layer.RoboWaves.OnAttackButtonClick();
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle.CurrentTick > 100);
+
+                Assert.Equal(100, scene.Battle.FakeLevel);
+                Assert.Equal(BattleMode.Replay, scene.Battle.Mode);
+                Assert.Equal(Share.User.Id, scene.Battle.Defender.Id);
+                Assert.True(scene.Battle.Weapons[0].Count < 3);
             }
         }
 
