@@ -48,7 +48,8 @@ namespace GameServer
                     player.Mail.RemoveAll(m => m.Id == removed);
                     break;
                 case 2 when ordinal == 13:
-                    Attack(player, reader);
+                case 2 when ordinal == 14:
+                    Attack(player, ordinal == 14, reader);
                     break;
                 case 2 when ordinal == 15:
                 case 18 when ordinal == 3:
@@ -195,28 +196,34 @@ namespace GameServer
 
         /// <summary>
         /// The victim is another player it holds, or else a fresh one made with the project's own
-        /// User; Victim carries the attacker and the defender built from its city.
+        /// User; Victim carries the attacker and the defender built from its city. A campaign
+        /// attack (PveAttack) is answered with its level's defender from the config.
         /// </summary>
-        private void Attack(Player player, ByteReader reader)
+        private void Attack(Player player, bool pve, ByteReader reader)
         {
             var requestId = reader.Read7BitEncodedInt();
             reader.ReadArray(r => r.ReadDateTime());
             reader.Read7BitEncodedInt();
-            reader.Read7BitEncodedLong();
-            reader.ReadObjectId();
+            var campaign = pve ? reader.Read7BitEncodedInt() : 0;
+            var level = pve ? reader.Read7BitEncodedInt() : 0;
+            if (pve)
+                reader.ReadBool();
+            else
+            {
+                reader.Read7BitEncodedLong();
+                reader.ReadObjectId();
+            }
             var weapons = reader.ReadArray(r => r.ReadWeapon());
-            var victim = Players.Values.FirstOrDefault(p => p != player && p.User != null) ?? NewPlayer();
-            if (victim.User == null)
-                victim.User = MakeUser(victim.Id);
             var user = player.User;
             var attacker = new Attacker
             {
                 Id = player.Id, HqLevel = user.HqLevel, Clan = user.Clan, League = user.League, Rating = user.Rating, Level = user.Level,
                 Weapons = weapons, ClanUnits = Weapon.EmptyWeapons, Heroes = Attacker.MakeHeroes(user.City.Buildings)
             };
-            var city = victim.User.City;
-            var setting = new Victim { Id = victim.Id, Rating = victim.User.Rating, HqLevel = victim.User.HqLevel, Level = victim.User.Level };
-            var defender = DefenderUtils.Make(victim.User.CreateInfo(), user.HqLevel, setting, city, Weapon.EmptyWeapons, city.Resources.Value, 0, false);
+            var victim = pve ? null : Players.Values.FirstOrDefault(p => p != player && p.User != null) ?? NewPlayer();
+            if (victim != null && victim.User == null)
+                victim.User = MakeUser(victim.Id);
+            var defender = pve ? Config.Campaign.LevelInfo(campaign, level).Defender : PlayerDefender(user, victim);
             var battle = new ObjectId(++_serial);
             player.Connection.Send(18, 1, 2499759124u, w =>
             {
@@ -225,10 +232,17 @@ namespace GameServer
                 w.WriteUInt32(Config.DataHash ^ Config.Campaign.DataHash);
                 w.WriteAttacker(attacker);
                 w.WriteDefender(defender);
-                InfoIo.WriteClanInfo(w, victim.Clan?.Info ?? new ClanInfo());
-                w.Write7BitEncodedInt(0);
-                w.Write7BitEncodedInt(0);
+                InfoIo.WriteClanInfo(w, victim?.Clan?.Info ?? new ClanInfo());
+                w.Write7BitEncodedInt(campaign);
+                w.Write7BitEncodedInt(level);
             });
+        }
+
+        private static Defender PlayerDefender(User user, Player victim)
+        {
+            var city = victim.User.City;
+            var setting = new Victim { Id = victim.Id, Rating = victim.User.Rating, HqLevel = victim.User.HqLevel, Level = victim.User.Level };
+            return DefenderUtils.Make(victim.User.CreateInfo(), user.HqLevel, setting, city, Weapon.EmptyWeapons, city.Resources.Value, 0, false);
         }
 
         private User MakeUser(ObjectId id)

@@ -3,6 +3,7 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui.Pve;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -16,9 +17,7 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
-                Share.CityService.Produce(barracks.Index, Share.ConfigCity.Unit[PlainConfig.Melee], 3, true);
-                Share.CityService.ImmediateComplete(barracks.Index);
+                Train(world);
                 var scene = Share.PrimaryScenes.BattleScene;
                 scene.FindEnemy();
                 world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle != null);
@@ -53,6 +52,35 @@ namespace Game.Tests.Screens
                 Assert.Equal(Share.User.Id, scene.Battle.Defender.Id);
                 Assert.True(scene.Battle.Weapons[0].Count < 3);
             }
+        }
+
+        [Fact]
+        public void ACampaignLevelsBattleWithTheBaseArmyOpensTheLevelOnTheBattleScene()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Train(world);
+                var level = Share.ConfigCity.Campaign.LevelInfo(PlainConfig.Campaign, 1);
+                var scene = Share.PrimaryScenes.BattleScene;
+
+                // As the level's panel does on its second tap; the layer's levels are prefab content.
+                ScreenWorld.Screen<PveCampaignLayer>().PveBattle(level);
+                Share.PrimaryScenes.PveWhatArmyScene.Layer.OnBaseButton();
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle != null);
+
+                Assert.Same(level, scene.PveLevel);
+                Assert.True(scene.Battle.Pve);
+                Assert.Equal(1, scene.Battle.Level);
+                Assert.Equal(3, scene.Battle.Weapons[0].Count);
+            }
+        }
+
+        // Three melee units trained in a barracks.
+        private static void Train(ScreenWorld world)
+        {
+            var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
+            Share.CityService.Produce(barracks.Index, Share.ConfigCity.Unit[PlainConfig.Melee], 3, true);
+            Share.CityService.ImmediateComplete(barracks.Index);
         }
 
         private static void Frames(ScreenWorld world, int count) => world.RunUntil(() => --count < 0);
