@@ -67,6 +67,9 @@ namespace Player
             { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
             { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
+            { "AchieveElementPrefab", new[] { typeof(AchievementPanel) } },
+            { "QuestElementPrefab", new[] { typeof(BaseQuestPanel) } },
+            { "CancelButton", new[] { typeof(TextMeshProUGUI) } },
         };
 
         // Prefabs the code asks for by a name of their own, with the component asked of them.
@@ -78,9 +81,9 @@ namespace Player
             { "IconCollectGold", typeof(MineBuildingCollectIconSwitcher) }, { "IconCollectSteam", typeof(MineBuildingCollectIconSwitcher) },
             { "ObservatoryClickme", typeof(Button) }, { "ProgressBar", typeof(BuildingProgressBar) }, { "IconVideoAds", typeof(VideoAdsIcon) },
             { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", null }, { "RectLightsShopButton", null },
-            { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", null }, { "TargetIcon", null }, { "TipPanel", null },
+            { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", null },
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
-            { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", null }, { "UiCollect_1", null }, { "UiCollect_2", null },
+            { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", typeof(UiCollectingResources) }, { "UiCollect_1", typeof(UiCollectingResources) }, { "UiCollect_2", typeof(UiCollectingResources) },
         };
 
         // Components that a component asks of its own object (GetComponent), as its prefab carries

@@ -177,12 +177,19 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Debug calls: Reset (2) starts the player's city afresh and sends it; ChangeLevel (12) and
-        /// AddResource (13) are done on the city it holds, as the client does on its own.
+        /// Debug calls: AttackMe (1) records a defence and Reset (2) starts the player's city afresh,
+        /// each sending the city; ChangeLevel (12) and AddResource (13) are done on the city it
+        /// holds, as the client does on its own.
         /// </summary>
         private void Debug(Player player, int ordinal, ByteReader reader)
         {
-            if (ordinal == 2)
+            if (ordinal == 1)
+            {
+                // AttackMe: an attack that took nothing, left as a recent defence.
+                player.User.OfflineEvents.AddDefence(NewPlayer().Id, 0, DateTime.UtcNow, new int[0]);
+                SendCity(player, DateTime.UtcNow);
+            }
+            else if (ordinal == 2)
             {
                 player.User = MakeUser(player.Id);
                 SendCity(player, DateTime.UtcNow);

@@ -58,7 +58,7 @@ namespace GameServer
             Pve(config.Pve);
             config.Achievement.Achievements = new AchievementLevel[EnumUtils.MapSize<AchievementId>()][];
             for (var i = 0; i != config.Achievement.Achievements.Length; ++i)
-                config.Achievement.Achievements[i] = new AchievementLevel[0];
+                config.Achievement.Achievements[i] = new[] { new AchievementLevel() };
             // Entry n is level n; level 0 is the start.
             config.Achievement.Achievements[(int) AchievementId.Obstacles] = new[]
             {

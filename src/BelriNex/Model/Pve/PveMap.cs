@@ -342,7 +342,7 @@ namespace BelriNex.Model.Pve
         {
             Path.SkipTime(duration);
             for (var i = 0; i != NextGeneration.Length; ++i)
-                if (NextGeneration[i] != DateTime.MaxValue)
+                if (NextGeneration[i] != DateTime.MaxValue && DateTime.MinValue + duration < NextGeneration[i])
                     NextGeneration[i] -= duration;
             Shift(LastCollect, duration);
             Shift(LastWork, duration);

@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+using BelriNex.Model.Config;
+using BelriNex.Model.Types;
+using BelriNex.Model.User;
+using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Home;
+using GameServer;
+using Unity.GameEngine;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests.Screens
+{
+    public class CityScreenTests
+    {
+        // A tap where the camera shows a point of the city.
+        private static void Tap(Common.Geometry.FVector at)
+        {
+            Input.mousePosition = Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(new Vector3(at.X.ToFloat(), 0, at.Y.ToFloat()));
+            Input.SetKey(KeyCode.Mouse0, true);
+            Frames(3);
+            Input.SetKey(KeyCode.Mouse0, false);
+            Frames(3);
+        }
+
+        private static void Frames(int count)
+        {
+            for (var i = 0; i < count; ++i)
+                FrameLoop.Step(1f / 30f);
+        }
+
+        [Fact]
+        public void TheCollectButtonTakesTheMinesGoldIntoStorage()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var home = Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+                world.Built<Building>(PlainConfig.GoldStorage);
+                var mine = (MineBuilding)Share.City.Buildings.FindByDescripitionId(PlainConfig.GoldMine);
+                Share.Client.Debug.SkipTime(TimeSpan.FromHours(1));
+                var gold = (int)Share.City.Resources.Value.Gold;
+
+                Tap(mine.Position);
+
+                Assert.InRange(Share.City.Resources.Value.Gold - gold, 360, 370);
+                Assert.False(mine.CanBeCollected);
+            }
+        }
+
+        [Fact]
+        public void TappingTheTreeThenRemoveSetsTheBuilderOnIt()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var tree = Enumerable.Range(0, Share.City.Obstacles.Count).Select(i => Share.City.Obstacles[i]).First(o => o.DescriptionId == PlainConfig.Tree);
+                var home = Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+                Tap(tree.Position);
+                Assert.Same(tree, home.SelectedCityObject);
+                var gold = (int)Share.City.Resources.Value.Gold;
+                Object.FindObjectOfType<SelectionLayer>().RemoveObstacle.Button.onClick.Invoke();
+                Assert.Equal(gold - 100, (int)Share.City.Resources.Value.Gold);
+                Share.Client.Debug.SkipTime(TimeSpan.FromMinutes(1));
+                Assert.DoesNotContain(tree, Enumerable.Range(0, Share.City.Obstacles.Count).Select(i => Share.City.Obstacles[i]));
+            }
+        }
+
+        [Fact]
+        public void TheAchievementsRewardButtonPaysItsGems()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Share.Client.Debug.AddAchievement(AchievementId.Obstacles, 1);
+                var gems = (int)Share.City.Resources.Value.Gems;
+                Share.PrimaryScenes.ShowAchievementsScene();
+                var panel = Object.FindObjectsOfType<AchievementPanel>().First(p => p.Id == AchievementId.Obstacles);
+                panel.OnGetRewardButton();
+                Assert.Equal(gems + 5, (int)Share.City.Resources.Value.Gems);
+                Assert.Equal(1, Share.User.Achievements[AchievementId.Obstacles].Collected);
+            }
+        }
+
+        [Fact]
+        public void TheDefenceReportListsTheAttackAndClosingItClearsIt()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Share.Client.Debug.AttackMe(false);
+                world.RunUntil(() => Object.FindObjectOfType<AttackedGreetingsLayer>()?.Active == true);
+                var layer = Object.FindObjectOfType<AttackedGreetingsLayer>();
+                Assert.Equal("0", layer.RatingChange.text);
+                layer.Close();
+                Assert.Equal(0, Share.User.OfflineEvents.Count);
+            }
+        }
+
+        [Fact]
+        public void TheShieldTipsResetEndsTheShield()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Assert.Equal(ChangeCityReply.Success, Share.CityService.BuyShield(TimeSpan.FromDays(1), true));
+                var shield = Object.FindObjectOfType<HomeSceneLayer>().ShieldController;
+                shield.Set();
+                shield.OnClick();
+                shield.GetComponentInChildren<ShieldTipPanel>().OnResetClick();
+                Object.FindObjectOfType<MessageBoxLayer>().OnAction();
+                Assert.True(Share.User.Shield <= Share.City.Now);
+            }
+        }
+
+        [Fact]
+        public void TheBaseEditorsLaterSavesTheDraftAndApplyPutsItInPlace()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Share.PrimaryScenes.ShowBaseEditorScene();
+                var layer = Object.FindObjectOfType<BaseEditorLayer>();
+                layer.OnRemoveAll();
+                Object.FindObjectOfType<MessageBoxLayer>().OnAction();
+                layer.OnLater();
+                Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+                Assert.True(Share.City.Layouts[0].Empty());
+            }
+        }
+    }
+}
