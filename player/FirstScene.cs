@@ -69,6 +69,8 @@ namespace Player
             { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
             { "AchieveElementPrefab", new[] { typeof(AchievementPanel) } },
             { "QuestElementPrefab", new[] { typeof(BaseQuestPanel) } },
+            { "UiModelCamera", new[] { typeof(Camera) } },
+            { "ListElement", new[] { typeof(UserLabelScript) } },
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
             { "ShopButtonPrefab", new[] { typeof(ShopButton) } },
             { "ShopOfferButton", new[] { typeof(ShopSpecialOfferButton) } },
@@ -86,6 +88,7 @@ namespace Player
             { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", null },
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
             { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", typeof(UiCollectingResources) }, { "UiCollect_1", typeof(UiCollectingResources) }, { "UiCollect_2", typeof(UiCollectingResources) },
+            { "UiResource_0", null }, { "UiResource_1", null }, { "UiResource_2", null },
         };
 
         // Components that a component asks of its own object (GetComponent), as its prefab carries
@@ -124,8 +127,11 @@ namespace Player
             { "CategoryContent", typeof(FlexGridLayoutUnity) },
         };
 
-        // Buttons whose code looks for their label among their children.
-        private static readonly HashSet<string> Labelled = new HashSet<string> { "CancelButton" };
+        // Objects whose code looks for their labels among their children, by those labels' names.
+        private static readonly Dictionary<string, string[]> Labelled = new Dictionary<string, string[]>
+        {
+            { "CancelButton", new[] { "Text" } }, { "ListElement", new[] { "TimeAgo", "RatingChange" } },
+        };
 
         // Named prefabs that are toggles too (the battle's weapon buttons).
         private static readonly HashSet<string> Toggles = new HashSet<string> { "WeaponPanelWithHeader" };
@@ -171,6 +177,10 @@ namespace Player
                 Add(Child(config, type.Name), type, 0);
             }
             config.GetComponentInChildren<UiLinks>(true).CoreUiLayerPrefabs = placeholders;
+            // Each picture path names a picture that isn't there, so its load ends with none.
+            var sprites = config.GetComponentInChildren<SpriteLinks>(true);
+            foreach (var path in typeof(SpriteLinks).GetFields().Where(f => f.FieldType == typeof(string)))
+                path.SetValue(sprites, path.Name);
 
             var launcher = new GameObject("Main");
             Child(launcher, "UiCanvas").AddComponent<UiCanvas>();
@@ -237,6 +247,13 @@ namespace Player
                 }
             }
             Fill(component, go, depth);
+            // A scroll view's content hangs from its top, as Unity's scroll view lays it out.
+            if (component is ScrollRect scroll && scroll.content != null)
+            {
+                scroll.content.anchorMin = new Vector2(0f, 1f);
+                scroll.content.anchorMax = Vector2.one;
+                scroll.content.pivot = new Vector2(0.5f, 1f);
+            }
             return component;
         }
 
@@ -279,8 +296,8 @@ namespace Player
                     if (FieldComponents.TryGetValue(field.Name, out var carried))
                         foreach (var component in carried)
                             Add(child, component, depth + 1);
-                    if (Labelled.Contains(field.Name))
-                        Add(Child(child, "Text"), typeof(TextMeshProUGUI), depth + 1);
+                    foreach (var label in Labelled.TryGetValue(field.Name, out var labels) ? labels : new string[0])
+                        Add(Child(child, label), typeof(TextMeshProUGUI), depth + 1);
                     value = type == typeof(GameObject) ? child : (object)Add(child, type, depth + 1);
                     if (value is ScrollRect scrollView && ScrollContents.TryGetValue(field.Name, out var layout))
                         Add(scrollView.content.gameObject, layout, depth + 2);

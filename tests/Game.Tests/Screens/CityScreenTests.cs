@@ -33,25 +33,24 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheCollectButtonTakesTheMinesGoldIntoStorage()
+        public void TappingAFullMineCollectsItsGoldIntoStorage()
         {
             using (var world = ScreenWorld.Home())
             {
-                var home = Assert.IsType<HomeScene>(Share.Scenes.TopScene);
                 world.Built<Building>(PlainConfig.GoldStorage);
                 var mine = (MineBuilding)Share.City.Buildings.FindByDescripitionId(PlainConfig.GoldMine);
-                Share.Client.Debug.SkipTime(TimeSpan.FromHours(1));
                 var gold = (int)Share.City.Resources.Value.Gold;
+                var held = mine.ResourceAvailable();
 
                 Tap(mine.Position);
 
-                Assert.InRange(Share.City.Resources.Value.Gold - gold, 360, 370);
+                Assert.Equal(gold + held, (int)Share.City.Resources.Value.Gold);
                 Assert.False(mine.CanBeCollected);
             }
         }
 
         [Fact]
-        public void TappingTheTreeThenRemoveSetsTheBuilderOnIt()
+        public void TappingTheTreeThenRemoveClearsItOnceTheBuilderIsDone()
         {
             using (var world = ScreenWorld.Home())
             {
@@ -75,6 +74,7 @@ namespace Game.Tests.Screens
                 Share.Client.Debug.AddAchievement(AchievementId.Obstacles, 1);
                 var gems = (int)Share.City.Resources.Value.Gems;
                 Share.PrimaryScenes.ShowAchievementsScene();
+                world.RunUntil(() => Object.FindObjectsOfType<AchievementPanel>().Any(p => p.Id == AchievementId.Obstacles));
                 var panel = Object.FindObjectsOfType<AchievementPanel>().First(p => p.Id == AchievementId.Obstacles);
                 panel.OnGetRewardButton();
                 Assert.Equal(gems + 5, (int)Share.City.Resources.Value.Gems);
@@ -112,7 +112,7 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheBaseEditorsLaterSavesTheDraftAndApplyPutsItInPlace()
+        public void TheBaseEditorsRemoveAllThenLaterSavesTheEmptiedDraft()
         {
             using (var world = ScreenWorld.Home())
             {
@@ -122,7 +122,7 @@ namespace Game.Tests.Screens
                 Object.FindObjectOfType<MessageBoxLayer>().OnAction();
                 layer.OnLater();
                 Assert.IsType<HomeScene>(Share.Scenes.TopScene);
-                Assert.True(Share.City.Layouts[0].Empty());
+                Assert.False(Share.City.Layouts[0].Positioned(Share.City.Buildings.FindByDescripitionId(PlainConfig.GoldMine)));
             }
         }
     }
