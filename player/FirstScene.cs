@@ -12,6 +12,7 @@ using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Home;
+using BelriNex.Unity.Game.Components.Pve;
 using BelriNex.Unity.Game.Components.Ui;
 using BelriNex.Unity.Game.Storage;
 using BelriNex.Unity.Game.Ui;
@@ -71,6 +72,8 @@ namespace Player
             { "QuestElementPrefab", new[] { typeof(BaseQuestPanel) } },
             { "UiModelCamera", new[] { typeof(Camera) } },
             { "ListElement", new[] { typeof(UserLabelScript) } },
+            { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } },
+            { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } },
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
             { "ShopButtonPrefab", new[] { typeof(ShopButton) } },
             { "ShopOfferButton", new[] { typeof(ShopSpecialOfferButton) } },
@@ -87,6 +90,8 @@ namespace Player
             { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", null }, { "RectLightsShopButton", null },
             { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", null },
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
+            { "PveWarning", typeof(TextMeshProUGUI) }, { "PveShipIcons", typeof(PveShipIcon) }, { "PveExploreTimer", typeof(PveIconExploreCell) },
+            { "PveCampaing", typeof(PveIcon) }, { "PveCollectTreasure", typeof(PveIcon) }, { "PveNpc", typeof(PveIcon) }, { "PveWork", typeof(PveIconWork) }, { "PveQuestPoint", typeof(Button) },
             { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", typeof(UiCollectingResources) }, { "UiCollect_1", typeof(UiCollectingResources) }, { "UiCollect_2", typeof(UiCollectingResources) },
             { "UiResource_0", null }, { "UiResource_1", null }, { "UiResource_2", null },
         };
@@ -96,6 +101,8 @@ namespace Player
         private static readonly Dictionary<Type, Type[]> Carried = new Dictionary<Type, Type[]>
         {
             { typeof(SelectedBuildingNameAnimator), new[] { typeof(CanvasGroup) } },
+            { typeof(PveQuestButton), new[] { typeof(Animator) } },
+            { typeof(LeaderboardScrollOptimizer), new[] { typeof(ScrollRect) } },
         };
 
         // Assets the code loads by name from a bundle, with their fields filled as for a prefab.
@@ -108,7 +115,7 @@ namespace Player
         // Arrays of objects whose slots the code indexes (tabs), with the slots their prefab holds.
         private static readonly Dictionary<string, int> Slots = new Dictionary<string, int>
         {
-            { "FactoryTabButtons", 4 }, { "SpellsTabButtons", 2 }, { "Bars", 4 },
+            { "FactoryTabButtons", 4 }, { "SpellsTabButtons", 2 }, { "Bars", 4 }, { "ShipsByLevel", 1 },
         };
 
         // Objects that sit in a scroll view (ScrollRect / Viewport / object), as their code looks
@@ -237,8 +244,11 @@ namespace Player
             foreach (var carried in Carried.TryGetValue(type, out var types) ? types : Type.EmptyTypes)
             {
                 if (go.GetComponent(carried) == null)
-                    go.AddComponent(carried);
+                    Add(go, carried, depth + 1);
             }
+            // A scroll view holds its content, however deep it sits.
+            if (component is ScrollRect scroll && scroll.content == null)
+                scroll.content = (RectTransform)Child(go, "Content").transform;
             if (NamedChildren.TryGetValue(type, out var children))
             {
                 foreach (var (name, childType) in children)
