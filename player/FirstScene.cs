@@ -246,9 +246,15 @@ namespace Player
                 if (go.GetComponent(carried) == null)
                     Add(go, carried, depth + 1);
             }
-            // A scroll view holds its content, however deep it sits.
+            // A scroll view holds its content, however deep it sits, hung from its top as Unity's
+            // scroll view lays it out.
             if (component is ScrollRect scroll && scroll.content == null)
+            {
                 scroll.content = (RectTransform)Child(go, "Content").transform;
+                scroll.content.anchorMin = new Vector2(0f, 1f);
+                scroll.content.anchorMax = Vector2.one;
+                scroll.content.pivot = new Vector2(0.5f, 1f);
+            }
             if (NamedChildren.TryGetValue(type, out var children))
             {
                 foreach (var (name, childType) in children)
@@ -257,13 +263,6 @@ namespace Player
                 }
             }
             Fill(component, go, depth);
-            // A scroll view's content hangs from its top, as Unity's scroll view lays it out.
-            if (component is ScrollRect scroll && scroll.content != null)
-            {
-                scroll.content.anchorMin = new Vector2(0f, 1f);
-                scroll.content.anchorMax = Vector2.one;
-                scroll.content.pivot = new Vector2(0.5f, 1f);
-            }
             return component;
         }
 
