@@ -73,7 +73,7 @@ namespace Player
             { "UiModelCamera", new[] { typeof(Camera) } },
             { "ListElement", new[] { typeof(UserLabelScript) } },
             { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } },
-            { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } },
+            { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } }, { "UiBackground3DPrefab", new[] { typeof(MeshRenderer) } },
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
             { "ShopButtonPrefab", new[] { typeof(ShopButton) } },
             { "ShopOfferButton", new[] { typeof(ShopSpecialOfferButton) } },
@@ -190,7 +190,8 @@ namespace Player
                 path.SetValue(sprites, path.Name);
 
             var launcher = new GameObject("Main");
-            Child(launcher, "UiCanvas").AddComponent<UiCanvas>();
+            // The root canvas, with the Canvas its layers size themselves by.
+            Child(launcher, "UiCanvas").AddComponent<Canvas>().gameObject.AddComponent<UiCanvas>();
             Child(launcher, "EventSystem").AddComponent<EventSystem>();
             var main = launcher.AddComponent<Main>();
             main.Endpoints = new[] { host };
@@ -255,6 +256,9 @@ namespace Player
                 scroll.content.anchorMax = Vector2.one;
                 scroll.content.pivot = new Vector2(0.5f, 1f);
             }
+            // A renderer draws with its blank material.
+            if (component is Renderer renderer && renderer.sharedMaterial == null)
+                renderer.sharedMaterial = new Material((Shader)null);
             if (NamedChildren.TryGetValue(type, out var children))
             {
                 foreach (var (name, childType) in children)
