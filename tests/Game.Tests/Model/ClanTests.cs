@@ -1,5 +1,10 @@
+using System;
 using BelriNex.Model.Clan;
+using BelriNex.Model.ClanWar;
+using BelriNex.Model.Types;
+using BelriNex.Model.User;
 using Common.Nexus;
+using GameServer;
 using Xunit;
 
 namespace Game.Tests.Model
@@ -59,6 +64,28 @@ namespace Game.Tests.Model
             Assert.Equal(-1, error);
             Assert.Equal(0, messages.TakeGift(Third, 2, out error).Left);
             Assert.Null(messages.TakeGift(Leader, 2, out error));
+        }
+
+        [Fact]
+        public void TheWarReserveTakesProducedUnitsFromAMemberWithABuiltBunkerUpToItsCapacity()
+        {
+            var user = ModelWorld.NewUser(ModelWorld.MakeConfig());
+            var weapons = user.City.Weapons;
+            Assert.Equal(ChangeCityReply.NotAvailable, user.SendToReserve(PlainConfig.Melee, false, true));
+            user.ChangeClan(new ObjectId(5), ClanRank.Leader, DateTime.MinValue);
+            Assert.Equal(ChangeCityReply.NothingToCollect, user.SendToReserve(PlainConfig.Melee, false, true));
+            weapons.Change(WeaponType.Unit, PlainConfig.Melee, 11);
+            Assert.Equal(ChangeCityReply.NotAvailable, user.SendToReserve(PlainConfig.Melee, false, true));
+
+            user.City.Resources.Add(ResourceId.Gold, 1000, ResourceChangeReason.Admin);
+            WorkerBuilding worker;
+            Assert.Equal(ChangeCityReply.Success, user.Upgrade(user.City.Buildings.IndexOf(user.City.Buildings.ClanBunker()), true, out worker));
+            user.Complete(user.Now + TimeSpan.FromHours(1));
+            for (var i = 0; i < 10; i++)
+                Assert.Equal(ChangeCityReply.Success, user.SendToReserve(PlainConfig.Melee, false, true));
+            Assert.Equal(ChangeCityReply.InvalidCount, user.SendToReserve(PlainConfig.Melee, false, true));
+            Assert.Equal(10, weapons.SentToClanReserve);
+            Assert.Equal(1, weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
         }
     }
 }

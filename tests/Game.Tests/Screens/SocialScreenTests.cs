@@ -85,7 +85,7 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheJournalsMailTabShowsClanMail()
+        public void TheJournalsMailTabShowsClanMailAndMarksItRead()
         {
             using (var world = ScreenWorld.Home())
             {
@@ -99,11 +99,14 @@ namespace Game.Tests.Screens
                 var panel = ScreenWorld.Screen<JournalMessagePanelElements>();
                 panel.TimeAgo.gameObject.AddComponent<TextMeshProUGUI>();
                 journal.ScrollOptimizer.MessagePrefab = panel.gameObject;
+                // It opens on the defence tab: the mail stays unread until its own tab is shown.
+                Assert.Equal(1, world.Client.Mail.Generic.Unread);
                 journal.MailButton.isOn = true;
                 journal.OnMail(true);
 
                 var row = journal.ScrollOptimizer.GetComponentInChildren<JournalMessagePanelElements>();
                 Assert.Equal("muster at dawn", row.Message.text);
+                Assert.Equal(0, world.Client.Mail.Generic.Unread);
             }
         }
 

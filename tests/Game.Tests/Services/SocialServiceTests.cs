@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BelriNex.Model;
 using BelriNex.Model.Clan;
+using BelriNex.Model.Messages;
 using BelriNex.Model.User;
 using Common.Nexus;
 using Game.Tests.Screens;
@@ -72,6 +73,36 @@ namespace Game.Tests.Services
 
                 Assert.Equal(new[] { LeagueType.Top }, received);
                 Assert.Contains(client.League.League, m => m.Id == client.User.Id);
+            }
+        }
+
+        [Fact]
+        public void AHelpRequestNeedsAClanAShortTextRoomAndTheWaitOrGemsAndAGiftWaitsThreeHoursAfterJoining()
+        {
+            using (var world = new ScreenWorld())
+            {
+                var clan = world.Client.Clan;
+                var weapons = world.Client.User.City.Weapons;
+                Assert.Equal(ClanReply.Denied, clan.RequestHelp("help", false, null, false));
+                clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+                world.RunUntil(() => world.Client.User.Clan.Valid);
+                Assert.Equal(ClanReply.TooLong, clan.RequestHelp(new string('a', 51), false, null, false));
+
+                ClanReply? first = null;
+                Assert.Equal(ClanReply.Success, clan.RequestHelp("help", false, r => first = r, true));
+                world.RunUntil(() => first != null);
+                Assert.Equal(ClanReply.TooEarly, clan.RequestHelp("help", false, null, false));
+                var gems = (int)world.Client.User.City.Resources.Value.Gems;
+                var cost = weapons.ImmediateRequestHelpCost();
+                Assert.Equal(ClanReply.Success, clan.RequestHelp("help", true, null, true));
+                Assert.Equal(gems - cost.Value, (int)world.Client.User.City.Resources.Value.Gems);
+
+                world.Client.Debug.AddClanUnits(world.Client.City.Config.Unit[PlainConfig.Melee], 1, 10);
+                Assert.Equal(ClanReply.NoSpace, clan.RequestHelp("help", true, null, false));
+
+                ClanReply? gift = null;
+                clan.TakeGift(1, new GiftsMessageBody(world.Client.User.Clan, 2, 10, new ObjectId[0]), r => gift = r);
+                Assert.Equal(ClanReply.TooEarly, gift);
             }
         }
     }
