@@ -68,6 +68,10 @@ namespace Player
             { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
             { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
+            { "AchieveElementPrefab", new[] { typeof(AchievementPanel) } },
+            { "QuestElementPrefab", new[] { typeof(BaseQuestPanel) } },
+            { "UiModelCamera", new[] { typeof(Camera) } },
+            { "ListElement", new[] { typeof(UserLabelScript) } },
             { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } },
             { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } }, { "UiBackground3DPrefab", new[] { typeof(MeshRenderer) } },
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
@@ -84,11 +88,12 @@ namespace Player
             { "IconCollectGold", typeof(MineBuildingCollectIconSwitcher) }, { "IconCollectSteam", typeof(MineBuildingCollectIconSwitcher) },
             { "ObservatoryClickme", typeof(Button) }, { "ProgressBar", typeof(BuildingProgressBar) }, { "IconVideoAds", typeof(VideoAdsIcon) },
             { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", null }, { "RectLightsShopButton", null },
-            { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", null }, { "TargetIcon", null }, { "TipPanel", null },
+            { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", null },
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
             { "PveWarning", typeof(TextMeshProUGUI) }, { "PveShipIcons", typeof(PveShipIcon) }, { "PveExploreTimer", typeof(PveIconExploreCell) },
             { "PveCampaing", typeof(PveIcon) }, { "PveCollectTreasure", typeof(PveIcon) }, { "PveNpc", typeof(PveIcon) }, { "PveWork", typeof(PveIconWork) }, { "PveQuestPoint", typeof(Button) },
-            { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", null }, { "UiCollect_1", null }, { "UiCollect_2", null },
+            { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", typeof(UiCollectingResources) }, { "UiCollect_1", typeof(UiCollectingResources) }, { "UiCollect_2", typeof(UiCollectingResources) },
+            { "UiResource_0", null }, { "UiResource_1", null }, { "UiResource_2", null },
         };
 
         // Components that a component asks of its own object (GetComponent), as its prefab carries
@@ -127,6 +132,12 @@ namespace Player
         private static readonly Dictionary<string, Type> ScrollContents = new Dictionary<string, Type>
         {
             { "CategoryContent", typeof(FlexGridLayoutUnity) },
+        };
+
+        // Objects whose code looks for their labels among their children, by those labels' names.
+        private static readonly Dictionary<string, string[]> Labelled = new Dictionary<string, string[]>
+        {
+            { "CancelButton", new[] { "Text" } }, { "ListElement", new[] { "TimeAgo", "RatingChange" } },
         };
 
         // Named prefabs that are toggles too (the battle's weapon buttons).
@@ -173,6 +184,10 @@ namespace Player
                 Add(Child(config, type.Name), type, 0);
             }
             config.GetComponentInChildren<UiLinks>(true).CoreUiLayerPrefabs = placeholders;
+            // Each picture path names a picture that isn't there, so its load ends with none.
+            var sprites = config.GetComponentInChildren<SpriteLinks>(true);
+            foreach (var path in typeof(SpriteLinks).GetFields().Where(f => f.FieldType == typeof(string)))
+                path.SetValue(sprites, path.Name);
 
             var launcher = new GameObject("Main");
             // The root canvas, with the Canvas its layers size themselves by.
@@ -232,9 +247,15 @@ namespace Player
                 if (go.GetComponent(carried) == null)
                     Add(go, carried, depth + 1);
             }
-            // A scroll view holds its content, however deep it sits.
+            // A scroll view holds its content, however deep it sits, hung from its top as Unity's
+            // scroll view lays it out.
             if (component is ScrollRect scroll && scroll.content == null)
+            {
                 scroll.content = (RectTransform)Child(go, "Content").transform;
+                scroll.content.anchorMin = new Vector2(0f, 1f);
+                scroll.content.anchorMax = Vector2.one;
+                scroll.content.pivot = new Vector2(0.5f, 1f);
+            }
             // A renderer draws with its blank material.
             if (component is Renderer renderer && renderer.sharedMaterial == null)
                 renderer.sharedMaterial = new Material((Shader)null);
@@ -288,6 +309,8 @@ namespace Player
                     if (FieldComponents.TryGetValue(field.Name, out var carried))
                         foreach (var component in carried)
                             Add(child, component, depth + 1);
+                    foreach (var label in Labelled.TryGetValue(field.Name, out var labels) ? labels : new string[0])
+                        Add(Child(child, label), typeof(TextMeshProUGUI), depth + 1);
                     value = type == typeof(GameObject) ? child : (object)Add(child, type, depth + 1);
                     if (value is ScrollRect scrollView && ScrollContents.TryGetValue(field.Name, out var layout))
                         Add(scrollView.content.gameObject, layout, depth + 2);
