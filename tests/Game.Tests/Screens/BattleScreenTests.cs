@@ -3,6 +3,7 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Pve;
 using GameServer;
 using UnityEngine;
@@ -32,6 +33,24 @@ namespace Game.Tests.Screens
                 Assert.Equal(2, scene.Battle.Weapons[0].Count);
                 // A tick is 50 ms, a frame here 33 ms.
                 Assert.InRange(scene.Battle.CurrentTick - tick, 19, 21);
+            }
+        }
+
+        [Fact]
+        public void TheEndButtonBeforeTheFightCancelsTheRaidAndGoesBackHomeOnceTheServerReleasesIt()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Train(world);
+                var scene = Share.PrimaryScenes.BattleScene;
+                scene.FindEnemy();
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle != null);
+                Object.FindObjectOfType<BattleLayer>().OnEndBattle();
+                world.RunUntil(() => Share.Scenes.TopScene == Share.PrimaryScenes.HomeScene);
+
+                Assert.Same(Share.PrimaryScenes.HomeScene, Share.Scenes.TopScene);
+                Assert.False(Share.Client.Battle.HasBattle);
+                Assert.False(Share.UiEngine.Freezer.Freezed());
             }
         }
 
