@@ -3,6 +3,7 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using Common.Geometry;
@@ -86,6 +87,31 @@ namespace Game.Tests.Screens
                 Assert.True(Share.User.Offers.CurrentOffer.IsNone);
                 Assert.True(Share.User.Offers.PreviousOfferResults.Last());
                 Assert.False(offer.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void LaterOnTheRateMeScreenPutsThePromptOffByTheNextPause()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var rateMe = Share.PrimaryScenes.RateMeScene;
+                ShareUtils.Push(rateMe);
+                world.RunUntil(() => Share.Scenes.TopScene == rateMe);
+                try
+                {
+                    rateMe.Layer.Later();
+
+                    // Put off once, the prompt comes back two days after registering.
+                    Assert.Equal(1, PlayerPrefs.GetInt("rateme_postponed", 0));
+                    Assert.False(RateBelriNex.TimeToRate(System.DateTime.UtcNow - System.TimeSpan.FromDays(1)));
+                    Assert.True(RateBelriNex.TimeToRate(System.DateTime.UtcNow - System.TimeSpan.FromDays(3)));
+                    Assert.NotSame(rateMe, Share.Scenes.TopScene);
+                }
+                finally
+                {
+                    PlayerPrefs.DeleteKey("rateme_postponed");
+                }
             }
         }
 
