@@ -21,6 +21,7 @@ namespace GameServer
     {
         private readonly List<StoredMessage> _chat = new List<StoredMessage>();
         private readonly Dictionary<ObjectId, Clan> _clans = new Dictionary<ObjectId, Clan>();
+        private readonly Dictionary<long, Player> _helpRequests = new Dictionary<long, Player>();
         private long _serial;
 
         private void EnterChat(Connection connection)
@@ -59,8 +60,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Create (1), Join (5), ChatMessage (9), RequestHelp (11) and MailMessage (14); the other
-        /// clan calls go unanswered.
+        /// Create (1), Join (5), ChatMessage (9), RequestHelp (11), SendHelp (12) and MailMessage
+        /// (14); the other clan calls go unanswered.
         /// </summary>
         private void Clan(Player player, int ordinal, ByteReader reader)
         {
@@ -110,9 +111,21 @@ namespace GameServer
                     var weapons = player.User.City.Weapons;
                     var space = player.User.City.Buildings.ClanBunker().ClanBunkerLevelDescription.UnitCapacity - weapons.ClanUnits.Weight;
                     var request = Message(MessageType.ClanChatHelpRequest, player, reader.ReadString(), w => { w.WriteObjectId(player.Clan.Info.Id); w.Write7BitEncodedInt(0); w.Write7BitEncodedInt(space); });
+                    _helpRequests[request.Id] = player;
                     connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(helpSerial); w.Write7BitEncodedInt((int)ClanReply.Success); });
                     foreach (var member in player.Clan.Members.Where(p => p.Connection != null))
                         member.Connection.Send(17, 5, 4219856271u, w => w.WriteStoredMessage(request));
+                    break;
+                case 12 when player.Clan != null:
+                    // A clan mate's unit goes to the one who asked, as ReceivedHelp.
+                    var sendSerial = reader.Read7BitEncodedInt();
+                    reader.ReadArray(r => r.ReadDateTime());
+                    _helpRequests.TryGetValue(reader.Read7BitEncodedLong(), out var asker);
+                    var unit = reader.Read7BitEncodedInt();
+                    var sent = asker != null && asker != player && asker.Clan == player.Clan ? ClanReply.Success : ClanReply.NoSuchRequest;
+                    connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(sendSerial); w.Write7BitEncodedInt((int)sent); });
+                    if (sent == ClanReply.Success && asker.Connection != null)
+                        asker.Connection.Send(17, 8, 4127266885u, w => { w.WriteObjectId(player.Id); w.Write7BitEncodedInt(unit); w.Write7BitEncodedInt(player.User.City.Research.UnitLevel(unit)); });
                     break;
                 case 9 when player.Clan != null:
                     var message = Message(MessageType.ClanChatMessage, player, reader.ReadString(), w => w.WriteObjectId(player.Clan.Info.Id));

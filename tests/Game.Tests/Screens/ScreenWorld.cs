@@ -36,6 +36,8 @@ namespace Game.Tests.Screens
         private readonly Context _context;
         private readonly Main _main;
         private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "screens-" + Guid.NewGuid());
+        private readonly List<Context> _others = new List<Context>();
+        private readonly int _port;
 
         public ScreenWorld() : this(false)
         {
@@ -45,7 +47,7 @@ namespace Game.Tests.Screens
         {
             File.Delete(_keyFile);
             _server = new GameServer.Server(_keyFile);
-            var port = _server.Start(0);
+            var port = _port = _server.Start(0);
             if (fromMain)
             {
                 // A fresh install: its own data folder, and a first scene where nothing an earlier
@@ -100,6 +102,22 @@ namespace Game.Tests.Screens
         public BelriNex.Client.Net.Client Client { get; }
 
         /// <summary>
+        /// Another player entered into the same server stand-in, as from a second device; its
+        /// events run as the world runs.
+        /// </summary>
+        public BelriNex.Client.Net.Client Another()
+        {
+            var context = new Context(_port, GameServer.Server.PublicKey(_keyFile));
+            _others.Add(context);
+            var client = new BelriNex.Client.Net.Client(context);
+            var entered = false;
+            client.Entered += () => entered = true;
+            client.Enter();
+            RunUntil(() => entered);
+            return client;
+        }
+
+        /// <summary>
         /// A building built and finished at once, through the city service.
         /// </summary>
         public T Built<T>(int description) where T : Building
@@ -123,6 +141,8 @@ namespace Game.Tests.Screens
             while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30))
             {
                 FrameLoop.Step(1f / 30f);
+                foreach (var other in _others)
+                    other.RunDue();
                 System.Threading.Thread.Sleep(5);
             }
         }
@@ -235,6 +255,19 @@ namespace Game.Tests.Screens
                     }
                     if (next != null) next(); else System.Threading.Thread.Sleep(5);
                 }
+            }
+
+            public void RunDue()
+            {
+                var now = DateTime.UtcNow;
+                KeyValuePair<DateTime, Action>[] due;
+                lock (_queue)
+                {
+                    due = _queue.Where(p => p.Key <= now).ToArray();
+                    _queue.RemoveAll(p => p.Key <= now);
+                }
+                foreach (var action in due)
+                    action.Value();
             }
 
             public void Connect(string redirect, Action<IConnection, string, byte[]> callback) => _connector.Connect(c => SendHandshake?.Invoke(c), callback);

@@ -160,5 +160,30 @@ namespace Game.Tests.Screens
                 Assert.Equal(0, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
             }
         }
+
+        [Fact]
+        public void TheDonateWindowSendsAUnitToTheClanMateWhoAsked()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2, Open = true }, r => { });
+                world.RunUntil(() => Share.User.Clan.Valid);
+                var barracks = Share.City.Buildings.IndexOf(world.Built<ProducerBuilding>(PlainConfig.Barracks));
+                Share.CityService.Produce(barracks, Share.ConfigCity.Unit[PlainConfig.Melee], 1, true);
+                Share.CityService.ImmediateComplete(barracks);
+                var mate = world.Another();
+                mate.Clan.Join(Share.User.Clan, 0, r => { });
+                world.RunUntil(() => mate.User.Clan.Valid);
+                mate.Clan.RequestHelp("need one", true, null, true);
+                world.RunUntil(() => world.Client.Clan.Chat.Any());
+
+                Share.PrimaryScenes.ShowChooseTroopsForHelp(world.Client.Clan.Chat.Single());
+                Object.FindObjectOfType<ChooseTroopsForHelpLayer>().Content.GetChild(0).GetComponent<WeaponPanelScript>().OnButton();
+                world.RunUntil(() => mate.User.City.Weapons.ClanUnits.Weight > 0);
+
+                Assert.Equal(1, mate.User.City.Weapons.ClanUnits.Weight);
+                Assert.Equal(0, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
+            }
+        }
     }
 }
