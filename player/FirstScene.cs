@@ -70,6 +70,7 @@ namespace Player
             { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
             { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } },
             { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } }, { "UiBackground3DPrefab", new[] { typeof(MeshRenderer) } },
+            { "Pirate", new[] { typeof(QuestDialogLayerElement) } }, { "Bubble", new[] { typeof(CanvasGroup) } },
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
             { "ShopButtonPrefab", new[] { typeof(ShopButton) } },
             { "ShopOfferButton", new[] { typeof(ShopSpecialOfferButton) } },
@@ -88,7 +89,8 @@ namespace Player
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
             { "PveWarning", typeof(TextMeshProUGUI) }, { "PveShipIcons", typeof(PveShipIcon) }, { "PveExploreTimer", typeof(PveIconExploreCell) },
             { "PveCampaing", typeof(PveIcon) }, { "PveCollectTreasure", typeof(PveIcon) }, { "PveNpc", typeof(PveIcon) }, { "PveWork", typeof(PveIconWork) }, { "PveQuestPoint", typeof(Button) },
-            { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", null }, { "UiCollect_1", null }, { "UiCollect_2", null },
+            { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", typeof(UiCollectingResources) }, { "UiCollect_1", typeof(UiCollectingResources) }, { "UiCollect_2", typeof(UiCollectingResources) },
+            { "UiResource_0", null }, { "UiResource_1", null }, { "UiResource_2", null },
         };
 
         // Components that a component asks of its own object (GetComponent), as its prefab carries
@@ -96,6 +98,7 @@ namespace Player
         private static readonly Dictionary<Type, Type[]> Carried = new Dictionary<Type, Type[]>
         {
             { typeof(SelectedBuildingNameAnimator), new[] { typeof(CanvasGroup) } },
+            { typeof(QuestDialogLayer), new[] { typeof(Unity.Utils.NonDrawingGraphic) } },
             { typeof(PveQuestButton), new[] { typeof(Animator) } },
             { typeof(LeaderboardScrollOptimizer), new[] { typeof(ScrollRect) } },
         };

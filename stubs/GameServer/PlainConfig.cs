@@ -69,7 +69,8 @@ namespace GameServer
             config.Quest.Quests = new[]
             {
                 new Quest { Id = BuildBarracksQuest, Name = "build_barracks", Points = new Vector[0], ExtraData = string.Empty,
-                    CompleteCondition = new BuildCondition(new[] { Barracks }, 1, 1), Reward = new Resources { Gems = 7 }, RewardType = RewardType.Base },
+                    CompleteCondition = new BuildCondition(new[] { Barracks }, 1, 1), Reward = new Resources { Gems = 7 }, RewardType = RewardType.Base,
+                    EndDialogue = new Dialog { Items = new[] { new DialogItem("pirate", "barracks_built", null) } } },
                 new Quest { Id = TreasureQuest, Name = "treasure", Points = new[] { PveTreasure }, ExtraData = string.Empty,
                     CompleteCondition = TakeTreasureCondition.Instance, FinishAction = new GiveArtifactAction(1), Reward = new Resources { Gems = 3 }, RewardType = RewardType.Delayed },
             };

@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using BelriNex.Model.Config;
+using BelriNex.Model.Types;
+using BelriNex.Model.User;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Pve;
 using Common.Geometry;
 using GameServer;
@@ -74,6 +77,48 @@ namespace Game.Tests.Screens
                 Object.FindObjectOfType<PveIconWork>().OnClickButton();
                 Object.FindObjectOfType<PveWorkInfoLayer>().OnButton();
                 Assert.Equal(PveStatus.Work, map.Path.Status);
+            }
+        }
+
+        [Fact]
+        public void AFullHoldKeepsTheShipHomeAndTheMessagesButtonUnloadsItIntoTheCity()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Built<Building>(PlainConfig.GoldStorage);
+                world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Archer], 1, 5);
+                world.Client.Debug.LoadHold(ResourceId.Gold, 1000);
+                world.RunUntil(() => Share.City.Weapons.ClanUnits.Weight > 0);
+                var scene = OpenSea(world);
+                var map = Share.User.Pve.Map;
+                var gold = Share.City.Resources.Value[ResourceId.Gold];
+
+                Sail(world, scene, new Vector(0, 1));
+                Assert.Equal(PveStatus.Idle, map.Path.Status);
+                Object.FindObjectOfType<MessageBoxLayer>().OnAction();
+
+                Assert.Equal(0, map.Ship.Hold.Total);
+                Assert.Equal(gold + 1000, Share.City.Resources.Value[ResourceId.Gold]);
+            }
+        }
+
+        [Fact]
+        public void TheSeaPlaysACompletedQuestsEndDialogueUntilItsClick()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Built<ProducerBuilding>(PlainConfig.Barracks);
+                Share.PrimaryScenes.ShowPveScene(true);
+                var dialog = Share.PrimaryScenes.QuestDialog;
+                world.RunUntil(() => dialog.Active);
+
+                Assert.Equal(PlainConfig.BuildBarracksQuest, dialog.Quest);
+                Assert.Equal("barracks_built", Object.FindObjectsOfType<QuestDialogLayerElement>().Single(e => e.gameObject.activeInHierarchy).Text.text);
+                Assert.False(Share.PveAnimator.EditMode);
+                // A fresh dialog takes a click once its first line has stood a moment.
+                world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });
+                world.RunUntil(() => Share.PveAnimator.EditMode);
+                Assert.True(Share.PveAnimator.EditMode);
             }
         }
 
