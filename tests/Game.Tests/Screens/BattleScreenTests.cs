@@ -59,11 +59,9 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                // The next wave after HQ level 1's.
-                Share.ConfigCity.Raid.RoboWaves = new[] { new RoboWave { Id = 100, Army = new[] { new Weapon(WeaponType.Unit, PlainConfig.Robot, 1, 3) } } };
                 var scene = Share.PrimaryScenes.BattleScene;
 
-                Share.PrimaryScenes.HomeScene.Layer.RoboWaves.OnAttackButtonClick();
+                Wave();
                 world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle.CurrentTick > 100);
 
                 Assert.Equal(100, scene.Battle.FakeLevel);
@@ -92,6 +90,29 @@ namespace Game.Tests.Screens
                 Assert.Equal(1, scene.Battle.Level);
                 Assert.Equal(3, scene.Battle.Weapons[0].Count);
             }
+        }
+
+        [Fact]
+        public void TheRobotWaveReplaysEndButtonLeavesItForHome()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var scene = Share.PrimaryScenes.BattleScene;
+                Wave();
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle.CurrentTick > 0);
+
+                Object.FindObjectOfType<ReplayLayer>().OnEndBattle();
+
+                Assert.Same(Share.PrimaryScenes.HomeScene, Share.Scenes.TopScene);
+                Assert.Null(Share.Client.Battle.Battle);
+            }
+        }
+
+        // The robot wave button's attack on the next wave after HQ level 1's.
+        private static void Wave()
+        {
+            Share.ConfigCity.Raid.RoboWaves = new[] { new RoboWave { Id = 100, Army = new[] { new Weapon(WeaponType.Unit, PlainConfig.Robot, 1, 3) } } };
+            Share.PrimaryScenes.HomeScene.Layer.RoboWaves.OnAttackButtonClick();
         }
 
         // Three melee units trained in a barracks.
