@@ -79,7 +79,7 @@ namespace Game.Tests.Screens
         /// </summary>
         private static GameObject Prefab(string name)
         {
-            if (!Prefabs.TryGetValue(name, out var prefab))
+            if (!Prefabs.TryGetValue(name, out var prefab) || !prefab)
             {
                 var type = typeof(Share).Assembly.GetTypes().First(t => t.Name == name && typeof(MonoBehaviour).IsAssignableFrom(t));
                 prefab = new GameObject(name);
@@ -174,8 +174,10 @@ namespace Game.Tests.Screens
             File.Delete(_keyFile);
         }
 
-        // Every live root, those kept across scene loads (DontDestroyOnLoad) included.
-        private static GameObject[] LiveRoots() => Object.FindObjectsOfType<Transform>().Select(t => t.root.gameObject).Distinct().ToArray();
+        // Every live root, those kept across scene loads (DontDestroyOnLoad) included, and the
+        // scene's inactive roots (the player's prefabs, pools), which would pile up over the run.
+        private static GameObject[] LiveRoots() => Object.FindObjectsOfType<Transform>().Select(t => t.root.gameObject)
+            .Concat(UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()).Distinct().ToArray();
 
         private static void SetShare(string property, object value)
         {
