@@ -123,6 +123,24 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheQuestPanelsRewardButtonPaysACompletedSeaQuestOnce()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Debug.CompleteQuest(PlainConfig.TreasureQuest);
+                var gems = Share.City.Resources.Value[ResourceId.Gems];
+                Share.PrimaryScenes.ShowAchievementsScene();
+                var panel = Object.FindObjectsOfType<BaseQuestPanel>().Single(p => p.Quest == PlainConfig.TreasureQuest);
+
+                panel.OnReward();
+                panel.OnReward();
+
+                Assert.Equal(gems + 3, Share.City.Resources.Value[ResourceId.Gems]);
+                Assert.DoesNotContain(PlainConfig.TreasureQuest, Share.Quests.Collectable);
+            }
+        }
+
+        [Fact]
         public void TheSeaShowsTheArtifactPieceACompletedQuestGaveAndClosesBackToTheMap()
         {
             using (var world = ScreenWorld.Home())
