@@ -72,6 +72,7 @@ namespace Player
             { "QuestElementPrefab", new[] { typeof(BaseQuestPanel) } },
             { "UiModelCamera", new[] { typeof(Camera) } },
             { "ListElement", new[] { typeof(UserLabelScript) } },
+            { "BattleWarning", new[] { typeof(TextMeshProUGUI) } }, { "BigButton", new[] { typeof(TextMeshProUGUI) } },
             { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } },
             { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } }, { "UiBackground3DPrefab", new[] { typeof(MeshRenderer) } },
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
@@ -101,6 +102,7 @@ namespace Player
         private static readonly Dictionary<Type, Type[]> Carried = new Dictionary<Type, Type[]>
         {
             { typeof(SelectedBuildingNameAnimator), new[] { typeof(CanvasGroup) } },
+            { typeof(PrefabLinks), new[] { typeof(FontsLinks) } },
             { typeof(PveQuestButton), new[] { typeof(Animator) } },
             { typeof(LeaderboardScrollOptimizer), new[] { typeof(ScrollRect) } },
         };

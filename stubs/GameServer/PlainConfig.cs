@@ -18,7 +18,7 @@ namespace GameServer
             HeroPlace = 15;
         // Unit, spell, hero, obstacle, quest and campaign ids.
         public const int Melee = 1, Archer = 2, Robot = 10, HeroUnit = 19, Explosion = 1, Hero = 1;
-        public const int Grave = 1, Tree = 3;
+        public const int Grave = 1, Tree = 3, Observatory = 27;
         public const int BuildBarracksQuest = 1, TreasureQuest = 2;
         public const int Campaign = 1;
         // PvE map cells.
@@ -186,10 +186,11 @@ namespace GameServer
                 new ObstacleDescription { Id = Grave, Name = "grave", Width = (FInt) 1, Height = (FInt) 1, CollectCost = new Cost(ResourceId.Gold, 0), CollectTime = TimeSpan.Zero, RewardResource = ResourceId.Gold, Group = (int) BelriNex.Model.User.ObstacleGroup.Graves, Weight = 1, Rewards = new ObstacleReward[0] },
                 new ObstacleDescription { Id = 2, Name = "ice_king_tower", Width = (FInt) 2, Height = (FInt) 2, CollectCost = new Cost(ResourceId.Gold, 500), CollectTime = TimeSpan.FromMinutes(5), RewardResource = ResourceId.Gems, Group = (int) BelriNex.Model.User.ObstacleGroup.Airplanes, Weight = 1, Rewards = new ObstacleReward[0] },
                 new ObstacleDescription { Id = Tree, Name = "tree", Width = (FInt) 2, Height = (FInt) 2, CollectCost = new Cost(ResourceId.Gold, 100), CollectTime = TimeSpan.FromSeconds(10), RewardResource = ResourceId.Gems, Group = (int) BelriNex.Model.User.ObstacleGroup.Airplanes, Weight = 1, Rewards = new ObstacleReward[0] },
+                new ObstacleDescription { Id = Observatory, Name = "observatory", Width = (FInt) 2, Height = (FInt) 2, CollectCost = new Cost(ResourceId.Gold, 1000), CollectTime = TimeSpan.FromSeconds(10), RewardResource = ResourceId.Gems, Group = (int) BelriNex.Model.User.ObstacleGroup.Airplanes, Weight = 1, Rewards = new ObstacleReward[0] },
             };
             config.Groups = new[] { new ObstacleGroupConfig(), new ObstacleGroupConfig() };
             config.InitialObstaclesVersion = 1;
-            config.InitialObstacles = new[] { new InitialObstacle { Description = Tree, Position = new FVector(10, 30) } };
+            config.InitialObstacles = new[] { new InitialObstacle { Description = Tree, Position = new FVector(10, 30) }, new InitialObstacle { Description = Observatory, Position = new FVector(34, 10) } };
         }
 
         private static void Shop(ShopConfig config)

@@ -67,6 +67,25 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheObservatorysQuestOffersATalkInsteadOfItsRemoval()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var home = Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+                home.SelectObservatory();
+                Frames(3);
+                var layer = Object.FindObjectOfType<SelectionLayer>();
+                Assert.False(layer.RemoveObstacle.gameObject.activeSelf);
+
+                home.SelectNone();
+                home.SelectObservatory();
+                Frames(3);
+                Assert.True(layer.TalkButton.gameObject.activeSelf);
+                Assert.False(layer.RemoveObstacle.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
         public void TheAchievementsRewardButtonPaysItsGems()
         {
             using (var world = ScreenWorld.Home())
@@ -123,6 +142,27 @@ namespace Game.Tests.Screens
                 layer.OnLater();
                 Assert.IsType<HomeScene>(Share.Scenes.TopScene);
                 Assert.False(Share.City.Layouts[0].Positioned(Share.City.Buildings.FindByDescripitionId(PlainConfig.GoldMine)));
+            }
+        }
+
+        [Fact]
+        public void TheBaseEditorsApplyRefusesADraftShortOfBuildingsAndPutsAWholeOneInPlace()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Share.PrimaryScenes.ShowBaseEditorScene();
+                var editor = Share.Scenes.TopScene;
+                var layer = Object.FindObjectOfType<BaseEditorLayer>();
+                layer.OnRemoveAll();
+                Object.FindObjectOfType<MessageBoxLayer>().OnAction();
+                layer.OnApply();
+                Assert.Same(editor, Share.Scenes.TopScene);
+
+                layer.OnAsBase();
+                layer.OnApply();
+                Object.FindObjectOfType<MessageBoxLayer>().OnAction();
+                Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+                Assert.True(Share.City.Layouts[0].Empty());
             }
         }
     }

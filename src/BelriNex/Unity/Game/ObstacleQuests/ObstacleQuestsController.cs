@@ -95,6 +95,19 @@ namespace BelriNex.Unity.Game.ObstacleQuests
             }
         }
 
+        public void AddActionButtons(Obstacle obstacle, SelectionLayer layerActionButtons)
+        {
+            ObstacleQuestBase quest = GetObstacleQuest(obstacle.DescriptionId);
+            if (quest != null)
+            {
+                quest.AddActionButtons(obstacle, layerActionButtons);
+            }
+            else
+            {
+                AddDefaultRemoveObstacleAction(obstacle, layerActionButtons);
+            }
+        }
+
         private void AddDefaultRemoveObstacleAction(Obstacle obstacle, SelectionLayer layerActionButtons)
         {
             if (ObstacleUtils.IsFlyingObstacle(obstacle))

@@ -56,10 +56,8 @@ namespace BelriNex.Unity.Game.Ui.Home
 			_actionButtons.ShowAction(BuildingActionType.Info);
 			if (FirstWorker != null)
 				_actionButtons.ShowImmediate(GetImmediateCost);
-			else if (obstacle.IsFlyingObstacle())
-				_actionButtons.ShowAction(BuildingActionType.RemoveFlyingObstacle, obstacle.Description.CollectCost);
 			else if (!obstacle.IsGrave)
-				_actionButtons.ShowRemoveObstacle(obstacle.Description.CollectCost);
+				_obstacleQuests.AddActionButtons(obstacle, _actionButtons);
 		}
 
 		private void UpdateBuildingActions(Building building)
