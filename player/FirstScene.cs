@@ -75,6 +75,7 @@ namespace Player
             { "BattleWarning", new[] { typeof(TextMeshProUGUI) } }, { "BigButton", new[] { typeof(TextMeshProUGUI) } },
             { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } },
             { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } }, { "UiBackground3DPrefab", new[] { typeof(MeshRenderer) } },
+            { "Pirate", new[] { typeof(QuestDialogLayerElement) } }, { "Bubble", new[] { typeof(CanvasGroup) } },
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
             { "ShopButtonPrefab", new[] { typeof(ShopButton) } },
             { "ShopOfferButton", new[] { typeof(ShopSpecialOfferButton) } },
@@ -103,6 +104,7 @@ namespace Player
         {
             { typeof(SelectedBuildingNameAnimator), new[] { typeof(CanvasGroup) } },
             { typeof(PrefabLinks), new[] { typeof(FontsLinks) } },
+            { typeof(QuestDialogLayer), new[] { typeof(Unity.Utils.NonDrawingGraphic) } },
             { typeof(PveQuestButton), new[] { typeof(Animator) } },
             { typeof(LeaderboardScrollOptimizer), new[] { typeof(ScrollRect) } },
         };
