@@ -84,20 +84,20 @@ namespace GameServer
                     }
                     else if (!_clans.TryGetValue(reader.ReadObjectId(), out clan))
                     {
-                        connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(serial); w.Write7BitEncodedInt((int)ClanReply.ServerFailure); });
+                        Reply(connection, serial, ClanReply.ServerFailure);
                         return;
                     }
                     clan.Members.Add(player);
                     clan.Info.Members = clan.Members.Count;
                     player.Clan = clan;
                     var rank = player.Rank = ordinal == 1 ? ClanRank.Leader : ClanRank.Newbie;
-                    connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(serial); w.Write7BitEncodedInt((int)ClanReply.Success); });
+                    Reply(connection, serial, ClanReply.Success);
                     connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, clan.Info); w.Write7BitEncodedInt((int)rank); w.WriteDateTime(DateTime.MinValue); });
                     break;
                 case 14 when player.Clan != null:
                     var mailSerial = reader.Read7BitEncodedInt();
                     var mail = Message(MessageType.MailClan, player, reader.ReadString(), w => w.WriteObjectId(player.Clan.Info.Id));
-                    connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(mailSerial); w.Write7BitEncodedInt((int)ClanReply.Success); });
+                    Reply(connection, mailSerial, ClanReply.Success);
                     foreach (var member in player.Clan.Members)
                     {
                         member.Mail.Add(mail);
@@ -112,9 +112,8 @@ namespace GameServer
                     var space = player.User.City.Buildings.ClanBunker().ClanBunkerLevelDescription.UnitCapacity - weapons.ClanUnits.Weight;
                     var request = Message(MessageType.ClanChatHelpRequest, player, reader.ReadString(), w => { w.WriteObjectId(player.Clan.Info.Id); w.Write7BitEncodedInt(0); w.Write7BitEncodedInt(space); });
                     _helpRequests[request.Id] = player;
-                    connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(helpSerial); w.Write7BitEncodedInt((int)ClanReply.Success); });
-                    foreach (var member in player.Clan.Members.Where(p => p.Connection != null))
-                        member.Connection.Send(17, 5, 4219856271u, w => w.WriteStoredMessage(request));
+                    Reply(connection, helpSerial, ClanReply.Success);
+                    Post(player.Clan, request);
                     break;
                 case 12 when player.Clan != null:
                     // A clan mate's unit goes to the one who asked, as ReceivedHelp.
@@ -123,16 +122,28 @@ namespace GameServer
                     _helpRequests.TryGetValue(reader.Read7BitEncodedLong(), out var asker);
                     var unit = reader.Read7BitEncodedInt();
                     var sent = asker != null && asker != player && asker.Clan == player.Clan ? ClanReply.Success : ClanReply.NoSuchRequest;
-                    connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(sendSerial); w.Write7BitEncodedInt((int)sent); });
+                    Reply(connection, sendSerial, sent);
                     if (sent == ClanReply.Success && asker.Connection != null)
                         asker.Connection.Send(17, 8, 4127266885u, w => { w.WriteObjectId(player.Id); w.Write7BitEncodedInt(unit); w.Write7BitEncodedInt(player.User.City.Research.UnitLevel(unit)); });
                     break;
                 case 9 when player.Clan != null:
                     var message = Message(MessageType.ClanChatMessage, player, reader.ReadString(), w => w.WriteObjectId(player.Clan.Info.Id));
-                    foreach (var member in player.Clan.Members.Where(p => p.Connection != null))
-                        member.Connection.Send(17, 5, 4219856271u, w => w.WriteStoredMessage(message));
+                    Post(player.Clan, message);
                     break;
             }
+        }
+
+        // The answer to a clan call, by its serial.
+        private static void Reply(Connection connection, int serial, ClanReply reply)
+        {
+            connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(serial); w.Write7BitEncodedInt((int)reply); });
+        }
+
+        // A message in the clan's chat, to every member online.
+        private static void Post(Clan clan, StoredMessage message)
+        {
+            foreach (var member in clan.Members.Where(p => p.Connection != null))
+                member.Connection.Send(17, 5, 4219856271u, w => w.WriteStoredMessage(message));
         }
     }
 }
