@@ -24,11 +24,11 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle != null);
                 // The scene takes taps 0.3 s after its first frame warms the effects up; the
                 // victim's base is laid out at random, the field's corner is free.
-                Frames(world, 11);
+                world.Frames(11);
                 Tap(world, Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(new Vector3(1, 0, 1)));
                 Assert.True(Share.Client.Battle.Fighting);
                 var tick = scene.Battle.CurrentTick;
-                Frames(world, 30);
+                world.Frames(30);
 
                 Assert.Equal(2, scene.Battle.Weapons[0].Count);
                 // A tick is 50 ms, a frame here 33 ms.
@@ -123,17 +123,15 @@ namespace Game.Tests.Screens
             Share.CityService.ImmediateComplete(barracks.Index);
         }
 
-        private static void Frames(ScreenWorld world, int count) => world.RunUntil(() => --count < 0);
-
         // A finger on the screen at a point for a few frames, as a device reports it.
         private static void Tap(ScreenWorld world, Vector2 point)
         {
             Input.mousePresent = false;
             Input.touchSupported = true;
             Input.Touches.Add(new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Began });
-            Frames(world, 2);
+            world.Frames(2);
             Input.Touches[0] = new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Ended };
-            Frames(world, 1);
+            world.Frames(1);
             Input.Touches.Clear();
             Input.touchSupported = false;
             Input.mousePresent = true;

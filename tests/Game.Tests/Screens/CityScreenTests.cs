@@ -17,19 +17,13 @@ namespace Game.Tests.Screens
     public class CityScreenTests
     {
         // A tap where the camera shows a point of the city.
-        private static void Tap(Common.Geometry.FVector at)
+        private static void Tap(ScreenWorld world, Common.Geometry.FVector at)
         {
             Input.mousePosition = Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(new Vector3(at.X.ToFloat(), 0, at.Y.ToFloat()));
             Input.SetKey(KeyCode.Mouse0, true);
-            Frames(3);
+            world.Frames(3);
             Input.SetKey(KeyCode.Mouse0, false);
-            Frames(3);
-        }
-
-        private static void Frames(int count)
-        {
-            for (var i = 0; i < count; ++i)
-                FrameLoop.Step(1f / 30f);
+            world.Frames(3);
         }
 
         [Fact]
@@ -42,7 +36,7 @@ namespace Game.Tests.Screens
                 var gold = (int)Share.City.Resources.Value.Gold;
                 var held = mine.ResourceAvailable();
 
-                Tap(mine.Position);
+                Tap(world, mine.Position);
 
                 Assert.Equal(gold + held, (int)Share.City.Resources.Value.Gold);
                 Assert.False(mine.CanBeCollected);
@@ -56,7 +50,7 @@ namespace Game.Tests.Screens
             {
                 var tree = Enumerable.Range(0, Share.City.Obstacles.Count).Select(i => Share.City.Obstacles[i]).First(o => o.DescriptionId == PlainConfig.Tree);
                 var home = Assert.IsType<HomeScene>(Share.Scenes.TopScene);
-                Tap(tree.Position);
+                Tap(world, tree.Position);
                 Assert.Same(tree, home.SelectedCityObject);
                 var gold = (int)Share.City.Resources.Value.Gold;
                 Object.FindObjectOfType<SelectionLayer>().RemoveObstacle.Button.onClick.Invoke();
@@ -73,13 +67,13 @@ namespace Game.Tests.Screens
             {
                 var home = Assert.IsType<HomeScene>(Share.Scenes.TopScene);
                 home.SelectObservatory();
-                Frames(3);
+                world.Frames(3);
                 var layer = Object.FindObjectOfType<SelectionLayer>();
                 Assert.False(layer.RemoveObstacle.gameObject.activeSelf);
 
                 home.SelectNone();
                 home.SelectObservatory();
-                Frames(3);
+                world.Frames(3);
                 Assert.True(layer.TalkButton.gameObject.activeSelf);
                 Assert.False(layer.RemoveObstacle.gameObject.activeSelf);
             }

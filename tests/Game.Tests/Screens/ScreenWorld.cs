@@ -61,11 +61,7 @@ namespace Game.Tests.Screens
                 return;
             }
             _context = new Context(port, GameServer.Server.PublicKey(_keyFile));
-            Client = new BelriNex.Client.Net.Client(_context);
-            var entered = false;
-            Client.Entered += () => entered = true;
-            Client.Enter();
-            RunUntil(() => entered);
+            Client = Enter(_context);
             SetShare("Client", Client);
             SetShare("Statistic", new StatisticClientEmpty());
             var canvas = new GameObject("UiCanvas").AddComponent<UiCanvas>();
@@ -109,6 +105,11 @@ namespace Game.Tests.Screens
         {
             var context = new Context(_port, GameServer.Server.PublicKey(_keyFile));
             _others.Add(context);
+            return Enter(context);
+        }
+
+        private BelriNex.Client.Net.Client Enter(Context context)
+        {
             var client = new BelriNex.Client.Net.Client(context);
             var entered = false;
             client.Entered += () => entered = true;
@@ -146,6 +147,8 @@ namespace Game.Tests.Screens
                 System.Threading.Thread.Sleep(5);
             }
         }
+
+        public void Frames(int count) => RunUntil(() => --count < 0);
 
         public static T Screen<T>() where T : Component
         {
