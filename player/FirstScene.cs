@@ -38,8 +38,8 @@ namespace Player
             typeof(PrefabBattleLinks), typeof(PveLinks), typeof(SpriteLinks), typeof(UiLinks), typeof(UnitLinks)
         };
 
-        // Children that components look up by name in their prefab (FindRecursive), with the
-        // component each lookup asks of them.
+        // Children that components look up in their prefab, by name (FindRecursive) or by component
+        // (a window's content), with the component each lookup asks of them.
         private static readonly Dictionary<Type, (string, Type)[]> NamedChildren = new Dictionary<Type, (string, Type)[]>
         {
             { typeof(WindowHeader), new[] { ("Text", typeof(TextMeshProUGUI)), ("BackButton", typeof(Button)), ("CloseButton", typeof(Button)), ("Title", typeof(Transform)) } },
@@ -49,10 +49,11 @@ namespace Player
             { typeof(TimeLeftScript), new[] { ("BigCounterText", typeof(TextMeshProUGUI)), ("TimeText", typeof(TextMeshProUGUI)) } },
             { typeof(Unity.Utils.TouchToggle), new[] { ("Background", typeof(Image)), ("Shadow", typeof(Transform)), ("Image", typeof(Image)), ("Status", typeof(Image)) } },
             { typeof(MineBuildingCollectIconSwitcher), new[] { ("Jump", typeof(AnimJump)) } },
+            { typeof(BuildingInfoLayer), new[] { ("Info", typeof(BuildingInfoScript)) } },
         };
 
         // Game-object fields whose object a component searches for a component of its own
-        // (GetComponentInChildren), with that component.
+        // (GetComponentInChildren), with that component; a field named after its class first.
         private static readonly Dictionary<string, Type[]> FieldComponents = new Dictionary<string, Type[]>
         {
             { "UnseenObj", new[] { typeof(UnseenNotifierIndicator) } },
@@ -79,6 +80,15 @@ namespace Player
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
             { "ShopButtonPrefab", new[] { typeof(ShopButton) } },
             { "ShopOfferButton", new[] { typeof(ShopSpecialOfferButton) } },
+            { "Button", new[] { typeof(Button) } },
+            { "GoldCollectWarPrefab", new[] { typeof(Unity.Utils.ParticleSystemController) } }, { "SteamCollectWarPrefab", new[] { typeof(Unity.Utils.ParticleSystemController) } },
+            { "LeaderboardScrollOptimizer.Prefab", new[] { typeof(BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem) } },
+            { "ChatMessagesScrollOptimizer.MessagePrefab", new[] { typeof(BelriNex.Unity.Game.Ui.Scroll.ChatMessage) } },
+            { "JournalMessagesScrollOptimizer.MessagePrefab", new[] { typeof(JournalMessagePanelElements) } },
+            { "ChatUserName", new[] { typeof(TextMeshProUGUI) } }, { "ChatUserNameGreen", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessage", new[] { typeof(TextMeshProUGUI) } },
+            { "ChatMessageRed", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessageGreen", new[] { typeof(TextMeshProUGUI) } },
+            { "BattlePrefab", new[] { typeof(JournalBattlePanelElements) } }, { "ClanInvitePrefab", new[] { typeof(JournalClanInvitePanelElements) } },
+            { "IslandsPrefab", new[] { typeof(BelriNex.Unity.Game.Components.ClanWar.ClanWarVictimIslands) } }, { "UserInfoPrefab", new[] { typeof(UserLabelScript) } }, { "ClanShieldPrefab", new[] { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanShieldPanel) } },
         };
 
         // Prefabs the code asks for by a name of their own, with the component asked of them.
@@ -90,27 +100,32 @@ namespace Player
             { "IconCollectGold", typeof(MineBuildingCollectIconSwitcher) }, { "IconCollectSteam", typeof(MineBuildingCollectIconSwitcher) },
             { "ObservatoryClickme", typeof(Button) }, { "ProgressBar", typeof(BuildingProgressBar) }, { "IconVideoAds", typeof(VideoAdsIcon) },
             { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", null }, { "RectLightsShopButton", null },
-            { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", null },
+            { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", typeof(TipPanelController) },
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
             { "PveWarning", typeof(TextMeshProUGUI) }, { "PveShipIcons", typeof(PveShipIcon) }, { "PveExploreTimer", typeof(PveIconExploreCell) },
             { "PveCampaing", typeof(PveIcon) }, { "PveCollectTreasure", typeof(PveIcon) }, { "PveNpc", typeof(PveIcon) }, { "PveWork", typeof(PveIconWork) }, { "PveQuestPoint", typeof(Button) },
-            { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", typeof(UiCollectingResources) }, { "UiCollect_1", typeof(UiCollectingResources) }, { "UiCollect_2", typeof(UiCollectingResources) },
+            { "ChatMutedPanel", typeof(ChatMutedScript) }, { "ChatNoClanPanel", typeof(NoClanChatPanel) }, { "UiCollect_0", typeof(UiCollectingResources) }, { "UiCollect_1", typeof(UiCollectingResources) }, { "UiCollect_2", typeof(UiCollectingResources) },
             { "UiResource_0", null }, { "UiResource_1", null }, { "UiResource_2", null },
         };
 
-        // Components that a component asks of its own object (GetComponent), as its prefab carries
-        // them.
+        // Components that a component (or one derived from it) asks of its own object
+        // (GetComponent), as its prefab carries them.
         private static readonly Dictionary<Type, Type[]> Carried = new Dictionary<Type, Type[]>
         {
             { typeof(SelectedBuildingNameAnimator), new[] { typeof(CanvasGroup) } },
             { typeof(PrefabLinks), new[] { typeof(FontsLinks) } },
             { typeof(QuestDialogLayer), new[] { typeof(Unity.Utils.NonDrawingGraphic) } },
             { typeof(PveQuestButton), new[] { typeof(Animator) } },
-            { typeof(LeaderboardScrollOptimizer), new[] { typeof(ScrollRect) } },
+            { typeof(LeaderboardScrollOptimizer), new[] { typeof(ScrollRect) } }, { typeof(TimeAgoScript), new[] { typeof(TextMeshProUGUI) } },
+            { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanShieldPanel), new[] { typeof(CanvasGroup) } }, { typeof(TipPanelController), new[] { typeof(Animator) } },
         };
 
         // Assets the code loads by name from a bundle, with their fields filled as for a prefab.
         private static readonly Type[] Assets = { typeof(UiSprites), typeof(UiNpcs) };
+
+        // Serialized objects nest this deep in a prefab: a screen, its panel, the panel's list, the
+        // list's row prefab, the row's player label and the label's league icon.
+        private const int FillDepth = 5;
 
         // Sprite and colour tables are indexed by ids (resources, leagues, stars, panel states):
         // each holds this many blank entries.
@@ -119,7 +134,7 @@ namespace Player
         // Arrays of objects whose slots the code indexes (tabs), with the slots their prefab holds.
         private static readonly Dictionary<string, int> Slots = new Dictionary<string, int>
         {
-            { "FactoryTabButtons", 4 }, { "SpellsTabButtons", 2 }, { "Bars", 4 }, { "ShipsByLevel", 1 },
+            { "FactoryTabButtons", 4 }, { "SpellsTabButtons", 2 }, { "Bars", 4 }, { "ShipsByLevel", 1 }, { "DamageRadiusOuter", 1 }, { "Humans", 1 },
         };
 
         // Objects that sit in a scroll view (ScrollRect / Viewport / object), as their code looks
@@ -130,7 +145,12 @@ namespace Player
         private static readonly Dictionary<Type, string[]> Panelled = new Dictionary<Type, string[]>
         {
             { typeof(ShopButton), new[] { "BuiltText", "BuildTime", "Cooldown", "Available" } },
+            { typeof(ProducerViewScript), new[] { "NowButton" } },
+            { typeof(BuildingInfoScript), new[] { "UpgradeNeedTime", "UpgradeNeedHQ", "ExtraInfo", "ListHeader", "Range", "TrapRange", "Favorite" } },
         };
+
+        // Panels that sit in another field's block, as their code hides that block as a whole.
+        private static readonly Dictionary<string, string> Blocks = new Dictionary<string, string> { { "NowButton", "ButtonBlock" } };
 
         // Scroll views whose content carries the layout their code asks of it.
         private static readonly Dictionary<string, Type> ScrollContents = new Dictionary<string, Type>
@@ -141,7 +161,7 @@ namespace Player
         // Objects whose code looks for their labels among their children, by those labels' names.
         private static readonly Dictionary<string, string[]> Labelled = new Dictionary<string, string[]>
         {
-            { "CancelButton", new[] { "Text" } }, { "ListElement", new[] { "TimeAgo", "RatingChange" } },
+            { "CancelButton", new[] { "Text" } }, { "ListElement", new[] { "TimeAgo", "RatingChange" } }, { "PveBaseButton", new[] { "Text" } }, { "Button", new[] { "Text" } },
         };
 
         // Named prefabs that are toggles too (the battle's weapon buttons).
@@ -246,7 +266,7 @@ namespace Player
         private static Component Add(GameObject go, Type type, int depth)
         {
             var component = go.GetComponent(type) ?? go.AddComponent(type);
-            foreach (var carried in Carried.TryGetValue(type, out var types) ? types : Type.EmptyTypes)
+            foreach (var carried in Carried.Where(c => c.Key.IsAssignableFrom(type)).SelectMany(c => c.Value))
             {
                 if (go.GetComponent(carried) == null)
                     Add(go, carried, depth + 1);
@@ -288,7 +308,7 @@ namespace Player
         /// </summary>
         private static void Fill(object target, GameObject owner, int depth)
         {
-            if (depth > 2)
+            if (depth > FillDepth)
                 return;
             var fields = target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .Where(f => (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField)));
@@ -300,9 +320,15 @@ namespace Player
                 object value = null;
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                 {
-                    var child = Child(owner ?? _prefabs, field.Name);
+                    // A prefab field holds an asset: it lies with the prefabs, not in the object.
+                    var child = Child(field.Name.EndsWith("Prefab") ? _prefabs : owner ?? _prefabs, field.Name);
                     if (Panelled.TryGetValue(target.GetType(), out var panelled) && panelled.Contains(field.Name))
-                        child.transform.SetParent(Child(owner, field.Name + "Panel").transform, false);
+                    {
+                        var panel = Child(owner, field.Name + "Panel").transform;
+                        if (Blocks.TryGetValue(field.Name, out var block))
+                            panel.SetParent(owner.transform.Find(block), false);
+                        child.transform.SetParent(panel, false);
+                    }
                     if (Scrolled.Contains(field.Name))
                     {
                         var scroll = Child(owner ?? _prefabs, field.Name + "Scroll");
@@ -310,7 +336,7 @@ namespace Player
                         child.transform.SetParent(viewport.transform, false);
                         scroll.AddComponent<ScrollRect>().content = (RectTransform)child.transform;
                     }
-                    if (FieldComponents.TryGetValue(field.Name, out var carried))
+                    if (FieldComponents.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var carried) || FieldComponents.TryGetValue(field.Name, out carried))
                         foreach (var component in carried)
                             Add(child, component, depth + 1);
                     foreach (var label in Labelled.TryGetValue(field.Name, out var labels) ? labels : new string[0])
@@ -342,7 +368,11 @@ namespace Player
                         var child = Child(owner ?? _prefabs, field.Name + i);
                         foreach (var component in FieldComponents.TryGetValue(field.Name, out var carried) ? carried : Type.EmptyTypes)
                             Add(child, component, depth + 1);
-                        slots.SetValue(type.GetElementType() == typeof(GameObject) ? child : (object)Add(child, type.GetElementType(), depth + 1), i);
+                        var element = type.GetElementType();
+                        var slot = element == typeof(GameObject) ? child : typeof(Component).IsAssignableFrom(element) ? Add(child, element, depth + 1) : Activator.CreateInstance(element);
+                        if (!(slot is Object))
+                            Fill(slot, child, depth + 1);
+                        slots.SetValue(slot, i);
                     }
                     value = slots;
                 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
@@ -26,35 +27,19 @@ namespace Game.Tests.Screens
 			return new DefenderBuilding { DescriptionId = id, Position = new FVector(x, y), Rotation = Rotation.R0 };
 		}
 
-		private static HumanComponent Villager(PeopleAnimation people)
-		{
-			var go = new GameObject("villager");
-			var villager = go.AddComponent<Villager>();
-			villager.BodyRoot = new GameObject("body").transform;
-			villager.BodyRoot.SetParent(go.transform, false);
-			return new HumanComponent(go, people, false, false);
-		}
-
 		[Fact]
 		public void AVillagerOfTheHomeCityWalksAboutItsIslands()
 		{
-			var user = ModelWorld.NewUser(ModelWorld.MakeConfig());
-			var scene = new Scene();
-			scene.NavigationMap.Init(user.City);
-			var human = Villager(new PeopleAnimation(new GameObject("people").transform, scene));
-			var start = human.RootTransform.position;
-			Assert.NotNull(scene.NavigationMap.GetBuilding(start));
-
-			var moved = false;
-			for (var i = 0; i < 600; i++)
+			using (var world = ScreenWorld.Home())
 			{
-				FrameLoop.Step(0.05f);
-				human.Update();
-				moved |= human.RootTransform.position != start;
-			}
+				var people = Share.PrimaryScenes.HomeScene.Root.transform.Find("People").GetComponentsInChildren<Villager>();
+				var start = people.Select(v => v.transform.position).ToArray();
 
-			Assert.True(moved);
-			Assert.False(human.Disabled);
+				world.Frames(150);
+
+				Assert.NotEmpty(people);
+				Assert.NotEqual(start, people.Select(v => v.transform.position).ToArray());
+			}
 		}
 
 		[Fact]

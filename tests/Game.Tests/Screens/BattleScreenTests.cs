@@ -68,6 +68,11 @@ namespace Game.Tests.Screens
                 Assert.Equal(BattleMode.Replay, scene.Battle.Mode);
                 Assert.Equal(Share.User.Id, scene.Battle.Defender.Id);
                 Assert.True(scene.Battle.Weapons[0].Count < 3);
+                // Fast forward, held until the robots loot the base.
+                Object.FindObjectOfType<ReplayLayer>().OnFastDown();
+                world.RunUntil(() => scene.Battle.Summary.Resources.Gold > 0);
+                Assert.True(scene.Battle.Summary.Resources.Gold > 0);
+                Assert.Empty(world.Exceptions);
             }
         }
 

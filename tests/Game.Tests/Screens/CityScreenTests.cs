@@ -4,9 +4,11 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using GameServer;
+using Common.Geometry;
 using Unity.GameEngine;
 using UnityEngine;
 using Xunit;
@@ -40,6 +42,27 @@ namespace Game.Tests.Screens
 
                 Assert.Equal(gold + held, (int)Share.City.Resources.Value.Gold);
                 Assert.False(mine.CanBeCollected);
+            }
+        }
+
+        [Fact]
+        public void TappingAGraveCollectsEveryGraveForItsGold()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Built<Building>(PlainConfig.GoldStorage);
+                var gold = (int)Share.City.Resources.Value.Gold;
+                // Graves come from a battle fought while the city is out of sight.
+                Share.PrimaryScenes.ShowAchievementsScene();
+                Share.City.Obstacles.AddGraves(new[] { new FVector(2.5f, 2.5f), new FVector(4.5f, 2.5f) }, false);
+                Share.Scenes.TopScene.Close();
+                world.Frames(3);
+
+                Tap(world, new FVector(2.5f, 2.5f));
+
+                Assert.Equal(gold + 2 * 10, (int)Share.City.Resources.Value.Gold);
+                Assert.DoesNotContain(Enumerable.Range(0, Share.City.Obstacles.Count), i => Share.City.Obstacles[i].DescriptionId == PlainConfig.Grave);
+                Assert.Empty(world.Exceptions);
             }
         }
 
@@ -92,6 +115,25 @@ namespace Game.Tests.Screens
                 panel.OnGetRewardButton();
                 Assert.Equal(gems + 5, (int)Share.City.Resources.Value.Gems);
                 Assert.Equal(1, Share.User.Achievements[AchievementId.Obstacles].Collected);
+            }
+        }
+
+        [Fact]
+        public void TheTipTellsTheTakenQuestAndCountsATapOnIt()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Share.Client.Debug.TakeQuest(PlainConfig.TreasureQuest);
+                // The tip looks for a quest every two seconds.
+                world.Frames(70);
+                var tip = Object.FindObjectOfType<TipPanelController>();
+                Assert.Contains("treasure", tip.TipText.text);
+                var clicks = UserLocalData.TipsClickCount;
+
+                tip.OnClick();
+
+                Assert.Equal(clicks + 1, UserLocalData.TipsClickCount);
+                Assert.Empty(world.Exceptions);
             }
         }
 

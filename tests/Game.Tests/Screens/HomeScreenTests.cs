@@ -20,18 +20,20 @@ namespace Game.Tests.Screens
             using (var world = ScreenWorld.Home())
             {
                 var home = Assert.IsType<HomeScene>(Share.Scenes.TopScene);
-                var barracks = Share.ConfigCity.Building[PlainConfig.Barracks];
+                // A tower: its range rings show while it is placed and selected.
+                var cannon = Share.ConfigCity.Building[PlainConfig.Cannon];
                 var count = Share.City.Buildings.Count;
 
-                home.OnBeginBuild(barracks);
+                home.OnBeginBuild(cannon);
                 var cell = home.SelectedObjectPosition;
                 Object.FindObjectOfType<SelectionLayer>().BuildButton.Button.onClick.Invoke();
                 world.RunUntil(() => Share.City.Buildings.Count > count);
 
                 var built = Share.City.Buildings[count];
-                Assert.Same(barracks, built.Description);
+                Assert.Same(cannon, built.Description);
                 Assert.Equal(cell, built.Position);
                 Assert.Same(built, home.SelectedCityObject);
+                Assert.Empty(world.Exceptions);
             }
         }
 
@@ -43,6 +45,7 @@ namespace Game.Tests.Screens
                 var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
 
                 Share.PrimaryScenes.ShowArmy(barracks);
+                world.Frames(3);
                 var layer = Assert.IsType<ArmyScene>(Share.Scenes.TopScene).Layer;
                 var train = layer.ProducerView.ProductionList.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
                 var press = new PointerEventData(EventSystem.current);
@@ -50,6 +53,25 @@ namespace Game.Tests.Screens
                 train.OnPointerUp(press);
 
                 Assert.Equal(1, barracks.QueueCount);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void TheUpgradeWindowsButtonStartsUpgradingTheSelectedBuilding()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var home = Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+                home.SelectHq();
+                var hq = (Building)home.SelectedCityObject;
+
+                Object.FindObjectOfType<SelectionLayer>().UpgradeButton.Button.onClick.Invoke();
+                Object.FindObjectOfType<BuildingInfoScript>().UpgradeButton.OnClick();
+
+                Assert.True(hq.UnderConstruction);
+                Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+                Assert.Empty(world.Exceptions);
             }
         }
 

@@ -55,6 +55,12 @@ namespace Game.Tests.Screens
                 Application.persistentDataPath = _dataFolder;
                 foreach (var root in LiveRoots())
                     Object.DestroyImmediate(root);
+                // A run makes its info window once, and that window keeps its panels in a static map:
+                // the map starts as a fresh run's.
+                var panels = (System.Collections.IDictionary)typeof(InfoAndRatingsLayer).GetField("Type2Panel", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                foreach (var panel in panels.Keys.Cast<PanelType>().Where(p => p != PanelType.None).ToArray())
+                    panels.Remove(panel);
+                Application.logMessageReceived += Logged;
                 _main = Player.FirstScene.Create("127.0.0.1", port, Player.FirstScene.RootKey(_keyFile));
                 RunUntil(() => Share.UiEngine?.Scenes.TopScene is HomeScene);
                 Client = Share.Client;
@@ -96,6 +102,18 @@ namespace Game.Tests.Screens
         public static ScreenWorld Home() => new ScreenWorld(true);
 
         public BelriNex.Client.Net.Client Client { get; }
+
+        /// <summary>
+        /// The exceptions the booted program logged, thrown in a frame or caught where a service
+        /// handles an event (logged as an error with the exception).
+        /// </summary>
+        public List<string> Exceptions { get; } = new List<string>();
+
+        private void Logged(string text, string stack, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error && text.Contains("Exception"))
+                lock (Exceptions) Exceptions.Add(text);
+        }
 
         /// <summary>
         /// Another player entered into the same server stand-in, as from a second device; its
@@ -169,6 +187,7 @@ namespace Game.Tests.Screens
             if (_main != null)
                 foreach (var root in LiveRoots())
                     Object.DestroyImmediate(root);
+            Application.logMessageReceived -= Logged;
             if (Directory.Exists(_dataFolder))
                 Directory.Delete(_dataFolder, true);
             SetShare("Client", null);

@@ -25,25 +25,30 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
-                world.RunUntil(() => Share.User.Clan.Valid);
-                var search = ScreenWorld.Screen<ClanSearchScript>();
-                // The row prefab the list is built from carries its item.
-                search.ScrollOptimizer.Prefab = ScreenWorld.Screen<LeaderboardItem>().gameObject;
-                search.ShowRecommendedClans();
+                var other = world.Another();
+                other.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+                world.RunUntil(() => other.User.Clan.Valid);
+                // A player without a clan is shown the clan search.
+                Object.FindObjectOfType<HomeSceneLayer>().OnClanOverview();
+                var search = Object.FindObjectOfType<ClanSearchScript>();
+                void Search(string words)
+                {
+                    search.SearchString.text = words;
+                    search.OnSearchButtonClick();
+                    // Answers come in order: once a later search is answered, this one has been.
+                    var answered = false;
+                    world.Client.Info.FindClans(words, null, _ => answered = true);
+                    world.RunUntil(() => answered);
+                }
 
-                search.SearchString.text = " fox ";
-                search.OnSearchButtonClick();
-                world.RunUntil(() => !search.NoteText.gameObject.activeSelf);
+                Search(" fox ");
                 Assert.False(search.NoteText.gameObject.activeSelf);
+                var row = search.ScrollOptimizer.ScrollRect.content.GetComponentInChildren<LeaderboardItem>();
+                Assert.Equal(other.User.Clan, row.Content.Id);
 
-                search.SearchString.text = "owl";
-                search.OnSearchButtonClick();
-                // Answers come in order: once a later search is answered, this one has been.
-                var answered = false;
-                world.Client.Info.FindClans("owl", null, _ => answered = true);
-                world.RunUntil(() => answered);
+                Search("owl");
                 Assert.True(search.NoteText.gameObject.activeSelf);
+                Assert.Empty(world.Exceptions);
             }
         }
 
@@ -54,7 +59,6 @@ namespace Game.Tests.Screens
             {
                 Object.FindObjectOfType<HomeSceneLayer>().OnRatings();
                 var panel = Object.FindObjectOfType<InfoAndRatingsLayer>().LeaderboardPanel;
-                panel.TopPlayersScrollOptimizer.Prefab = ScreenWorld.Screen<LeaderboardItem>().gameObject;
 
                 // The tabs share a toggle group, as in their prefab: one turns the others off.
                 panel.TopPlayersTab.group = panel.MyLeagueTab.group;
@@ -65,6 +69,7 @@ namespace Game.Tests.Screens
                 var row = panel.TopPlayersScrollOptimizer.ScrollRect.content.GetComponentInChildren<LeaderboardItem>();
                 Assert.Equal(Share.User.Id, row.Content.Id);
                 Assert.True(row.OwnBackground.activeSelf);
+                Assert.Empty(world.Exceptions);
             }
         }
 
@@ -96,9 +101,6 @@ namespace Game.Tests.Screens
 
                 Object.FindObjectOfType<HomeSceneLayer>().OnJournal();
                 var journal = Object.FindObjectOfType<JournalLayer>();
-                var panel = ScreenWorld.Screen<JournalMessagePanelElements>();
-                panel.TimeAgo.gameObject.AddComponent<TextMeshProUGUI>();
-                journal.ScrollOptimizer.MessagePrefab = panel.gameObject;
                 // It opens on the defence tab: the mail stays unread until its own tab is shown.
                 Assert.Equal(1, world.Client.Mail.Generic.Unread);
                 journal.MailButton.isOn = true;
@@ -107,6 +109,7 @@ namespace Game.Tests.Screens
                 var row = journal.ScrollOptimizer.GetComponentInChildren<JournalMessagePanelElements>();
                 Assert.Equal("muster at dawn", row.Message.text);
                 Assert.Equal(0, world.Client.Mail.Generic.Unread);
+                Assert.Empty(world.Exceptions);
             }
         }
 
@@ -130,6 +133,10 @@ namespace Game.Tests.Screens
                 Assert.Equal("need archers", request.Header.Text);
                 Assert.Equal(10, ((RequestHelpMessageBody)request.Body).Total);
                 Assert.True(Share.City.Weapons.ClanUnits.NextRequest > Share.City.Now);
+                // The request shows as a row of the clan tab.
+                var row = Share.PrimaryScenes.Chat.ClanMessagesContent.GetComponentInChildren<ChatMessage>();
+                Assert.Equal("need archers", row.MessageText.text);
+                Assert.Empty(world.Exceptions);
             }
         }
 
@@ -162,6 +169,22 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheClanWarScreenWaitsForTheNextWarWhileTheClanHasNone()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2, War = true }, r => { });
+                world.RunUntil(() => Share.User.Clan.Valid);
+
+                // As the war button does for a clan that takes part in wars.
+                ShareUtils.Push(Share.PrimaryScenes.ClanWars);
+
+                Assert.True(Object.FindObjectOfType<ClanWarsNoWarLayer>().Active);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
         public void TheDonateWindowSendsAUnitToTheClanMateWhoAsked()
         {
             using (var world = ScreenWorld.Home())
@@ -179,7 +202,8 @@ namespace Game.Tests.Screens
 
                 Share.PrimaryScenes.ShowChooseTroopsForHelp(world.Client.Clan.Chat.Single());
                 Object.FindObjectOfType<ChooseTroopsForHelpLayer>().Content.GetChild(0).GetComponent<WeaponPanelScript>().OnButton();
-                world.RunUntil(() => mate.User.City.Weapons.ClanUnits.Weight > 0);
+                // The mate's copy and this city's reply come on two connections, in either order.
+                world.RunUntil(() => mate.User.City.Weapons.ClanUnits.Weight > 0 && Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee) == 0);
 
                 Assert.Equal(1, mate.User.City.Weapons.ClanUnits.Weight);
                 Assert.Equal(0, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));

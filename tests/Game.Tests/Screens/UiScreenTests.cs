@@ -1,6 +1,8 @@
 using System.Linq;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
+using Unity.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -21,6 +23,24 @@ namespace Game.Tests.Screens
                 layer.RenameUser();
 
                 Assert.Equal("Newton", Share.User.Name);
+            }
+        }
+
+        [Fact]
+        public void TheSettingsLanguageMenuKeepsTheTappedLanguageAsThePlayersChoice()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Lang.UserSelectedLanguage = "";
+                Object.FindObjectOfType<HomeSceneLayer>().OnSettings();
+                Object.FindObjectOfType<SettingsLayer>().OnLang();
+                var menu = Object.FindObjectOfType<LangMenuLayer>();
+
+                menu.Button.GetComponent<Button>().onClick.Invoke();
+
+                Assert.Equal(Lang.Instance.KnownLangs()[0], Lang.UserSelectedLanguage);
+                Assert.False(menu.Active);
+                Assert.Empty(world.Exceptions);
             }
         }
 

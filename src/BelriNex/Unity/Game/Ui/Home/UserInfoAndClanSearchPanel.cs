@@ -23,6 +23,7 @@ namespace BelriNex.Unity.Game.Ui.Home
         {
             _userId = id;
             var user = id.Valid;
+            gameObject.SetActive(true);
             UserInfoPanel.gameObject.SetActive(user);
             ClanSearchScript.gameObject.SetActive(!user);
             if (user)
