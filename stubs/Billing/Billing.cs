@@ -1,7 +1,8 @@
 // Stands in for the platform stores' in-app billing (Google Play, App Store, ...): there is no
-// store here, so no lot has a price and every purchase answers unpaid. Only a test's own call may
-// set Paid, to see the paid path.
+// store here, so each lot is quoted at the price of its config entry and every purchase answers
+// unpaid. Only a test's own call may set Paid, to see the paid path.
 using System;
+using System.Globalization;
 using BelriNex.Model.Config;
 
 namespace BelriNex.Unity.Game.Ui.Home
@@ -24,7 +25,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		public static bool Paid { get; set; }
 
 		/// <summary>
-		/// Raised when the store has quoted the lots' prices; this store quotes none.
+		/// Raised when the store has quoted the lots' prices; this store's are known from the start.
 		/// </summary>
 		public static event Action OnCostsUpdated;
 
@@ -61,11 +62,11 @@ namespace BelriNex.Unity.Game.Ui.Home
 		}
 
 		/// <summary>
-		/// The price the store shows for the lot, or null while it has quoted none.
+		/// The price the store shows for the lot: its config entry's.
 		/// </summary>
 		public static string GetCost(RealGood lot)
 		{
-			return null;
+			return lot.Price.ToString(CultureInfo.InvariantCulture);
 		}
 	}
 }

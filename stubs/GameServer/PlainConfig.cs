@@ -20,11 +20,14 @@ namespace GameServer
         public const int Melee = 1, Archer = 2, Robot = 10, HeroUnit = 19, Explosion = 1, Hero = 1;
         public const int Grave = 1, Tree = 3, Observatory = 27;
         public const int BuildBarracksQuest = 1, TreasureQuest = 2;
+        public const int TutorialStart = 100020, TutorialComplete = 100200, FirstRobotsQuest = 200055, ObservatoryQuest = 300110;
         public const int Campaign = 1;
         // PvE map cells.
         public static readonly Vector PveHq = new Vector(0, 0);
         public static readonly Vector PveTreasure = new Vector(2, 0), PveFight = new Vector(0, 2), PveMine = new Vector(1, 1),
             PveWork = new Vector(2, 2), PveCampaign = new Vector(3, 0), PveIsle = new Vector(1, 0);
+        // An hour at double speed for a few gems, for the mine and the barracks.
+        private static readonly BoostConfig Boost = new BoostConfig { Duration = TimeSpan.FromHours(1), Power = 2, Cost = new Cost(ResourceId.Gems, 5) };
 
         public static Config Make(LogMaker.Factory logFactory, IIoProvider ioProvider)
         {
@@ -73,9 +76,40 @@ namespace GameServer
                     EndDialogue = new Dialog { Items = new[] { new DialogItem("pirate", "barracks_built", null) } } },
                 new Quest { Id = TreasureQuest, Name = "treasure", Points = new[] { PveTreasure }, ExtraData = string.Empty,
                     CompleteCondition = TakeTreasureCondition.Instance, FinishAction = new GiveArtifactAction(1), Reward = new Resources { Gems = 3 }, RewardType = RewardType.Delayed },
+                // The tutorial (QuestsUtils), each step taken once the one before is complete: the intro
+                // closes the first, the cannon and the campaign's first level the next two, the robots'
+                // attack (a replay on the city) the fourth; a tap closes each of the others.
+                Talk(TutorialStart, "tutorial_intro", 0, TapCloseCondition.Instance),
+                Talk(100025, "tutorial_cannon", TutorialStart, new BuildCondition(new[] { Cannon }, 1, 1)),
+                Talk(100040, "tutorial_campaign", 100025, new CompleteCampaignLevelCondition(Campaign, 1)),
+                Talk(100050, "tutorial_robots", 100040, TapCloseCondition.Instance, "(robots attack!)"),
+                Talk(100055, "tutorial_after_robots", 100050, TapCloseCondition.Instance),
+                Talk(100070, "tutorial_after_revenge", 100055, TapCloseCondition.Instance),
+                Talk(100168, "tutorial_sail_home", 100070, TapCloseCondition.Instance),
+                Talk(100170, "tutorial_preparations", 100168, TapCloseCondition.Instance),
+                Talk(TutorialComplete, "tutorial_complete", 100170, TapCloseCondition.Instance),
+                // After the tutorial, the robot waves (HomeSceneLayer.HaveRoboWaves) until the first is beaten.
+                Talk(FirstRobotsQuest, "first_robots", TutorialComplete, new ZorgWaveCondition(100)),
+                // The observatory's talk at HQ levels 1 and 2 (QuestObservatory): a dialog, never taken.
+                new Quest { Id = ObservatoryQuest, Name = "observatory", Points = new Vector[0], ExtraData = string.Empty, StartCondition = NeverCondition.Instance,
+                    StartDialogue = new Dialog { Items = new[] { new DialogItem("pirate", "observatory", null) } } },
             };
             config.Campaign.Descriptions = new[] { CampaignOne() };
             return config;
+        }
+
+        /// <summary>
+        /// A quest whose start dialog is one line, taken once the quest before it is complete
+        /// (0: at once).
+        /// </summary>
+        private static Quest Talk(int id, string name, int after, IQuestCondition complete, string extraData = "")
+        {
+            return new Quest
+            {
+                Id = id, Name = name, Points = new Vector[0], ExtraData = extraData, CompleteCondition = complete,
+                StartCondition = after == 0 ? null : new CompleteQuestCondition(new[] { after }),
+                StartDialogue = new Dialog { Items = new[] { new DialogItem("pirate", name, null) } },
+            };
         }
 
         private static void Buildings(BuildingConfig config)
@@ -88,10 +122,11 @@ namespace GameServer
             config.ClanBunkerPosition = new FVector(5.5f, 5.5f);
             config.Descriptions = new[]
             {
-                Building(Hq, "hq", "Generic", 4, 1, 2, 500, 2000, l => l),
-                Building(GoldMine, "gold_mine", "Mine", 3, 3, 2, 150, 400, l => { ((MineLevel) l).ProductionResource = ResourceId.Gold; ((MineLevel) l).Production = 360; ((MineLevel) l).Capacity = 500; return l; }),
+                // The HQ stores gold and steam, so a new city has room for both.
+                Building(Hq, "hq", "Storage", 4, 1, 2, 500, 2000, l => { ((StorageLevel) l).Capacities = new[] { new ResourceCapacity { Resource = ResourceId.Gold, Capacity = 2000 }, new ResourceCapacity { Resource = ResourceId.Steam, Capacity = 2000 } }; return l; }),
+                Building(GoldMine, "gold_mine", "Mine", 3, 3, 2, 150, 400, l => { ((MineLevel) l).ProductionResource = ResourceId.Gold; ((MineLevel) l).Production = 360; ((MineLevel) l).Capacity = 500; ((MineLevel) l).Boost = Boost; return l; }),
                 Building(GoldStorage, "gold_storage", "Storage", 3, 2, 2, 300, 600, l => { ((StorageLevel) l).Capacities = new[] { new ResourceCapacity { Resource = ResourceId.Gold, Capacity = 5000 } }; return l; }),
-                Building(Barracks, "barracks", "Producer", 3, 2, 2, 200, 500, l => { ((ProducerLevel) l).ProduceType = WeaponType.Unit; ((ProducerLevel) l).QueueLength = 20; return l; }),
+                Building(Barracks, "barracks", "Producer", 3, 2, 2, 200, 500, l => { ((ProducerLevel) l).ProduceType = WeaponType.Unit; ((ProducerLevel) l).QueueLength = 20; ((ProducerLevel) l).Boost = Boost; return l; }),
                 Building(SpellFactory, "spell_factory", "Producer", 3, 1, 1, 500, 500, l => { ((ProducerLevel) l).ProduceType = WeaponType.Spell; ((ProducerLevel) l).QueueLength = 2; return l; }),
                 Building(Laboratory, "laboratory", "Laboratory", 3, 1, 2, 400, 500, l => l),
                 Building(Camp, "camp", "Camp", 3, 2, 2, 100, 400, l => { ((CampLevel) l).Capacity = 20; return l; }),
@@ -184,14 +219,20 @@ namespace GameServer
         {
             config.Descriptions = new[]
             {
-                new ObstacleDescription { Id = Grave, Name = "grave", Width = (FInt) 1, Height = (FInt) 1, CollectCost = new Cost(ResourceId.Gold, 0), CollectTime = TimeSpan.Zero, RewardResource = ResourceId.Gold, Group = (int) BelriNex.Model.User.ObstacleGroup.Graves, Weight = 1, Rewards = new ObstacleReward[0] },
-                new ObstacleDescription { Id = 2, Name = "ice_king_tower", Width = (FInt) 2, Height = (FInt) 2, CollectCost = new Cost(ResourceId.Gold, 500), CollectTime = TimeSpan.FromMinutes(5), RewardResource = ResourceId.Gems, Group = (int) BelriNex.Model.User.ObstacleGroup.Airplanes, Weight = 1, Rewards = new ObstacleReward[0] },
-                new ObstacleDescription { Id = Tree, Name = "tree", Width = (FInt) 2, Height = (FInt) 2, CollectCost = new Cost(ResourceId.Gold, 100), CollectTime = TimeSpan.FromSeconds(10), RewardResource = ResourceId.Gems, Group = (int) BelriNex.Model.User.ObstacleGroup.Airplanes, Weight = 1, Rewards = new ObstacleReward[0] },
-                new ObstacleDescription { Id = Observatory, Name = "observatory", Width = (FInt) 2, Height = (FInt) 2, CollectCost = new Cost(ResourceId.Gold, 1000), CollectTime = TimeSpan.FromSeconds(10), RewardResource = ResourceId.Gems, Group = (int) BelriNex.Model.User.ObstacleGroup.Airplanes, Weight = 1, Rewards = new ObstacleReward[0] },
+                new ObstacleDescription { Id = Grave, Name = "grave", Width = (FInt) 1, Height = (FInt) 1, CollectCost = new Cost(ResourceId.Gold, 0), CollectTime = TimeSpan.Zero, RewardResource = ResourceId.Gold, Group = (int) BelriNex.Model.User.ObstacleGroup.Graves, Weight = 1, Rewards = Reward(10) },
+                new ObstacleDescription { Id = 2, Name = "ice_king_tower", Width = (FInt) 2, Height = (FInt) 2, CollectCost = new Cost(ResourceId.Gold, 500), CollectTime = TimeSpan.FromMinutes(5), RewardResource = ResourceId.Gems, Group = (int) BelriNex.Model.User.ObstacleGroup.Airplanes, Weight = 1, Rewards = Reward(5) },
+                new ObstacleDescription { Id = Tree, Name = "tree", Width = (FInt) 2, Height = (FInt) 2, CollectCost = new Cost(ResourceId.Gold, 100), CollectTime = TimeSpan.FromSeconds(10), RewardResource = ResourceId.Gems, Group = (int) BelriNex.Model.User.ObstacleGroup.Airplanes, Weight = 1, Rewards = Reward(5) },
+                new ObstacleDescription { Id = Observatory, Name = "observatory", Width = (FInt) 2, Height = (FInt) 2, CollectCost = new Cost(ResourceId.Gold, 1000), CollectTime = TimeSpan.FromSeconds(10), RewardResource = ResourceId.Gems, Group = (int) BelriNex.Model.User.ObstacleGroup.Airplanes, Weight = 1, Rewards = Reward(5) },
             };
             config.Groups = new[] { new ObstacleGroupConfig(), new ObstacleGroupConfig() };
             config.InitialObstaclesVersion = 1;
             config.InitialObstacles = new[] { new InitialObstacle { Description = Tree, Position = new FVector(10, 30) }, new InitialObstacle { Description = Observatory, Position = new FVector(34, 10) } };
+        }
+
+        // The whole count at every HQ level: a removal's roll is below 100.
+        private static ObstacleReward[] Reward(int count)
+        {
+            return new[] { new ObstacleReward { Count = count, Probability = 100 } };
         }
 
         private static void Shop(ShopConfig config)
@@ -202,18 +243,26 @@ namespace GameServer
                 { "defence", new[] { Cannon, Mortar, Wall, Trap } },
             };
             config.Shield = new Dictionary<TimeSpan, ShieldInfo> { { TimeSpan.FromDays(1), new ShieldInfo { Price = 100, Cooldown = TimeSpan.FromDays(2) } } };
-            config.Treasure = new TreasureInfo[0];
+            config.Treasure = new[] { new TreasureInfo { Percent = 10, Resource = ResourceId.Gold }, new TreasureInfo { Percent = 10, Resource = ResourceId.Steam } };
             config.ResourcePrices = new[] { new ResourcePrice { Count = 1, Price = 1 }, new ResourcePrice { Count = 1000, Price = 10 } };
             config.RealGoods = new[]
             {
                 // A gem pack is sold at any time; the others are offers.
                 new RealGood { Id = "gems_100", Amount = 100, Price = 99, Limit = TimeSpan.MaxValue },
+                // The pack the debug base builder buys its gems with (DebugBuild).
+                new RealGood { Id = "gems5", Amount = 10000, Price = 100, Limit = TimeSpan.MaxValue },
                 new RealGood { Id = "builder_pack", Amount = 50, Price = 199, Extra = RealGoodExtra.Builder },
                 // The builder offers the client makes (Offers.ClientOfferChoose).
                 new RealGood { Id = "builder1", Amount = 50, Price = 199, Extra = RealGoodExtra.Builder, Limit = TimeSpan.FromDays(1) },
                 // The builder1 offer as the client sells it where offers are cheap (PaymentUtils.PatchOffer).
                 new RealGood { Id = "builder1plus", Amount = 80, Price = 199, Extra = RealGoodExtra.Builder, Limit = TimeSpan.FromDays(1) },
                 new RealGood { Id = "builder2", Amount = 100, Price = 299, Extra = RealGoodExtra.Builder },
+                // The gem offers the server picks for paying players (Offers.ServerOfferChoose).
+                new RealGood { Id = "gems1plus", Amount = 150, Price = 2, Limit = TimeSpan.FromDays(1) },
+                new RealGood { Id = "gems2plus", Amount = 600, Price = 5, Limit = TimeSpan.FromDays(1) },
+                new RealGood { Id = "gems3plus", Amount = 1300, Price = 10, Limit = TimeSpan.FromDays(1) },
+                new RealGood { Id = "gems4plus", Amount = 2800, Price = 20, Limit = TimeSpan.FromDays(1) },
+                new RealGood { Id = "gems5plus", Amount = 7500, Price = 50, Limit = TimeSpan.FromDays(1) },
             };
         }
 
@@ -235,13 +284,18 @@ namespace GameServer
             config.ShieldTimings = new[] { new ShieldTiming { Destroyed = 30, Duration = TimeSpan.FromHours(12), DurationLo = TimeSpan.FromHours(16) } };
             config.LootMultiplierBase = 100;
             config.LootMultipliers = new[] { 100, 100, 100 };
-            config.Leagues = new[] { new LeagueInfo { Name = "bronze", Min = 0, Max = 1000, Reward = 100 }, new LeagueInfo { Name = "silver", Min = 1000, Max = 100000, Reward = 200 } };
+            // Thirteen leagues, 500 rating points apart; the last has no ceiling to speak of.
+            config.Leagues = new LeagueInfo[13];
+            for (var i = 0; i != config.Leagues.Length; ++i)
+                config.Leagues[i] = new LeagueInfo { Name = "league" + i, Min = i * 500, Max = i == 12 ? 100000 : i * 500 + 500, Reward = 100 * (i + 1) };
             config.RatingGain = new RatingGain { Damage = 20, Hq = 5, Rating = 1 };
             config.RevengeMultiplier = 1.5f;
             config.FakeDefenceIntervals = new KeyValuePair<TimeSpan, TimeSpan>[0];
             config.BotArmies = new BotArmy[0];
-            config.RoboWaves = new RoboWave[0];
-            config.ClanWarRewardPoints = new KeyValuePair<int, int>[0];
+            // The wave after HQ level 1's.
+            config.RoboWaves = new[] { new RoboWave { Id = 100, Reward = new Resources { Gems = 5 }, Army = new[] { new Weapon(WeaponType.Unit, Robot, 1, 3) } } };
+            // Indexed by stars: the attacker's and the defender's shares of the defender's points, in 1/10000.
+            config.ClanWarRewardPoints = new[] { new KeyValuePair<int, int>(0, 0), new KeyValuePair<int, int>(3000, 1000), new KeyValuePair<int, int>(6000, 2000), new KeyValuePair<int, int>(10000, 3000) };
             config.ClanWarReward = new KeyValuePair<int, int>[0];
         }
 
@@ -286,7 +340,12 @@ namespace GameServer
             campaign.Levels = new[]
             {
                 new CampaignLevel { Id = 1, Name = "cove", Resources = new Resources { Gold = 300 }, Parents = new int[0],
-                    Defender = new Defender { Buildings = new DefenderBuilding[0], Obstacles = new DefenderObstacle[0], ClanUnits = new Weapon[0], HqLevel = 1, Level = 1 } },
+                    Defender = new Defender { Buildings = new[]
+                    {
+                        new DefenderBuilding { DescriptionId = Hq, Level = 1, Position = new FVector(22, 22) },
+                        new DefenderBuilding { DescriptionId = GoldMine, Level = 1, Position = new FVector(16.5f, 22.5f) },
+                        new DefenderBuilding { DescriptionId = Cannon, Level = 1, Position = new FVector(27.5f, 22.5f) },
+                    }, Obstacles = new DefenderObstacle[0], ClanUnits = new Weapon[0], HqLevel = 1, Level = 1 } },
             };
             return campaign;
         }

@@ -60,6 +60,8 @@ namespace Game.Tests.Model
         [Fact]
         public void MineCollectsIntoStorage()
         {
+            // The HQ's storage filled to the brim.
+            _user.City.Resources.Add(ResourceId.Gold, 1000, ResourceChangeReason.Admin);
             _user.Complete(_user.Now + TimeSpan.FromMinutes(10));
             Assert.Equal(ChangeCityReply.StorageFilled, _user.Collect(Index(PlainConfig.GoldMine), true));
             BuildAndFinish(PlainConfig.GoldStorage, 30.5f, 30.5f);

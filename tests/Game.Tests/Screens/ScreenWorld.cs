@@ -39,11 +39,11 @@ namespace Game.Tests.Screens
         private readonly List<Context> _others = new List<Context>();
         private readonly int _port;
 
-        public ScreenWorld() : this(false)
+        public ScreenWorld() : this(false, false)
         {
         }
 
-        private ScreenWorld(bool fromMain)
+        private ScreenWorld(bool fromMain, bool newPlayer)
         {
             File.Delete(_keyFile);
             _server = new GameServer.Server(_keyFile);
@@ -58,6 +58,12 @@ namespace Game.Tests.Screens
                 _main = Player.FirstScene.Create("127.0.0.1", port, Player.FirstScene.RootKey(_keyFile));
                 RunUntil(() => Share.UiEngine?.Scenes.TopScene is HomeScene);
                 Client = Share.Client;
+                // Past the tutorial, as the settings' debug button leaves a player.
+                if (!newPlayer)
+                {
+                    QuestsUtils.CompleteTutorialQuests();
+                    Share.PrimaryScenes.QuestDialog.Close();
+                }
                 return;
             }
             _context = new Context(port, GameServer.Server.PublicKey(_keyFile));
@@ -93,7 +99,12 @@ namespace Game.Tests.Screens
         /// The program as the player example starts it: Main against the server stand-in, on the
         /// frame loop, up to the home scene.
         /// </summary>
-        public static ScreenWorld Home() => new ScreenWorld(true);
+        public static ScreenWorld Home() => new ScreenWorld(true, false);
+
+        /// <summary>
+        /// The program started as Home does, for a new player: in the tutorial.
+        /// </summary>
+        public static ScreenWorld NewPlayer() => new ScreenWorld(true, true);
 
         public BelriNex.Client.Net.Client Client { get; }
 
