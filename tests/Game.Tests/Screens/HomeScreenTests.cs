@@ -54,6 +54,24 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheArmyScreensSpellTabQueuesTheSpellInTheSpellFactory()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var factory = world.Built<ProducerBuilding>(PlainConfig.SpellFactory);
+
+                Share.PrimaryScenes.ShowArmy(factory);
+                var layer = Assert.IsType<ArmyScene>(Share.Scenes.TopScene).Layer;
+                var brew = layer.ProducerView.ProductionList.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
+                var press = new PointerEventData(EventSystem.current);
+                brew.OnPointerDown(press);
+                brew.OnPointerUp(press);
+
+                Assert.Equal(1, factory.QueueCount);
+            }
+        }
+
+        [Fact]
         public void TheLabsResearchButtonStartsResearchingTheChosenUnit()
         {
             using (var world = ScreenWorld.Home())

@@ -214,7 +214,7 @@ namespace Game.Tests.Screens
 
         private static GameObject Child(Component parent, string name)
         {
-            var child = new GameObject(name);
+            var child = new GameObject(name, typeof(RectTransform));
             child.transform.SetParent(parent.transform, false);
             return child;
         }

@@ -69,6 +69,22 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheProfileListsTheSpellsOfThePlayersSpellFactory()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Built<ProducerBuilding>(PlainConfig.SpellFactory);
+
+                var panel = ScreenWorld.Screen<UserInfoPanel>();
+                panel.AchievementPanelPrefab = ScreenWorld.Screen<AchievementPanel>().gameObject;
+                panel.SetUser(Share.User.Id);
+
+                Assert.True(panel.SpellsLabel.activeSelf);
+                Assert.Equal(PlainConfig.Explosion, panel.SpellsContent.GetComponentInChildren<WeaponPanelScript>().DescriptionId);
+            }
+        }
+
+        [Fact]
         public void AVisitShowsTheOtherPlayersCity()
         {
             using (var world = ScreenWorld.Home())

@@ -230,11 +230,10 @@ namespace BelriNex.Model.Config
                 else if (level is ProducerLevel)
                 {
                     var producerLevel = (ProducerLevel) level;
-                    // A producer of spells takes the Laboratory role, and any other producer takes
-                    // the Barrack role. A LaboratoryLevel building later in the list can overwrite
-                    // that Laboratory slot.
+                    // A producer of spells takes the SpellFactory role, and any other producer takes
+                    // the Barrack role.
                     SetSpecialBuilding(producerLevel.ProduceType == WeaponType.Spell
-                        ? SpecialBuilding.Laboratory
+                        ? SpecialBuilding.SpellFactory
                         : SpecialBuilding.Factory, desc);
                 }
                 else if (level is MineLevel)
