@@ -25,6 +25,7 @@ namespace GameServer
         public static readonly Vector PveHq = new Vector(0, 0);
         public static readonly Vector PveTreasure = new Vector(2, 0), PveFight = new Vector(0, 2), PveMine = new Vector(1, 1),
             PveWork = new Vector(2, 2), PveCampaign = new Vector(3, 0), PveIsle = new Vector(1, 0);
+        public static readonly Vector PveRemoteTreasure = new Vector(3, 1);
 
         public static Config Make(LogMaker.Factory logFactory, IIoProvider ioProvider)
         {
@@ -256,6 +257,7 @@ namespace GameServer
             }
             Put(cells, PveIsle).Isle = true;
             Put(cells, PveTreasure).Content = new PveTreasure { Id = 1, Resources = new Resources { Gold = 100 }, Quest = TreasureQuest };
+            Put(cells, PveRemoteTreasure).Content = new PveTreasure { Id = 2, Resources = new Resources { Gold = 50 }, Remote = true };
             Put(cells, PveFight).Content = new PveFight { Id = 1, Monsters = new[] { new KeyValuePair<int, int>(1, 2) } };
             Put(cells, PveMine).Content = new PveMine { Id = 1, Resources = new Resources { Steam = 80 } };
             Put(cells, PveWork).Content = new PveWork { Id = 1, Name = "wreck", Time = TimeSpan.FromMinutes(3), Reward = new Resources { Gold = 60 } };

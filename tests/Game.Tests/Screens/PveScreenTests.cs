@@ -59,6 +59,21 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TappingARemoteTreasureBringsItAboardWhereverTheShipIs()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                OpenSea(world);
+                var map = Share.User.Pve.Map;
+
+                Object.FindObjectsOfType<PveIcon>().Single(i => i.gameObject.activeInHierarchy && i.name.StartsWith("PveCollectTreasure")).OnClickButton();
+
+                Assert.Equal(50, map.Ship.Hold.Gold.Value);
+                Assert.Null(map[PlainConfig.PveRemoteTreasure].Content);
+            }
+        }
+
+        [Fact]
         public void TheWrecksTipStartsWorkOnlyWithTheShipBesideIt()
         {
             using (var world = ScreenWorld.Home())

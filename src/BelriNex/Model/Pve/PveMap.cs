@@ -177,13 +177,22 @@ namespace BelriNex.Model.Pve
         }
 
         /// <summary>
-        /// Collects a revealed mine into the player's storages.
+        /// Collects a revealed mine into the player's storages, or a revealed remote treasure
+        /// into the ship's hold.
         /// </summary>
         public PveReply Collect(Vector point, bool doIt)
         {
             if (!Revealed(point))
                 return PveReply.NotRevealed;
-            var mine = this[point].Content as PveMine;
+            var content = this[point].Content;
+            var treasure = content as PveTreasure;
+            if (treasure != null && treasure.Remote)
+            {
+                if (doIt)
+                    Pick(point, treasure);
+                return PveReply.Success;
+            }
+            var mine = content as PveMine;
             if (mine == null)
                 return PveReply.NotExist;
             if (!Collectable(mine.Id))
@@ -422,14 +431,18 @@ namespace BelriNex.Model.Pve
 
         void IPvePathContext.Pickup(PveTreasure treasure, PveEvent evt, IList<PveEvent> events)
         {
-            var point = evt.Position;
+            evt.Content = new PvePickedTreasure { Resources = treasure.Resources };
+            events.Add(evt);
+            Pick(evt.Position, treasure);
+        }
+
+        private void Pick(Vector point, PveTreasure treasure)
+        {
             if (Dynamic.ContainsKey(point))
                 Dynamic.Remove(point);
             else
                 PickedSet.Add(treasure.Id);
             Ship.AddResources(treasure.Resources);
-            evt.Content = new PvePickedTreasure { Resources = treasure.Resources };
-            events.Add(evt);
             Modified();
             if (TreasurePicked != null)
                 TreasurePicked(point, treasure);
