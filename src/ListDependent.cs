@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
 
 /// <summary>
 /// Editor helper that gathers assets depending on sourceAssets into the dependent list.
@@ -20,4 +23,14 @@ public class ListDependent : MonoBehaviour {
   /// Not serialized, because it is private and has no SerializeField.
   /// </summary>
   private List<string> srcAssetPaths;
+
+#if UNITY_EDITOR
+  public void SetList() {
+    srcAssetPaths = sourceAssets.ConvertAll(a => AssetDatabase.GetAssetPath(a));
+    dependent.Clear();
+    foreach (var path in AssetDatabase.GetDependencies(srcAssetPaths.ToArray(), recursiveSearch))
+      if (!srcAssetPaths.Contains(path))
+        dependent.Add(AssetDatabase.LoadMainAssetAtPath(path));
+  }
+#endif
 }

@@ -85,6 +85,12 @@ namespace MeshGenerate.LineRender {
       g.Generate();
     }
 
+#if UNITY_EDITOR
+    public void SaveToAsset() {
+      SaveMeshToAsset_Comp.Save(GetComponent<MeshFilter>().sharedMesh, name);
+    }
+#endif
+
     public enum UVsModes {
       StretchEnds,
       StretchLine

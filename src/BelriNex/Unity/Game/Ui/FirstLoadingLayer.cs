@@ -59,6 +59,22 @@ namespace BelriNex.Unity.Game.Ui
 		[Button("SetRegularImages")]
 		public bool RegularImages;
 
+		public void SetWebImages()
+		{
+			ShowImages(true);
+		}
+
+		public void SetRegularImages()
+		{
+			ShowImages(false);
+		}
+
+		private void ShowImages(bool web)
+		{
+			WebImagesRoot.SetActive(web);
+			RegularImagesRoot.SetActive(!web);
+		}
+
 		public void Update()
 		{
 			// While the company logo is shown, hints and progress are frozen; the first Update
