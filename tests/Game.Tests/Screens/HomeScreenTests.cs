@@ -35,39 +35,23 @@ namespace Game.Tests.Screens
             }
         }
 
-        [Fact]
-        public void TheArmyScreensTrainButtonQueuesTheUnitInTheBarracks()
+        [Theory]
+        [InlineData(PlainConfig.Barracks)]
+        [InlineData(PlainConfig.SpellFactory)]
+        public void TheArmyScreensTrainButtonQueuesTheWeaponInItsProducer(int producer)
         {
             using (var world = ScreenWorld.Home())
             {
-                var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
+                var building = world.Built<ProducerBuilding>(producer);
 
-                Share.PrimaryScenes.ShowArmy(barracks);
+                Share.PrimaryScenes.ShowArmy(building);
                 var layer = Assert.IsType<ArmyScene>(Share.Scenes.TopScene).Layer;
                 var train = layer.ProducerView.ProductionList.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
                 var press = new PointerEventData(EventSystem.current);
                 train.OnPointerDown(press);
                 train.OnPointerUp(press);
 
-                Assert.Equal(1, barracks.QueueCount);
-            }
-        }
-
-        [Fact]
-        public void TheArmyScreensSpellTabQueuesTheSpellInTheSpellFactory()
-        {
-            using (var world = ScreenWorld.Home())
-            {
-                var factory = world.Built<ProducerBuilding>(PlainConfig.SpellFactory);
-
-                Share.PrimaryScenes.ShowArmy(factory);
-                var layer = Assert.IsType<ArmyScene>(Share.Scenes.TopScene).Layer;
-                var brew = layer.ProducerView.ProductionList.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
-                var press = new PointerEventData(EventSystem.current);
-                brew.OnPointerDown(press);
-                brew.OnPointerUp(press);
-
-                Assert.Equal(1, factory.QueueCount);
+                Assert.Equal(1, building.QueueCount);
             }
         }
 
