@@ -153,6 +153,8 @@ namespace GameServer
             }
             if (player.User == null)
                 player.User = MakeUser(player.Id);
+            // Quests whose start holds are taken on each enter: a new player's tutorial.
+            player.User.Pve.Enter(DateTime.UtcNow);
             SendCity(player, clientTime);
             connection.Send(1, 4, 3472063381u, null);
             SendMail(player, player.Mail.Where(m => mail == null || !mail.Contains(m.Id)));
@@ -179,8 +181,8 @@ namespace GameServer
 
         /// <summary>
         /// Debug calls: AttackMe (1) records a defence and Reset (2) starts the player's city afresh,
-        /// each sending the city; ChangeLevel (12) and AddResource (13) are done on the city it
-        /// holds, as the client does on its own.
+        /// each sending the city; ChangeLevel (12), AddResource (13) and CompleteQuest (21) are done
+        /// on the city it holds, as the client does on its own.
         /// </summary>
         private void Debug(Player player, int ordinal, ByteReader reader)
         {
@@ -199,6 +201,8 @@ namespace GameServer
                 BuildingActions.ChangeLevel(player.User, reader.Read7BitEncodedInt(), reader.Read7BitEncodedInt(), true);
             else if (ordinal == 13)
                 player.User.City.Resources.Add((ResourceId)reader.Read7BitEncodedInt(), reader.Read7BitEncodedInt(), ResourceChangeReason.Admin);
+            else if (ordinal == 21)
+                player.User.Pve.Quests.Complete(reader.Read7BitEncodedInt());
         }
 
         /// <summary>
