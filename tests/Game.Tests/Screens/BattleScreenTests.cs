@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
@@ -60,6 +62,8 @@ namespace Game.Tests.Screens
             using (var world = ScreenWorld.Home())
             {
                 var scene = Share.PrimaryScenes.BattleScene;
+                world.Frames(1);
+                Assert.True(Share.PrimaryScenes.HomeScene.Layer.RoboWaves.gameObject.activeSelf);
 
                 Wave();
                 world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle.CurrentTick > 100);
@@ -93,6 +97,37 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheTutorialsRobotAttackReplaysOnTheCityItsCannonDefendsAndLeavesGravesATapCollects()
+        {
+            using (var world = ScreenWorld.NewPlayer())
+            {
+                var scene = Share.PrimaryScenes.BattleScene;
+                var dialog = Share.PrimaryScenes.QuestDialog;
+                // The intro's end, the cannon and the campaign's first level take the tutorial to the robots.
+                Share.Client.Pve.TapClose(PlainConfig.TutorialStart, true);
+                world.Built<TowerBuilding>(PlainConfig.Cannon);
+                Share.Client.Debug.CompleteQuest(100040);
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle?.CurrentTick > 30);
+                Assert.Equal(1, scene.Battle.FakeLevel);
+                Assert.Equal(BattleMode.Replay, scene.Battle.Mode);
+
+                // The replay waits on the robots' dialog, then plays to its end.
+                world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });
+                world.RunUntil(() => Share.Scenes.TopScene != scene);
+                Assert.Equal(100055, QuestsUtils.TutorialQuest());
+                var graves = Obstacles().Where(o => o.IsGrave).ToArray();
+                Assert.NotEmpty(graves);
+
+                var gold = (int)Share.City.Resources.Value.Gold;
+                CityScreenTests.Tap(world, graves[0].Position);
+                Assert.Equal(gold + 10 * graves.Length, (int)Share.City.Resources.Value.Gold);
+                Assert.DoesNotContain(Obstacles(), o => o.IsGrave);
+            }
+        }
+
+        private static IEnumerable<Obstacle> Obstacles() => Enumerable.Range(0, Share.City.Obstacles.Count).Select(i => Share.City.Obstacles[i]);
+
+        [Fact]
         public void TheRobotWaveReplaysEndButtonLeavesItForHome()
         {
             using (var world = ScreenWorld.Home())
@@ -111,7 +146,6 @@ namespace Game.Tests.Screens
         // The robot wave button's attack on the next wave after HQ level 1's.
         private static void Wave()
         {
-            Share.ConfigCity.Raid.RoboWaves = new[] { new RoboWave { Id = 100, Army = new[] { new Weapon(WeaponType.Unit, PlainConfig.Robot, 1, 3) } } };
             Share.PrimaryScenes.HomeScene.Layer.RoboWaves.OnAttackButtonClick();
         }
 

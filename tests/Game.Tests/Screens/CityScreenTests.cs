@@ -17,7 +17,7 @@ namespace Game.Tests.Screens
     public class CityScreenTests
     {
         // A tap where the camera shows a point of the city.
-        private static void Tap(ScreenWorld world, Common.Geometry.FVector at)
+        internal static void Tap(ScreenWorld world, Common.Geometry.FVector at)
         {
             Input.mousePosition = Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(new Vector3(at.X.ToFloat(), 0, at.Y.ToFloat()));
             Input.SetKey(KeyCode.Mouse0, true);
@@ -53,10 +53,12 @@ namespace Game.Tests.Screens
                 Tap(world, tree.Position);
                 Assert.Same(tree, home.SelectedCityObject);
                 var gold = (int)Share.City.Resources.Value.Gold;
+                var gems = (int)Share.City.Resources.Value.Gems;
                 Object.FindObjectOfType<SelectionLayer>().RemoveObstacle.Button.onClick.Invoke();
                 Assert.Equal(gold - 100, (int)Share.City.Resources.Value.Gold);
                 Share.Client.Debug.SkipTime(TimeSpan.FromMinutes(1));
                 Assert.DoesNotContain(tree, Enumerable.Range(0, Share.City.Obstacles.Count).Select(i => Share.City.Obstacles[i]));
+                Assert.Equal(gems + 5, (int)Share.City.Resources.Value.Gems);
             }
         }
 
@@ -76,6 +78,26 @@ namespace Game.Tests.Screens
                 world.Frames(3);
                 Assert.True(layer.TalkButton.gameObject.activeSelf);
                 Assert.False(layer.RemoveObstacle.gameObject.activeSelf);
+
+                layer.TalkButton.Button.onClick.Invoke();
+                Assert.True(Share.PrimaryScenes.QuestDialog.Active);
+                Assert.Equal(PlainConfig.ObservatoryQuest, Share.PrimaryScenes.QuestDialog.Quest);
+            }
+        }
+
+        [Fact]
+        public void TheBoostButtonSpeedsTheBarracksUpForItsGems()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
+                var gems = (int)Share.City.Resources.Value.Gems;
+                Tap(world, barracks.Position);
+
+                Object.FindObjectOfType<SelectionLayer>().BoostButton.Button.onClick.Invoke();
+
+                Assert.Equal(gems - 5, (int)Share.City.Resources.Value.Gems);
+                Assert.Equal(Share.City.Now + TimeSpan.FromHours(1), barracks.BoostStop, TimeSpan.FromSeconds(5));
             }
         }
 

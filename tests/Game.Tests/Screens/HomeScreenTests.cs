@@ -4,6 +4,7 @@ using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
+using BelriNex.Unity.Game.Ui.Intro;
 using Common.Geometry;
 using GameServer;
 using UnityEngine;
@@ -32,6 +33,23 @@ namespace Game.Tests.Screens
                 Assert.Same(barracks, built.Description);
                 Assert.Equal(cell, built.Position);
                 Assert.Same(built, home.SelectedCityObject);
+            }
+        }
+
+        [Fact]
+        public void ANewPlayersTutorialOpensWithItsFirstDialogWhoseEndPlaysTheIntro()
+        {
+            using (var world = ScreenWorld.NewPlayer())
+            {
+                var dialog = Share.PrimaryScenes.QuestDialog;
+                world.RunUntil(() => dialog.Active);
+                Assert.Equal(PlainConfig.TutorialStart, dialog.Quest);
+
+                world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });
+                world.RunUntil(() => Share.Scenes.TopScene is IntroScene);
+
+                Assert.IsType<IntroScene>(Share.Scenes.TopScene);
+                Assert.Equal(PlainConfig.TutorialStart, QuestsUtils.TutorialQuest());
             }
         }
 
