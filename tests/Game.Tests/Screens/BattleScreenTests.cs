@@ -5,9 +5,11 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Pve;
 using GameServer;
+using Unity.GameEngine;
 using UnityEngine;
 using Xunit;
 
@@ -128,6 +130,32 @@ namespace Game.Tests.Screens
         private static IEnumerable<Obstacle> Obstacles() => Enumerable.Range(0, Share.City.Obstacles.Count).Select(i => Share.City.Obstacles[i]);
 
         [Fact]
+        public void ACampaignLevelsRaidEndedAtItsFirstStarKeepsTheStarAndShowsTheResult()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Train(world, 20);
+                var level = Share.ConfigCity.Campaign.LevelInfo(PlainConfig.Campaign, 1);
+                var scene = Share.PrimaryScenes.BattleScene;
+                ScreenWorld.Screen<PveCampaignLayer>().PveBattle(level);
+                Share.PrimaryScenes.PveWhatArmyScene.Layer.OnBaseButton();
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle != null);
+                world.Frames(11);
+
+                // A finger held west of the level's base puts the army down; the raid is ended at its
+                // first star.
+                Hold(world, Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(new Vector3(12, 0, 22)), 60);
+                world.RunUntil(() => scene.Battle.Summary.Stars > 0);
+                Object.FindObjectOfType<BattleLayer>().OnEndBattle();
+                Object.FindObjectOfType<MessageBoxLayer>().OnAction();
+                world.RunUntil(() => Share.Scenes.TopScene is LayeredScene<BattleCompleteLayer>);
+
+                Assert.Equal(1, Share.User.Pve.LevelStatus(PlainConfig.Campaign, 1).Stars);
+                Assert.IsType<LayeredScene<BattleCompleteLayer>>(Share.Scenes.TopScene);
+            }
+        }
+
+        [Fact]
         public void TheRobotWaveReplaysEndButtonLeavesItForHome()
         {
             using (var world = ScreenWorld.Home())
@@ -149,21 +177,23 @@ namespace Game.Tests.Screens
             Share.PrimaryScenes.HomeScene.Layer.RoboWaves.OnAttackButtonClick();
         }
 
-        // Three melee units trained in a barracks.
-        private static void Train(ScreenWorld world)
+        // Melee units (three unless told) trained in a barracks.
+        private static void Train(ScreenWorld world, int count = 3)
         {
             var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
-            Share.CityService.Produce(barracks.Index, Share.ConfigCity.Unit[PlainConfig.Melee], 3, true);
+            Share.CityService.Produce(barracks.Index, Share.ConfigCity.Unit[PlainConfig.Melee], count, true);
             Share.CityService.ImmediateComplete(barracks.Index);
         }
 
-        // A finger on the screen at a point for a few frames, as a device reports it.
-        private static void Tap(ScreenWorld world, Vector2 point)
+        private static void Tap(ScreenWorld world, Vector2 point) => Hold(world, point, 2);
+
+        // A finger on the screen at a point for some frames, as a device reports it.
+        private static void Hold(ScreenWorld world, Vector2 point, int frames)
         {
             Input.mousePresent = false;
             Input.touchSupported = true;
             Input.Touches.Add(new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Began });
-            world.Frames(2);
+            world.Frames(frames);
             Input.Touches[0] = new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Ended };
             world.Frames(1);
             Input.Touches.Clear();

@@ -56,14 +56,15 @@ namespace Game.Tests.Screens
                 foreach (var root in LiveRoots())
                     Object.DestroyImmediate(root);
                 _main = Player.FirstScene.Create("127.0.0.1", port, Player.FirstScene.RootKey(_keyFile));
-                RunUntil(() => Share.UiEngine?.Scenes.TopScene is HomeScene);
-                Client = Share.Client;
-                // Past the tutorial, as the settings' debug button leaves a player.
+                // A player past the tutorial, as the settings' debug button leaves one, from the
+                // enter on.
                 if (!newPlayer)
                 {
-                    QuestsUtils.CompleteTutorialQuests();
-                    Share.PrimaryScenes.QuestDialog.Close();
+                    RunUntil(() => Share.Client != null);
+                    Share.Client.Entered += QuestsUtils.CompleteTutorialQuests;
                 }
+                RunUntil(() => Share.UiEngine?.Scenes.TopScene is HomeScene);
+                Client = Share.Client;
                 return;
             }
             _context = new Context(port, GameServer.Server.PublicKey(_keyFile));
