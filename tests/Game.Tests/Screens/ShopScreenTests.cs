@@ -53,6 +53,25 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheTreasuresSteamFillsATenthOfTheStorageForGems()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                int gems = Share.City.Resources.Value.Gems;
+                int steam = Share.City.Resources.Value.Steam;
+
+                AfterHalfASecond(world);
+                Share.PrimaryScenes.HomeScene.Layer.ResourcesController[ResourceId.Gems].OnClick();
+                world.RunUntil(() => Share.Scenes.TopScene is ShopScene);
+                // After the two gem packs, the gold and the steam fills.
+                Object.FindObjectOfType<ShopLayer>().CategoryContent.content.GetComponentsInChildren<ShopButton>()[3].OnClick();
+
+                Assert.Equal(steam + 200, (int)Share.City.Resources.Value.Steam);
+                Assert.Equal(gems - Share.ConfigCity.Shop.ResourcePrice(200, ResourceId.Steam), (int)Share.City.Resources.Value.Gems);
+            }
+        }
+
+        [Fact]
         public void TheShopsSpecialOfferStaysOnWhileTheStoreLeavesItUnpaidAndEndsBoughtOncePaid()
         {
             using (var world = ScreenWorld.Home())
@@ -87,6 +106,25 @@ namespace Game.Tests.Screens
                 Assert.True(Share.User.Offers.CurrentOffer.IsNone);
                 Assert.True(Share.User.Offers.PreviousOfferResults.Last());
                 Assert.False(offer.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void TheHomeOfferButtonOpensTheOfferAtTheStoresPriceOfItsLot()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var builder = Share.ConfigCity.Building[PlainConfig.Builder];
+                Share.CityService.Build(builder, BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, builder, new FVector(20, 20), null).Value, Rotation.R0);
+                Share.Client.City.OfferStart(SpecialOffer.FromGood("builder1"));
+
+                Share.PrimaryScenes.HomeScene.Layer.OnSpecialOfferClicked();
+                world.Frames(3);
+
+                // Sold as its cheap form (PaymentUtils.PatchOffer).
+                var layer = Share.PrimaryScenes.SpecialOfferScene.Layer;
+                Assert.Equal("builder1plus", layer.LastOffer.Value.GoodId);
+                Assert.Equal("199", layer.Price.text);
             }
         }
 

@@ -85,6 +85,22 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void MyLeagueTabShowsALeaguelessPlayerTheTiersRatings()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Object.FindObjectOfType<HomeSceneLayer>().OnRatings();
+                var panel = Object.FindObjectOfType<InfoAndRatingsLayer>().LeaderboardPanel;
+
+                panel.OnMyLeagueTabChanged(true);
+
+                // Every third league starts a tier; the top one has no ceiling to speak of.
+                Assert.Equal("2000+", panel.MyLeaguePanel.SilverLeagueRating.text);
+                Assert.Equal("100000+", panel.MyLeaguePanel.ElectricLeagueRating.text);
+            }
+        }
+
+        [Fact]
         public void AVisitShowsTheOtherPlayersCity()
         {
             using (var world = ScreenWorld.Home())
