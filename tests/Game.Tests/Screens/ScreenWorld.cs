@@ -43,7 +43,7 @@ namespace Game.Tests.Screens
         {
         }
 
-        private ScreenWorld(bool fromMain, bool newPlayer)
+        private ScreenWorld(bool fromMain, bool newPlayer, GameMode mode = GameMode.Release)
         {
             File.Delete(_keyFile);
             _server = new GameServer.Server(_keyFile);
@@ -56,6 +56,7 @@ namespace Game.Tests.Screens
                 foreach (var root in LiveRoots())
                     Object.DestroyImmediate(root);
                 _main = Player.FirstScene.Create("127.0.0.1", port, Player.FirstScene.RootKey(_keyFile));
+                _main.GameMode = mode;
                 // A player past the tutorial, as the settings' debug button leaves one, from the
                 // enter on.
                 if (!newPlayer)
@@ -106,6 +107,11 @@ namespace Game.Tests.Screens
         /// The program started as Home does, for a new player: in the tutorial.
         /// </summary>
         public static ScreenWorld NewPlayer() => new ScreenWorld(true, true);
+
+        /// <summary>
+        /// The program started as Home does, in demo mode.
+        /// </summary>
+        public static ScreenWorld Demo() => new ScreenWorld(true, false, GameMode.Demo);
 
         public BelriNex.Client.Net.Client Client { get; }
 

@@ -1,4 +1,7 @@
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui.Home;
+using Common.Geometry;
+using GameServer;
 using UnityEngine;
 using Xunit;
 
@@ -7,6 +10,19 @@ namespace Game.Tests.Screens
     public class SystemScreenTests
     {
         private class Host : MonoBehaviour { }
+
+        [Fact]
+        public void DemoModeStartsOnTheDemoBase()
+        {
+            using (var world = ScreenWorld.Demo())
+            {
+                Assert.True(Share.IsDemo);
+                Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+                var cannon = Share.City.Buildings.FindByDescripitionId(PlainConfig.Cannon);
+                Assert.Equal(new FVector(22.5f, 29.5f), cannon.Position);
+                Assert.NotNull(Share.City.Buildings.FindByDescripitionId(PlainConfig.GoldStorage));
+            }
+        }
 
         [Fact]
         public void ALoggedErrorIsKeptForTheNextReportOnceAndWithinTheLimit()
