@@ -245,7 +245,8 @@ namespace GameServer
             };
             config.Shield = new Dictionary<TimeSpan, ShieldInfo> { { TimeSpan.FromDays(1), new ShieldInfo { Price = 100, Cooldown = TimeSpan.FromDays(2) } } };
             config.Treasure = new[] { new TreasureInfo { Percent = 10, Resource = ResourceId.Gold }, new TreasureInfo { Percent = 10, Resource = ResourceId.Steam } };
-            config.ResourcePrices = new[] { new ResourcePrice { Count = 1, Price = 1 }, new ResourcePrice { Count = 1000, Price = 10 } };
+            // Up to a count beyond any storage's, as a fill to capacity asks (DebugBuild).
+            config.ResourcePrices = new[] { new ResourcePrice { Count = 1, Price = 1 }, new ResourcePrice { Count = 1000, Price = 10 }, new ResourcePrice { Count = 100000, Price = 500 } };
             config.RealGoods = new[]
             {
                 // A gem pack is sold at any time; the others are offers.

@@ -101,17 +101,12 @@ namespace Game.Tests.Screens
         /// The program as the player example starts it: Main against the server stand-in, on the
         /// frame loop, up to the home scene.
         /// </summary>
-        public static ScreenWorld Home() => new ScreenWorld(true, false);
+        public static ScreenWorld Home(GameMode mode = GameMode.Release) => new ScreenWorld(true, false, mode);
 
         /// <summary>
         /// The program started as Home does, for a new player: in the tutorial.
         /// </summary>
         public static ScreenWorld NewPlayer() => new ScreenWorld(true, true);
-
-        /// <summary>
-        /// The program started as Home does, in demo mode.
-        /// </summary>
-        public static ScreenWorld Demo() => new ScreenWorld(true, false, GameMode.Demo);
 
         public BelriNex.Client.Net.Client Client { get; }
 

@@ -1,4 +1,5 @@
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using Common.Geometry;
 using GameServer;
@@ -12,9 +13,25 @@ namespace Game.Tests.Screens
         private class Host : MonoBehaviour { }
 
         [Fact]
+        public void TheDebugBaseBuilderBuildsAndRaisesEveryBuildingToTheNextHqLevel()
+        {
+            using (var world = ScreenWorld.Home(GameMode.Debug))
+            {
+                // The settings' debug button, on a layer of its own: the settings scene's PvE base
+                // button has no label in its placeholder.
+                ScreenWorld.Screen<SettingsLayer>().OnBuildBase();
+                Object.FindObjectOfType<MessageBoxLayer>().OnAction();
+
+                Assert.Equal(2, Share.User.HqLevel);
+                Assert.NotNull(Share.City.Buildings.FindByDescripitionId(PlainConfig.Cannon));
+                Assert.Equal(0, Share.City.Workers.Count);
+            }
+        }
+
+        [Fact]
         public void DemoModeStartsOnTheDemoBase()
         {
-            using (var world = ScreenWorld.Demo())
+            using (var world = ScreenWorld.Home(GameMode.Demo))
             {
                 Assert.True(Share.IsDemo);
                 Assert.IsType<HomeScene>(Share.Scenes.TopScene);
