@@ -27,11 +27,10 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TappingAFullMineCollectsItsGoldIntoStorage()
+        public void TappingAFullMineCollectsItsGoldIntoTheHqsStorage()
         {
             using (var world = ScreenWorld.Home())
             {
-                world.Built<Building>(PlainConfig.GoldStorage);
                 var mine = (MineBuilding)Share.City.Buildings.FindByDescripitionId(PlainConfig.GoldMine);
                 var gold = (int)Share.City.Resources.Value.Gold;
                 var held = mine.ResourceAvailable();

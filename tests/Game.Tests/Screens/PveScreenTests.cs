@@ -100,7 +100,6 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                world.Built<Building>(PlainConfig.GoldStorage);
                 world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Archer], 1, 5);
                 world.Client.Debug.LoadHold(ResourceId.Gold, 1000);
                 world.RunUntil(() => Share.City.Weapons.ClanUnits.Weight > 0);
