@@ -48,12 +48,18 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheTopPlayersTabListsThePlayersRowsFromTheLeague()
+        public void MyLeagueTabShowsTheTiersRatingsAndTheTopPlayersTabThePlayersRowsFromTheLeague()
         {
             using (var world = ScreenWorld.Home())
             {
+                // One ratings layer a run: its panels are kept in a static map.
                 Object.FindObjectOfType<HomeSceneLayer>().OnRatings();
                 var panel = Object.FindObjectOfType<InfoAndRatingsLayer>().LeaderboardPanel;
+
+                // A player in no league yet is shown the tiers: every third league starts one.
+                panel.OnMyLeagueTabChanged(true);
+                Assert.Equal("2000+", panel.MyLeaguePanel.SilverLeagueRating.text);
+                Assert.Equal("100000+", panel.MyLeaguePanel.ElectricLeagueRating.text);
                 panel.TopPlayersScrollOptimizer.Prefab = ScreenWorld.Screen<LeaderboardItem>().gameObject;
 
                 // The tabs share a toggle group, as in their prefab: one turns the others off.
@@ -81,22 +87,6 @@ namespace Game.Tests.Screens
 
                 Assert.True(panel.SpellsLabel.activeSelf);
                 Assert.Equal(PlainConfig.Explosion, panel.SpellsContent.GetComponentInChildren<WeaponPanelScript>().DescriptionId);
-            }
-        }
-
-        [Fact]
-        public void MyLeagueTabShowsALeaguelessPlayerTheTiersRatings()
-        {
-            using (var world = ScreenWorld.Home())
-            {
-                Object.FindObjectOfType<HomeSceneLayer>().OnRatings();
-                var panel = Object.FindObjectOfType<InfoAndRatingsLayer>().LeaderboardPanel;
-
-                panel.OnMyLeagueTabChanged(true);
-
-                // Every third league starts a tier; the top one has no ceiling to speak of.
-                Assert.Equal("2000+", panel.MyLeaguePanel.SilverLeagueRating.text);
-                Assert.Equal("100000+", panel.MyLeaguePanel.ElectricLeagueRating.text);
             }
         }
 
