@@ -2,8 +2,6 @@
 // proxies write them) and the events it answers them with.
 using System;
 using System.Linq;
-using BelriNex.Model.Battle;
-using BelriNex.Model.Clan;
 using BelriNex.Model.Types;
 using BelriNex.Common.Net.RPC;
 using BelriNex.Model.Config;
@@ -52,9 +50,14 @@ namespace GameServer
                     Attack(player, ordinal == 14, reader);
                     break;
                 case 2 when ordinal == 15:
-                case 18 when ordinal == 3:
-                    // A cancelled or finished battle is released.
-                    connection.Send(1, 7, 2748080103u, w => { w.Write7BitEncodedInt(player.User.League); w.Write7BitEncodedInt(0); w.Write7BitEncodedInt(player.User.Rating); });
+                case 18:
+                    Battle(player, kind == 18 ? ordinal : 0, reader);
+                    break;
+                case 2 when ordinal == 17:
+                    player.User.SeenLeagueChange(reader.Read7BitEncodedInt(), reader.Read7BitEncodedInt());
+                    break;
+                case 2 when ordinal == 18:
+                    player.User.City.Obstacles.AddGraves(reader.ReadArray(r => r.ReadFVector()), true);
                     break;
                 case 17:
                     Clan(player, ordinal, reader);
@@ -71,65 +74,16 @@ namespace GameServer
                 case 19 when ordinal == 1:
                     Chat(player, reader.ReadString());
                     break;
-                case 16 when ordinal != 26 && ordinal != 38:
-                    // Every city command but ServerCity and ChangeHero starts with its header:
-                    // each is acknowledged in order. Build, move, collect and upgrade are done on
-                    // the city it holds too, at the command's time.
-                    var command = reader.Read7BitEncodedInt();
-                    var ticks = reader.ReadArray(r => r.ReadDateTime());
-                    connection.Send(16, 1, 3255964743u, w => w.Write7BitEncodedInt(command));
-                    if (ticks != null && ticks.Length > 0)
-                        player.User.Complete(ticks[ticks.Length - 1]);
-                    City(player.User, ordinal, reader);
+                case 16:
+                    CityCommand(connection, player.User, ordinal, reader);
                     break;
-                case 23 when ordinal != 8:
-                    // A PvE command's header follows its leading arguments.
-                    if (ordinal == 1)
-                        reader.ReadList(r => r.ReadVector());
-                    else if (ordinal == 3 || ordinal == 4 || ordinal == 10)
-                        reader.ReadVector();
-                    else if (ordinal == 5)
-                    {
-                        reader.ReadArray(r => r.ReadWeapon());
-                        reader.ReadArray(r => r.ReadWeapon());
-                        reader.ReadBool();
-                    }
-                    else if (ordinal == 6)
-                    {
-                        reader.Read7BitEncodedInt();
-                        reader.Read7BitEncodedInt();
-                        reader.Read7BitEncodedInt();
-                        reader.ReadBool();
-                    }
-                    else if (ordinal == 9)
-                        reader.Read7BitEncodedInt();
-                    else if (ordinal == 12)
-                        reader.ReadBool();
-                    Processed(connection, reader);
+                case 23:
+                    PveCommand(connection, player.User, ordinal, reader);
                     break;
                 default:
                     // Purchases (User 5 and 9) stay unpaid: no Payment event is ever sent.
                     break;
             }
-        }
-
-        private static void City(User user, int ordinal, ByteReader reader)
-        {
-            WorkerBuilding worker;
-            if (ordinal == 1)
-                BuildingActions.Build(user, user.Config.Building[reader.Read7BitEncodedInt()], reader.ReadFVector(), (Rotation)reader.Read7BitEncodedInt(), true, out worker);
-            else if (ordinal == 2)
-                BuildingActions.Move(user, reader.Read7BitEncodedInt(), reader.ReadFVector(), (Rotation)reader.Read7BitEncodedInt(), true);
-            else if (ordinal == 3)
-                BuildingActions.Collect(user, reader.Read7BitEncodedInt(), true);
-            else if (ordinal == 4)
-                BuildingActions.Upgrade(user, reader.Read7BitEncodedInt(), true, out worker);
-        }
-
-        private static void Processed(Connection connection, ByteReader reader)
-        {
-            var command = reader.Read7BitEncodedInt();
-            connection.Send(16, 1, 3255964743u, w => w.Write7BitEncodedInt(command));
         }
 
         /// <summary>
@@ -178,78 +132,88 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Debug calls: AttackMe (1) records a defence and Reset (2) starts the player's city afresh,
-        /// each sending the city; ChangeLevel (12) and AddResource (13) are done on the city it
-        /// holds, as the client does on its own.
+        /// Debug calls: AttackMe (1) records a defence, Reset (2) starts the player's city afresh
+        /// and SpawnGraves (9) puts graves in it, each sending the city; the calls DebugService
+        /// also does on the client's own copy are done on the city and sea it holds the same way.
         /// </summary>
-        private void Debug(Player player, int ordinal, ByteReader reader)
+        private void Debug(Player player, int ordinal, ByteReader r)
         {
-            if (ordinal == 1)
-            {
-                // AttackMe: an attack that took nothing, left as a recent defence.
-                player.User.OfflineEvents.AddDefence(NewPlayer().Id, 0, DateTime.UtcNow, new int[0]);
-                SendCity(player, DateTime.UtcNow);
-            }
-            else if (ordinal == 2)
-            {
-                player.User = MakeUser(player.Id);
-                SendCity(player, DateTime.UtcNow);
-            }
-            else if (ordinal == 12)
-                BuildingActions.ChangeLevel(player.User, reader.Read7BitEncodedInt(), reader.Read7BitEncodedInt(), true);
-            else if (ordinal == 13)
-                player.User.City.Resources.Add((ResourceId)reader.Read7BitEncodedInt(), reader.Read7BitEncodedInt(), ResourceChangeReason.Admin);
-        }
-
-        /// <summary>
-        /// The victim is another player it holds, or else a fresh one made with the project's own
-        /// User; Victim carries the attacker and the defender built from its city. A campaign
-        /// attack (PveAttack) is answered with its level's defender from the config.
-        /// </summary>
-        private void Attack(Player player, bool pve, ByteReader reader)
-        {
-            var requestId = reader.Read7BitEncodedInt();
-            reader.ReadArray(r => r.ReadDateTime());
-            reader.Read7BitEncodedInt();
-            var campaign = pve ? reader.Read7BitEncodedInt() : 0;
-            var level = pve ? reader.Read7BitEncodedInt() : 0;
-            if (pve)
-                reader.ReadBool();
-            else
-            {
-                reader.Read7BitEncodedLong();
-                reader.ReadObjectId();
-            }
-            var weapons = reader.ReadArray(r => r.ReadWeapon());
             var user = player.User;
-            var attacker = new Attacker
+            var quests = user.Pve.Quests;
+            switch (ordinal)
             {
-                Id = player.Id, HqLevel = user.HqLevel, Clan = user.Clan, League = user.League, Rating = user.Rating, Level = user.Level,
-                Weapons = weapons, ClanUnits = Weapon.EmptyWeapons, Heroes = Attacker.MakeHeroes(user.City.Buildings)
-            };
-            var victim = pve ? null : Players.Values.FirstOrDefault(p => p != player && p.User != null) ?? NewPlayer();
-            if (victim != null && victim.User == null)
-                victim.User = MakeUser(victim.Id);
-            var defender = pve ? Config.Campaign.LevelInfo(campaign, level).Defender : PlayerDefender(user, victim);
-            var battle = new ObjectId(++_serial);
-            player.Connection.Send(18, 1, 2499759124u, w =>
-            {
-                w.Write7BitEncodedInt(requestId);
-                w.WriteObjectId(battle);
-                w.WriteUInt32(Config.DataHash ^ Config.Campaign.DataHash);
-                w.WriteAttacker(attacker);
-                w.WriteDefender(defender);
-                InfoIo.WriteClanInfo(w, victim?.Clan?.Info ?? new ClanInfo());
-                w.Write7BitEncodedInt(campaign);
-                w.Write7BitEncodedInt(level);
-            });
-        }
-
-        private static Defender PlayerDefender(User user, Player victim)
-        {
-            var city = victim.User.City;
-            var setting = new Victim { Id = victim.Id, Rating = victim.User.Rating, HqLevel = victim.User.HqLevel, Level = victim.User.Level };
-            return DefenderUtils.Make(victim.User.CreateInfo(), user.HqLevel, setting, city, Weapon.EmptyWeapons, city.Resources.Value, 0, false);
+                case 1:
+                    // AttackMe: an attack that took nothing, left as a recent defence.
+                    user.OfflineEvents.AddDefence(NewPlayer().Id, 0, DateTime.UtcNow, new int[0]);
+                    SendCity(player, DateTime.UtcNow);
+                    break;
+                case 2:
+                    player.User = MakeUser(player.Id);
+                    SendCity(player, DateTime.UtcNow);
+                    break;
+                case 4:
+                    user.Statistics.Reset();
+                    break;
+                case 5:
+                    user.Achievements.Reset();
+                    break;
+                case 7:
+                    user.Achievements.Add((AchievementId)r.Read7BitEncodedInt(), r.Read7BitEncodedInt());
+                    break;
+                case 8:
+                    user.Achievements.Reset((AchievementId)r.Read7BitEncodedInt());
+                    break;
+                case 9:
+                    user.City.Obstacles.SpawnGraves(r.Read7BitEncodedInt());
+                    SendCity(player, DateTime.UtcNow);
+                    break;
+                case 10:
+                    user.City.Buildings.DisarmTraps();
+                    break;
+                case 11:
+                    user.City.Weapons.ChangeClanUnit(WeaponType.Unit, r.Read7BitEncodedInt(), r.Read7BitEncodedInt(), r.Read7BitEncodedInt());
+                    break;
+                case 12:
+                    BuildingActions.ChangeLevel(user, r.Read7BitEncodedInt(), r.Read7BitEncodedInt(), true);
+                    break;
+                case 13:
+                    user.City.Resources.Add((ResourceId)r.Read7BitEncodedInt(), r.Read7BitEncodedInt(), ResourceChangeReason.Admin);
+                    break;
+                case 14:
+                    user.Pve.Map.Ship.LoadHold((ResourceId)r.Read7BitEncodedInt(), r.Read7BitEncodedInt());
+                    break;
+                case 15:
+                    user.Pve.Map.RevealAll();
+                    break;
+                case 16:
+                    user.Pve.Map.Reset();
+                    break;
+                case 17:
+                    user.Pve.ResetCampaigns();
+                    break;
+                case 18:
+                    quests.ResetQuest(r.Read7BitEncodedInt());
+                    break;
+                case 19:
+                    quests.Reset(r.ReadBool());
+                    quests.CheckConditions();
+                    break;
+                case 20:
+                    quests.Take(r.Read7BitEncodedInt());
+                    break;
+                case 21:
+                    quests.Complete(r.Read7BitEncodedInt());
+                    break;
+                case 22:
+                    PveMapUtils.Spawn(user.Pve.Map, r.ReadVector(), r.Read7BitEncodedInt(), 0);
+                    break;
+                case 24:
+                    var time = r.ReadTimeSpan();
+                    Complete(user, r.ReadArray(x => x.ReadDateTime()));
+                    user.SkipTime(time);
+                    user.Complete(r.ReadDateTime());
+                    break;
+            }
         }
 
         private User MakeUser(ObjectId id)

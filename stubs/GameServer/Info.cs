@@ -31,6 +31,8 @@ namespace GameServer
             }
             var kind = reader.Read7BitEncodedInt();
             var id = reader.ReadObjectId();
+            if (ordinal == 2 && Replay(connection, kind, id))
+                return;
             var writer = new ByteWriter();
             Players.TryGetValue(id, out var player);
             if (kind == UserKind && player?.User != null && ordinal == 2)
@@ -42,8 +44,9 @@ namespace GameServer
                 InfoIo.WriteUserInfo(writer, player.User.CreateInfo());
             else if (kind == ClanKind && _clans.TryGetValue(id, out var clan))
                 InfoIo.WriteClanInfo(writer, clan.Info);
-            // An id it doesn't hold is answered with no data: the client marks it missing.
-            if (ordinal == 1)
+            // An id it doesn't hold is answered with no data, a player's profile too: the client
+            // marks it missing.
+            if (ordinal == 1 || writer.Position == 0 && kind == UserKind)
                 connection.Send(20, 1, 4274225317u, w => { w.Write7BitEncodedInt(kind); w.WriteObjectId(id); w.WriteBytesWithLen(writer.Position > 0 ? writer.MakeData() : null); });
         }
 

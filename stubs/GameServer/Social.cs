@@ -121,10 +121,16 @@ namespace GameServer
                     reader.ReadArray(r => r.ReadDateTime());
                     _helpRequests.TryGetValue(reader.Read7BitEncodedLong(), out var asker);
                     var unit = reader.Read7BitEncodedInt();
+                    var paid = reader.ReadBool();
                     var sent = asker != null && asker != player && asker.Clan == player.Clan ? ClanReply.Success : ClanReply.NoSuchRequest;
                     Reply(connection, sendSerial, sent);
+                    if (sent == ClanReply.Success)
+                        Donated(player, asker, unit, paid);
                     if (sent == ClanReply.Success && asker.Connection != null)
                         asker.Connection.Send(17, 8, 4127266885u, w => { w.WriteObjectId(player.Id); w.Write7BitEncodedInt(unit); w.Write7BitEncodedInt(player.User.City.Research.UnitLevel(unit)); });
+                    break;
+                case 13:
+                    Unlocked(player.User, reader);
                     break;
                 case 9 when player.Clan != null:
                     var message = Message(MessageType.ClanChatMessage, player, reader.ReadString(), w => w.WriteObjectId(player.Clan.Info.Id));
