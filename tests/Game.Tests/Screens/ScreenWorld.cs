@@ -99,7 +99,8 @@ namespace Game.Tests.Screens
 
         /// <summary>
         /// Another player entered into the same server stand-in, as from a second device; its
-        /// events run as the world runs.
+        /// events run as the world runs. Without Main it comes from the world's own device: the
+        /// world's player started again.
         /// </summary>
         public BelriNex.Client.Net.Client Another()
         {
@@ -135,7 +136,7 @@ namespace Game.Tests.Screens
         {
             if (_main == null)
             {
-                _context.RunUntil(done);
+                _context.RunUntil(() => { _others.ForEach(o => o.RunDue()); return done(); });
                 return;
             }
             var watch = Stopwatch.StartNew();
