@@ -65,7 +65,8 @@ namespace GameServer
             var attacker = new Attacker
             {
                 Id = player.Id, Revenge = messageId != 0, HqLevel = user.HqLevel, Clan = user.Clan, League = user.League, Rating = user.Rating,
-                Level = user.Level, Weapons = weapons, ClanUnits = Weapon.EmptyWeapons, Heroes = Attacker.MakeHeroes(user.City.Buildings)
+                Level = user.Level, Weapons = weapons, Heroes = Attacker.MakeHeroes(user.City.Buildings),
+                ClanUnits = shipArmy ? user.Pve.Map.Ship.ClanUnits.ToArray() : user.City.Weapons.ClanUnits.ToArray()
             };
             var battle = player.Battle = new Battle(new ObjectId(++_serial), _battleSerialization, Config, LogFactory, BattleMode.Replay)
             {
@@ -94,7 +95,7 @@ namespace GameServer
         {
             var city = victim.User.City;
             var setting = new Victim { Id = victim.Id, Rating = victim.User.Rating, HqLevel = victim.User.HqLevel, Level = victim.User.Level };
-            return DefenderUtils.Make(victim.User.CreateInfo(), user.HqLevel, setting, city, Weapon.EmptyWeapons, city.Resources.Value, 0, false);
+            return DefenderUtils.Make(victim.User.CreateInfo(), user.HqLevel, setting, city, city.Weapons.ClanUnits.ToArray(), city.Resources.Value, 0, false);
         }
 
         /// <summary>
