@@ -4,9 +4,14 @@ using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui.Battle;
+using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Pve;
+using Game.Tests.Services;
 using GameServer;
+using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.Screens
@@ -105,6 +110,49 @@ namespace Game.Tests.Screens
 
                 Assert.Same(Share.PrimaryScenes.HomeScene, Share.Scenes.TopScene);
                 Assert.Null(Share.Client.Battle.Battle);
+            }
+        }
+
+        [Fact]
+        public void TheJournalsReplayPlaysTheRaidOnTheBaseAndItsRevengeAttacksTheRaider()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var scene = Share.PrimaryScenes.BattleScene;
+                Object.FindObjectOfType<HomeSceneLayer>().OnJournal();
+                var journal = Object.FindObjectOfType<JournalLayer>();
+                // The row prefab, with the parts its loot amounts find by name.
+                var panel = ScreenWorld.Screen<JournalBattlePanelElements>();
+                panel.TimeAgo.gameObject.AddComponent<TextMeshProUGUI>();
+                foreach (var loot in new[] { panel.GoldStolen, panel.SteamStolen })
+                {
+                    new GameObject("Amount").AddComponent<TextMeshProUGUI>().transform.SetParent(loot.transform, false);
+                    new GameObject("Icon").AddComponent<Image>().transform.SetParent(loot.transform, false);
+                }
+                journal.ScrollOptimizer.BattlePrefab = panel.gameObject;
+
+                var raider = world.Another();
+                raider.Debug.AddClanUnits(raider.City.Config.Unit[PlainConfig.Melee], 1, 3);
+                Battle raid = null;
+                raider.Battle.VictimFound += (battle, revenge) => raid = battle;
+                raider.Battle.Attack(true);
+                world.RunUntil(() => raid != null);
+                BattleServiceTests.Fight(world, raider, raid);
+                world.RunUntil(() => journal.ScrollOptimizer.GetComponentInChildren<JournalBattlePanelElements>() != null);
+                var row = journal.ScrollOptimizer.GetComponentInChildren<JournalBattlePanelElements>();
+                world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Melee], 1, 3);
+                row.OnReplay();
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle?.CurrentTick > 0);
+                Assert.Equal(raid.Id, scene.Battle.Id);
+                Assert.Equal(BattleMode.Replay, scene.Battle.Mode);
+
+                // The replay's end goes back to the journal.
+                Object.FindObjectOfType<ReplayLayer>().OnEndBattle();
+                Assert.Same(Share.PrimaryScenes.JournalScene, Share.Scenes.TopScene);
+                row.OnRevenge();
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle?.Mode == BattleMode.Battle);
+                Assert.Equal(raider.User.Id, scene.Battle.Defender.Id);
+                Assert.True(scene.Battle.Attacker.Revenge);
             }
         }
 

@@ -8,6 +8,7 @@ using BelriNex.Model.Clan;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
+using Common.Geometry;
 using Common.Nexus;
 using Common.Objects;
 using Game.Tests.Protocol;
@@ -33,6 +34,29 @@ namespace Game.Tests.Services
             Assert.Equal(AttackResult.Success, world.Client.Battle.Attack(true));
             world.RunUntil(() => found != null);
             return found;
+        }
+
+        // The raid fought out at once: every unit set down in the field's corner, then the ticks run
+        // until it stops and the server releases it.
+        internal static void Fight(ScreenWorld world, BelriNex.Client.Net.Client client, Battle battle)
+        {
+            client.Battle.Start();
+            for (var x = 1; battle.UseWeapon(0, new FVector(x, 1), true) == BattleActionResult.Success; x++)
+            {
+            }
+            while (client.Battle.Tick())
+            {
+            }
+            world.RunUntil(() => !client.Battle.WaitingForFinish);
+        }
+
+        private static void Reconnect(ScreenWorld world, BelriNex.Client.Net.Client client)
+        {
+            var entered = false;
+            client.Entered += () => entered = true;
+            client.Disconnect();
+            client.Enter();
+            world.RunUntil(() => entered);
         }
 
         // The attack the client sent last: its request id, after checking the message id and the
@@ -88,6 +112,36 @@ namespace Game.Tests.Services
                 world.RunUntil(() => released);
                 Assert.True(released);
                 Assert.False(client.Battle.HasBattle);
+            }
+        }
+
+        [Fact]
+        public void ARaidsResultShowsOnBothPlayersCitiesRatingsAndJournalsAfterAReconnect()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var client = world.Client;
+                var defender = world.Another();
+                var gold = (int)defender.User.City.Resources.Value.Gold;
+                defender.Disconnect();
+                var battle = Raid(world);
+                Fight(world, client, battle);
+                var summary = battle.Summary;
+                var loot = (int)client.User.City.Resources.Value.Gold;
+                Assert.True(summary.Resources.Gold > 0);
+
+                Reconnect(world, client);
+                Reconnect(world, defender);
+                world.RunUntil(() => client.Mail.Attacks.Any() && defender.Mail.Defences.Any());
+
+                Assert.Equal(loot, (int)client.User.City.Resources.Value.Gold);
+                Assert.Equal(0, client.User.City.Weapons.ClanUnits.Weight);
+                Assert.Equal(100 + summary.AttackerRatingChange, client.User.Rating);
+                Assert.Equal(battle.Id, ((BattleSummaryEx)client.Mail.Attacks.Single().Body).Id);
+                Assert.Equal(gold - summary.Resources.Gold, (int)defender.User.City.Resources.Value.Gold);
+                Assert.Equal(100 + summary.DefenderRatingChange, defender.User.Rating);
+                Assert.Equal(summary.DefenderRatingChange, defender.User.OfflineEvents.Defences.Single().RatingChange);
+                Assert.Equal(summary.Stars, ((BattleSummaryEx)defender.Mail.Defences.Single().Body).Summary.Stars);
             }
         }
 
