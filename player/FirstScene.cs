@@ -63,6 +63,9 @@ namespace Player
             { "SummaryTabButton", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "LevelPanel", new[] { typeof(Image) } },
             { "RequirementText", new[] { typeof(TextMeshProUGUI) } },
+            // The chat's text styles, whose colours the chat rows take.
+            { "ChatMessage", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessageRed", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessageGreen", new[] { typeof(TextMeshProUGUI) } },
+            { "ChatUserName", new[] { typeof(TextMeshProUGUI) } }, { "ChatUserNameGreen", new[] { typeof(TextMeshProUGUI) } },
             { "ContentPanel", new[] { typeof(Unity.Utils.HorizontalLayoutWithAspect) } },
             { "FactoryTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
@@ -94,7 +97,7 @@ namespace Player
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
             { "PveWarning", typeof(TextMeshProUGUI) }, { "PveShipIcons", typeof(PveShipIcon) }, { "PveExploreTimer", typeof(PveIconExploreCell) },
             { "PveCampaing", typeof(PveIcon) }, { "PveCollectTreasure", typeof(PveIcon) }, { "PveNpc", typeof(PveIcon) }, { "PveWork", typeof(PveIconWork) }, { "PveQuestPoint", typeof(Button) },
-            { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", typeof(UiCollectingResources) }, { "UiCollect_1", typeof(UiCollectingResources) }, { "UiCollect_2", typeof(UiCollectingResources) },
+            { "ChatMutedPanel", typeof(ChatMutedScript) }, { "ChatNoClanPanel", null }, { "UiCollect_0", typeof(UiCollectingResources) }, { "UiCollect_1", typeof(UiCollectingResources) }, { "UiCollect_2", typeof(UiCollectingResources) },
             { "UiResource_0", null }, { "UiResource_1", null }, { "UiResource_2", null },
         };
 

@@ -28,7 +28,7 @@ namespace GameServer
                 item.UpdateDataSource();
         }
 
-        public void Call(Connection connection, int kind, ByteReader reader)
+        public void Call(Connection connection, int kind, ObjectId target, ByteReader reader)
         {
             var player = connection.Player;
             var ordinal = reader.Read7BitEncodedInt();
@@ -39,6 +39,9 @@ namespace GameServer
             {
                 case 2 when ordinal == 1:
                     EnterChat(connection);
+                    break;
+                case 2 when ordinal == 2:
+                    Mute(player, reader.ReadObjectId(), reader.ReadDateTime());
                     break;
                 case 2 when ordinal == 10:
                     Enter(player, reader);
@@ -66,7 +69,10 @@ namespace GameServer
                     Informer(connection, ordinal, reader);
                     break;
                 case 22 when ordinal == 1:
-                    League(connection, reader);
+                    League(connection, target, reader);
+                    break;
+                case 3:
+                    Authentication(player, ordinal, reader);
                     break;
                 case 19 when ordinal == 1:
                     Chat(player, reader.ReadString());
@@ -157,7 +163,7 @@ namespace GameServer
             connection.Send(1, 4, 3472063381u, null);
             SendMail(player, player.Mail.Where(m => mail == null || !mail.Contains(m.Id)));
             if (player.Clan != null)
-                connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, player.Clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(DateTime.MinValue); });
+                SendClan(player);
         }
 
         private void SendCity(Player player, DateTime clientTime)
@@ -178,9 +184,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Debug calls: AttackMe (1) records a defence and Reset (2) starts the player's city afresh,
-        /// each sending the city; ChangeLevel (12) and AddResource (13) are done on the city it
-        /// holds, as the client does on its own.
+        /// Debug calls: AttackMe (1) records a defence, Reset (2) starts the player's city afresh and
+        /// SetRating (3) moves the player to the rating's league, each sending the city; ChangeLevel
+        /// (12) and AddResource (13) are done on the city it holds, as the client does on its own.
         /// </summary>
         private void Debug(Player player, int ordinal, ByteReader reader)
         {
@@ -193,6 +199,11 @@ namespace GameServer
             else if (ordinal == 2)
             {
                 player.User = MakeUser(player.Id);
+                SendCity(player, DateTime.UtcNow);
+            }
+            else if (ordinal == 3)
+            {
+                player.User.DoChangeRating(reader.Read7BitEncodedInt(), false, true);
                 SendCity(player, DateTime.UtcNow);
             }
             else if (ordinal == 12)

@@ -102,8 +102,7 @@ namespace GameServer
                     break;
                 default:
                     // A call: the object's id, then [ordinal][hash][args] of the interface of its kind.
-                    reader.ReadObjectId();
-                    _server.World.Call(this, code, reader);
+                    _server.World.Call(this, code, reader.ReadObjectId(), reader);
                     break;
             }
         }

@@ -1,27 +1,46 @@
-// Stands in for the game's server: the chat and the clans, carrying back to their members what
-// was sent.
+// Stands in for the game's server: the chat and the clans, each clan the project's own Clan model,
+// carrying back to their members what was sent and done.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelriNex.Common.Net.RPC;
 using BelriNex.Model.Clan;
+using BelriNex.Model.ClanWar;
 using BelriNex.Model.Messages;
 using Common.Nexus;
 using Model.Messages;
+using ClanModel = BelriNex.Model.Clan.Clan;
+using War = BelriNex.Model.ClanWar.ClanWar;
 
 namespace GameServer
 {
     internal sealed class Clan
     {
-        public readonly ClanInfo Info = new ClanInfo();
-        public readonly List<Player> Members = new List<Player>();
+        public readonly ObjectId Id;
+        public readonly ClanModel Model;
+
+        public Clan(ObjectId id, ClanModel model)
+        {
+            Id = id;
+            Model = model;
+        }
+
+        public ClanInfo Info => Model.CreateInfo(Id);
+    }
+
+    internal sealed partial class Player
+    {
+        public ClanRank Rank => Clan?.Model.Member(Id)?.Rank ?? ClanRank.Newbie;
     }
 
     internal sealed partial class World
     {
         private readonly List<StoredMessage> _chat = new List<StoredMessage>();
         private readonly Dictionary<ObjectId, Clan> _clans = new Dictionary<ObjectId, Clan>();
+        private readonly Dictionary<ObjectId, War> _wars = new Dictionary<ObjectId, War>();
         private readonly Dictionary<long, Player> _helpRequests = new Dictionary<long, Player>();
+        private readonly ClanSerialization _clanSerialization = new ClanSerialization(LogFactory, new SerializationIo(), true, false);
+        private readonly ClanWarSerialization _warSerialization = new ClanWarSerialization(LogFactory, new SerializationIo(), true);
         private long _serial;
 
         private void EnterChat(Connection connection)
@@ -32,10 +51,23 @@ namespace GameServer
 
         private void Chat(Player player, string text)
         {
-            var message = Message(MessageType.None, player, text, null);
+            // Its body is the sender's clan, as every chat row reads it.
+            var message = Message(MessageType.ChatMessage, player, text, w => w.WriteObjectId(player.Clan?.Id ?? ObjectId.None));
             _chat.Add(message);
             foreach (var other in Players.Values.Where(p => p.Connection != null))
                 other.Connection.Send(19, 2, 3385879776u, w => w.WriteStoredMessage(message));
+        }
+
+        /// <summary>
+        /// Mute: the victim's chat is closed until it expires, and everyone online is told.
+        /// </summary>
+        private void Mute(Player actor, ObjectId victim, DateTime expires)
+        {
+            if (!Players.TryGetValue(victim, out var muted) || muted.User == null)
+                return;
+            muted.User.Chat.MuteEnd = expires;
+            foreach (var other in Players.Values.Where(p => p.Connection != null))
+                other.Connection.Send(19, 3, 2576312012u, w => { w.WriteObjectId(victim); w.WriteDateTime(expires); w.WriteObjectId(actor.Id); });
         }
 
         private StoredMessage Message(MessageType type, Player from, string text, Action<ByteWriter> body)
@@ -60,78 +92,185 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Create (1), Join (5), ChatMessage (9), RequestHelp (11), SendHelp (12) and MailMessage
-        /// (14); the other clan calls go unanswered.
+        /// Create (1), ChangeOptions (2), Dismiss (3), Join (5), ChangeRank (7), ChatMessage (9),
+        /// RequestHelp (11), SendHelp (12) and MailMessage (14), done on the clan's model; the
+        /// other clan calls go unanswered.
         /// </summary>
         private void Clan(Player player, int ordinal, ByteReader reader)
         {
             var connection = player.Connection;
+            var clan = player.Clan;
             switch (ordinal)
             {
                 case 1:
                 case 5:
                     var serial = reader.Read7BitEncodedInt();
                     reader.ReadArray(r => r.ReadDateTime());
-                    Clan clan;
-                    if (ordinal == 1)
-                    {
-                        var options = reader.ReadClanOptions();
-                        clan = new Clan();
-                        clan.Info.Id = new ObjectId(++_serial);
-                        clan.Info.Name = options.Name;
-                        clan.Info.Icon = options.Icon;
-                        _clans.Add(clan.Info.Id, clan);
-                    }
-                    else if (!_clans.TryGetValue(reader.ReadObjectId(), out clan))
-                    {
-                        Reply(connection, serial, ClanReply.ServerFailure);
-                        return;
-                    }
-                    clan.Members.Add(player);
-                    clan.Info.Members = clan.Members.Count;
-                    player.Clan = clan;
-                    var rank = player.Rank = ordinal == 1 ? ClanRank.Leader : ClanRank.Newbie;
-                    Reply(connection, serial, ClanReply.Success);
-                    connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, clan.Info); w.Write7BitEncodedInt((int)rank); w.WriteDateTime(DateTime.MinValue); });
+                    var joined = ordinal == 1 ? Create(player, reader.ReadClanOptions()) : Join(player, reader.ReadObjectId());
+                    Reply(connection, serial, joined);
+                    if (joined == ClanReply.Success)
+                        SendClan(player);
                     break;
-                case 14 when player.Clan != null:
+                case 2:
+                    var optionsSerial = reader.Read7BitEncodedInt();
+                    var options = reader.ReadClanOptions();
+                    var changed = clan == null ? ClanReply.NoSuchMember : clan.Model.ChangeOptions(player.Id, options, false);
+                    Reply(connection, optionsSerial, changed);
+                    if (changed == ClanReply.Success && options.War)
+                        StartWar(clan);
+                    break;
+                case 3:
+                case 7:
+                    // Dismiss (Leave is a dismissal of oneself) and ChangeRank; the clan's events
+                    // tell whom they touch.
+                    var actionSerial = reader.Read7BitEncodedInt();
+                    var victim = reader.ReadObjectId();
+                    var done = clan == null ? ClanReply.NoSuchMember
+                        : ordinal == 3 ? clan.Model.RemoveMember(player.Id, victim)
+                        : clan.Model.ChangeRank(player.Id, victim, (ClanRank)reader.Read7BitEncodedInt(), out _);
+                    Reply(connection, actionSerial, done);
+                    break;
+                case 14 when clan != null:
                     var mailSerial = reader.Read7BitEncodedInt();
-                    var mail = Message(MessageType.MailClan, player, reader.ReadString(), w => w.WriteObjectId(player.Clan.Info.Id));
-                    Reply(connection, mailSerial, ClanReply.Success);
-                    foreach (var member in player.Clan.Members)
+                    var sendable = clan.Model.CanSendMail(player.Id);
+                    Reply(connection, mailSerial, sendable);
+                    if (sendable != ClanReply.Success)
+                        break;
+                    var mail = Message(MessageType.MailClan, player, reader.ReadString(), w => w.WriteObjectId(clan.Id));
+                    foreach (var member in MembersOf(clan))
                     {
                         member.Mail.Add(mail);
                         if (member.Connection != null)
                             SendMail(member, new[] { mail });
                     }
                     break;
-                case 11 when player.Clan != null:
+                case 11 when clan != null:
                     var helpSerial = reader.Read7BitEncodedInt();
                     reader.ReadArray(r => r.ReadDateTime());
                     var weapons = player.User.City.Weapons;
                     var space = player.User.City.Buildings.ClanBunker().ClanBunkerLevelDescription.UnitCapacity - weapons.ClanUnits.Weight;
-                    var request = Message(MessageType.ClanChatHelpRequest, player, reader.ReadString(), w => { w.WriteObjectId(player.Clan.Info.Id); w.Write7BitEncodedInt(0); w.Write7BitEncodedInt(space); });
+                    var request = Message(MessageType.ClanChatHelpRequest, player, reader.ReadString(), w => { w.WriteObjectId(clan.Id); w.Write7BitEncodedInt(0); w.Write7BitEncodedInt(space); });
                     _helpRequests[request.Id] = player;
                     Reply(connection, helpSerial, ClanReply.Success);
-                    Post(player.Clan, request);
+                    Post(clan, request);
                     break;
-                case 12 when player.Clan != null:
+                case 12 when clan != null:
                     // A clan mate's unit goes to the one who asked, as ReceivedHelp.
                     var sendSerial = reader.Read7BitEncodedInt();
                     reader.ReadArray(r => r.ReadDateTime());
                     _helpRequests.TryGetValue(reader.Read7BitEncodedLong(), out var asker);
                     var unit = reader.Read7BitEncodedInt();
-                    var sent = asker != null && asker != player && asker.Clan == player.Clan ? ClanReply.Success : ClanReply.NoSuchRequest;
+                    var sent = asker != null && asker != player && asker.Clan == clan ? ClanReply.Success : ClanReply.NoSuchRequest;
                     Reply(connection, sendSerial, sent);
                     if (sent == ClanReply.Success && asker.Connection != null)
                         asker.Connection.Send(17, 8, 4127266885u, w => { w.WriteObjectId(player.Id); w.Write7BitEncodedInt(unit); w.Write7BitEncodedInt(player.User.City.Research.UnitLevel(unit)); });
                     break;
-                case 9 when player.Clan != null:
-                    var message = Message(MessageType.ClanChatMessage, player, reader.ReadString(), w => w.WriteObjectId(player.Clan.Info.Id));
-                    Post(player.Clan, message);
+                case 9 when clan != null:
+                    var message = Message(MessageType.ClanChatMessage, player, reader.ReadString(), w => w.WriteObjectId(clan.Id));
+                    Post(clan, message);
                     break;
             }
         }
+
+        private ClanReply Create(Player player, ClanOptions options)
+        {
+            if (player.Clan != null)
+                return ClanReply.InOtherClan;
+            var clan = new Clan(new ObjectId(++_serial), new ClanModel(_clanSerialization));
+            clan.Model.Init(new ClanData { Leader = player.Id, LeaderData = MemberData(player), Options = options });
+            // The clan's own events reach the members they concern.
+            clan.Model.MemberChanged += member => ToMembers(clan, 10, 3471839042u, w => w.WriteClanMember(member, false));
+            clan.Model.RankChanged += (member, oldRank, who) =>
+            {
+                var ranked = Players[member.User];
+                ranked.User.ChangeClan(clan.Id, member.Rank, DateTime.MinValue);
+                ranked.Connection?.Send(17, 7, 1735259191u, w => w.Write7BitEncodedInt((int)member.Rank));
+            };
+            clan.Model.MemberRemoved += id =>
+            {
+                var removed = Players[id];
+                removed.Clan = null;
+                removed.User.ChangeClan(ObjectId.None, ClanRank.Newbie, DateTime.MinValue);
+                removed.Connection?.Send(17, 2, 2467075341u, w => InfoIo.WriteClanInfo(w, clan.Info));
+                ToMembers(clan, 9, 3544733320u, w => w.WriteObjectId(id));
+            };
+            _clans.Add(clan.Id, clan);
+            player.Clan = clan;
+            return ClanReply.Success;
+        }
+
+        private ClanReply Join(Player player, ObjectId id)
+        {
+            if (!_clans.TryGetValue(id, out var clan))
+                return ClanReply.ServerFailure;
+            if (player.Clan != null)
+                return ClanReply.InOtherClan;
+            var reply = clan.Model.Join(player.Id, MemberData(player), ObjectId.None).Key;
+            if (reply == ClanReply.Success)
+                player.Clan = clan;
+            return reply;
+        }
+
+        private static MemberData MemberData(Player player)
+        {
+            return new MemberData { Level = player.User.Level, Rating = player.User.Rating, HqLevel = player.User.HqLevel };
+        }
+
+        /// <summary>
+        /// The player's clan, rank and war, on joining and on entering.
+        /// </summary>
+        private void SendClan(Player player)
+        {
+            var clan = player.Clan;
+            var war = clan.Model.War;
+            player.User.ChangeClan(clan.Id, player.Rank, war.End);
+            player.Connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(war.End); });
+            if (war.Id.Valid)
+                player.Connection.Send(17, 11, 631652304u, w => WriteWar(w, war));
+        }
+
+        /// <summary>
+        /// Joining wars puts the clan, when it isn't at war, into a war day with another clan it
+        /// holds that isn't either; the war status goes to the members of both.
+        /// </summary>
+        private void StartWar(Clan clan)
+        {
+            var now = DateTime.UtcNow;
+            var enemy = _clans.Values.FirstOrDefault(c => c != clan && c.Model.Members.Count > 0 && c.Model.War.End <= now);
+            if (clan.Model.War.End > now || enemy == null)
+                return;
+            var end = now + ClanWarUtils.DayLength(false);
+            var war = new War(LogFactory, new ObjectId(++_serial), _warSerialization);
+            war.MakeNew(new[] { clan, enemy }.Select(Participant).ToArray(), end, 0);
+            _wars.Add(war.Id, war);
+            foreach (var side in new[] { clan, enemy })
+            {
+                side.Model.SetWar(war.Id, end);
+                ToMembers(side, 11, 631652304u, w => WriteWar(w, side.Model.War));
+            }
+        }
+
+        private static ClanWarParticipant Participant(Clan clan)
+        {
+            var status = clan.Model.War;
+            var participant = new ClanWarParticipant
+            {
+                Id = clan.Id,
+                Defenders = clan.Model.Members.Select(m => new ClanWarDefender { Id = m.User, Points = ClanWarUtils.UserPoints(m), HqLevel = m.HqLevel }).ToArray()
+            };
+            participant.SetRating(status.ClanWarRating, status.League, status.Stability);
+            return participant;
+        }
+
+        // WarStatus carries the status as its versioned form does, without the version in front.
+        private static void WriteWar(ByteWriter writer, ClanWarStatus war)
+        {
+            var status = new ByteWriter();
+            SerializationIo.WriteClanWarStatusVersioned(status, war);
+            writer.WriteBytes(status.Data, 1, status.Position - 1);
+        }
+
+        private IEnumerable<Player> MembersOf(Clan clan) => clan.Model.Members.Select(m => Players[m.User]);
 
         // The answer to a clan call, by its serial.
         private static void Reply(Connection connection, int serial, ClanReply reply)
@@ -139,11 +278,14 @@ namespace GameServer
             connection.Send(17, 1, 390866722u, w => { w.Write7BitEncodedInt(serial); w.Write7BitEncodedInt((int)reply); });
         }
 
-        // A message in the clan's chat, to every member online.
-        private static void Post(Clan clan, StoredMessage message)
+        // A clan event to every member online.
+        private void ToMembers(Clan clan, int ordinal, uint hash, Action<ByteWriter> args)
         {
-            foreach (var member in clan.Members.Where(p => p.Connection != null))
-                member.Connection.Send(17, 5, 4219856271u, w => w.WriteStoredMessage(message));
+            foreach (var member in MembersOf(clan).Where(p => p.Connection != null))
+                member.Connection.Send(17, ordinal, hash, args);
         }
+
+        // A message in the clan's chat.
+        private void Post(Clan clan, StoredMessage message) => ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(message));
     }
 }

@@ -15,19 +15,22 @@ namespace GameServer
 
         /// <summary>
         /// Any credentials pass: a returning player is known by the id and token it was given, or
-        /// by the same device or account; anyone else becomes a new player.
+        /// by the same device or account, and admin credentials enter as the player they name;
+        /// anyone else becomes a new player.
         /// </summary>
         public Player Login(AuthData credentials, Connection connection)
         {
             Player player;
-            if (credentials.Type == UserCredentialsType.File)
+            if (credentials.Type == UserCredentialsType.Admin && Players.TryGetValue(credentials.Id, out player))
+                Log.Info("Admin enters as {0}", player.Id);
+            else if (credentials.Type == UserCredentialsType.File)
             {
                 if (!Players.TryGetValue(credentials.Id, out player) || credentials.Data == null || !player.Token.SequenceEqual(credentials.Data))
                     player = NewPlayer();
             }
             else
             {
-                var key = (int)credentials.Type + ":" + Convert.ToBase64String(credentials.Data ?? new byte[0]);
+                var key = Key(credentials);
                 if (!_byCredentials.TryGetValue(key, out player))
                     _byCredentials[key] = player = NewPlayer();
             }
@@ -36,6 +39,8 @@ namespace GameServer
             player.Connection = connection;
             return player;
         }
+
+        private static string Key(AuthData credentials) => (int)credentials.Type + ":" + Convert.ToBase64String(credentials.Data ?? new byte[0]);
 
         public void Left(Connection connection)
         {
@@ -58,7 +63,6 @@ namespace GameServer
         public Connection Connection;
         public BelriNex.Model.User.User User;
         public Clan Clan;
-        public BelriNex.Model.Clan.ClanRank Rank;
         public readonly List<global::Model.Messages.StoredMessage> Mail = new List<global::Model.Messages.StoredMessage>();
 
         public Player(ObjectId id, byte[] token)

@@ -48,6 +48,30 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void AnotherPlayersGlobalMessageShowsAsARowAndAMuteClosesTheGlobalChat()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var chat = Share.PrimaryScenes.Chat;
+                var list = chat.GlobalMessagesContent.GetComponent<ChatMessagesScrollOptimizer>();
+                var row = ScreenWorld.Screen<ChatMessage>();
+                row.TimeAgoScript.gameObject.AddComponent<TextMeshProUGUI>();
+                list.MessagePrefab = row.gameObject;
+                var other = world.Another();
+                other.Chat.Enter(0, 0);
+                world.RunUntil(() => other.Chat.MaxMessageLen > 0);
+
+                other.Chat.Message("hello all");
+                world.RunUntil(() => list.GetComponentInChildren<ChatMessage>() != null);
+                Assert.Equal("hello all", list.GetComponentInChildren<ChatMessage>().MessageText.text);
+
+                other.Chat.Mute(Share.User.Id, System.DateTime.UtcNow.AddHours(1));
+                world.RunUntil(() => chat.Muted);
+                Assert.False(chat.GlobalMessagesContent.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
         public void TheTopPlayersTabListsThePlayersRowsFromTheLeague()
         {
             using (var world = ScreenWorld.Home())
