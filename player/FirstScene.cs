@@ -141,10 +141,12 @@ namespace Player
             { "CategoryContent", typeof(FlexGridLayoutUnity) },
         };
 
-        // Objects whose code looks for their labels among their children, by those labels' names.
+        // Objects whose code looks for their labels among their children, by those labels' names,
+        // or measures their first child (a menu's arrow).
         private static readonly Dictionary<string, string[]> Labelled = new Dictionary<string, string[]>
         {
             { "CancelButton", new[] { "Text" } }, { "ListElement", new[] { "TimeAgo", "RatingChange" } },
+            { "ClanAffiliationButton", new[] { "Text" } }, { "Source", new[] { "Arrow" } },
         };
 
         // Named prefabs that are toggles too (the battle's weapon buttons).

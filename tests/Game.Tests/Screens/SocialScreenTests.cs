@@ -72,6 +72,68 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheClanPanelShowsTheClansProfileAndItsButtonLeavesTheClanToTheMate()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var mate = ClanWithMate(world);
+
+                Object.FindObjectOfType<HomeSceneLayer>().OnClanOverview();
+                var panel = Object.FindObjectOfType<InfoAndRatingsLayer>().ClanInfoPanel;
+                panel.ScrollOptimizer.Prefab = ScreenWorld.Screen<LeaderboardItem>().gameObject;
+                world.RunUntil(() => panel.ClanAffiliationButton.activeSelf);
+                Assert.Equal("Red Fox", panel.ClanName.text);
+                Assert.Equal("2/50", panel.Members.text);
+
+                var dialog = MessageBoxLayer.Instantiate();
+                panel.OnClanAffiliationButton();
+                dialog.OnAction();
+                world.RunUntil(() => Share.User.Clan.Empty);
+
+                Assert.True(Share.User.Clan.Empty);
+                world.RunUntil(() => mate.User.ClanRank == ClanRank.Leader);
+                Assert.Equal(ClanRank.Leader, mate.User.ClanRank);
+            }
+        }
+
+        [Fact]
+        public void TheMemberMenuPromotesAClanMateAndThenDismissesHim()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var mate = ClanWithMate(world);
+                ClanMember member = null;
+                world.Client.Info.RequestClanProfile(Share.User.Clan, clan => member = clan.Member(mate.User.Id));
+                var label = ScreenWorld.Screen<UserLabelScript>();
+                label.SetUser(mate.User.Id);
+                world.RunUntil(() => member != null && label.ClanInfo != null);
+
+                UserLabelMenuLayer.OpenUserMenu(label, member);
+                var menu = Object.FindObjectOfType<UserLabelMenuLayer>();
+                menu.OnPromoteButtonClick();
+                world.RunUntil(() => mate.User.ClanRank == ClanRank.Elder);
+                Assert.Equal(ClanRank.Elder, mate.User.ClanRank);
+
+                var dialog = MessageBoxLayer.Instantiate();
+                menu.OnRemoveMemberButtonClick();
+                dialog.OnAction();
+                world.RunUntil(() => mate.User.Clan.Empty);
+                Assert.True(mate.User.Clan.Empty);
+            }
+        }
+
+        // The world's player leads an open clan, and another player has joined it.
+        private static BelriNex.Client.Net.Client ClanWithMate(ScreenWorld world)
+        {
+            world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2, Open = true }, r => { });
+            world.RunUntil(() => Share.User.Clan.Valid);
+            var mate = world.Another();
+            mate.Clan.Join(Share.User.Clan, 0, r => { });
+            world.RunUntil(() => mate.User.Clan.Valid);
+            return mate;
+        }
+
+        [Fact]
         public void TheTopPlayersTabListsThePlayersRowsFromTheLeague()
         {
             using (var world = ScreenWorld.Home())
