@@ -63,6 +63,8 @@ namespace Player
             { "SummaryTabButton", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "LevelPanel", new[] { typeof(Image) } },
             { "RequirementText", new[] { typeof(TextMeshProUGUI) } },
+            { "ClanShieldPrefab", new[] { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanShieldPanel) } },
+            { "IslandsPrefab", new[] { typeof(BelriNex.Unity.Game.Components.ClanWar.ClanWarVictimIslands) } }, { "UserInfoPrefab", new[] { typeof(UserLabelScript) } },
             // The chat's text styles, whose colours the chat rows take.
             { "ChatMessage", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessageRed", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessageGreen", new[] { typeof(TextMeshProUGUI) } },
             { "ChatUserName", new[] { typeof(TextMeshProUGUI) } }, { "ChatUserNameGreen", new[] { typeof(TextMeshProUGUI) } },
@@ -93,7 +95,7 @@ namespace Player
             { "IconCollectGold", typeof(MineBuildingCollectIconSwitcher) }, { "IconCollectSteam", typeof(MineBuildingCollectIconSwitcher) },
             { "ObservatoryClickme", typeof(Button) }, { "ProgressBar", typeof(BuildingProgressBar) }, { "IconVideoAds", typeof(VideoAdsIcon) },
             { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", null }, { "RectLightsShopButton", null },
-            { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", null },
+            { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", typeof(TipPanelController) },
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
             { "PveWarning", typeof(TextMeshProUGUI) }, { "PveShipIcons", typeof(PveShipIcon) }, { "PveExploreTimer", typeof(PveIconExploreCell) },
             { "PveCampaing", typeof(PveIcon) }, { "PveCollectTreasure", typeof(PveIcon) }, { "PveNpc", typeof(PveIcon) }, { "PveWork", typeof(PveIconWork) }, { "PveQuestPoint", typeof(Button) },
@@ -106,6 +108,7 @@ namespace Player
         private static readonly Dictionary<Type, Type[]> Carried = new Dictionary<Type, Type[]>
         {
             { typeof(SelectedBuildingNameAnimator), new[] { typeof(CanvasGroup) } },
+            { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanShieldPanel), new[] { typeof(CanvasGroup) } },
             { typeof(PrefabLinks), new[] { typeof(FontsLinks) } },
             { typeof(QuestDialogLayer), new[] { typeof(Unity.Utils.NonDrawingGraphic) } },
             { typeof(PveQuestButton), new[] { typeof(Animator) } },
@@ -326,8 +329,9 @@ namespace Player
                 }
                 else if (typeof(ScriptableObject).IsAssignableFrom(type))
                 {
+                    // An asset is a whole of its own: its fields are filled as its holder's are.
                     value = ScriptableObject.CreateInstance(type);
-                    Fill(value, null, depth + 1);
+                    Fill(value, null, depth);
                 }
                 else if (type == typeof(Material))
                     value = new Material((Shader)null);

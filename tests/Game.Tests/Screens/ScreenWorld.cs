@@ -167,8 +167,15 @@ namespace Game.Tests.Screens
         {
             // What Main built stops with the world, so no frame of a later test runs it.
             if (_main != null)
+            {
                 foreach (var root in LiveRoots())
                     Object.DestroyImmediate(root);
+                // The info window keeps its panels in a static map, once a process as the program
+                // boots; the next boot's window registers its own.
+                var panels = (System.Collections.IDictionary)typeof(InfoAndRatingsLayer).GetField("Type2Panel", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                foreach (var type in panels.Keys.Cast<object>().Where(k => panels[k] != null).ToList())
+                    panels.Remove(type);
+            }
             if (Directory.Exists(_dataFolder))
                 Directory.Delete(_dataFolder, true);
             SetShare("Client", null);

@@ -9,6 +9,7 @@ using BelriNex.Unity.Game.Ui.ClanWar;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Scroll;
 using Game.Tests.Services;
+using Model.Types;
 using GameServer;
 using TMPro;
 using Unity.GameEngine;
@@ -104,9 +105,10 @@ namespace Game.Tests.Screens
                 var mate = ClanWithMate(world);
                 ClanMember member = null;
                 world.Client.Info.RequestClanProfile(Share.User.Clan, clan => member = clan.Member(mate.User.Id));
+                // The mate's label shows what the info cache holds of him.
+                world.RunUntil(() => member != null && world.Client.Info.User.Get(mate.User.Id, true).Valid());
                 var label = ScreenWorld.Screen<UserLabelScript>();
                 label.SetUser(mate.User.Id);
-                world.RunUntil(() => member != null && label.ClanInfo != null);
 
                 UserLabelMenuLayer.OpenUserMenu(label, member);
                 var menu = Object.FindObjectOfType<UserLabelMenuLayer>();
@@ -131,6 +133,28 @@ namespace Game.Tests.Screens
             mate.Clan.Join(Share.User.Clan, 0, r => { });
             world.RunUntil(() => mate.User.Clan.Valid);
             return mate;
+        }
+
+        [Fact]
+        public void JoiningWarsStartsAWarWithAnotherClanAndTheWarScreenShowsIt()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+                var other = world.Another();
+                other.Clan.Create(new ClanOptions { Name = "Grey Owl", Icon = 3 }, r => { });
+                world.RunUntil(() => Share.User.Clan.Valid && other.User.Clan.Valid);
+
+                var dialog = MessageBoxLayer.Instantiate();
+                Object.FindObjectOfType<HomeClanWarsBlock>().OnClanBattle();
+                dialog.OnAction();
+                var scene = Share.PrimaryScenes.ClanWars;
+                world.RunUntil(() => scene.MyClanWar != null);
+
+                Assert.Equal(new[] { Share.User.Clan, other.User.Clan }, scene.MyClanWar.Info.Participants.Select(p => p.Id));
+                Assert.True(other.Clan.WarNow);
+                Assert.Equal(scene.MyClanWar.Id, other.Clan.War.Id);
+            }
         }
 
         [Fact]
