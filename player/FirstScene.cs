@@ -296,7 +296,7 @@ namespace Player
         /// </summary>
         private static void Fill(object target, GameObject owner, int depth)
         {
-            if (depth > 2)
+            if (depth > 3)
                 return;
             var fields = target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .Where(f => (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField)));

@@ -158,25 +158,42 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheTopPlayersTabListsThePlayersRowsFromTheLeague()
+        public void EachLeaderboardTabListsTheRowsOfItsOwnLeague()
         {
             using (var world = ScreenWorld.Home())
             {
+                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+                world.Another();
+                world.Client.Debug.SetRating(1500);
+                world.RunUntil(() => Share.User.Clan.Valid && Share.User.League == 1);
+                var panel = Share.PrimaryScenes.InfoAndRatings.Layer.LeaderboardPanel;
+                foreach (var list in new[] { panel.TopPlayersScrollOptimizer, panel.TopClansScrollOptimizer, panel.MyLeaguePanel.MyLeagueScrollOptimizer })
+                    list.Prefab = ScreenWorld.Screen<LeaderboardItem>().gameObject;
+                // The tabs share a toggle group and call their handlers, as in their prefab.
+                panel.TopPlayersTab.group = panel.TopClansTab.group = panel.MyLeagueTab.group;
+                panel.MyLeagueTab.onValueChanged.AddListener(panel.OnMyLeagueTabChanged);
+                panel.TopPlayersTab.onValueChanged.AddListener(panel.OnTopPlayersTabChanged);
+                panel.TopClansTab.onValueChanged.AddListener(panel.OnTopClansTabChanged);
                 Object.FindObjectOfType<HomeSceneLayer>().OnRatings();
-                var panel = Object.FindObjectOfType<InfoAndRatingsLayer>().LeaderboardPanel;
-                panel.TopPlayersScrollOptimizer.Prefab = ScreenWorld.Screen<LeaderboardItem>().gameObject;
 
-                // The tabs share a toggle group, as in their prefab: one turns the others off.
-                panel.TopPlayersTab.group = panel.MyLeagueTab.group;
                 panel.TopPlayersTab.isOn = true;
-                panel.OnTopPlayersTabChanged(true);
                 world.RunUntil(() => panel.TopPlayersPanel.activeSelf);
+                Assert.Equal(2, Rows(panel.TopPlayersScrollOptimizer).Length);
+                Assert.True(Rows(panel.TopPlayersScrollOptimizer).Single(r => r.Content.Id == Share.User.Id).OwnBackground.activeSelf);
 
-                var row = panel.TopPlayersScrollOptimizer.ScrollRect.content.GetComponentInChildren<LeaderboardItem>();
-                Assert.Equal(Share.User.Id, row.Content.Id);
-                Assert.True(row.OwnBackground.activeSelf);
+                panel.TopClansTab.isOn = true;
+                world.RunUntil(() => panel.TopClansPanel.activeSelf);
+                Assert.Equal(Share.User.Clan, Rows(panel.TopClansScrollOptimizer).Single().Content.Id);
+
+                // My league first shows the league just reached; its button opens the league's
+                // table, where the other player, still in no league, isn't.
+                panel.MyLeaguePanel.OnLeagueChangedOk();
+                world.RunUntil(() => Rows(panel.MyLeaguePanel.MyLeagueScrollOptimizer).Any());
+                Assert.Equal(Share.User.Id, Rows(panel.MyLeaguePanel.MyLeagueScrollOptimizer).Single().Content.Id);
             }
         }
+
+        private static LeaderboardItem[] Rows(LeaderboardScrollOptimizer list) => list.ScrollRect.content.GetComponentsInChildren<LeaderboardItem>();
 
         [Fact]
         public void AVisitShowsTheOtherPlayersCity()
