@@ -149,7 +149,7 @@ namespace Player
         private static readonly Dictionary<string, string[]> Labelled = new Dictionary<string, string[]>
         {
             { "CancelButton", new[] { "Text" } }, { "ListElement", new[] { "TimeAgo", "RatingChange" } },
-            { "ClanAffiliationButton", new[] { "Text" } }, { "Source", new[] { "Arrow" } },
+            { "ClanAffiliationButton", new[] { "Text" } }, { "PveBaseButton", new[] { "Text" } }, { "Source", new[] { "Arrow" } },
         };
 
         // Named prefabs that are toggles too (the battle's weapon buttons).

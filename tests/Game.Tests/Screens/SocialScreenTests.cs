@@ -158,6 +158,27 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheLinkScreenShowsACodeWithWhichAnotherDeviceSwitchesToThisAccount()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var device = world.Another();
+                Object.FindObjectOfType<HomeSceneLayer>().OnSettings();
+                Object.FindObjectOfType<SettingsLayer>().OnLink();
+                var link = Object.FindObjectOfType<LinkLayer>();
+
+                link.OnLinkAsOld();
+                world.RunUntil(() => link.OldCodeText.text != "......");
+                var code = link.OldCodeText.text.Replace(" ", string.Empty).ToLowerInvariant();
+                Assert.True(Client.Net.AuthService.CheckCode(code));
+
+                device.Auth.ApplyLink(code);
+                world.RunUntil(() => device.Auth.User == Share.User.Id && device.User.Id == Share.User.Id);
+                Assert.Equal(Share.User.Id, device.User.Id);
+            }
+        }
+
+        [Fact]
         public void EachLeaderboardTabListsTheRowsOfItsOwnLeague()
         {
             using (var world = ScreenWorld.Home())
