@@ -1,4 +1,5 @@
 using BelriNex.Unity.Game;
+using Common.Net;
 using UnityEngine;
 using Xunit;
 
@@ -7,6 +8,22 @@ namespace Game.Tests.Screens
     public class SystemScreenTests
     {
         private class Host : MonoBehaviour { }
+
+        [Fact]
+        public void AdminCredentialsEnterAsThePlayerTheyName()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var other = world.Another();
+
+                // As Main's admin mode sets them before it enters.
+                world.Client.AuthData = AuthData.CreateAdmin("admin", "secret", other.User.Id);
+                world.Client.Enter();
+                world.RunUntil(() => world.Client.User.Id == other.User.Id);
+
+                Assert.Equal(other.User.Id, world.Client.User.Id);
+            }
+        }
 
         [Fact]
         public void ALoggedErrorIsKeptForTheNextReportOnceAndWithinTheLimit()
