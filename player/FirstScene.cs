@@ -63,6 +63,11 @@ namespace Player
             { "SummaryTabButton", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "LevelPanel", new[] { typeof(Image) } },
             { "RequirementText", new[] { typeof(TextMeshProUGUI) } },
+            { "ClanShieldPrefab", new[] { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanShieldPanel) } },
+            { "IslandsPrefab", new[] { typeof(BelriNex.Unity.Game.Components.ClanWar.ClanWarVictimIslands) } }, { "UserInfoPrefab", new[] { typeof(UserLabelScript) } },
+            // The chat's text styles, whose colours the chat rows take.
+            { "ChatMessage", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessageRed", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessageGreen", new[] { typeof(TextMeshProUGUI) } },
+            { "ChatUserName", new[] { typeof(TextMeshProUGUI) } }, { "ChatUserNameGreen", new[] { typeof(TextMeshProUGUI) } },
             { "ContentPanel", new[] { typeof(Unity.Utils.HorizontalLayoutWithAspect) } },
             { "FactoryTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
@@ -90,11 +95,11 @@ namespace Player
             { "IconCollectGold", typeof(MineBuildingCollectIconSwitcher) }, { "IconCollectSteam", typeof(MineBuildingCollectIconSwitcher) },
             { "ObservatoryClickme", typeof(Button) }, { "ProgressBar", typeof(BuildingProgressBar) }, { "IconVideoAds", typeof(VideoAdsIcon) },
             { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", null }, { "RectLightsShopButton", null },
-            { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", null },
+            { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", typeof(TipPanelController) },
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
             { "PveWarning", typeof(TextMeshProUGUI) }, { "PveShipIcons", typeof(PveShipIcon) }, { "PveExploreTimer", typeof(PveIconExploreCell) },
             { "PveCampaing", typeof(PveIcon) }, { "PveCollectTreasure", typeof(PveIcon) }, { "PveNpc", typeof(PveIcon) }, { "PveWork", typeof(PveIconWork) }, { "PveQuestPoint", typeof(Button) },
-            { "ChatMutedPanel", null }, { "ChatNoClanPanel", null }, { "UiCollect_0", typeof(UiCollectingResources) }, { "UiCollect_1", typeof(UiCollectingResources) }, { "UiCollect_2", typeof(UiCollectingResources) },
+            { "ChatMutedPanel", typeof(ChatMutedScript) }, { "ChatNoClanPanel", null }, { "UiCollect_0", typeof(UiCollectingResources) }, { "UiCollect_1", typeof(UiCollectingResources) }, { "UiCollect_2", typeof(UiCollectingResources) },
             { "UiResource_0", null }, { "UiResource_1", null }, { "UiResource_2", null },
         };
 
@@ -103,6 +108,7 @@ namespace Player
         private static readonly Dictionary<Type, Type[]> Carried = new Dictionary<Type, Type[]>
         {
             { typeof(SelectedBuildingNameAnimator), new[] { typeof(CanvasGroup) } },
+            { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanShieldPanel), new[] { typeof(CanvasGroup) } },
             { typeof(PrefabLinks), new[] { typeof(FontsLinks) } },
             { typeof(QuestDialogLayer), new[] { typeof(Unity.Utils.NonDrawingGraphic) } },
             { typeof(PveQuestButton), new[] { typeof(Animator) } },
@@ -138,10 +144,12 @@ namespace Player
             { "CategoryContent", typeof(FlexGridLayoutUnity) },
         };
 
-        // Objects whose code looks for their labels among their children, by those labels' names.
+        // Objects whose code looks for their labels among their children, by those labels' names,
+        // or measures their first child (a menu's arrow).
         private static readonly Dictionary<string, string[]> Labelled = new Dictionary<string, string[]>
         {
             { "CancelButton", new[] { "Text" } }, { "ListElement", new[] { "TimeAgo", "RatingChange" } },
+            { "ClanAffiliationButton", new[] { "Text" } }, { "PveBaseButton", new[] { "Text" } }, { "Source", new[] { "Arrow" } },
         };
 
         // Named prefabs that are toggles too (the battle's weapon buttons).
@@ -288,7 +296,7 @@ namespace Player
         /// </summary>
         private static void Fill(object target, GameObject owner, int depth)
         {
-            if (depth > 2)
+            if (depth > 3)
                 return;
             var fields = target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .Where(f => (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField)));
@@ -321,8 +329,9 @@ namespace Player
                 }
                 else if (typeof(ScriptableObject).IsAssignableFrom(type))
                 {
+                    // An asset is a whole of its own: its fields are filled as its holder's are.
                     value = ScriptableObject.CreateInstance(type);
-                    Fill(value, null, depth + 1);
+                    Fill(value, null, depth);
                 }
                 else if (type == typeof(Material))
                     value = new Material((Shader)null);

@@ -26,7 +26,7 @@ namespace GameServer
                 item.UpdateDataSource();
         }
 
-        public void Call(Connection connection, int kind, ByteReader reader)
+        public void Call(Connection connection, int kind, ObjectId target, ByteReader reader)
         {
             var player = connection.Player;
             var ordinal = reader.Read7BitEncodedInt();
@@ -37,6 +37,9 @@ namespace GameServer
             {
                 case 2 when ordinal == 1:
                     EnterChat(connection);
+                    break;
+                case 2 when ordinal == 2:
+                    Mute(player, reader.ReadObjectId(), reader.ReadDateTime());
                     break;
                 case 2 when ordinal == 10:
                     Enter(player, reader);
@@ -69,7 +72,10 @@ namespace GameServer
                     Informer(connection, ordinal, reader);
                     break;
                 case 22 when ordinal == 1:
-                    League(connection, reader);
+                    League(connection, target, reader);
+                    break;
+                case 3:
+                    Authentication(player, ordinal, reader);
                     break;
                 case 19 when ordinal == 1:
                     Chat(player, reader.ReadString());
@@ -111,7 +117,7 @@ namespace GameServer
             connection.Send(1, 4, 3472063381u, null);
             SendMail(player, player.Mail.Where(m => mail == null || !mail.Contains(m.Id)));
             if (player.Clan != null)
-                connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, player.Clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(DateTime.MinValue); });
+                SendClan(player);
         }
 
         private void SendCity(Player player, DateTime clientTime)
@@ -132,9 +138,10 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Debug calls: AttackMe (1) records a defence, Reset (2) starts the player's city afresh
-        /// and SpawnGraves (9) puts graves in it, each sending the city; the calls DebugService
-        /// also does on the client's own copy are done on the city and sea it holds the same way.
+        /// Debug calls: AttackMe (1) records a defence, Reset (2) starts the player's city afresh,
+        /// SetRating (3) moves the player to the rating's league and SpawnGraves (9) puts graves in
+        /// it, each sending the city; the calls DebugService also does on the client's own copy are
+        /// done on the city and sea it holds the same way.
         /// </summary>
         private void Debug(Player player, int ordinal, ByteReader r)
         {
@@ -149,6 +156,10 @@ namespace GameServer
                     break;
                 case 2:
                     player.User = MakeUser(player.Id);
+                    SendCity(player, DateTime.UtcNow);
+                    break;
+                case 3:
+                    user.DoChangeRating(r.Read7BitEncodedInt(), false, true);
                     SendCity(player, DateTime.UtcNow);
                     break;
                 case 4:
