@@ -71,7 +71,7 @@ namespace GameServer
             var battle = player.Battle = new Battle(new ObjectId(++_serial), _battleSerialization, Config, LogFactory, BattleMode.Replay)
             {
                 Attacker = attacker,
-                Defender = pve ? Config.Campaign.LevelInfo(campaign, level).Defender : PlayerDefender(user, victim),
+                Defender = pve ? Config.Campaign.LevelInfo(campaign, level).Defender : PlayerDefender(user, victim, warVictim.Valid ? WarPoints(player, victim) : 0),
                 Campaign = campaign,
                 Level = level
             };
@@ -91,11 +91,20 @@ namespace GameServer
             });
         }
 
-        private static Defender PlayerDefender(User user, Player victim)
+        private static Defender PlayerDefender(User user, Player victim, int warPoints)
         {
             var city = victim.User.City;
             var setting = new Victim { Id = victim.Id, Rating = victim.User.Rating, HqLevel = victim.User.HqLevel, Level = victim.User.Level };
-            return DefenderUtils.Make(victim.User.CreateInfo(), user.HqLevel, setting, city, city.Weapons.ClanUnits.ToArray(), city.Resources.Value, 0, false);
+            return DefenderUtils.Make(victim.User.CreateInfo(), user.HqLevel, setting, city, city.Weapons.ClanUnits.ToArray(), city.Resources.Value, warPoints, false);
+        }
+
+        // A war victim defends for its points in the war of the attacker's clan.
+        private int WarPoints(Player player, Player victim)
+        {
+            if (player.Clan == null || !_wars.TryGetValue(player.Clan.Model.War.Id, out var war))
+                return 0;
+            var side = war.FindByDefender(victim.Id);
+            return side < 0 ? 0 : war.FindDefender(side, victim.Id).Points;
         }
 
         /// <summary>

@@ -151,25 +151,49 @@ namespace Game.Tests.Screens
             return mate;
         }
 
+        // The player's clan and another's, at war from the home's clan war button on.
+        private static BelriNex.Client.Net.Client AtWar(ScreenWorld world)
+        {
+            world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+            var other = world.Another();
+            other.Clan.Create(new ClanOptions { Name = "Grey Owl", Icon = 3 }, r => { });
+            world.RunUntil(() => Share.User.Clan.Valid && other.User.Clan.Valid);
+
+            var dialog = MessageBoxLayer.Instantiate();
+            Object.FindObjectOfType<HomeClanWarsBlock>().OnClanBattle();
+            dialog.OnAction();
+            world.RunUntil(() => Share.PrimaryScenes.ClanWars.MyClanWar != null);
+            return other;
+        }
+
         [Fact]
         public void JoiningWarsStartsAWarWithAnotherClanAndTheWarScreenShowsIt()
         {
             using (var world = ScreenWorld.Home())
             {
-                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
-                var other = world.Another();
-                other.Clan.Create(new ClanOptions { Name = "Grey Owl", Icon = 3 }, r => { });
-                world.RunUntil(() => Share.User.Clan.Valid && other.User.Clan.Valid);
-
-                var dialog = MessageBoxLayer.Instantiate();
-                Object.FindObjectOfType<HomeClanWarsBlock>().OnClanBattle();
-                dialog.OnAction();
+                var other = AtWar(world);
                 var scene = Share.PrimaryScenes.ClanWars;
-                world.RunUntil(() => scene.MyClanWar != null);
 
                 Assert.Equal(new[] { Share.User.Clan, other.User.Clan }, scene.MyClanWar.Info.Participants.Select(p => p.Id));
                 Assert.True(other.Clan.WarNow);
                 Assert.Equal(scene.MyClanWar.Id, other.Clan.War.Id);
+            }
+        }
+
+        [Fact]
+        public void AnAttackFromTheWarScreenFightsTheEnemyItNamesForItsWarPoints()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var other = AtWar(world);
+                world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Melee], 1, 3);
+                var battle = Share.PrimaryScenes.BattleScene;
+
+                Share.PrimaryScenes.ClanWars.Attack(other.User.Id);
+                world.RunUntil(() => battle.Battle != null);
+
+                Assert.Equal(other.User.Id, battle.Battle.Defender.Id);
+                Assert.True(battle.Battle.War);
             }
         }
 
