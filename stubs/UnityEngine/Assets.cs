@@ -1,8 +1,13 @@
-// Stands in for Unity's asset bundles, web requests and small editor/runtime helpers: there is no network and no bundle here,
-// so loads answer nothing and requests finish with an error.
+// Stands in for Unity's asset bundles, web requests and small editor/runtime helpers: there is no bundle here, so loads
+// answer nothing; WWW reads files and makes real HTTP requests.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -48,42 +53,80 @@ namespace UnityEngine
         public override string ToString() => "00000000000000000000000000000000";
     }
 
-    // no network: a request finishes at once with an error
+    // a request runs in the background until isDone: a file URL is read from disk, an http(s) one goes through HttpClient
+    // (a POST when there is data); a failure keeps the error it met, an answer other than 2xx its status line
     public class WWW : CustomYieldInstruction, IDisposable
     {
-        public WWW(string url) { this.url = url; }
-        public WWW(string url, WWWForm form) { this.url = url; }
-        public WWW(string url, byte[] postData) { this.url = url; }
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers) { this.url = url; }
+        static readonly HttpClient client = new HttpClient();
+        readonly Task<(byte[] bytes, string error, Dictionary<string, string> headers)> request;
+
+        public WWW(string url) : this(url, null, null) { }
+        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
+        public WWW(string url, byte[] postData) : this(url, postData, null) { }
+        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        {
+            this.url = url;
+            request = Task.Run(() => Fetch(url, postData, headers));
+        }
+
+        static async Task<(byte[], string, Dictionary<string, string>)> Fetch(string url, byte[] postData, Dictionary<string, string> headers)
+        {
+            var received = new Dictionary<string, string>();
+            try
+            {
+                var uri = new Uri(url);
+                if (uri.IsFile) return (await File.ReadAllBytesAsync(uri.LocalPath), null, received);
+                using (var message = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, uri))
+                {
+                    if (postData != null) message.Content = new ByteArrayContent(postData);
+                    foreach (var header in headers ?? new Dictionary<string, string>())
+                        if (!message.Headers.TryAddWithoutValidation(header.Key, header.Value))
+                            message.Content?.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    using (var response = await client.SendAsync(message))
+                    {
+                        foreach (var header in response.Headers.Concat(response.Content.Headers))
+                            received[header.Key.ToUpperInvariant()] = string.Join(", ", header.Value);
+                        var bytes = await response.Content.ReadAsByteArrayAsync();
+                        return (bytes, response.IsSuccessStatusCode ? null : $"{(int)response.StatusCode} {response.ReasonPhrase}", received);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                return (new byte[0], e.Message, received);
+            }
+        }
+
         public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
         public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) => new WWW(url);
         public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc = 0) => new WWW(url);
         public static string EscapeURL(string s) => Uri.EscapeDataString(s);
         public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s);
         public string url { get; }
-        public bool isDone => true;
-        public float progress => 1f;
-        public string error => "no network";
-        public string text => "";
-        public byte[] bytes => new byte[0];
-        public int bytesDownloaded => 0;
+        public bool isDone => request.IsCompleted;
+        public float progress => isDone ? 1f : 0f;
+        public string error => isDone ? request.Result.error : null;
+        public string text => Encoding.UTF8.GetString(bytes);
+        public byte[] bytes => isDone ? request.Result.bytes : new byte[0];
+        public int bytesDownloaded => bytes.Length;
         public Texture2D texture => new Texture2D(2, 2);
         public AssetBundle assetBundle => null;
-        public AudioClip audioClip => null;
-        public AudioClip GetAudioClip() => null;
-        public AudioClip GetAudioClip(bool threeD) => null;
-        public AudioClip GetAudioClip(bool threeD, bool stream) => null;
-        public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType) => null;
-        public Dictionary<string, string> responseHeaders => new Dictionary<string, string>();
+        // the sound is kept as data: a clip named after the file, from what was read
+        public AudioClip audioClip => GetAudioClip();
+        public AudioClip GetAudioClip() => isDone && error == null ? AudioClip.Create(Path.GetFileNameWithoutExtension(new Uri(url).LocalPath), 0, 1, 44100, false) : null;
+        public AudioClip GetAudioClip(bool threeD) => GetAudioClip();
+        public AudioClip GetAudioClip(bool threeD, bool stream) => GetAudioClip();
+        public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType) => GetAudioClip();
+        public Dictionary<string, string> responseHeaders => isDone ? request.Result.headers : new Dictionary<string, string>();
         public void LoadImageIntoTexture(Texture2D texture) { }
-        public override bool keepWaiting => false;
+        public override bool keepWaiting => !isDone;
         public void Dispose() { }
     }
     public class WWWForm
     {
         readonly Dictionary<string, string> fields = new Dictionary<string, string>();
-        public Dictionary<string, string> headers { get; } = new Dictionary<string, string>();
-        public byte[] data => System.Text.Encoding.UTF8.GetBytes(string.Join("&", fields));
+        public Dictionary<string, string> headers { get; } = new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
+        public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
         public void AddField(string fieldName, string value) => fields[fieldName] = value;
         public void AddField(string fieldName, int i) => fields[fieldName] = i.ToString();
         public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null) => fields[fieldName] = Convert.ToBase64String(contents);
