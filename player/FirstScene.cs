@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Audio;
@@ -18,10 +19,12 @@ using BelriNex.Unity.Game.Storage;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
+using BelriNex.Unity.Game.Ui.Intro;
 using BelriNex.Unity.Game.Ui.Pve;
 using Unity.Bundles;
 using TMPro;
 using Unity.GameEngine;
+using Unity.Sounds;
 using Unity.Utils.Animations;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -79,6 +82,8 @@ namespace Player
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
             { "ShopButtonPrefab", new[] { typeof(ShopButton) } },
             { "ShopOfferButton", new[] { typeof(ShopSpecialOfferButton) } },
+            { "None", new[] { typeof(QuestDialogLayerElement) } }, { "IntroRobot1", new[] { typeof(QuestDialogLayerElement) } },
+            { "IntroBrender", new[] { typeof(QuestDialogLayerElement) } }, { "IntroJames", new[] { typeof(QuestDialogLayerElement) } },
         };
 
         // Prefabs the code asks for by a name of their own, with the component asked of them.
@@ -107,6 +112,7 @@ namespace Player
             { typeof(QuestDialogLayer), new[] { typeof(Unity.Utils.NonDrawingGraphic) } },
             { typeof(PveQuestButton), new[] { typeof(Animator) } },
             { typeof(LeaderboardScrollOptimizer), new[] { typeof(ScrollRect) } },
+            { typeof(CharactersController), new[] { typeof(Animator) } },
         };
 
         // Assets the code loads by name from a bundle, with their fields filled as for a prefab.
@@ -171,7 +177,7 @@ namespace Player
                 // The fog mask is added by code, and its type initializer reads the links Main loads.
                 .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType && t != typeof(PveFogWarMask))
                 .Select(Placeholder).Where(p => p != null)
-                .Concat(NamedPrefabs.Select(p => Named(p.Key, p.Value))).ToArray();
+                .Concat(NamedPrefabs.Select(p => Named(p.Key, p.Value))).Append(IntroMovie()).ToArray();
             var withoutBundles = ScriptableObject.CreateInstance<ConfigWithBundleLinks>();
             withoutBundles.Links = placeholders.Concat<Object>(Assets.Select(Asset)).ToArray();
 
@@ -192,6 +198,16 @@ namespace Player
             var sprites = config.GetComponentInChildren<SpriteLinks>(true);
             foreach (var path in typeof(SpriteLinks).GetFields().Where(f => f.FieldType == typeof(string)))
                 path.SetValue(sprites, path.Name);
+            // Each scene plays the blank music of StreamingAssets, and its sounds at full volume: a
+            // silent preset would silence every effect.
+            var audio = config.GetComponentInChildren<AudioLinks>(true);
+            foreach (var preset in typeof(AudioLinks).GetFields().Where(f => f.FieldType == typeof(EnvironmentSoundsPreset)))
+                preset.SetValue(audio, new EnvironmentSoundsPreset
+                {
+                    SkySoundPath = "SkySound", LandSoundPath = "LandSound", EnvironmentMusicPath = "EnvironmentMusic",
+                    MinSkySoundVolume = 1f, MaxSkySoundVolume = 1f, MinLandSoundVolume = 1f, MaxLandSoundVolume = 1f,
+                    EnvironmentVolume = 1f, MinEffectsVolume = 1f, MaxEffectsVolume = 1f
+                });
 
             var launcher = new GameObject("Main");
             // The root canvas, with the Canvas its layers size themselves by.
@@ -233,6 +249,23 @@ namespace Player
             if (component != null)
                 Add(prefab, component, 0);
             return prefab;
+        }
+
+        // The intro movie: its controller, with the characters and the second scene's ship, whose
+        // animations' events call back into it.
+        private static GameObject IntroMovie()
+        {
+            var movie = Child(_prefabs, "IntroMovie");
+            var controller = movie.AddComponent<MainIntroController>();
+            var characters = Child(movie, "Characters").AddComponent<CharactersController>();
+            var ship = Child(Child(movie, "Scene2"), "Ship").AddComponent<Scene2ShipController>();
+            controller.Characters = characters;
+            characters.MainController = ship.MainController = controller;
+            characters.Scene2 = ship.transform.parent.gameObject;
+            Add(characters.gameObject, typeof(CharactersController), 1);
+            Add(ship.gameObject, typeof(Scene2ShipController), 1);
+            Add(movie, typeof(MainIntroController), 0);
+            return movie;
         }
 
         private static Object Asset(Type type)
@@ -345,6 +378,13 @@ namespace Player
                         slots.SetValue(type.GetElementType() == typeof(GameObject) ? child : (object)Add(child, type.GetElementType(), depth + 1), i);
                     }
                     value = slots;
+                }
+                // Unity makes a serializable class of the game's that has only constructors with
+                // arguments without calling one.
+                else if (type.IsClass && type.GetConstructor(Type.EmptyTypes) == null && type.IsSerializable && type.Assembly == typeof(Main).Assembly && !type.IsSubclassOf(typeof(Delegate)))
+                {
+                    value = RuntimeHelpers.GetUninitializedObject(type);
+                    Fill(value, owner, depth + 1);
                 }
                 else if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null && (typeof(Object).IsAssignableFrom(type) || type.IsSerializable || type.Namespace == "UnityEngine"))
                 {

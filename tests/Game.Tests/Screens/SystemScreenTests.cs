@@ -1,4 +1,10 @@
+using System.Collections.Generic;
+using System.Linq;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Audio;
+using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Intro;
+using BelriNex.Unity.Game.Ui.Pve;
 using UnityEngine;
 using Xunit;
 
@@ -37,6 +43,57 @@ namespace Game.Tests.Screens
                 {
                     report.LogMessageReceive = false;
                 }
+            }
+        }
+
+        [Fact]
+        public void TheSoundAndMusicTogglesPlayTheHomeScenesEffectsAtItsVolumeAndItsMusicFromItsFiles()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                // As the settings screen's toggles call it.
+                var settings = ScreenWorld.Screen<SettingsLayer>();
+                settings.Sound.isOn = settings.Music.isOn = true;
+                settings.OnSoundChanged();
+                settings.OnMusicChanged();
+                world.RunUntil(() => Music().Length == 3);
+
+                Assert.Equal(SoundSet.HomeScene, Share.SoundManager.CurrentSoundSet);
+                Assert.Equal(1f, Share.AudioEngine.EffectsVolume);
+                Assert.Equal(new[] { "EnvironmentMusic", "LandSound", "SkySound" }, Music());
+            }
+        }
+
+        private static string[] Music() => Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.clip != null)
+            .Select(s => s.clip.name).OrderBy(n => n).ToArray();
+
+        [Fact]
+        public void TheIntroShowsItsDialogsAsItsMovieCallsThemAndEndsInTheCity()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                // As the tutorial's first dialog does on its last line.
+                var intro = Share.PrimaryScenes.IntroScene;
+                intro.PreloadScene(() => ShareUtils.Push(intro));
+                var dialog = Share.PrimaryScenes.QuestDialog;
+                var characters = Object.FindObjectOfType<CharactersController>();
+                var speakers = new List<string>();
+                // The movie's animation calls each dialog after the first, and ends on the second
+                // scene's ship.
+                for (var i = 0; i < 4; ++i)
+                {
+                    if (i > 0)
+                        characters.Dialog();
+                    world.RunUntil(() => dialog.Active);
+                    speakers.Add(Object.FindObjectsOfType<QuestDialogLayerElement>().Single().name);
+                    world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });
+                }
+                characters.GoScene2();
+                Object.FindObjectOfType<Scene2ShipController>().OnEndAnimation();
+
+                Assert.Equal(new[] { "None(Clone)", "IntroRobot1(Clone)", "IntroBrender(Clone)", "IntroJames(Clone)" }, speakers);
+                Assert.True(intro.Played);
+                Assert.Same(Share.PrimaryScenes.HomeScene, Share.Scenes.TopScene);
             }
         }
     }
