@@ -213,6 +213,7 @@ namespace Player
             // The root canvas, with the Canvas its layers size themselves by.
             Child(launcher, "UiCanvas").AddComponent<Canvas>().gameObject.AddComponent<UiCanvas>();
             Child(launcher, "EventSystem").AddComponent<EventSystem>();
+            new GameObject("DebugHotkeys").AddComponent<BelriNex.Unity.Game.Common.DebugHotkeys>();
             var main = launcher.AddComponent<Main>();
             main.Endpoints = new[] { host };
             main.TcpPort = port;
@@ -223,6 +224,8 @@ namespace Player
             main.AuthMode = AuthMode.Default;
             main.Config = config;
             main.Config3Pve = main.Config4Buildings = main.Config5Intro = main.Config6Units = main.Config7Ui = withoutBundles;
+            // The program starts with the focus.
+            FrameLoop.Broadcast("OnApplicationFocus", true);
             return main;
         }
 

@@ -1,5 +1,5 @@
 // Does Unity's part for the game's first scene: builds it (FirstScene) and runs the Unity
-// stand-in's frame loop until the frames or seconds asked for have passed.
+// stand-in's frame loop until the frames or seconds asked for have passed or the game quits, then quits.
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -30,11 +30,12 @@ namespace Player
             }
             FirstScene.Create(host, port, FirstScene.RootKey(keyFile));
             var watch = Stopwatch.StartNew();
-            for (var frame = 0; frame < frames && watch.Elapsed.TotalSeconds < seconds; ++frame)
+            for (var frame = 0; frame < frames && watch.Elapsed.TotalSeconds < seconds && !Application.quitRequested; ++frame)
             {
                 FrameLoop.Step(1f / 30f);
                 Thread.Sleep(33);
             }
+            FrameLoop.Quit();
         }
     }
 }

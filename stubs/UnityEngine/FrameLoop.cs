@@ -46,6 +46,15 @@ namespace UnityEngine
             foreach (var b in Live()) if (Ready(b)) Call(b, methodName, value);
         }
 
+        /// <summary>Quits as the player does at the end of a run: OnApplicationQuit to every active behaviour, Application.quitting, PlayerPrefs saved.</summary>
+        public static void Quit()
+        {
+            Broadcast("OnApplicationQuit");
+            Application.Quitting();
+            PlayerPrefs.Save();
+            PlayerPrefs.Unload();
+        }
+
         static MonoBehaviour[] Live() => behaviours.Where(b => !b.destroyed).ToArray();
         // a behaviour destroyed earlier in the same pass is skipped
         static bool Ready(MonoBehaviour b) => !b.destroyed && b.isActiveAndEnabled;

@@ -147,7 +147,9 @@ namespace UnityEngine
         // a browser page's script function: there is no page here, the call is kept
         public static void ExternalCall(string functionName, params object[] args) => ExternalCalls.Add(functionName);
         public static void ExternalEval(string script) => ExternalCalls.Add(script);
-        public static void Quit() { quitRequested = true; quitting?.Invoke(); }
+        // the player ends the run at the end of the frame (FrameLoop.Quit)
+        public static void Quit() => quitRequested = true;
+        internal static void Quitting() => quitting?.Invoke();
         public static void Quit(int exitCode) => Quit();
 
         static SystemLanguage Language(CultureInfo c)
@@ -264,6 +266,8 @@ namespace UnityEngine
             }
             File.WriteAllLines(FilePath, lines);
         }
+        // the run's values go with the run: the next start reads what was saved
+        internal static void Unload() => values = null;
     }
 
     // Load answers what something registered under the path, else a text file shipped in the Resources folder beside the

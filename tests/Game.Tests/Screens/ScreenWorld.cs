@@ -34,7 +34,7 @@ namespace Game.Tests.Screens
         private readonly string _keyFile = Path.GetTempFileName();
         private readonly GameServer.Server _server;
         private readonly Context _context;
-        private readonly Main _main;
+        private Main _main;
         private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "screens-" + Guid.NewGuid());
         private readonly List<Context> _others = new List<Context>();
         private readonly int _port;
@@ -50,14 +50,9 @@ namespace Game.Tests.Screens
             var port = _port = _server.Start(0);
             if (fromMain)
             {
-                // A fresh install: its own data folder, and a first scene where nothing an earlier
-                // test left runs in its frames.
+                // A fresh install: its own data folder.
                 Application.persistentDataPath = _dataFolder;
-                foreach (var root in LiveRoots())
-                    Object.DestroyImmediate(root);
-                _main = Player.FirstScene.Create("127.0.0.1", port, Player.FirstScene.RootKey(_keyFile));
-                RunUntil(() => Share.UiEngine?.Scenes.TopScene is HomeScene);
-                Client = Share.Client;
+                Boot();
                 return;
             }
             _context = new Context(port, GameServer.Server.PublicKey(_keyFile));
@@ -95,7 +90,30 @@ namespace Game.Tests.Screens
         /// </summary>
         public static ScreenWorld Home() => new ScreenWorld(true);
 
-        public BelriNex.Client.Net.Client Client { get; }
+        public BelriNex.Client.Net.Client Client { get; private set; }
+
+        /// <summary>
+        /// The program quit as the player quits it at the end of a run, then started again on the
+        /// same install.
+        /// </summary>
+        public void Restart()
+        {
+            FrameLoop.Quit();
+            Boot();
+        }
+
+        // Main started as the player starts it, up to the home scene, on a first scene where
+        // nothing an earlier run left runs in its frames, as a new process: no UI yet, not quitting.
+        private void Boot()
+        {
+            foreach (var root in LiveRoots())
+                Object.DestroyImmediate(root);
+            SetShare("UiEngine", null);
+            SetShare("ApplicationIsQuiting", false);
+            _main = Player.FirstScene.Create("127.0.0.1", _port, Player.FirstScene.RootKey(_keyFile));
+            RunUntil(() => Share.UiEngine?.Scenes.TopScene is HomeScene);
+            Client = Share.Client;
+        }
 
         /// <summary>
         /// Another player entered into the same server stand-in, as from a second device; its
@@ -165,10 +183,14 @@ namespace Game.Tests.Screens
 
         public void Dispose()
         {
-            // What Main built stops with the world, so no frame of a later test runs it.
+            // The run ends as the player ends it, and what Main built stops with the world, so no
+            // frame of a later test runs it.
             if (_main != null)
+            {
+                FrameLoop.Quit();
                 foreach (var root in LiveRoots())
                     Object.DestroyImmediate(root);
+            }
             if (Directory.Exists(_dataFolder))
                 Directory.Delete(_dataFolder, true);
             SetShare("Client", null);

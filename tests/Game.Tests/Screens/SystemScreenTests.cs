@@ -96,5 +96,25 @@ namespace Game.Tests.Screens
                 Assert.Same(Share.PrimaryScenes.HomeScene, Share.Scenes.TopScene);
             }
         }
+
+        [Fact]
+        public void F1SlowsTheGameAndASecondF1BringsItBack()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Press(world, KeyCode.F1);
+                Assert.Equal(0.1f, Time.timeScale);
+                Press(world, KeyCode.F1);
+                Assert.Equal(1f, Time.timeScale);
+            }
+        }
+
+        private static void Press(ScreenWorld world, KeyCode key)
+        {
+            Input.SetKey(key, true);
+            world.Frames(1);
+            Input.SetKey(key, false);
+            world.Frames(1);
+        }
     }
 }
