@@ -168,6 +168,17 @@ namespace Game.Tests.Screens
 
         public void Frames(int count) => RunUntil(() => --count < 0);
 
+        /// <summary>
+        /// Sound and music turned on, as the settings screen's toggles do.
+        /// </summary>
+        public static void SoundAndMusicOn()
+        {
+            var settings = Screen<BelriNex.Unity.Game.Ui.SettingsLayer>();
+            settings.Sound.isOn = settings.Music.isOn = true;
+            settings.OnSoundChanged();
+            settings.OnMusicChanged();
+        }
+
         public static T Screen<T>() where T : Component
         {
             // On the canvas, as a layer is: under a parent, with a rect.

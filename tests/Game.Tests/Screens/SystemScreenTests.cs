@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Audio;
-using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Intro;
 using BelriNex.Unity.Game.Ui.Pve;
 using UnityEngine;
@@ -51,11 +50,7 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                // As the settings screen's toggles call it.
-                var settings = ScreenWorld.Screen<SettingsLayer>();
-                settings.Sound.isOn = settings.Music.isOn = true;
-                settings.OnSoundChanged();
-                settings.OnMusicChanged();
+                ScreenWorld.SoundAndMusicOn();
                 world.RunUntil(() => Music().Length == 3);
 
                 Assert.Equal(SoundSet.HomeScene, Share.SoundManager.CurrentSoundSet);

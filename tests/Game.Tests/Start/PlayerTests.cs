@@ -41,10 +41,7 @@ namespace Game.Tests.Start
         {
             using (var world = ScreenWorld.Home())
             {
-                var settings = ScreenWorld.Screen<SettingsLayer>();
-                settings.Sound.isOn = settings.Music.isOn = true;
-                settings.OnSoundChanged();
-                settings.OnMusicChanged();
+                ScreenWorld.SoundAndMusicOn();
                 world.Restart();
 
                 Assert.IsType<HomeScene>(Share.Scenes.TopScene);
