@@ -122,8 +122,7 @@ namespace Game.Tests.Screens
 
         /// <summary>
         /// Another player entered into the same server stand-in, as from a second device; its
-        /// events run as the world runs. Without Main it comes from the world's own device: the
-        /// world's player started again.
+        /// events run as the world runs.
         /// </summary>
         public BelriNex.Client.Net.Client Another()
         {
@@ -159,7 +158,7 @@ namespace Game.Tests.Screens
         {
             if (_main == null)
             {
-                _context.RunUntil(() => { _others.ForEach(o => o.RunDue()); return done(); });
+                _context.RunUntil(done);
                 return;
             }
             var watch = Stopwatch.StartNew();

@@ -69,9 +69,9 @@ namespace Game.Tests.Services
         }
 
         [Fact]
-        public void APlayerStartedAgainGetsBackTheCityAndTheSeaItLeft()
+        public void AfterARestartThePlayerHasTheCityAndTheSeaItLeft()
         {
-            using (var world = new ScreenWorld())
+            using (var world = ScreenWorld.Home())
             {
                 var client = world.Client;
                 var city = client.City;
@@ -96,12 +96,12 @@ namespace Game.Tests.Services
                 var done = false;
                 client.Info.FindClans("any", null, _ => done = true);
                 world.RunUntil(() => done);
+                var left = Blocks(client.User);
 
-                var restarted = world.Another().User;
+                world.Restart();
 
-                Assert.Equal(client.User.Id, restarted.Id);
-                Assert.Equal(Blocks(client.User), Blocks(restarted));
-                Assert.Equal(new Vector(1, 1), restarted.Pve.Map.Path.Position);
+                Assert.Equal(left, Blocks(world.Client.User));
+                Assert.Equal(new Vector(1, 1), world.Client.User.Pve.Map.Path.Position);
             }
         }
 
