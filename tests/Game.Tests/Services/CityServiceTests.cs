@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
+using BelriNex.Common.Net.RPC;
+using BelriNex.Model.Pve;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Common.Geometry;
 using Common.Nexus;
 using Common.Objects;
-using BelriNex.Common.Net.RPC;
-using BelriNex.Model.Pve;
 using Game.Tests.Protocol;
 using Game.Tests.Screens;
 using GameServer;
