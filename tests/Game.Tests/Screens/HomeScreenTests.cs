@@ -6,6 +6,8 @@ using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using Common.Geometry;
 using GameServer;
+using TMPro;
+using Unity.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -68,6 +70,20 @@ namespace Game.Tests.Screens
 
                 Assert.Equal(WeaponType.Unit, lab.ResearchType);
                 Assert.Equal(PlainConfig.Melee, lab.ResearchId);
+            }
+        }
+
+        [Fact]
+        public void TheLabsTitleIsItsTextFromTheEnglishFile()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var lab = world.Built<LaboratoryBuilding>(PlainConfig.Laboratory);
+
+                Share.PrimaryScenes.ShowLaboratory(lab);
+                var title = Object.FindObjectOfType<LabLayer>().Header.gameObject.FindRecursive("Text").GetComponent<TextMeshProUGUI>();
+
+                Assert.Equal("Laboratory", title.text);
             }
         }
     }

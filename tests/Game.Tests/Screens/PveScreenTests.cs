@@ -113,7 +113,7 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => dialog.Active);
 
                 Assert.Equal(PlainConfig.BuildBarracksQuest, dialog.Quest);
-                Assert.Equal("barracks_built", Object.FindObjectsOfType<QuestDialogLayerElement>().Single(e => e.gameObject.activeInHierarchy).Text.text);
+                Assert.Equal("Well done! Now you can train troops.", Object.FindObjectsOfType<QuestDialogLayerElement>().Single(e => e.gameObject.activeInHierarchy).Text.text);
                 Assert.False(Share.PveAnimator.EditMode);
                 // A fresh dialog takes a click once its first line has stood a moment.
                 world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });

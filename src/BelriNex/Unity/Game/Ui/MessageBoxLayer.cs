@@ -495,7 +495,7 @@ namespace BelriNex.Unity.Game.Ui
 			var hqLevel = building.NextLevelDescription.RequiresHq;
 			var bld = building.Description.DisplayName();
 			UpdateBody(
-				"MessageBox.LowHq.Header",
+				Lang("MessageBox.LowHq.Header"),
 				Lang("MessageBox.LowHq.Message", hqLevel, bld));
 			UpdateActionTextLang(Lang("MessageBox.LowHq.Action"), selectHq);
 		}
