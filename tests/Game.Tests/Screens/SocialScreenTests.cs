@@ -9,6 +9,7 @@ using BelriNex.Unity.Game.Ui.ClanWar;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Scroll;
 using Game.Tests.Services;
+using Model.Types;
 using GameServer;
 using TMPro;
 using Unity.GameEngine;
@@ -48,23 +49,51 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheTopPlayersTabListsThePlayersRowsFromTheLeague()
+        public void AnotherPlayersGlobalMessageShowsAsARowAndAMuteClosesTheGlobalChat()
         {
             using (var world = ScreenWorld.Home())
             {
-                Object.FindObjectOfType<HomeSceneLayer>().OnRatings();
-                var panel = Object.FindObjectOfType<InfoAndRatingsLayer>().LeaderboardPanel;
-                panel.TopPlayersScrollOptimizer.Prefab = ScreenWorld.Screen<LeaderboardItem>().gameObject;
+                var chat = Share.PrimaryScenes.Chat;
+                var list = chat.GlobalMessagesContent.GetComponent<ChatMessagesScrollOptimizer>();
+                var row = ScreenWorld.Screen<ChatMessage>();
+                row.TimeAgoScript.gameObject.AddComponent<TextMeshProUGUI>();
+                list.MessagePrefab = row.gameObject;
+                var other = world.Another();
+                other.Chat.Enter(0, 0);
+                world.RunUntil(() => other.Chat.MaxMessageLen > 0);
 
-                // The tabs share a toggle group, as in their prefab: one turns the others off.
-                panel.TopPlayersTab.group = panel.MyLeagueTab.group;
-                panel.TopPlayersTab.isOn = true;
-                panel.OnTopPlayersTabChanged(true);
-                world.RunUntil(() => panel.TopPlayersPanel.activeSelf);
+                other.Chat.Message("hello all");
+                world.RunUntil(() => list.GetComponentInChildren<ChatMessage>() != null);
+                Assert.Equal("hello all", list.GetComponentInChildren<ChatMessage>().MessageText.text);
 
-                var row = panel.TopPlayersScrollOptimizer.ScrollRect.content.GetComponentInChildren<LeaderboardItem>();
-                Assert.Equal(Share.User.Id, row.Content.Id);
-                Assert.True(row.OwnBackground.activeSelf);
+                other.Chat.Mute(Share.User.Id, System.DateTime.UtcNow.AddHours(1));
+                world.RunUntil(() => chat.Muted);
+                Assert.False(chat.GlobalMessagesContent.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void TheClanPanelShowsTheClansProfileAndItsButtonLeavesTheClanToTheMate()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var mate = ClanWithMate(world);
+
+                Object.FindObjectOfType<HomeSceneLayer>().OnClanOverview();
+                var panel = Object.FindObjectOfType<InfoAndRatingsLayer>().ClanInfoPanel;
+                panel.ScrollOptimizer.Prefab = ScreenWorld.Screen<LeaderboardItem>().gameObject;
+                world.RunUntil(() => panel.ClanAffiliationButton.activeSelf);
+                Assert.Equal("Red Fox", panel.ClanName.text);
+                Assert.Equal("2/50", panel.Members.text);
+
+                var dialog = MessageBoxLayer.Instantiate();
+                panel.OnClanAffiliationButton();
+                dialog.OnAction();
+                world.RunUntil(() => Share.User.Clan.Empty);
+
+                Assert.True(Share.User.Clan.Empty);
+                world.RunUntil(() => mate.User.ClanRank == ClanRank.Leader);
+                Assert.Equal(ClanRank.Leader, mate.User.ClanRank);
             }
         }
 
@@ -83,6 +112,125 @@ namespace Game.Tests.Screens
                 Assert.Equal(PlainConfig.Explosion, panel.SpellsContent.GetComponentInChildren<WeaponPanelScript>().DescriptionId);
             }
         }
+
+        [Fact]
+        public void TheMemberMenuPromotesAClanMateAndThenDismissesHim()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var mate = ClanWithMate(world);
+                ClanMember member = null;
+                world.Client.Info.RequestClanProfile(Share.User.Clan, clan => member = clan.Member(mate.User.Id));
+                // The mate's label shows what the info cache holds of him.
+                world.RunUntil(() => member != null && world.Client.Info.User.Get(mate.User.Id, true).Valid());
+                var label = ScreenWorld.Screen<UserLabelScript>();
+                label.SetUser(mate.User.Id);
+
+                UserLabelMenuLayer.OpenUserMenu(label, member);
+                var menu = Object.FindObjectOfType<UserLabelMenuLayer>();
+                menu.OnPromoteButtonClick();
+                world.RunUntil(() => mate.User.ClanRank == ClanRank.Elder);
+                Assert.Equal(ClanRank.Elder, mate.User.ClanRank);
+
+                var dialog = MessageBoxLayer.Instantiate();
+                menu.OnRemoveMemberButtonClick();
+                dialog.OnAction();
+                world.RunUntil(() => mate.User.Clan.Empty);
+                Assert.True(mate.User.Clan.Empty);
+            }
+        }
+
+        // The world's player leads an open clan, and another player has joined it.
+        private static BelriNex.Client.Net.Client ClanWithMate(ScreenWorld world)
+        {
+            world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2, Open = true }, r => { });
+            world.RunUntil(() => Share.User.Clan.Valid);
+            var mate = world.Another();
+            mate.Clan.Join(Share.User.Clan, 0, r => { });
+            world.RunUntil(() => mate.User.Clan.Valid);
+            return mate;
+        }
+
+        [Fact]
+        public void JoiningWarsStartsAWarWithAnotherClanAndTheWarScreenShowsIt()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+                var other = world.Another();
+                other.Clan.Create(new ClanOptions { Name = "Grey Owl", Icon = 3 }, r => { });
+                world.RunUntil(() => Share.User.Clan.Valid && other.User.Clan.Valid);
+
+                var dialog = MessageBoxLayer.Instantiate();
+                Object.FindObjectOfType<HomeClanWarsBlock>().OnClanBattle();
+                dialog.OnAction();
+                var scene = Share.PrimaryScenes.ClanWars;
+                world.RunUntil(() => scene.MyClanWar != null);
+
+                Assert.Equal(new[] { Share.User.Clan, other.User.Clan }, scene.MyClanWar.Info.Participants.Select(p => p.Id));
+                Assert.True(other.Clan.WarNow);
+                Assert.Equal(scene.MyClanWar.Id, other.Clan.War.Id);
+            }
+        }
+
+        [Fact]
+        public void TheLinkScreenShowsACodeWithWhichAnotherDeviceSwitchesToThisAccount()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var device = world.Another();
+                Object.FindObjectOfType<HomeSceneLayer>().OnSettings();
+                Object.FindObjectOfType<SettingsLayer>().OnLink();
+                var link = Object.FindObjectOfType<LinkLayer>();
+
+                link.OnLinkAsOld();
+                world.RunUntil(() => link.OldCodeText.text != "......");
+                var code = link.OldCodeText.text.Replace(" ", string.Empty).ToLowerInvariant();
+                Assert.True(Client.Net.AuthService.CheckCode(code));
+
+                device.Auth.ApplyLink(code);
+                world.RunUntil(() => device.Auth.User == Share.User.Id && device.User.Id == Share.User.Id);
+                Assert.Equal(Share.User.Id, device.User.Id);
+            }
+        }
+
+        [Fact]
+        public void EachLeaderboardTabListsTheRowsOfItsOwnLeague()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+                world.Another();
+                world.Client.Debug.SetRating(1500);
+                world.RunUntil(() => Share.User.Clan.Valid && Share.User.League == 1);
+                var panel = Share.PrimaryScenes.InfoAndRatings.Layer.LeaderboardPanel;
+                foreach (var list in new[] { panel.TopPlayersScrollOptimizer, panel.TopClansScrollOptimizer, panel.MyLeaguePanel.MyLeagueScrollOptimizer })
+                    list.Prefab = ScreenWorld.Screen<LeaderboardItem>().gameObject;
+                // The tabs share a toggle group and call their handlers, as in their prefab.
+                panel.TopPlayersTab.group = panel.TopClansTab.group = panel.MyLeagueTab.group;
+                panel.MyLeagueTab.onValueChanged.AddListener(panel.OnMyLeagueTabChanged);
+                panel.TopPlayersTab.onValueChanged.AddListener(panel.OnTopPlayersTabChanged);
+                panel.TopClansTab.onValueChanged.AddListener(panel.OnTopClansTabChanged);
+                Object.FindObjectOfType<HomeSceneLayer>().OnRatings();
+
+                panel.TopPlayersTab.isOn = true;
+                world.RunUntil(() => panel.TopPlayersPanel.activeSelf);
+                Assert.Equal(2, Rows(panel.TopPlayersScrollOptimizer).Length);
+                Assert.True(Rows(panel.TopPlayersScrollOptimizer).Single(r => r.Content.Id == Share.User.Id).OwnBackground.activeSelf);
+
+                panel.TopClansTab.isOn = true;
+                world.RunUntil(() => panel.TopClansPanel.activeSelf);
+                Assert.Equal(Share.User.Clan, Rows(panel.TopClansScrollOptimizer).Single().Content.Id);
+
+                // My league first shows the league just reached; its button opens the league's
+                // table, where the other player, still in no league, isn't.
+                panel.MyLeaguePanel.OnLeagueChangedOk();
+                world.RunUntil(() => Rows(panel.MyLeaguePanel.MyLeagueScrollOptimizer).Any());
+                Assert.Equal(Share.User.Id, Rows(panel.MyLeaguePanel.MyLeagueScrollOptimizer).Single().Content.Id);
+            }
+        }
+
+        private static LeaderboardItem[] Rows(LeaderboardScrollOptimizer list) => list.ScrollRect.content.GetComponentsInChildren<LeaderboardItem>();
 
         [Fact]
         public void AVisitShowsTheOtherPlayersCity()
