@@ -115,19 +115,20 @@ namespace GameServer
         {
             var user = player.User;
             var battle = player.Battle;
-            if (ordinal == 1 || ordinal == 2)
+            switch (ordinal)
             {
-                if (ordinal == 2)
+                case 1:
+                    if (battle != null && !battle.Pve && !battle.War)
+                        user.PvpStarted();
+                    return;
+                case 2:
                     battle?.Actions.AddActions(reader.ReadByteView());
-                else if (battle != null && !battle.Pve && !battle.War)
-                    user.PvpStarted();
-                return;
-            }
-            if (ordinal == 3 && battle != null)
-            {
-                reader.Read7BitEncodedInt();
-                Complete(user, reader.ReadArray(r => r.ReadDateTime()));
-                Finish(player, battle);
+                    return;
+                case 3 when battle != null:
+                    reader.Read7BitEncodedInt();
+                    Complete(user, reader.ReadArray(r => r.ReadDateTime()));
+                    Finish(player, battle);
+                    break;
             }
             player.Battle = null;
             player.Connection.Send(1, 7, 2748080103u, w => { w.Write7BitEncodedInt(user.League); w.Write7BitEncodedInt(user.LeagueIndex); w.Write7BitEncodedInt(user.Rating); });

@@ -29,8 +29,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// An IPve call as PveProxy writes it: the header follows the leading arguments, but for
-        /// CollectReward's and SetSeenPath's, which has none.
+        /// An IPve call as PveProxy writes it: its header follows its leading arguments;
+        /// CollectReward's quest follows the header, and SetSeenPath (8) has none.
         /// </summary>
         private void PveCommand(Connection connection, User user, int ordinal, ByteReader reader)
         {
@@ -46,6 +46,9 @@ namespace GameServer
                     var path = reader.ReadList(r => r.ReadVector());
                     action = () => user.Pve.Map.Path.SetPath(path, user.Now, true);
                     break;
+                case 2:
+                    action = () => user.Pve.Map.Path.ResetPath(true);
+                    break;
                 case 3:
                     var revealed = reader.ReadVector();
                     action = () => user.Pve.Map.Reveal(revealed, true);
@@ -53,10 +56,6 @@ namespace GameServer
                 case 4:
                     var collected = reader.ReadVector();
                     action = () => user.Pve.Map.Collect(collected, true);
-                    break;
-                case 10:
-                    var worked = reader.ReadVector();
-                    action = () => user.Pve.Map.Work(worked, true);
                     break;
                 case 5:
                     var clanUnits = reader.ReadArray(r => r.ReadWeapon());
@@ -71,22 +70,23 @@ namespace GameServer
                     var clan = reader.ReadBool();
                     action = () => user.Pve.Map.Ship.SinkUnits(unit, level, count, clan, true);
                     break;
+                case 7:
+                    action = () => user.Pve.Map.Path.ClearEvents(true);
+                    break;
                 case 9:
                     var quest = reader.Read7BitEncodedInt();
                     action = () => user.Pve.Quests.TapClose(quest, true);
                     break;
-                case 12:
-                    var exploring = reader.ReadBool();
-                    action = () => user.Pve.Map.Path.ImmediateComplete(exploring, true);
-                    break;
-                case 2:
-                    action = () => user.Pve.Map.Path.ResetPath(true);
-                    break;
-                case 7:
-                    action = () => user.Pve.Map.Path.ClearEvents(true);
+                case 10:
+                    var worked = reader.ReadVector();
+                    action = () => user.Pve.Map.Work(worked, true);
                     break;
                 case 11:
                     action = () => user.Pve.Map.Ship.UnloadHold(true);
+                    break;
+                case 12:
+                    var exploring = reader.ReadBool();
+                    action = () => user.Pve.Map.Path.ImmediateComplete(exploring, true);
                     break;
                 default:
                     // CollectReward: its quest follows the header.
