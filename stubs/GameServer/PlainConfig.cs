@@ -286,10 +286,12 @@ namespace GameServer
             config.ShieldTimings = new[] { new ShieldTiming { Destroyed = 30, Duration = TimeSpan.FromHours(12), DurationLo = TimeSpan.FromHours(16) } };
             config.LootMultiplierBase = 100;
             config.LootMultipliers = new[] { 100, 100, 100 };
-            // Thirteen leagues, 500 rating points apart; the last has no ceiling to speak of.
+            // Thirteen leagues, 1000 rating points apart, in tiers of three (MyLeagueTabScript); the
+            // last has no ceiling to speak of.
+            var tiers = new[] { "bronze", "silver", "gold", "super", "electric" };
             config.Leagues = new LeagueInfo[13];
             for (var i = 0; i != config.Leagues.Length; ++i)
-                config.Leagues[i] = new LeagueInfo { Name = "league" + i, Min = i * 500, Max = i == 12 ? 100000 : i * 500 + 500, Reward = 100 * (i + 1) };
+                config.Leagues[i] = new LeagueInfo { Name = tiers[i / 3], Min = i * 1000, Max = i == 12 ? 100000 : i * 1000 + 1000, Reward = 100 * (i + 1) };
             config.RatingGain = new RatingGain { Damage = 20, Hq = 5, Rating = 1 };
             config.RevengeMultiplier = 1.5f;
             config.FakeDefenceIntervals = new KeyValuePair<TimeSpan, TimeSpan>[0];

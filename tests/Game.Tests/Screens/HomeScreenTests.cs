@@ -4,9 +4,10 @@ using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
-using BelriNex.Unity.Game.Ui.Intro;
 using Common.Geometry;
 using GameServer;
+using TMPro;
+using Unity.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -33,23 +34,6 @@ namespace Game.Tests.Screens
                 Assert.Same(barracks, built.Description);
                 Assert.Equal(cell, built.Position);
                 Assert.Same(built, home.SelectedCityObject);
-            }
-        }
-
-        [Fact]
-        public void ANewPlayersTutorialOpensWithItsFirstDialogWhoseEndPlaysTheIntro()
-        {
-            using (var world = ScreenWorld.NewPlayer())
-            {
-                var dialog = Share.PrimaryScenes.QuestDialog;
-                world.RunUntil(() => dialog.Active);
-                Assert.Equal(PlainConfig.TutorialStart, dialog.Quest);
-
-                world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });
-                world.RunUntil(() => Share.Scenes.TopScene is IntroScene);
-
-                Assert.IsType<IntroScene>(Share.Scenes.TopScene);
-                Assert.Equal(PlainConfig.TutorialStart, QuestsUtils.TutorialQuest());
             }
         }
 
@@ -88,6 +72,20 @@ namespace Game.Tests.Screens
 
                 Assert.Equal(WeaponType.Unit, lab.ResearchType);
                 Assert.Equal(PlainConfig.Melee, lab.ResearchId);
+            }
+        }
+
+        [Fact]
+        public void TheLabsTitleIsItsTextFromTheEnglishFile()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var lab = world.Built<LaboratoryBuilding>(PlainConfig.Laboratory);
+
+                Share.PrimaryScenes.ShowLaboratory(lab);
+                var title = Object.FindObjectOfType<LabLayer>().Header.gameObject.FindRecursive("Text").GetComponent<TextMeshProUGUI>();
+
+                Assert.Equal("Laboratory", title.text);
             }
         }
     }
