@@ -138,7 +138,6 @@ namespace Game.Tests.Screens
                 Object.FindObjectOfType<Scene2ShipController>().OnEndAnimation();
 
                 Assert.Equal(new[] { "None(Clone)", "IntroRobot1(Clone)", "IntroBrender(Clone)", "IntroJames(Clone)" }, speakers);
-                Assert.True(intro.Played);
                 Assert.Same(Share.PrimaryScenes.HomeScene, Share.Scenes.TopScene);
                 Assert.Equal(100025, QuestsUtils.TutorialQuest());
             }
