@@ -76,10 +76,7 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                // The builder pack is offered to a player with two builders.
-                var builder = Share.ConfigCity.Building[PlainConfig.Builder];
-                Share.CityService.Build(builder, BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, builder, new FVector(20, 20), null).Value, Rotation.R0);
-                Share.Client.City.OfferStart(SpecialOffer.FromGood("builder1"));
+                BuilderOffer();
                 int gems = Share.City.Resources.Value.Gems;
 
                 Share.PrimaryScenes.HomeScene.Layer.OnShop();
@@ -114,9 +111,7 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                var builder = Share.ConfigCity.Building[PlainConfig.Builder];
-                Share.CityService.Build(builder, BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, builder, new FVector(20, 20), null).Value, Rotation.R0);
-                Share.Client.City.OfferStart(SpecialOffer.FromGood("builder1"));
+                BuilderOffer();
 
                 Share.PrimaryScenes.HomeScene.Layer.OnSpecialOfferClicked();
                 world.Frames(3);
@@ -151,6 +146,14 @@ namespace Game.Tests.Screens
                     PlayerPrefs.DeleteKey("rateme_postponed");
                 }
             }
+        }
+
+        // The builder pack is offered to a player with two builders.
+        private static void BuilderOffer()
+        {
+            var builder = Share.ConfigCity.Building[PlainConfig.Builder];
+            Share.CityService.Build(builder, BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, builder, new FVector(20, 20), null).Value, Rotation.R0);
+            Share.Client.City.OfferStart(SpecialOffer.FromGood("builder1"));
         }
 
         // PaymentUtils.GoodsBuy drops a second buy within half a second of real time; each frame
