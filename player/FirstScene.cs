@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Audio;
@@ -18,10 +19,12 @@ using BelriNex.Unity.Game.Storage;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
+using BelriNex.Unity.Game.Ui.Intro;
 using BelriNex.Unity.Game.Ui.Pve;
 using Unity.Bundles;
 using TMPro;
 using Unity.GameEngine;
+using Unity.Sounds;
 using Unity.Utils.Animations;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -64,6 +67,11 @@ namespace Player
             { "SummaryTabButton", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "LevelPanel", new[] { typeof(Image) } },
             { "RequirementText", new[] { typeof(TextMeshProUGUI) } },
+            { "ClanShieldPrefab", new[] { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanShieldPanel) } },
+            { "IslandsPrefab", new[] { typeof(BelriNex.Unity.Game.Components.ClanWar.ClanWarVictimIslands) } }, { "UserInfoPrefab", new[] { typeof(UserLabelScript) } },
+            // The chat's text styles, whose colours the chat rows take.
+            { "ChatMessage", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessageRed", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessageGreen", new[] { typeof(TextMeshProUGUI) } },
+            { "ChatUserName", new[] { typeof(TextMeshProUGUI) } }, { "ChatUserNameGreen", new[] { typeof(TextMeshProUGUI) } },
             { "ContentPanel", new[] { typeof(Unity.Utils.HorizontalLayoutWithAspect) } },
             { "FactoryTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
@@ -85,10 +93,9 @@ namespace Player
             { "LeaderboardScrollOptimizer.Prefab", new[] { typeof(BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem) } },
             { "ChatMessagesScrollOptimizer.MessagePrefab", new[] { typeof(BelriNex.Unity.Game.Ui.Scroll.ChatMessage) } },
             { "JournalMessagesScrollOptimizer.MessagePrefab", new[] { typeof(JournalMessagePanelElements) } },
-            { "ChatUserName", new[] { typeof(TextMeshProUGUI) } }, { "ChatUserNameGreen", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessage", new[] { typeof(TextMeshProUGUI) } },
-            { "ChatMessageRed", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessageGreen", new[] { typeof(TextMeshProUGUI) } },
             { "BattlePrefab", new[] { typeof(JournalBattlePanelElements) } }, { "ClanInvitePrefab", new[] { typeof(JournalClanInvitePanelElements) } },
-            { "IslandsPrefab", new[] { typeof(BelriNex.Unity.Game.Components.ClanWar.ClanWarVictimIslands) } }, { "UserInfoPrefab", new[] { typeof(UserLabelScript) } }, { "ClanShieldPrefab", new[] { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanShieldPanel) } },
+            { "None", new[] { typeof(QuestDialogLayerElement) } }, { "IntroRobot1", new[] { typeof(QuestDialogLayerElement) } },
+            { "IntroBrender", new[] { typeof(QuestDialogLayerElement) } }, { "IntroJames", new[] { typeof(QuestDialogLayerElement) } },
         };
 
         // Prefabs the code asks for by a name of their own, with the component asked of them.
@@ -99,7 +106,7 @@ namespace Player
             { "LaboratoryTimer", typeof(LaboratoryTimer) }, { "BarraksTimer", typeof(BarracksTimer) }, { "SpellTimer", typeof(BarracksTimer) },
             { "IconCollectGold", typeof(MineBuildingCollectIconSwitcher) }, { "IconCollectSteam", typeof(MineBuildingCollectIconSwitcher) },
             { "ObservatoryClickme", typeof(Button) }, { "ProgressBar", typeof(BuildingProgressBar) }, { "IconVideoAds", typeof(VideoAdsIcon) },
-            { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", null }, { "RectLightsShopButton", null },
+            { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", typeof(BuildingIconScript) }, { "RectLightsShopButton", null },
             { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", typeof(TipPanelController) },
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
             { "PveWarning", typeof(TextMeshProUGUI) }, { "PveShipIcons", typeof(PveShipIcon) }, { "PveExploreTimer", typeof(PveIconExploreCell) },
@@ -113,11 +120,13 @@ namespace Player
         private static readonly Dictionary<Type, Type[]> Carried = new Dictionary<Type, Type[]>
         {
             { typeof(SelectedBuildingNameAnimator), new[] { typeof(CanvasGroup) } },
+            { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanShieldPanel), new[] { typeof(CanvasGroup) } },
             { typeof(PrefabLinks), new[] { typeof(FontsLinks) } },
             { typeof(QuestDialogLayer), new[] { typeof(Unity.Utils.NonDrawingGraphic) } },
             { typeof(PveQuestButton), new[] { typeof(Animator) } },
             { typeof(LeaderboardScrollOptimizer), new[] { typeof(ScrollRect) } }, { typeof(TimeAgoScript), new[] { typeof(TextMeshProUGUI) } },
-            { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanShieldPanel), new[] { typeof(CanvasGroup) } }, { typeof(TipPanelController), new[] { typeof(Animator) } },
+            { typeof(TipPanelController), new[] { typeof(Animator) } },
+            { typeof(CharactersController), new[] { typeof(Animator) } },
         };
 
         // Assets the code loads by name from a bundle, with their fields filled as for a prefab.
@@ -155,13 +164,15 @@ namespace Player
         // Scroll views whose content carries the layout their code asks of it.
         private static readonly Dictionary<string, Type> ScrollContents = new Dictionary<string, Type>
         {
-            { "CategoryContent", typeof(FlexGridLayoutUnity) },
+            { "CategoryContent", typeof(FlexGridLayoutUnity) }, { "ScrollArea", typeof(Unity.Utils.HorizontalLayoutWithAspect) },
         };
 
-        // Objects whose code looks for their labels among their children, by those labels' names.
+        // Objects whose code looks for their labels among their children, by those labels' names,
+        // or measures their first child (a menu's arrow).
         private static readonly Dictionary<string, string[]> Labelled = new Dictionary<string, string[]>
         {
-            { "CancelButton", new[] { "Text" } }, { "ListElement", new[] { "TimeAgo", "RatingChange" } }, { "PveBaseButton", new[] { "Text" } }, { "Button", new[] { "Text" } },
+            { "CancelButton", new[] { "Text" } }, { "ListElement", new[] { "TimeAgo", "RatingChange" } }, { "Button", new[] { "Text" } },
+            { "ClanAffiliationButton", new[] { "Text" } }, { "PveBaseButton", new[] { "Text" } }, { "Source", new[] { "Arrow" } },
         };
 
         // Named prefabs that are toggles too (the battle's weapon buttons).
@@ -191,7 +202,7 @@ namespace Player
                 // The fog mask is added by code, and its type initializer reads the links Main loads.
                 .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType && t != typeof(PveFogWarMask))
                 .Select(Placeholder).Where(p => p != null)
-                .Concat(NamedPrefabs.Select(p => Named(p.Key, p.Value))).ToArray();
+                .Concat(NamedPrefabs.Select(p => Named(p.Key, p.Value))).Append(IntroMovie()).ToArray();
             var withoutBundles = ScriptableObject.CreateInstance<ConfigWithBundleLinks>();
             withoutBundles.Links = placeholders.Concat<Object>(Assets.Select(Asset)).ToArray();
 
@@ -212,11 +223,22 @@ namespace Player
             var sprites = config.GetComponentInChildren<SpriteLinks>(true);
             foreach (var path in typeof(SpriteLinks).GetFields().Where(f => f.FieldType == typeof(string)))
                 path.SetValue(sprites, path.Name);
+            // Each scene plays the blank music of StreamingAssets, and its sounds at full volume: a
+            // silent preset would silence every effect.
+            var audio = config.GetComponentInChildren<AudioLinks>(true);
+            foreach (var preset in typeof(AudioLinks).GetFields().Where(f => f.FieldType == typeof(EnvironmentSoundsPreset)))
+                preset.SetValue(audio, new EnvironmentSoundsPreset
+                {
+                    SkySoundPath = "SkySound", LandSoundPath = "LandSound", EnvironmentMusicPath = "EnvironmentMusic",
+                    MinSkySoundVolume = 1f, MaxSkySoundVolume = 1f, MinLandSoundVolume = 1f, MaxLandSoundVolume = 1f,
+                    EnvironmentVolume = 1f, MinEffectsVolume = 1f, MaxEffectsVolume = 1f
+                });
 
             var launcher = new GameObject("Main");
             // The root canvas, with the Canvas its layers size themselves by.
             Child(launcher, "UiCanvas").AddComponent<Canvas>().gameObject.AddComponent<UiCanvas>();
             Child(launcher, "EventSystem").AddComponent<EventSystem>();
+            new GameObject("DebugHotkeys").AddComponent<BelriNex.Unity.Game.Common.DebugHotkeys>();
             var main = launcher.AddComponent<Main>();
             main.Endpoints = new[] { host };
             main.TcpPort = port;
@@ -227,6 +249,8 @@ namespace Player
             main.AuthMode = AuthMode.Default;
             main.Config = config;
             main.Config3Pve = main.Config4Buildings = main.Config5Intro = main.Config6Units = main.Config7Ui = withoutBundles;
+            // The program starts with the focus.
+            FrameLoop.Broadcast("OnApplicationFocus", true);
             return main;
         }
 
@@ -253,6 +277,23 @@ namespace Player
             if (component != null)
                 Add(prefab, component, 0);
             return prefab;
+        }
+
+        // The intro movie: its controller, with the characters and the second scene's ship, whose
+        // animations' events call back into it.
+        private static GameObject IntroMovie()
+        {
+            var movie = Child(_prefabs, "IntroMovie");
+            var controller = movie.AddComponent<MainIntroController>();
+            var characters = Child(movie, "Characters").AddComponent<CharactersController>();
+            var ship = Child(Child(movie, "Scene2"), "Ship").AddComponent<Scene2ShipController>();
+            controller.Characters = characters;
+            characters.MainController = ship.MainController = controller;
+            characters.Scene2 = ship.transform.parent.gameObject;
+            Add(characters.gameObject, typeof(CharactersController), 1);
+            Add(ship.gameObject, typeof(Scene2ShipController), 1);
+            Add(movie, typeof(MainIntroController), 0);
+            return movie;
         }
 
         private static Object Asset(Type type)
@@ -347,8 +388,9 @@ namespace Player
                 }
                 else if (typeof(ScriptableObject).IsAssignableFrom(type))
                 {
+                    // An asset is a whole of its own: its fields are filled as its holder's are.
                     value = ScriptableObject.CreateInstance(type);
-                    Fill(value, null, depth + 1);
+                    Fill(value, null, depth);
                 }
                 else if (type == typeof(Material))
                     value = new Material((Shader)null);
@@ -375,6 +417,13 @@ namespace Player
                         slots.SetValue(slot, i);
                     }
                     value = slots;
+                }
+                // Unity makes a serializable class of the game's that has only constructors with
+                // arguments without calling one.
+                else if (type.IsClass && type.GetConstructor(Type.EmptyTypes) == null && type.IsSerializable && type.Assembly == typeof(Main).Assembly && !type.IsSubclassOf(typeof(Delegate)))
+                {
+                    value = RuntimeHelpers.GetUninitializedObject(type);
+                    Fill(value, owner, depth + 1);
                 }
                 else if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null && (typeof(Object).IsAssignableFrom(type) || type.IsSerializable || type.Namespace == "UnityEngine"))
                 {

@@ -1,12 +1,20 @@
+using System.Collections.Generic;
+using System.Linq;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
+using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Pve;
+using Game.Tests.Services;
 using GameServer;
+using TMPro;
+using Unity.GameEngine;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.Screens
@@ -60,6 +68,8 @@ namespace Game.Tests.Screens
             using (var world = ScreenWorld.Home())
             {
                 var scene = Share.PrimaryScenes.BattleScene;
+                world.Frames(1);
+                Assert.True(Share.PrimaryScenes.HomeScene.Layer.RoboWaves.gameObject.activeSelf);
 
                 Wave();
                 world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle.CurrentTick > 100);
@@ -98,6 +108,64 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheTutorialsRobotAttackReplaysOnTheCityItsCannonDefendsAndLeavesGravesATapCollects()
+        {
+            using (var world = ScreenWorld.NewPlayer())
+            {
+                var scene = Share.PrimaryScenes.BattleScene;
+                var dialog = Share.PrimaryScenes.QuestDialog;
+                // The intro's end, the cannon and the campaign's first level take the tutorial to the robots.
+                Share.Client.Pve.TapClose(PlainConfig.TutorialStart, true);
+                world.Built<TowerBuilding>(PlainConfig.Cannon);
+                Share.Client.Debug.CompleteQuest(100040);
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle?.CurrentTick > 30);
+                Assert.Equal(1, scene.Battle.FakeLevel);
+                Assert.Equal(BattleMode.Replay, scene.Battle.Mode);
+
+                // The replay waits on the robots' dialog, then plays to its end.
+                world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });
+                world.RunUntil(() => Share.Scenes.TopScene != scene);
+                Assert.Equal(100055, QuestsUtils.TutorialQuest());
+                var graves = Obstacles().Where(o => o.IsGrave).ToArray();
+                Assert.NotEmpty(graves);
+
+                var gold = (int)Share.City.Resources.Value.Gold;
+                CityScreenTests.Tap(world, graves[0].Position);
+                Assert.Equal(gold + 10 * graves.Length, (int)Share.City.Resources.Value.Gold);
+                Assert.DoesNotContain(Obstacles(), o => o.IsGrave);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        private static IEnumerable<Obstacle> Obstacles() => Enumerable.Range(0, Share.City.Obstacles.Count).Select(i => Share.City.Obstacles[i]);
+
+        [Fact]
+        public void ACampaignLevelsRaidEndedAtItsFirstStarKeepsTheStarAndShowsTheResult()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Train(world, 20);
+                var level = Share.ConfigCity.Campaign.LevelInfo(PlainConfig.Campaign, 1);
+                var scene = Share.PrimaryScenes.BattleScene;
+                ScreenWorld.Screen<PveCampaignLayer>().PveBattle(level);
+                Share.PrimaryScenes.PveWhatArmyScene.Layer.OnBaseButton();
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle != null);
+                world.Frames(11);
+
+                // A finger held west of the level's base puts the army down; the raid is ended at its
+                // first star.
+                Hold(world, Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(new Vector3(12, 0, 22)), 60);
+                world.RunUntil(() => scene.Battle.Summary.Stars > 0);
+                Object.FindObjectOfType<BattleLayer>().OnEndBattle();
+                Object.FindObjectOfType<MessageBoxLayer>().OnAction();
+                world.RunUntil(() => Share.Scenes.TopScene is LayeredScene<BattleCompleteLayer>);
+
+                Assert.Equal(1, Share.User.Pve.LevelStatus(PlainConfig.Campaign, 1).Stars);
+                Assert.IsType<LayeredScene<BattleCompleteLayer>>(Share.Scenes.TopScene);
+            }
+        }
+
+        [Fact]
         public void TheRobotWaveReplaysEndButtonLeavesItForHome()
         {
             using (var world = ScreenWorld.Home())
@@ -113,28 +181,72 @@ namespace Game.Tests.Screens
             }
         }
 
+        [Fact]
+        public void TheJournalsReplayPlaysTheRaidOnTheBaseAndItsRevengeAttacksTheRaider()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var scene = Share.PrimaryScenes.BattleScene;
+                Object.FindObjectOfType<HomeSceneLayer>().OnJournal();
+                var journal = Object.FindObjectOfType<JournalLayer>();
+                // The row prefab, with the parts its loot amounts find by name.
+                var panel = ScreenWorld.Screen<JournalBattlePanelElements>();
+                panel.TimeAgo.gameObject.AddComponent<TextMeshProUGUI>();
+                foreach (var loot in new[] { panel.GoldStolen, panel.SteamStolen })
+                {
+                    new GameObject("Amount").AddComponent<TextMeshProUGUI>().transform.SetParent(loot.transform, false);
+                    new GameObject("Icon").AddComponent<Image>().transform.SetParent(loot.transform, false);
+                }
+                journal.ScrollOptimizer.BattlePrefab = panel.gameObject;
+
+                var raider = world.Another();
+                raider.Debug.AddClanUnits(raider.City.Config.Unit[PlainConfig.Melee], 1, 3);
+                Battle raid = null;
+                raider.Battle.VictimFound += (battle, revenge) => raid = battle;
+                raider.Battle.Attack(true);
+                world.RunUntil(() => raid != null);
+                BattleServiceTests.Fight(world, raider, raid);
+                world.RunUntil(() => journal.ScrollOptimizer.GetComponentInChildren<JournalBattlePanelElements>() != null);
+                var row = journal.ScrollOptimizer.GetComponentInChildren<JournalBattlePanelElements>();
+                world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Melee], 1, 3);
+                row.OnReplay();
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle?.CurrentTick > 0);
+                Assert.Equal(raid.Id, scene.Battle.Id);
+                Assert.Equal(BattleMode.Replay, scene.Battle.Mode);
+
+                // The replay's end goes back to the journal.
+                Object.FindObjectOfType<ReplayLayer>().OnEndBattle();
+                Assert.Same(Share.PrimaryScenes.JournalScene, Share.Scenes.TopScene);
+                row.OnRevenge();
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle?.Mode == BattleMode.Battle);
+                Assert.Equal(raider.User.Id, scene.Battle.Defender.Id);
+                Assert.True(scene.Battle.Attacker.Revenge);
+            }
+        }
+
         // The robot wave button's attack on the next wave after HQ level 1's.
         private static void Wave()
         {
-            Share.ConfigCity.Raid.RoboWaves = new[] { new RoboWave { Id = 100, Army = new[] { new Weapon(WeaponType.Unit, PlainConfig.Robot, 1, 3) } } };
             Share.PrimaryScenes.HomeScene.Layer.RoboWaves.OnAttackButtonClick();
         }
 
-        // Three melee units trained in a barracks.
-        private static void Train(ScreenWorld world)
+        // Melee units (three unless told) trained in a barracks.
+        private static void Train(ScreenWorld world, int count = 3)
         {
             var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
-            Share.CityService.Produce(barracks.Index, Share.ConfigCity.Unit[PlainConfig.Melee], 3, true);
+            Share.CityService.Produce(barracks.Index, Share.ConfigCity.Unit[PlainConfig.Melee], count, true);
             Share.CityService.ImmediateComplete(barracks.Index);
         }
 
-        // A finger on the screen at a point for a few frames, as a device reports it.
-        private static void Tap(ScreenWorld world, Vector2 point)
+        private static void Tap(ScreenWorld world, Vector2 point) => Hold(world, point, 2);
+
+        // A finger on the screen at a point for some frames, as a device reports it.
+        private static void Hold(ScreenWorld world, Vector2 point, int frames)
         {
             Input.mousePresent = false;
             Input.touchSupported = true;
             Input.Touches.Add(new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Began });
-            world.Frames(2);
+            world.Frames(frames);
             Input.Touches[0] = new UnityEngine.Touch { fingerId = 0, position = point, phase = TouchPhase.Ended };
             world.Frames(1);
             Input.Touches.Clear();

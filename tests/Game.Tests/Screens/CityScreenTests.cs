@@ -8,7 +8,6 @@ using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using GameServer;
-using Common.Geometry;
 using Unity.GameEngine;
 using UnityEngine;
 using Xunit;
@@ -19,7 +18,7 @@ namespace Game.Tests.Screens
     public class CityScreenTests
     {
         // A tap where the camera shows a point of the city.
-        private static void Tap(ScreenWorld world, Common.Geometry.FVector at)
+        internal static void Tap(ScreenWorld world, Common.Geometry.FVector at)
         {
             Input.mousePosition = Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(new Vector3(at.X.ToFloat(), 0, at.Y.ToFloat()));
             Input.SetKey(KeyCode.Mouse0, true);
@@ -29,11 +28,10 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TappingAFullMineCollectsItsGoldIntoStorage()
+        public void TappingAFullMineCollectsItsGoldIntoTheHqsStorage()
         {
             using (var world = ScreenWorld.Home())
             {
-                world.Built<Building>(PlainConfig.GoldStorage);
                 var mine = (MineBuilding)Share.City.Buildings.FindByDescripitionId(PlainConfig.GoldMine);
                 var gold = (int)Share.City.Resources.Value.Gold;
                 var held = mine.ResourceAvailable();
@@ -42,27 +40,6 @@ namespace Game.Tests.Screens
 
                 Assert.Equal(gold + held, (int)Share.City.Resources.Value.Gold);
                 Assert.False(mine.CanBeCollected);
-            }
-        }
-
-        [Fact]
-        public void TappingAGraveCollectsEveryGraveForItsGold()
-        {
-            using (var world = ScreenWorld.Home())
-            {
-                world.Built<Building>(PlainConfig.GoldStorage);
-                var gold = (int)Share.City.Resources.Value.Gold;
-                // Graves come from a battle fought while the city is out of sight.
-                Share.PrimaryScenes.ShowAchievementsScene();
-                Share.City.Obstacles.AddGraves(new[] { new FVector(2.5f, 2.5f), new FVector(4.5f, 2.5f) }, false);
-                Share.Scenes.TopScene.Close();
-                world.Frames(3);
-
-                Tap(world, new FVector(2.5f, 2.5f));
-
-                Assert.Equal(gold + 2 * 10, (int)Share.City.Resources.Value.Gold);
-                Assert.DoesNotContain(Enumerable.Range(0, Share.City.Obstacles.Count), i => Share.City.Obstacles[i].DescriptionId == PlainConfig.Grave);
-                Assert.Empty(world.Exceptions);
             }
         }
 
@@ -76,10 +53,12 @@ namespace Game.Tests.Screens
                 Tap(world, tree.Position);
                 Assert.Same(tree, home.SelectedCityObject);
                 var gold = (int)Share.City.Resources.Value.Gold;
+                var gems = (int)Share.City.Resources.Value.Gems;
                 Object.FindObjectOfType<SelectionLayer>().RemoveObstacle.Button.onClick.Invoke();
                 Assert.Equal(gold - 100, (int)Share.City.Resources.Value.Gold);
                 Share.Client.Debug.SkipTime(TimeSpan.FromMinutes(1));
                 Assert.DoesNotContain(tree, Enumerable.Range(0, Share.City.Obstacles.Count).Select(i => Share.City.Obstacles[i]));
+                Assert.Equal(gems + 5, (int)Share.City.Resources.Value.Gems);
             }
         }
 
@@ -99,6 +78,26 @@ namespace Game.Tests.Screens
                 world.Frames(3);
                 Assert.True(layer.TalkButton.gameObject.activeSelf);
                 Assert.False(layer.RemoveObstacle.gameObject.activeSelf);
+
+                layer.TalkButton.Button.onClick.Invoke();
+                Assert.True(Share.PrimaryScenes.QuestDialog.Active);
+                Assert.Equal(PlainConfig.ObservatoryQuest, Share.PrimaryScenes.QuestDialog.Quest);
+            }
+        }
+
+        [Fact]
+        public void TheBoostButtonSpeedsTheBarracksUpForItsGems()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
+                var gems = (int)Share.City.Resources.Value.Gems;
+                Tap(world, barracks.Position);
+
+                Object.FindObjectOfType<SelectionLayer>().BoostButton.Button.onClick.Invoke();
+
+                Assert.Equal(gems - 5, (int)Share.City.Resources.Value.Gems);
+                Assert.Equal(Share.City.Now + TimeSpan.FromHours(1), barracks.BoostStop, TimeSpan.FromSeconds(5));
             }
         }
 

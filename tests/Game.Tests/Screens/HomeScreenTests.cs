@@ -6,6 +6,8 @@ using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using Common.Geometry;
 using GameServer;
+using TMPro;
+using Unity.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -37,14 +39,16 @@ namespace Game.Tests.Screens
             }
         }
 
-        [Fact]
-        public void TheArmyScreensTrainButtonQueuesTheUnitInTheBarracks()
+        [Theory]
+        [InlineData(PlainConfig.Barracks)]
+        [InlineData(PlainConfig.SpellFactory)]
+        public void TheArmyScreensTrainButtonQueuesTheWeaponInItsProducer(int producer)
         {
             using (var world = ScreenWorld.Home())
             {
-                var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
+                var building = world.Built<ProducerBuilding>(producer);
 
-                Share.PrimaryScenes.ShowArmy(barracks);
+                Share.PrimaryScenes.ShowArmy(building);
                 world.Frames(3);
                 var layer = Assert.IsType<ArmyScene>(Share.Scenes.TopScene).Layer;
                 var train = layer.ProducerView.ProductionList.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
@@ -52,7 +56,7 @@ namespace Game.Tests.Screens
                 train.OnPointerDown(press);
                 train.OnPointerUp(press);
 
-                Assert.Equal(1, barracks.QueueCount);
+                Assert.Equal(1, building.QueueCount);
                 Assert.Empty(world.Exceptions);
             }
         }
@@ -90,6 +94,20 @@ namespace Game.Tests.Screens
 
                 Assert.Equal(WeaponType.Unit, lab.ResearchType);
                 Assert.Equal(PlainConfig.Melee, lab.ResearchId);
+            }
+        }
+
+        [Fact]
+        public void TheLabsTitleIsItsTextFromTheEnglishFile()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var lab = world.Built<LaboratoryBuilding>(PlainConfig.Laboratory);
+
+                Share.PrimaryScenes.ShowLaboratory(lab);
+                var title = Object.FindObjectOfType<LabLayer>().Header.gameObject.FindRecursive("Text").GetComponent<TextMeshProUGUI>();
+
+                Assert.Equal("Laboratory", title.text);
             }
         }
     }

@@ -59,6 +59,21 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TappingARemoteTreasureBringsItAboardWhereverTheShipIs()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                OpenSea(world);
+                var map = Share.User.Pve.Map;
+
+                Object.FindObjectsOfType<PveIcon>().Single(i => i.gameObject.activeInHierarchy && i.name.StartsWith("PveCollectTreasure")).OnClickButton();
+
+                Assert.Equal(50, map.Ship.Hold.Gold.Value);
+                Assert.Null(map[PlainConfig.PveRemoteTreasure].Content);
+            }
+        }
+
+        [Fact]
         public void TheWrecksTipStartsWorkOnlyWithTheShipBesideIt()
         {
             using (var world = ScreenWorld.Home())
@@ -85,7 +100,6 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                world.Built<Building>(PlainConfig.GoldStorage);
                 world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Archer], 1, 5);
                 world.Client.Debug.LoadHold(ResourceId.Gold, 1000);
                 world.RunUntil(() => Share.City.Weapons.ClanUnits.Weight > 0);
@@ -113,7 +127,7 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => dialog.Active);
 
                 Assert.Equal(PlainConfig.BuildBarracksQuest, dialog.Quest);
-                Assert.Equal("barracks_built", Object.FindObjectsOfType<QuestDialogLayerElement>().Single(e => e.gameObject.activeInHierarchy).Text.text);
+                Assert.Equal("Well done! Now you can train troops.", Object.FindObjectsOfType<QuestDialogLayerElement>().Single(e => e.gameObject.activeInHierarchy).Text.text);
                 Assert.False(Share.PveAnimator.EditMode);
                 // A fresh dialog takes a click once its first line has stood a moment.
                 world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });

@@ -53,14 +53,30 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheTreasuresSteamFillsATenthOfTheStorageForGems()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                int gems = Share.City.Resources.Value.Gems;
+                int steam = Share.City.Resources.Value.Steam;
+
+                AfterHalfASecond(world);
+                Share.PrimaryScenes.HomeScene.Layer.ResourcesController[ResourceId.Gems].OnClick();
+                world.RunUntil(() => Share.Scenes.TopScene is ShopScene);
+                // After the two gem packs, the gold and the steam fills.
+                Object.FindObjectOfType<ShopLayer>().CategoryContent.content.GetComponentsInChildren<ShopButton>()[3].OnClick();
+
+                Assert.Equal(steam + 200, (int)Share.City.Resources.Value.Steam);
+                Assert.Equal(gems - Share.ConfigCity.Shop.ResourcePrice(200, ResourceId.Steam), (int)Share.City.Resources.Value.Gems);
+            }
+        }
+
+        [Fact]
         public void TheShopsSpecialOfferStaysOnWhileTheStoreLeavesItUnpaidAndEndsBoughtOncePaid()
         {
             using (var world = ScreenWorld.Home())
             {
-                // The builder pack is offered to a player with two builders.
-                var builder = Share.ConfigCity.Building[PlainConfig.Builder];
-                Share.CityService.Build(builder, BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, builder, new FVector(20, 20), null).Value, Rotation.R0);
-                Share.Client.City.OfferStart(SpecialOffer.FromGood("builder1"));
+                BuilderOffer();
                 int gems = Share.City.Resources.Value.Gems;
 
                 Share.PrimaryScenes.HomeScene.Layer.OnShop();
@@ -91,6 +107,23 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheHomeOfferButtonOpensTheOfferAtTheStoresPriceOfItsLot()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                BuilderOffer();
+
+                Share.PrimaryScenes.HomeScene.Layer.OnSpecialOfferClicked();
+                world.Frames(3);
+
+                // Sold as its cheap form (PaymentUtils.PatchOffer).
+                var layer = Share.PrimaryScenes.SpecialOfferScene.Layer;
+                Assert.Equal("builder1plus", layer.LastOffer.Value.GoodId);
+                Assert.Equal("199", layer.Price.text);
+            }
+        }
+
+        [Fact]
         public void LaterOnTheRateMeScreenPutsThePromptOffByTheNextPause()
         {
             using (var world = ScreenWorld.Home())
@@ -113,6 +146,14 @@ namespace Game.Tests.Screens
                     PlayerPrefs.DeleteKey("rateme_postponed");
                 }
             }
+        }
+
+        // The builder pack is offered to a player with two builders.
+        private static void BuilderOffer()
+        {
+            var builder = Share.ConfigCity.Building[PlainConfig.Builder];
+            Share.CityService.Build(builder, BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, builder, new FVector(20, 20), null).Value, Rotation.R0);
+            Share.Client.City.OfferStart(SpecialOffer.FromGood("builder1"));
         }
 
         // PaymentUtils.GoodsBuy drops a second buy within half a second of real time; each frame

@@ -1,4 +1,14 @@
+using System.Collections.Generic;
+using System.Linq;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Audio;
+using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Home;
+using BelriNex.Unity.Game.Ui.Intro;
+using BelriNex.Unity.Game.Ui.Pve;
+using Common.Geometry;
+using Common.Net;
+using GameServer;
 using UnityEngine;
 using Xunit;
 
@@ -7,6 +17,50 @@ namespace Game.Tests.Screens
     public class SystemScreenTests
     {
         private class Host : MonoBehaviour { }
+
+        [Fact]
+        public void AdminCredentialsEnterAsThePlayerTheyName()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var other = world.Another();
+
+                // As Main's admin mode sets them before it enters.
+                world.Client.AuthData = AuthData.CreateAdmin("admin", "secret", other.User.Id);
+                world.Client.Enter();
+                world.RunUntil(() => world.Client.User.Id == other.User.Id);
+
+                Assert.Equal(other.User.Id, world.Client.User.Id);
+            }
+        }
+
+        [Fact]
+        public void TheDebugBaseBuilderBuildsAndRaisesEveryBuildingToTheNextHqLevel()
+        {
+            using (var world = ScreenWorld.Home(GameMode.Debug))
+            {
+                Share.PrimaryScenes.HomeScene.Layer.OnSettings();
+                Object.FindObjectOfType<SettingsLayer>().OnBuildBase();
+                Object.FindObjectOfType<MessageBoxLayer>().OnAction();
+
+                Assert.Equal(2, Share.User.HqLevel);
+                Assert.NotNull(Share.City.Buildings.FindByDescripitionId(PlainConfig.Cannon));
+                Assert.Equal(0, Share.City.Workers.Count);
+            }
+        }
+
+        [Fact]
+        public void DemoModeStartsOnTheDemoBase()
+        {
+            using (var world = ScreenWorld.Home(GameMode.Demo))
+            {
+                Assert.True(Share.IsDemo);
+                Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+                var cannon = Share.City.Buildings.FindByDescripitionId(PlainConfig.Cannon);
+                Assert.Equal(new FVector(22.5f, 29.5f), cannon.Position);
+                Assert.NotNull(Share.City.Buildings.FindByDescripitionId(PlainConfig.GoldStorage));
+            }
+        }
 
         [Fact]
         public void ALoggedErrorIsKeptForTheNextReportOnceAndWithinTheLimit()
@@ -38,6 +92,75 @@ namespace Game.Tests.Screens
                     report.LogMessageReceive = false;
                 }
             }
+        }
+
+        [Fact]
+        public void TheSoundAndMusicTogglesPlayTheHomeScenesEffectsAtItsVolumeAndItsMusicFromItsFiles()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                ScreenWorld.SoundAndMusicOn();
+                world.RunUntil(() => Music().Length == 3);
+
+                Assert.Equal(SoundSet.HomeScene, Share.SoundManager.CurrentSoundSet);
+                Assert.Equal(1f, Share.AudioEngine.EffectsVolume);
+                Assert.Equal(new[] { "EnvironmentMusic", "LandSound", "SkySound" }, Music());
+            }
+        }
+
+        private static string[] Music() => Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.clip != null)
+            .Select(s => s.clip.name).OrderBy(n => n).ToArray();
+
+        [Fact]
+        public void ANewPlayersFirstTutorialDialogPlaysTheIntroWhoseEndInTheCityClosesTheFirstQuest()
+        {
+            using (var world = ScreenWorld.NewPlayer())
+            {
+                var intro = Share.PrimaryScenes.IntroScene;
+                var dialog = Share.PrimaryScenes.QuestDialog;
+                world.RunUntil(() => dialog.Active);
+                Assert.Equal(PlainConfig.TutorialStart, dialog.Quest);
+                world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });
+                world.RunUntil(() => Share.Scenes.TopScene == intro);
+                var characters = Object.FindObjectOfType<CharactersController>();
+                var speakers = new List<string>();
+                // The movie's animation calls each dialog after the first, and ends on the second
+                // scene's ship.
+                for (var i = 0; i < 4; ++i)
+                {
+                    if (i > 0)
+                        characters.Dialog();
+                    world.RunUntil(() => dialog.Active);
+                    speakers.Add(Object.FindObjectsOfType<QuestDialogLayerElement>().Single().name);
+                    world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });
+                }
+                characters.GoScene2();
+                Object.FindObjectOfType<Scene2ShipController>().OnEndAnimation();
+
+                Assert.Equal(new[] { "None(Clone)", "IntroRobot1(Clone)", "IntroBrender(Clone)", "IntroJames(Clone)" }, speakers);
+                Assert.Same(Share.PrimaryScenes.HomeScene, Share.Scenes.TopScene);
+                Assert.Equal(100025, QuestsUtils.TutorialQuest());
+            }
+        }
+
+        [Fact]
+        public void F1SlowsTheGameAndASecondF1BringsItBack()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Press(world, KeyCode.F1);
+                Assert.Equal(0.1f, Time.timeScale);
+                Press(world, KeyCode.F1);
+                Assert.Equal(1f, Time.timeScale);
+            }
+        }
+
+        private static void Press(ScreenWorld world, KeyCode key)
+        {
+            Input.SetKey(key, true);
+            world.Frames(1);
+            Input.SetKey(key, false);
+            world.Frames(1);
         }
     }
 }
