@@ -19,6 +19,7 @@ using BelriNex.Unity.Game.Storage;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
+using BelriNex.Unity.Game.Ui.Home.Offer;
 using BelriNex.Unity.Game.Ui.Intro;
 using BelriNex.Unity.Game.Ui.Pve;
 using Unity.Bundles;
@@ -96,6 +97,9 @@ namespace Player
             { "BattlePrefab", new[] { typeof(JournalBattlePanelElements) } }, { "ClanInvitePrefab", new[] { typeof(JournalClanInvitePanelElements) } },
             { "None", new[] { typeof(QuestDialogLayerElement) } }, { "IntroRobot1", new[] { typeof(QuestDialogLayerElement) } },
             { "IntroBrender", new[] { typeof(QuestDialogLayerElement) } }, { "IntroJames", new[] { typeof(QuestDialogLayerElement) } },
+            // The special offer's panels, one per kind of offer.
+            { "OfferBuilder", new[] { typeof(SpecialOfferBuilderScript) } }, { "OfferGems", new[] { typeof(SpecialOfferGemsScript) } }, { "OfferHq", new[] { typeof(SpecialOfferHqScript) } },
+            { "OfferUnitUpgrade", new[] { typeof(SpecialOfferUnitUpgradeScript) } }, { "OfferResources", new[] { typeof(SpecialOfferResourcesScript) } },
         };
 
         // Prefabs the code asks for by a name of their own, with the component asked of them.

@@ -159,9 +159,11 @@ namespace Game.Tests.Screens
                 Object.FindObjectOfType<BattleLayer>().OnEndBattle();
                 Object.FindObjectOfType<MessageBoxLayer>().OnAction();
                 world.RunUntil(() => Share.Scenes.TopScene is LayeredScene<BattleCompleteLayer>);
+                world.Frames(3);
 
                 Assert.Equal(1, Share.User.Pve.LevelStatus(PlainConfig.Campaign, 1).Stars);
-                Assert.IsType<LayeredScene<BattleCompleteLayer>>(Share.Scenes.TopScene);
+                // The result shows once its pictures have loaded.
+                Assert.True(Assert.IsType<LayeredScene<BattleCompleteLayer>>(Share.Scenes.TopScene).Layer.Active);
             }
         }
 

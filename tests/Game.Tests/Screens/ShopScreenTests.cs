@@ -120,6 +120,7 @@ namespace Game.Tests.Screens
                 var layer = Share.PrimaryScenes.SpecialOfferScene.Layer;
                 Assert.Equal("builder1plus", layer.LastOffer.Value.GoodId);
                 Assert.Equal("199", layer.Price.text);
+                Assert.Same(Share.PrimaryScenes.SpecialOfferScene, Share.Scenes.TopScene);
             }
         }
 

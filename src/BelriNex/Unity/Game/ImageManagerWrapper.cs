@@ -167,7 +167,10 @@ namespace BelriNex.Unity.Game
 		public void LoadNpcSprite(string name, Image image1, Image image2, Action callback = null)
 		{
 			var path = NpcPath(name);
-			SyncLoader().Add(path, image1).Add(path, image2).Commit(callback);
+			var loader = SyncLoader();
+			Add(loader, path, image1);
+			Add(loader, path, image2);
+			loader.Commit(callback);
 		}
 
 		public void LoadTutorialSprite(TutorialSprite sprite, Image image)
