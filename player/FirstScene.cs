@@ -227,6 +227,8 @@ namespace Player
             var sprites = config.GetComponentInChildren<SpriteLinks>(true);
             foreach (var path in typeof(SpriteLinks).GetFields().Where(f => f.FieldType == typeof(string)))
                 path.SetValue(sprites, path.Name);
+            foreach (var atlas in typeof(SpriteLinks).GetFields().Where(f => f.FieldType == typeof(Unity.ImageLoader.AtlasStorageParameters)))
+                ((Unity.ImageLoader.AtlasStorageParameters)atlas.GetValue(sprites)).Path = atlas.Name;
             // Each scene plays the blank music of StreamingAssets, and its sounds at full volume: a
             // silent preset would silence every effect.
             var audio = config.GetComponentInChildren<AudioLinks>(true);

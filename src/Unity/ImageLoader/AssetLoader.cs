@@ -37,14 +37,8 @@ namespace Unity.ImageLoader
 
         private System.Collections.IEnumerator LoadAsset(string path, List<Action<TObj>> callbacks)
         {
-            if (callbacks == null)
+            if (string.IsNullOrEmpty(path) || callbacks == null)
                 yield break;
-            // An empty path names no asset: its callbacks get null, as a failed load's do.
-            if (string.IsNullOrEmpty(path))
-            {
-                OnLoad(null, callbacks);
-                yield break;
-            }
             TObj asset;
             // A cached entry that is null or destroyed is loaded again.
             if (_path2Objs.TryGetValue(path, out asset) && asset != null)
