@@ -100,6 +100,9 @@ namespace Player
             // The special offer's panels, one per kind of offer.
             { "OfferBuilder", new[] { typeof(SpecialOfferBuilderScript) } }, { "OfferGems", new[] { typeof(SpecialOfferGemsScript) } }, { "OfferHq", new[] { typeof(SpecialOfferHqScript) } },
             { "OfferUnitUpgrade", new[] { typeof(SpecialOfferUnitUpgradeScript) } }, { "OfferResources", new[] { typeof(SpecialOfferResourcesScript) } },
+            // A campaign's islands, one prefab per count of levels, with the pictures each island loads.
+            { "CampaignPrefabs", new[] { typeof(BelriNex.Unity.Game.Ui.OPve.OPveLevel) } }, { "OPveLevel.Lock", new[] { typeof(Image) } },
+            { "OPveLevel.Factory", new[] { typeof(Image) } }, { "OPveLevel.FactoryRuined", new[] { typeof(Image) } }, { "OPveLevel.RoboButton", new[] { typeof(Image) } },
         };
 
         // Prefabs the code asks for by a name of their own, with the component asked of them.
@@ -148,6 +151,7 @@ namespace Player
         private static readonly Dictionary<string, int> Slots = new Dictionary<string, int>
         {
             { "FactoryTabButtons", 4 }, { "SpellsTabButtons", 2 }, { "Bars", 4 }, { "ShipsByLevel", 1 }, { "DamageRadiusOuter", 1 }, { "Humans", 1 },
+            { "CampaignPrefabs", 8 },
         };
 
         // Objects that sit in a scroll view (ScrollRect / Viewport / object), as their code looks
@@ -413,7 +417,8 @@ namespace Player
                     var slots = Array.CreateInstance(type.GetElementType(), Slots.TryGetValue(field.Name, out var length) ? length : 0);
                     for (var i = 0; i < length; ++i)
                     {
-                        var child = Child(owner ?? _prefabs, field.Name + i);
+                        // A prefab table's slots are assets too.
+                        var child = Child(field.Name.EndsWith("Prefabs") ? _prefabs : owner ?? _prefabs, field.Name + i);
                         foreach (var component in FieldComponents.TryGetValue(field.Name, out var carried) ? carried : Type.EmptyTypes)
                             Add(child, component, depth + 1);
                         var element = type.GetElementType();

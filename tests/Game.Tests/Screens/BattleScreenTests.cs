@@ -8,6 +8,7 @@ using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
+using BelriNex.Unity.Game.Ui.OPve;
 using BelriNex.Unity.Game.Ui.Pve;
 using Game.Tests.Services;
 using GameServer;
@@ -92,15 +93,18 @@ namespace Game.Tests.Screens
             using (var world = ScreenWorld.Home())
             {
                 Train(world);
-                var level = Share.ConfigCity.Campaign.LevelInfo(PlainConfig.Campaign, 1);
+                PveScreenTests.OpenSea(world);
                 var scene = Share.PrimaryScenes.BattleScene;
 
-                // As the level's panel does on its second tap; the layer's levels are prefab content.
-                ScreenWorld.Screen<PveCampaignLayer>().PveBattle(level);
+                // The campaign's icon on the sea opens its screen with the attackable level selected,
+                // so the level's button starts its battle.
+                Object.FindObjectsOfType<PveIcon>().Single(i => i.name.StartsWith("PveCampaing")).OnClickButton();
+                world.RunUntil(() => Share.PrimaryScenes.PveScene.InCampaignLayer);
+                Object.FindObjectOfType<OPveLevel>().Pressed();
                 Share.PrimaryScenes.PveWhatArmyScene.Layer.OnBaseButton();
                 world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle != null);
 
-                Assert.Same(level, scene.PveLevel);
+                Assert.Same(Share.ConfigCity.Campaign.LevelInfo(PlainConfig.Campaign, 1), scene.PveLevel);
                 Assert.True(scene.Battle.Pve);
                 Assert.Equal(1, scene.Battle.Level);
                 Assert.Equal(3, scene.Battle.Weapons[0].Count);

@@ -172,13 +172,20 @@ namespace Game.Tests.Screens
 
         /// <summary>
         /// The sea map as the home scene's button opens it, once it takes a finger: the taken
-        /// quests' events played, the camera still and the first two seconds' animation pause over.
+        /// quests' events played (their dialogues clicked through), the camera still and the first
+        /// two seconds' animation pause over.
         /// </summary>
-        private static PveScene OpenSea(ScreenWorld world)
+        internal static PveScene OpenSea(ScreenWorld world)
         {
             Share.PrimaryScenes.ShowPveScene(true);
             var scene = Share.PrimaryScenes.PveScene;
-            world.RunUntil(() => Share.Scenes.TopScene == scene && Share.PveAnimator.EditMode && !Share.Graphics.Camera3D.Moving && Time.time > 2);
+            var dialog = Share.PrimaryScenes.QuestDialog;
+            world.RunUntil(() =>
+            {
+                if (dialog.Active)
+                    dialog.OnClick();
+                return Share.Scenes.TopScene == scene && Share.PveAnimator.EditMode && !Share.Graphics.Camera3D.Moving && Time.time > 2;
+            });
             return scene;
         }
 
