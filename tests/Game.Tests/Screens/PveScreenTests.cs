@@ -59,6 +59,35 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void AnExploredCellsTapRevealsItAndStopEndsAVoyageWhereTheShipIs()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Archer], 1, 5);
+                world.RunUntil(() => Share.City.Weapons.ClanUnits.Weight > 0);
+                var scene = OpenSea(world);
+                var map = Share.User.Pve.Map;
+
+                Sail(world, scene, new Vector(0, 1), new Vector(1, 1), new Vector(1, 2));
+                scene.Layer.OnClickButtonImmediate();
+                var explored = map.ExploredSet.First();
+                world.RunUntil(() => Object.FindObjectOfType<PveIconExploreCell>() != null);
+                Object.FindObjectOfType<PveIconExploreCell>().OnClickButton();
+                Assert.True(map.Revealed(explored));
+
+                Touch(scene, map.Path.Position, TouchPhase.Began);
+                Touch(scene, new Vector(1, 1), TouchPhase.Moved);
+                Touch(scene, new Vector(1, 1), TouchPhase.Ended);
+                scene.Layer.OnClickButtonStart();
+                Assert.True(map.Path.Sailing);
+                scene.Layer.OnClickButtonStop();
+                Object.FindObjectOfType<MessageBoxLayer>().OnAction();
+                Assert.Equal(PveStatus.Idle, map.Path.Status);
+                Assert.Equal(new Vector(1, 2), map.Path.Position);
+            }
+        }
+
+        [Fact]
         public void TappingARemoteTreasureBringsItAboardWhereverTheShipIs()
         {
             using (var world = ScreenWorld.Home())
