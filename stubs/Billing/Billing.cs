@@ -1,9 +1,11 @@
 // Stands in for the platform stores' in-app billing (Google Play, App Store, ...): there is no
 // store here, so each lot is quoted at the price of its config entry and every purchase answers
-// unpaid. Only a test's own call may set Paid, to see the paid path.
+// unpaid. Only a test's own call may set Paid, to see the paid path; a paid lot's receipt is
+// handed to the game's server.
 using System;
 using System.Globalization;
 using BelriNex.Model.Config;
+using Common.Net;
 
 namespace BelriNex.Unity.Game.Ui.Home
 {
@@ -48,7 +50,11 @@ namespace BelriNex.Unity.Game.Ui.Home
 			try
 			{
 				if (Paid)
+				{
+					// The paid lot's receipt goes to the game's server, which pays it.
+					Share.Client.Purchase(UserCredentialsType.Android, lot.Value.Id);
 					onSuccess();
+				}
 				else
 					onError();
 			}

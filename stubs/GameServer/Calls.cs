@@ -7,6 +7,7 @@ using BelriNex.Common.Net.RPC;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using Common.Geometry;
+using Common.Net;
 using Common.Nexus;
 using Common.Objects;
 
@@ -86,8 +87,8 @@ namespace GameServer
                 case 23:
                     PveCommand(connection, player.User, ordinal, reader);
                     break;
-                default:
-                    // Purchases (User 5 and 9) stay unpaid: no Payment event is ever sent.
+                case 2 when ordinal == 5:
+                    Purchase(player, (UserCredentialsType)reader.Read7BitEncodedInt(), reader.ReadString());
                     break;
             }
         }
@@ -120,6 +121,31 @@ namespace GameServer
             SendMail(player, player.Mail.Where(m => mail == null || !mail.Contains(m.Id)));
             if (player.Clan != null)
                 SendClan(player);
+        }
+
+        /// <summary>
+        /// A store's receipt, which the billing stand-in hands on only for a purchase a test made
+        /// paid: its lot is paid to the player's copy with Payments, and a lot fit for clan gifts
+        /// leaves a gift in the player's clan.
+        /// </summary>
+        private void Purchase(Player player, UserCredentialsType type, string receipt)
+        {
+            var good = Config.Shop.FindGood(receipt);
+            if (good == null)
+                return;
+            var payment = new Payment { Type = type, OrderId = (++_serial).ToString(), ItemId = receipt, Time = DateTime.UtcNow };
+            player.User.Payments.Add(payment, good);
+            var gifts = player.Clan != null && good.Value.OkForClanGifts && Config.Misc.ClanGifts > 0;
+            player.Connection.Send(1, 6, 3772943881u, w =>
+            {
+                w.Write7BitEncodedInt((int)type);
+                w.WriteString(payment.OrderId);
+                w.WriteString(payment.ItemId);
+                w.WriteDateTime(payment.Time);
+                w.WriteBool(gifts);
+            });
+            if (gifts)
+                Gift(player);
         }
 
         private void SendCity(Player player, DateTime clientTime)

@@ -7,6 +7,8 @@ using BelriNex.Common.Net.RPC;
 using BelriNex.Model.Clan;
 using BelriNex.Model.ClanWar;
 using BelriNex.Model.Messages;
+using BelriNex.Model.Types;
+using BelriNex.Model.User;
 using Common.Nexus;
 using Model.Messages;
 using ClanModel = BelriNex.Model.Clan.Clan;
@@ -93,8 +95,8 @@ namespace GameServer
 
         /// <summary>
         /// Create (1), ChangeOptions (2), Dismiss (3), Join (5), ChangeRank (7), ChatMessage (9),
-        /// RequestHelp (11), SendHelp (12) and MailMessage (14), done on the clan's model; the
-        /// other clan calls go unanswered.
+        /// RequestHelp (11), SendHelp (12), MailMessage (14) and TakeGift (17), done on the clan's
+        /// model; the other clan calls go unanswered.
         /// </summary>
         private void Clan(Player player, int ordinal, ByteReader reader)
         {
@@ -171,11 +173,30 @@ namespace GameServer
                 case 13:
                     Unlocked(player.User, reader);
                     break;
+                case 17 when clan != null:
+                    var giftSerial = reader.Read7BitEncodedInt();
+                    var gift = clan.Model.InteractiveMessages.TakeGift(player.Id, reader.Read7BitEncodedLong(), out var taken);
+                    Reply(connection, giftSerial, gift != null ? ClanReply.Success : taken < 0 ? ClanReply.TooMany : ClanReply.NoSuchRequest);
+                    if (gift != null)
+                        player.User.City.Resources.Give(new Cost(ResourceId.Gems, gift.Gems), ResourceChangeReason.ClanGift);
+                    break;
                 case 9 when clan != null:
                     var message = Message(MessageType.ClanChatMessage, player, reader.ReadString(), w => w.WriteObjectId(clan.Id));
                     Post(clan, message);
                     break;
             }
+        }
+
+        /// <summary>
+        /// A gift of the config's gems for each member, posted in the clan's chat.
+        /// </summary>
+        private void Gift(Player player)
+        {
+            var clan = player.Clan;
+            var members = clan.Model.Members.Count;
+            var message = Message(MessageType.ClanChatGifts, player, string.Empty, w => { w.WriteObjectId(clan.Id); w.Write7BitEncodedInt(members); w.Write7BitEncodedInt(Config.Misc.ClanGifts); });
+            clan.Model.InteractiveMessages.AddGift(message.Id, members, Config.Misc.ClanGifts);
+            Post(clan, message);
         }
 
         private ClanReply Create(Player player, ClanOptions options)

@@ -103,6 +103,9 @@ namespace Game.Tests.Screens
                 Assert.True(Share.User.Offers.CurrentOffer.IsNone);
                 Assert.True(Share.User.Offers.PreviousOfferResults.Last());
                 Assert.False(offer.activeSelf);
+                // The server pays the store's receipt.
+                world.RunUntil(() => Share.User.Payments.Count > 0);
+                Assert.Equal("builder1plus", Share.User.Payments.Value.Single().ItemId);
             }
         }
 

@@ -8,6 +8,7 @@ using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.ClanWar;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Scroll;
+using Common.Net;
 using Game.Tests.Services;
 using Model.Types;
 using GameServer;
@@ -138,6 +139,31 @@ namespace Game.Tests.Screens
                 dialog.OnAction();
                 world.RunUntil(() => mate.User.Clan.Empty);
                 Assert.True(mate.User.Clan.Empty);
+            }
+        }
+
+        [Fact]
+        public void AClanMatesPaidGemPackLeavesAGiftWhoseButtonPaysItsGemsOnce()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var mate = ClanWithMate(world);
+                // In the clan for three hours, as a gift asks.
+                typeof(User).GetProperty(nameof(User.ClanJoinTime)).SetValue(Share.User, Share.User.Now - System.TimeSpan.FromHours(3));
+                var gems = (int)Share.City.Resources.Value.Gems;
+                // The store's receipt of a paid pack, as the billing hands it on.
+                mate.Purchase(UserCredentialsType.Android, "gems_100");
+                world.RunUntil(() => world.Client.Clan.Chat.Any());
+
+                var row = Share.PrimaryScenes.Chat.ClanMessagesContent.GetComponentInChildren<ChatMessage>();
+                row.OnButtonClick();
+                world.RunUntil(() => Share.City.Resources.Value.Gems > gems);
+                row.OnButtonClick();
+
+                Assert.Equal(gems + Share.ConfigCity.Misc.ClanGifts, (int)Share.City.Resources.Value.Gems);
+                Assert.False(row.GiftButton.interactable);
+                Assert.Equal(1, mate.User.Payments.Count);
+                Assert.Empty(world.Exceptions);
             }
         }
 
