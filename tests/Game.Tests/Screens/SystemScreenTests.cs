@@ -63,6 +63,28 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheEditorsButtonsRaiseOrRemoveOneBuildingAndTheSettingsLoadBringsBackTheSavedCity()
+        {
+            using (var world = ScreenWorld.Home(GameMode.Editor))
+            {
+                var count = Share.City.Buildings.Count;
+                var mine = Share.City.Buildings.First(b => b is BelriNex.Model.User.MineBuilding).Index;
+                Share.PrimaryScenes.ShowBuildingInfo(Share.City.Buildings[mine]);
+                var info = Object.FindObjectOfType<BuildingInfoLayer>();
+                info.PlusLevel();
+                Share.PrimaryScenes.HomeScene.Layer.OnSettings();
+                var settings = Object.FindObjectOfType<SettingsLayer>();
+                settings.OnSave();
+
+                info.RemoveBuilding();
+                Assert.Equal(count - 1, Share.City.Buildings.Count);
+                settings.OnLoad();
+                Assert.Equal(count, Share.City.Buildings.Count);
+                Assert.Equal(2, Share.City.Buildings[mine].Level);
+            }
+        }
+
+        [Fact]
         public void ALoggedErrorIsKeptForTheNextReportOnceAndWithinTheLimit()
         {
             using (new ScreenWorld())

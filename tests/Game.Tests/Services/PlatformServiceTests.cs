@@ -70,7 +70,7 @@ namespace Game.Tests.Services
                     Assert.Contains(name, client.Editor.ListLevels());
 
                     var mine = client.User.City.Buildings.First(b => b is MineBuilding);
-                    Assert.Equal(ChangeCityReply.Success, client.Editor.ChangeLevel(mine.Index, 2));
+                    Assert.Equal(ChangeCityReply.Success, client.Editor.ChangeLevel(mine.Index, 2, true));
                     var call = net.Call(net._connection.Sent.Count - 1, 21, 1, 3874635436u);
                     Assert.Equal(mine.Index, call.Read7BitEncodedInt());
                     Assert.Equal(2, call.Read7BitEncodedInt());

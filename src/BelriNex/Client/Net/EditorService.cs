@@ -63,7 +63,7 @@ namespace BelriNex.Client.Net
             User.ChangeName(userName);
         }
 
-        public ChangeCityReply ChangeLevel(int index, int level, bool doIt = true)
+        public ChangeCityReply ChangeLevel(int index, int level, bool doIt = false)
         {
             ChangeCityReply status = BuildingActions.ChangeLevel(User, index, level, doIt);
             // With doIt false this is only a dry run of validation: nothing is stored or sent.
