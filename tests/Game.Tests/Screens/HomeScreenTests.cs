@@ -17,6 +17,37 @@ namespace Game.Tests.Screens
     public class HomeScreenTests
     {
         [Fact]
+        public void TheTutorialsCannonStepBuildsTheShopsCannonAndFinishingItTakesTheNextStep()
+        {
+            using (var world = ScreenWorld.NewPlayer())
+            {
+                var dialog = Share.PrimaryScenes.QuestDialog;
+                world.RunUntil(() => dialog.Active);
+                // Past the intro, which its own test plays.
+                world.Client.Debug.CompleteQuest(PlainConfig.TutorialStart);
+                world.RunUntil(() => dialog.Active && dialog.Quest == QuestsUtils.TutorialAfterIntroQuest);
+                // Its last line stays up while the shop's arrow shows the way.
+                var layer = Share.PrimaryScenes.HomeScene.Layer;
+                world.RunUntil(() => layer.ShopTutorialArrow.activeSelf);
+                var count = Share.City.Buildings.Count;
+
+                layer.OnShop();
+                Object.FindObjectOfType<ShopLayer>().CategoryContent.content.GetComponentsInChildren<ShopButton>().Single(b => b.TutorialArrow.activeSelf).OnClick();
+                var selection = Object.FindObjectOfType<SelectionLayer>();
+                selection.BuildButton.Button.onClick.Invoke();
+                world.RunUntil(() => Share.City.Buildings.Count > count);
+                selection.ImmediateButton.Button.onClick.Invoke();
+                world.RunUntil(() => dialog.Quest != QuestsUtils.TutorialAfterIntroQuest);
+
+                Assert.Equal(PlainConfig.Cannon, Share.City.Buildings[count].DescriptionId);
+                Assert.Equal(1, Share.City.Buildings[count].Level);
+                Assert.True(dialog.Active);
+                Assert.Equal(100040, dialog.Quest);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
         public void TheBuildButtonBuildsTheShopsChoiceWhereItWasPlaced()
         {
             using (var world = ScreenWorld.Home())
