@@ -1,6 +1,8 @@
 using System;
 using Common.Geometry;
 using BelriNex.Model.Types;
+using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui.Home;
 using Game.Tests.Screens;
 using GameServer;
 using Xunit;
@@ -36,5 +38,29 @@ namespace Game.Tests.Services
                 Assert.NotNull(client.User.City.Buildings.FindByDescripitionId(PlainConfig.Barracks));
             }
         }
-    }
+    
+
+        [Fact]
+        public void APauseOverTwentySecondsDropsTheSessionAndTheResumeEntersAgainOnTheHomeScene()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var main = UnityEngine.Object.FindObjectOfType<Main>();
+                var entered = 0;
+                world.Client.Entered += () => entered++;
+                main.OnApplicationPause(true);
+                // The pause began 21 s ago.
+                typeof(Main).GetField("_pauseTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .SetValue(main, DateTime.UtcNow - TimeSpan.FromSeconds(21));
+
+                main.OnApplicationPause(false);
+                Assert.False(world.Client.SessionActive);
+                world.RunUntil(() => entered > 0 && Share.Scenes.TopScene is HomeScene);
+
+                Assert.Equal(1, entered);
+                Assert.True(world.Client.SessionActiveAndReady);
+                Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+            }
+        }
+}
 }
