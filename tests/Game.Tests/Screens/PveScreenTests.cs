@@ -43,9 +43,7 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Archer], 1, 5);
-                world.RunUntil(() => Share.City.Weapons.ClanUnits.Weight > 0);
-                var scene = OpenSea(world);
+                var scene = OpenSeaWithArchers(world);
                 var map = Share.User.Pve.Map;
 
                 Sail(world, scene, new Vector(0, 1), new Vector(1, 1), new Vector(2, 1), PlainConfig.PveTreasure);
@@ -63,9 +61,7 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Archer], 1, 5);
-                world.RunUntil(() => Share.City.Weapons.ClanUnits.Weight > 0);
-                var scene = OpenSea(world);
+                var scene = OpenSeaWithArchers(world);
                 var map = Share.User.Pve.Map;
 
                 Sail(world, scene, new Vector(0, 1), new Vector(1, 1), new Vector(1, 2));
@@ -107,9 +103,7 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Archer], 1, 5);
-                world.RunUntil(() => Share.City.Weapons.ClanUnits.Weight > 0);
-                var scene = OpenSea(world);
+                var scene = OpenSeaWithArchers(world);
                 var map = Share.User.Pve.Map;
 
                 Object.FindObjectOfType<PveIconWork>().OnClickButton();
@@ -209,6 +203,14 @@ namespace Game.Tests.Screens
             var scene = Share.PrimaryScenes.PveScene;
             world.RunUntil(() => Share.Scenes.TopScene == scene && Share.PveAnimator.EditMode && !Share.Graphics.Camera3D.Moving && Time.time > 2);
             return scene;
+        }
+
+        // Archers in the clan bunker for the ship, then the sea map.
+        private static PveScene OpenSeaWithArchers(ScreenWorld world)
+        {
+            world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Archer], 1, 5);
+            world.RunUntil(() => Share.City.Weapons.ClanUnits.Weight > 0);
+            return OpenSea(world);
         }
 
         /// <summary>
