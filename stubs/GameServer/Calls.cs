@@ -124,14 +124,14 @@ namespace GameServer
         }
 
         /// <summary>
-        /// A store's receipt, which the billing stand-in hands on only for a purchase a test made
-        /// paid: its lot is paid to the player's copy with Payments, and a lot fit for clan gifts
-        /// leaves a gift in the player's clan.
+        /// A store's receipt, paid only when the store (the billing stand-in, which answers unpaid
+        /// unless a test made it paid) says it is: its lot is paid to the player's copy with
+        /// Payments, and a lot fit for clan gifts leaves a gift in the player's clan.
         /// </summary>
         private void Purchase(Player player, UserCredentialsType type, string receipt)
         {
             var good = Config.Shop.FindGood(receipt);
-            if (good == null)
+            if (good == null || !BelriNex.Unity.Game.Ui.Home.Billing.Paid)
                 return;
             var payment = new Payment { Type = type, OrderId = (++_serial).ToString(), ItemId = receipt, Time = DateTime.UtcNow };
             player.User.Payments.Add(payment, good);

@@ -151,9 +151,17 @@ namespace Game.Tests.Screens
                 // In the clan for three hours, as a gift asks.
                 typeof(User).GetProperty(nameof(User.ClanJoinTime)).SetValue(Share.User, Share.User.Now - System.TimeSpan.FromHours(3));
                 var gems = (int)Share.City.Resources.Value.Gems;
-                // The store's receipt of a paid pack, as the billing hands it on.
-                mate.Purchase(UserCredentialsType.Android, "gems_100");
-                world.RunUntil(() => world.Client.Clan.Chat.Any());
+                // The store's receipt of a pack the store has been paid for, as the billing hands it on.
+                Billing.Paid = true;
+                try
+                {
+                    mate.Purchase(UserCredentialsType.Android, "gems_100");
+                    world.RunUntil(() => world.Client.Clan.Chat.Any());
+                }
+                finally
+                {
+                    Billing.Paid = false;
+                }
 
                 var row = Share.PrimaryScenes.Chat.ClanMessagesContent.GetComponentInChildren<ChatMessage>();
                 row.OnButtonClick();
