@@ -43,9 +43,7 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Archer], 1, 5);
-                world.RunUntil(() => Share.City.Weapons.ClanUnits.Weight > 0);
-                var scene = OpenSea(world);
+                var scene = OpenSeaWithArchers(world);
                 var map = Share.User.Pve.Map;
 
                 Sail(world, scene, new Vector(0, 1), new Vector(1, 1), new Vector(2, 1), PlainConfig.PveTreasure);
@@ -55,6 +53,33 @@ namespace Game.Tests.Screens
                 scene.Layer.OnClickButtonImmediate();
                 Assert.Equal(PlainConfig.PveTreasure, map.Path.Position);
                 Assert.Equal(100, map.Ship.Hold.Gold.Value);
+            }
+        }
+
+        [Fact]
+        public void AnExploredCellsTapRevealsItAndStopEndsAVoyageWhereTheShipIs()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var scene = OpenSeaWithArchers(world);
+                var map = Share.User.Pve.Map;
+
+                Sail(world, scene, new Vector(0, 1), new Vector(1, 1), new Vector(1, 2));
+                scene.Layer.OnClickButtonImmediate();
+                var explored = map.ExploredSet.First();
+                world.RunUntil(() => Object.FindObjectOfType<PveIconExploreCell>() != null);
+                Object.FindObjectOfType<PveIconExploreCell>().OnClickButton();
+                Assert.True(map.Revealed(explored));
+
+                Touch(scene, map.Path.Position, TouchPhase.Began);
+                Touch(scene, new Vector(1, 1), TouchPhase.Moved);
+                Touch(scene, new Vector(1, 1), TouchPhase.Ended);
+                scene.Layer.OnClickButtonStart();
+                Assert.True(map.Path.Sailing);
+                scene.Layer.OnClickButtonStop();
+                Object.FindObjectOfType<MessageBoxLayer>().OnAction();
+                Assert.Equal(PveStatus.Idle, map.Path.Status);
+                Assert.Equal(new Vector(1, 2), map.Path.Position);
             }
         }
 
@@ -78,9 +103,7 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.Home())
             {
-                world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Archer], 1, 5);
-                world.RunUntil(() => Share.City.Weapons.ClanUnits.Weight > 0);
-                var scene = OpenSea(world);
+                var scene = OpenSeaWithArchers(world);
                 var map = Share.User.Pve.Map;
 
                 Object.FindObjectOfType<PveIconWork>().OnClickButton();
@@ -187,6 +210,14 @@ namespace Game.Tests.Screens
                 return Share.Scenes.TopScene == scene && Share.PveAnimator.EditMode && !Share.Graphics.Camera3D.Moving && Time.time > 2;
             });
             return scene;
+        }
+
+        // Archers in the clan bunker for the ship, then the sea map.
+        private static PveScene OpenSeaWithArchers(ScreenWorld world)
+        {
+            world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Archer], 1, 5);
+            world.RunUntil(() => Share.City.Weapons.ClanUnits.Weight > 0);
+            return OpenSea(world);
         }
 
         /// <summary>
