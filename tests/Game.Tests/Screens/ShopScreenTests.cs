@@ -95,16 +95,16 @@ namespace Game.Tests.Screens
                 {
                     Billing.Paid = true;
                     offer.GetComponent<ShopSpecialOfferButton>().OnClick();
+                    Assert.True(Share.User.Offers.CurrentOffer.IsNone);
+                    Assert.True(Share.User.Offers.PreviousOfferResults.Last());
+                    Assert.False(offer.activeSelf);
+                    // The server pays the store's receipt.
+                    world.RunUntil(() => Share.User.Payments.Count > 0);
                 }
                 finally
                 {
                     Billing.Paid = false;
                 }
-                Assert.True(Share.User.Offers.CurrentOffer.IsNone);
-                Assert.True(Share.User.Offers.PreviousOfferResults.Last());
-                Assert.False(offer.activeSelf);
-                // The server pays the store's receipt.
-                world.RunUntil(() => Share.User.Payments.Count > 0);
                 Assert.Equal("builder1plus", Share.User.Payments.Value.Single().ItemId);
             }
         }
