@@ -37,7 +37,7 @@ namespace GameServer
         /// Attack or PveAttack, as UserProxy writes them. A revenge names the defence mail of the
         /// player it attacks and a war attack its victim; any other raid takes another player it
         /// holds, or else a fresh one made with the project's own User. A campaign attack is
-        /// answered with its level's defender from the config.
+        /// answered with its level's defender from the config, holding the level's loot.
         /// </summary>
         private void Attack(Player player, bool pve, ByteReader reader)
         {
@@ -71,7 +71,7 @@ namespace GameServer
             var battle = player.Battle = new Battle(new ObjectId(++_serial), _battleSerialization, Config, LogFactory, BattleMode.Replay)
             {
                 Attacker = attacker,
-                Defender = pve ? Config.Campaign.LevelInfo(campaign, level).Defender : PlayerDefender(user, victim, warVictim.Valid ? WarPoints(player, victim) : 0),
+                Defender = pve ? LevelDefender(user, campaign, level) : PlayerDefender(user, victim, warVictim.Valid ? WarPoints(player, victim) : 0),
                 Campaign = campaign,
                 Level = level
             };
@@ -89,6 +89,17 @@ namespace GameServer
                 w.Write7BitEncodedInt(campaign);
                 w.Write7BitEncodedInt(level);
             });
+        }
+
+        // A copy of the level's defender whose storages hold the level's resources less what the
+        // player has already stolen from it; the config's buildings stay untouched.
+        private Defender LevelDefender(User user, int campaign, int level)
+        {
+            var info = Config.Campaign.LevelInfo(campaign, level);
+            var defender = info.Defender;
+            defender.Buildings = defender.Buildings.Select(b => new DefenderBuilding { DescriptionId = b.DescriptionId, Level = b.Level, Position = b.Position, Rotation = b.Rotation, Flags = b.Flags, Mode = b.Mode }).ToArray();
+            DefenderUtils.FillStorages(defender.Buildings, Config, int.MaxValue, info.Resources - user.Pve.LevelStatus(campaign, level).Stolen);
+            return defender;
         }
 
         private static Defender PlayerDefender(User user, Player victim, int warPoints)

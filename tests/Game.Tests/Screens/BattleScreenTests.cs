@@ -108,6 +108,8 @@ namespace Game.Tests.Screens
                 Assert.True(scene.Battle.Pve);
                 Assert.Equal(1, scene.Battle.Level);
                 Assert.Equal(3, scene.Battle.Weapons[0].Count);
+                // The level's loot lies in its storages.
+                Assert.Equal(300, scene.Battle.Defender.TotalResources[ResourceId.Gold]);
             }
         }
 
