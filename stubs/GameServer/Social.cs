@@ -53,6 +53,9 @@ namespace GameServer
 
         private void Chat(Player player, string text)
         {
+            // A muted player's message reaches nobody.
+            if (player.User?.Chat.MuteEnd > DateTime.UtcNow)
+                return;
             // Its body is the sender's clan, as every chat row reads it.
             var message = Message(MessageType.ChatMessage, player, text, w => w.WriteObjectId(player.Clan?.Id ?? ObjectId.None));
             _chat.Add(message);

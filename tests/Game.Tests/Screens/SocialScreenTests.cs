@@ -72,6 +72,15 @@ namespace Game.Tests.Screens
                 other.Chat.Mute(Share.User.Id, System.DateTime.UtcNow.AddHours(1));
                 world.RunUntil(() => chat.Muted);
                 Assert.False(chat.GlobalMessagesContent.gameObject.activeSelf);
+
+                // The muted player's message reaches nobody: the other's next one comes alone.
+                world.Client.Chat.Message("still here");
+                var answered = false;
+                world.Client.Info.FindClans("any", null, _ => answered = true);
+                world.RunUntil(() => answered);
+                other.Chat.Message("bye");
+                world.RunUntil(() => other.Chat.Messages.Any(m => m.Header.Text == "bye"));
+                Assert.DoesNotContain(other.Chat.Messages, m => m.Header.Text == "still here");
             }
         }
 
