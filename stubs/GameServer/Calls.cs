@@ -30,6 +30,9 @@ namespace GameServer
         public void Call(Connection connection, int kind, ObjectId target, ByteReader reader)
         {
             var player = connection.Player;
+            // Each call is answered on the connection that made it, though another device has
+            // entered as the same player since; the player's events follow it there.
+            player.Connection = connection;
             var ordinal = reader.Read7BitEncodedInt();
             reader.ReadUInt32();
             Log.Info("Player {0}: call {1} of kind {2}", player.Id, ordinal, kind);

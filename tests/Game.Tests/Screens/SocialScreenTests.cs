@@ -259,6 +259,11 @@ namespace Game.Tests.Screens
                 device.Auth.ApplyLink(code);
                 world.RunUntil(() => device.Auth.User == Share.User.Id && device.User.Id == Share.User.Id);
                 Assert.Equal(Share.User.Id, device.User.Id);
+
+                // This device's own next call is still answered here.
+                link.OnLinkAsOld();
+                world.RunUntil(() => link.OldCodeText.text != "......");
+                Assert.NotEqual("......", link.OldCodeText.text);
             }
         }
 
