@@ -86,6 +86,25 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheCrossbowsModeButtonAndTheAirSweepersRotateButtonChangeTheirModes()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var xbow = world.Built<TowerBuilding>(PlainConfig.XBow);
+                var sweeper = world.Built<TowerBuilding>(PlainConfig.AirSweeper);
+                var selection = Object.FindObjectOfType<SelectionLayer>();
+
+                Tap(world, xbow.Position);
+                selection.XBowModeButton.Button.onClick.Invoke();
+                Tap(world, sweeper.Position);
+                selection.RotateButton.Button.onClick.Invoke();
+                Assert.Equal(1, xbow.Mode);
+                Assert.Equal(1, sweeper.Mode);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
         public void TheBoostButtonSpeedsTheBarracksUpForItsGems()
         {
             using (var world = ScreenWorld.Home())
