@@ -117,8 +117,11 @@ namespace GameServer
             }
             if (player.User == null)
                 player.User = MakeUser(player.Id);
-            // Quests whose start holds are taken on each enter: a new player's tutorial.
+            // Quests whose start holds are taken on each enter: a new player's tutorial; and the
+            // server's special offer is chosen, at the enter's time.
             player.User.Pve.Enter(DateTime.UtcNow);
+            player.User.Complete(DateTime.UtcNow);
+            player.User.Offers.Entered(player.User);
             SendCity(player, clientTime);
             connection.Send(1, 4, 3472063381u, null);
             SendMail(player, player.Mail.Where(m => mail == null || !mail.Contains(m.Id)));

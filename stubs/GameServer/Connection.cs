@@ -118,7 +118,9 @@ namespace GameServer
             writer.WriteString("game server stand-in");
             var hash = SHA1.HashData(writer.Data.AsSpan(keyFrom, writer.Position - keyFrom));
             writer.WriteBytesWithLen(rootKey.SignHash(hash, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
-            writer.WriteString("{}");
+            // The client's settings: every player is in the split offered the builder pack at once
+            // ("offl", SplitUtils.BuilderOfferLater), not once its builders are busy for long.
+            writer.WriteString("{\"offl\": 23}");
             _connection.SendPacket((int)PacketId.Handshake, writer);
         }
 

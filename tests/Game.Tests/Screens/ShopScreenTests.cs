@@ -110,6 +110,30 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void ASecondBuilderBeginsTheBuilderOfferWhichShowsInTheShopAndOnTheHomeScreen()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var home = Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+                var count = Share.City.Buildings.Count;
+                home.OnBeginBuild(Share.ConfigCity.Building[PlainConfig.Builder]);
+                Object.FindObjectOfType<SelectionLayer>().BuildButton.Button.onClick.Invoke();
+                world.RunUntil(() => Share.City.Buildings.Count > count);
+
+                home.Layer.OnShop();
+                world.RunUntil(() => Share.Scenes.TopScene is ShopScene);
+                var shop = Object.FindObjectOfType<ShopLayer>();
+                Assert.True(shop.ShopOfferButton.activeSelf);
+                Assert.Equal("builder1", Share.User.Offers.CurrentOffer.GoodId);
+
+                shop.Header.OnClose();
+                world.RunUntil(() => home.Layer.SpecialOffer.gameObject.activeSelf);
+                Assert.True(home.Layer.SpecialOffer.gameObject.activeSelf);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
         public void TheHomeOfferButtonOpensTheOfferAtTheStoresPriceOfItsLot()
         {
             using (var world = ScreenWorld.Home())
