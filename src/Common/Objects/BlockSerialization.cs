@@ -52,7 +52,8 @@ namespace Common.Objects
         }
 
         /// <summary>
-        /// The handlers of every block that has none of its own.
+        /// The handlers run for every block after its own ones, if any; the read one gets what the
+        /// block's own handler left.
         /// </summary>
         protected void CommonHandler(Func<T, int, ByteWriter, bool> write, Action<T, int, int, ByteReader> read)
         {
@@ -77,7 +78,11 @@ namespace Common.Objects
             var start = writer.Position;
             writer.Write7BitEncodedInt(_version);
             if (write(value, block, writer))
+            {
+                if (_write[block] != null && _commonWrite != null)
+                    _commonWrite(value, block, writer);
                 return true;
+            }
             writer.Rewind(start);
             return false;
         }
@@ -96,6 +101,8 @@ namespace Common.Objects
             if (version > _version || (_onlyLatest && version != _version))
                 throw new InvalidDataException(string.Format("Block {0} has version {1}, expected {2}", block, version, _version));
             read(value, block, version, reader);
+            if (_read[block] != null && _commonRead != null)
+                _commonRead(value, block, version, reader);
         }
 
         public virtual void CompleteRead(T value)

@@ -1,8 +1,12 @@
 using System;
+using System.Linq;
+using BelriNex.Common.Net.RPC;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Common.Geometry;
+using Common.Nexus;
+using Common.Objects;
 using GameServer;
 using Xunit;
 
@@ -96,6 +100,38 @@ namespace Game.Tests.Model
             _user.Complete(finish + TimeSpan.FromSeconds(1));
             Assert.Equal(2, _user.City.Research.LearnedLevel(WeaponType.Unit, PlainConfig.Melee));
             Assert.Equal(ChangeCityReply.NotAvailable, _user.Research(lab, WeaponType.Unit, PlainConfig.Melee, true, out finish));
+        }
+
+        [Fact]
+        public void BuildingStateSurvivesWritingAndReadingTheCity()
+        {
+            _user.City.Resources.Add(ResourceId.Gold, 1000, ResourceChangeReason.Admin);
+            var barracks = BuildAndFinish(PlainConfig.Barracks, 30.5f, 30.5f);
+            var lab = BuildAndFinish(PlainConfig.Laboratory, 26.5f, 30.5f);
+            BuildAndFinish(PlainConfig.Trap, 36.5f, 36.5f);
+            var heroPlace = BuildAndFinish(PlainConfig.HeroPlace, 34.5f, 30.5f);
+            int level;
+            Assert.Equal(ChangeCityReply.Success, _user.Produce(barracks, PlainConfig.Melee, 2, out level, true));
+            DateTime finish;
+            Assert.Equal(ChangeCityReply.Success, _user.Research(lab, WeaponType.Unit, PlainConfig.Melee, true, out finish));
+            _user.City.Buildings.DisarmTraps();
+            ((HeroPlaceBuilding) _user.City.Buildings[heroPlace]).Set(PlainConfig.Hero, 1);
+            var mine = (MineBuilding) _user.City.Buildings[Index(PlainConfig.GoldMine)];
+
+            var serialization = new UserSerialization(ModelWorld.Log, new SerializationIo(), true, false);
+            var writer = new ByteWriter();
+            BlockSerializationUtils.WriteAll(serialization, _user, writer);
+            var copy = new User(ModelWorld.Log, serialization, _config, new ObjectId(1));
+            BlockSerializationUtils.ReadAll(serialization, copy, new ByteReader(writer.MakeData()));
+            copy.ResetNow(_user.Now);
+
+            var buildings = copy.City.Buildings;
+            Assert.InRange(mine.ResourceAvailable(), 1, 499);
+            Assert.Equal(mine.ResourceAvailable(), ((MineBuilding) buildings[mine.Index]).ResourceAvailable());
+            Assert.Equal(2, ((ProducerBuilding) buildings[barracks]).QueueUsed);
+            Assert.Equal(PlainConfig.Melee, ((LaboratoryBuilding) buildings[lab]).ResearchId);
+            Assert.True(buildings.OfType<TrapBuilding>().Single().Disarmed);
+            Assert.Equal(PlainConfig.Hero, ((HeroPlaceBuilding) buildings[heroPlace]).Hero);
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace Game.Tests.Objects
                         w.Write7BitEncodedInt(item.Extras[block]);
                         return true;
                     },
-                    (item, block, version, r) => item.Extras[block] = r.Read7BitEncodedInt());
+                    (item, block, version, r) => { if (r.Left > 0) item.Extras[block] = r.Read7BitEncodedInt(); });
             }
 
             public override void CompleteRead(Item value)
