@@ -93,6 +93,28 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheSpellFactorysScreenOpensByTapsAfterTheBarracks()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var barracks = world.Built<ProducerBuilding>(PlainConfig.Barracks);
+                var factory = world.Built<ProducerBuilding>(PlainConfig.SpellFactory);
+                CityScreenTests.Tap(world, barracks.Position);
+                Object.FindObjectOfType<SelectionLayer>().ProduceButton.Button.onClick.Invoke();
+                world.Frames(3);
+                Assert.IsType<ArmyScene>(Share.Scenes.TopScene).Layer.Header.OnClose();
+                world.Frames(3);
+
+                CityScreenTests.Tap(world, factory.Position);
+                Object.FindObjectOfType<SelectionLayer>().ProduceButton.Button.onClick.Invoke();
+                world.Frames(3);
+
+                Assert.IsType<ArmyScene>(Share.Scenes.TopScene);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
         public void TheUpgradeWindowsButtonStartsUpgradingTheSelectedBuilding()
         {
             using (var world = ScreenWorld.Home())
