@@ -229,7 +229,7 @@ namespace Unity.Utils {
 			return obj;
 		}
 
-		public void AllChildrenToPool(Transform content, bool resetPool = false, bool checkChildren = false) {
+		public void AllChildrenToPool(Transform content, bool resetPool = true, bool checkChildren = false) {
 			TailChildrenToPool(content, 0, resetPool, checkChildren);
 		}
 
@@ -237,7 +237,7 @@ namespace Unity.Utils {
 		/// Walks backwards because returning a child may reparent it, which shifts the indices of
 		/// later siblings.
 		/// </summary>
-		public void TailChildrenToPool(Transform content, int fromIndex = 0, bool resetPool = false, bool checkChildren = false) {
+		public void TailChildrenToPool(Transform content, int fromIndex = 0, bool resetPool = true, bool checkChildren = false) {
 			var count = content.childCount;
 			while (count-- > fromIndex) {
 				ReturnToPool(content.GetChild(count).gameObject, resetPool, checkChildren);

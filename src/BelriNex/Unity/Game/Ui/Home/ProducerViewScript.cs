@@ -436,7 +436,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		
 		void ClearProductionList()
 		{
-			Share.Pools.UiPool.AllChildrenToPool(ProductionList, resetPool: true, checkChildren: true);
+			Share.Pools.UiPool.AllChildrenToPool(ProductionList, checkChildren: true);
 		}
 		
 		
