@@ -186,6 +186,12 @@ namespace Player
         // Named prefabs that are toggles too (the battle's weapon buttons).
         private static readonly HashSet<string> Toggles = new HashSet<string> { "WeaponPanelWithHeader" };
 
+        // Components whose prefab gives their object a button that calls one of their methods (a list's row).
+        private static readonly Dictionary<Type, Func<Component, UnityEngine.Events.UnityAction>> Clicked = new Dictionary<Type, Func<Component, UnityEngine.Events.UnityAction>>
+        {
+            { typeof(BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem), row => ((BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem)row).OnRowClick },
+        };
+
         private static GameObject _prefabs;
 
         /// <summary>
@@ -322,6 +328,8 @@ namespace Player
                 if (go.GetComponent(carried) == null)
                     Add(go, carried, depth + 1);
             }
+            if (Clicked.TryGetValue(type, out var click))
+                UnityEditor.Events.UnityEventTools.AddPersistentListener(go.AddComponent<Button>().onClick, click(component));
             // A scroll view holds its content, however deep it sits, hung from its top as Unity's
             // scroll view lays it out.
             if (component is ScrollRect scroll && scroll.content == null)

@@ -1,6 +1,8 @@
-// Stands in for Unity's events (UnityEngine.Events): listeners kept in a list and called in order by Invoke.
+// Stands in for Unity's events (UnityEngine.Events): listeners kept in a list and called in order by Invoke, after the
+// calls the event's asset was saved with (UnityEventTools.AddPersistentListener), which a copy makes on its own copies.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -15,14 +17,22 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
-        public int GetPersistentEventCount() => 0;
-        public string GetPersistentMethodName(int index) => "";
-        public Object GetPersistentTarget(int index) => null;
+        internal readonly List<Delegate> persistent = new List<Delegate>();
+        public int GetPersistentEventCount() => persistent.Count;
+        public string GetPersistentMethodName(int index) => persistent[index].Method.Name;
+        public Object GetPersistentTarget(int index) => (Object)persistent[index].Target;
         public void SetPersistentListenerState(int index, PersistentListenerState state) { }
         public void RemoveAllListeners() => listeners.Clear();
         protected void Call(params object[] args)
         {
             foreach (var l in listeners.ToArray()) l.DynamicInvoke(args);
+        }
+        internal UnityEventBase CopyFor(Func<object, object> copyOf)
+        {
+            var copy = (UnityEventBase)Activator.CreateInstance(GetType());
+            foreach (var call in persistent)
+                copy.persistent.Add(Delegate.CreateDelegate(call.GetType(), copyOf(call.Target), call.Method));
+            return copy;
         }
     }
 
@@ -31,7 +41,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void Invoke() { foreach (var l in listeners.ToArray()) ((UnityAction)l)(); }
+        public void Invoke() { foreach (var l in persistent.Concat(listeners).ToArray()) ((UnityAction)l)(); }
     }
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
@@ -53,5 +63,13 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0, T1, T2> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2> call) => listeners.Remove(call);
         public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (var l in listeners.ToArray()) ((UnityAction<T0, T1, T2>)l)(arg0, arg1, arg2); }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) => unityEvent.persistent.Add(call);
     }
 }

@@ -422,15 +422,15 @@ namespace UnityEngine
                         yield return f;
         }
 
-        // a copied component gets its own collections and events (runtime listeners stay with the original), and its
-        // references into the copied tree point at the copies
+        // a copied component gets its own collections and events (runtime listeners stay with the original, saved calls
+        // go to the copies), and its references into the copied tree point at the copies
         static void Remap(Component c, Dictionary<Object, Object> map)
         {
             foreach (var f in Fields(c.GetType(), true))
             {
                 var v = f.GetValue(c);
                 if (v is Object o) { if (map.TryGetValue(o, out var m)) f.SetValue(c, m); }
-                else if (v is Events.UnityEventBase e) f.SetValue(c, Activator.CreateInstance(e.GetType()));
+                else if (v is Events.UnityEventBase e) f.SetValue(c, e.CopyFor(t => t is Object to && map.TryGetValue(to, out var m) ? m : t));
                 else if (v is Array a)
                 {
                     var copy = (Array)a.Clone();

@@ -16,6 +16,7 @@ using TMPro;
 using Unity.GameEngine;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.Screens
@@ -140,6 +141,48 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => mate.User.Clan.Empty);
                 Assert.True(mate.User.Clan.Empty);
             }
+        }
+
+        [Fact]
+        public void AClanRowFoundByTheSearchOpensTheClanThatItsButtonJoins()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var other = world.Another();
+                other.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2, Open = true }, r => { });
+                world.RunUntil(() => other.User.Clan.Valid);
+                BunkerBuilt(world);
+
+                Object.FindObjectOfType<HomeSceneLayer>().OnClanOverview();
+                var panel = FoundClan(world, "fox");
+                world.RunUntil(() => panel.ClanAffiliationButton.activeSelf);
+                Assert.Equal("Red Fox", panel.ClanName.text);
+                panel.OnClanAffiliationButton();
+                world.RunUntil(() => Share.User.Clan.Valid);
+
+                Assert.Equal(other.User.Clan, Share.User.Clan);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        // The first clan the shown search finds for the words, its row tapped: the clan's panel.
+        private static ClanInfoPanel FoundClan(ScreenWorld world, string words)
+        {
+            var search = Object.FindObjectOfType<ClanSearchScript>();
+            search.SearchString.text = words;
+            search.OnSearchButtonClick();
+            world.RunUntil(() => search.ScrollOptimizer.ScrollRect.content.GetComponentInChildren<LeaderboardItem>() != null);
+            search.ScrollOptimizer.ScrollRect.content.GetComponentInChildren<LeaderboardItem>().GetComponent<Button>().onClick.Invoke();
+            return Object.FindObjectOfType<InfoAndRatingsLayer>().ClanInfoPanel;
+        }
+
+        // The clan bunker built to its first level, as joining a clan and the war reserve ask.
+        private static void BunkerBuilt(ScreenWorld world)
+        {
+            var bunker = Share.City.Buildings.ClanBunker();
+            world.Client.Debug.AddResource(ResourceId.Gold, 5000);
+            Share.CityService.Upgrade(Share.City.Buildings.IndexOf(bunker));
+            Share.CityService.ImmediateBuild(bunker.Worker().Owner.FindIndex(bunker));
         }
 
         [Fact]

@@ -29,5 +29,11 @@ namespace BelriNex.Unity.Game.Ui.Scroll
             if (OwnBackground != null)
                 OwnBackground.SetActive(Content.Own);
         }
+
+        public void OnRowClick()
+        {
+            var panel = Content.IsClan ? Home.PanelType.ClanInfo : Home.PanelType.UserInfoAndSearch;
+            Share.PrimaryScenes.InfoAndRatings.Layer.BindPanel(panel, Content.Id);
+        }
     }
 }
