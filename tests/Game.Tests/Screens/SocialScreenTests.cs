@@ -117,29 +117,31 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheMemberMenuPromotesAClanMateAndThenDismissesHim()
+        public void AMemberRowsMenuPromotesAClanMateAndThenDismissesHim()
         {
             using (var world = ScreenWorld.Home())
             {
                 var mate = ClanWithMate(world);
-                ClanMember member = null;
-                world.Client.Info.RequestClanProfile(Share.User.Clan, clan => member = clan.Member(mate.User.Id));
-                // The mate's label shows what the info cache holds of him.
-                world.RunUntil(() => member != null && world.Client.Info.User.Get(mate.User.Id, true).Valid());
-                var label = ScreenWorld.Screen<UserLabelScript>();
-                label.SetUser(mate.User.Id);
+                Object.FindObjectOfType<HomeSceneLayer>().OnClanOverview();
+                var panel = Object.FindObjectOfType<InfoAndRatingsLayer>().ClanInfoPanel;
+                world.RunUntil(() => MemberRow(panel, mate.User.Id)?.User.UserInfo.Valid() == true);
 
-                UserLabelMenuLayer.OpenUserMenu(label, member);
+                MemberRow(panel, mate.User.Id).User.OnUserLabelClick();
                 var menu = Object.FindObjectOfType<UserLabelMenuLayer>();
+                Assert.True(menu.Promote.activeSelf && menu.KickOut.activeSelf);
                 menu.OnPromoteButtonClick();
                 world.RunUntil(() => mate.User.ClanRank == ClanRank.Elder);
                 Assert.Equal(ClanRank.Elder, mate.User.ClanRank);
 
+                // The list shows him again with his new rank.
+                world.RunUntil(() => MemberRow(panel, mate.User.Id)?.Content.Member.Rank == ClanRank.Elder);
+                MemberRow(panel, mate.User.Id).User.OnUserLabelClick();
                 var dialog = MessageBoxLayer.Instantiate();
                 menu.OnRemoveMemberButtonClick();
                 dialog.OnAction();
                 world.RunUntil(() => mate.User.Clan.Empty);
                 Assert.True(mate.User.Clan.Empty);
+                Assert.Empty(world.Exceptions);
             }
         }
 
@@ -175,6 +177,9 @@ namespace Game.Tests.Screens
             search.ScrollOptimizer.ScrollRect.content.GetComponentInChildren<LeaderboardItem>().GetComponent<Button>().onClick.Invoke();
             return Object.FindObjectOfType<InfoAndRatingsLayer>().ClanInfoPanel;
         }
+
+        private static LeaderboardItem MemberRow(ClanInfoPanel panel, Common.Nexus.ObjectId user) =>
+            panel.ScrollOptimizer.ScrollRect.content.GetComponentsInChildren<LeaderboardItem>().FirstOrDefault(r => r.Content.Id == user);
 
         // The clan bunker built to its first level, as joining a clan and the war reserve ask.
         private static void BunkerBuilt(ScreenWorld world)

@@ -34,6 +34,7 @@ namespace BelriNex.Unity.Game.Ui
 
 		public UserInfo UserInfo { get; private set; }
 		public ClanInfo ClanInfo { get; private set; }
+		public ClanMember ClanMember { get; set; }
 
 		private ObjectId _user;
 		private ObjectId _clan;
@@ -177,7 +178,7 @@ namespace BelriNex.Unity.Game.Ui
 				return;
 
 			if(CompareTag("UserMainLabel")) Share.PrimaryScenes.ShowUserInfo(_user);
-			else UserLabelMenuLayer.OpenUserMenu(this, null, _text);
+			else UserLabelMenuLayer.OpenUserMenu(this, ClanMember, _text);
 		}
 
 		public void SetInteractableForUser(bool value)

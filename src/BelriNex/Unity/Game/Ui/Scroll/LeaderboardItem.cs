@@ -26,6 +26,7 @@ namespace BelriNex.Unity.Game.Ui.Scroll
                 Clan.SetClan(Content.Id, Content.Place, Content.League, Content.Points);
             else
                 User.SetUser(Content.Id);
+            User.ClanMember = Content.Member;
             if (OwnBackground != null)
                 OwnBackground.SetActive(Content.Own);
         }

@@ -1,3 +1,4 @@
+using BelriNex.Model.Clan;
 using Common.Nexus;
 using UnityEngine;
 
@@ -18,12 +19,22 @@ namespace BelriNex.Unity.Game.Ui.Scroll
             League = league;
         }
 
+        /// <summary>
+        /// A row of a clan's member list.
+        /// </summary>
+        public LeaderboardItemContent(Vector2 size, ClanMember member, int place)
+            : this(size, member.User, false, place, member.Rating)
+        {
+            Member = member;
+        }
+
         public Vector2 Size { get; private set; }
         public ObjectId Id { get; private set; }
         public bool IsClan { get; private set; }
         public int Place { get; private set; }
         public int Points { get; private set; }
         public int League { get; private set; }
+        public ClanMember Member { get; private set; }
 
         /// <summary>
         /// The player's own row or the row of the player's clan.
