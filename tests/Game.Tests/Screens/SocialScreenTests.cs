@@ -124,7 +124,7 @@ namespace Game.Tests.Screens
                 var mate = ClanWithMate(world);
                 Object.FindObjectOfType<HomeSceneLayer>().OnClanOverview();
                 var panel = Object.FindObjectOfType<InfoAndRatingsLayer>().ClanInfoPanel;
-                world.RunUntil(() => MemberRow(panel, mate.User.Id)?.User.UserInfo.Valid() == true);
+                world.RunUntil(() => MemberRow(panel, mate.User.Id)?.User.ClanInfo != null);
 
                 MemberRow(panel, mate.User.Id).User.OnUserLabelClick();
                 var menu = Object.FindObjectOfType<UserLabelMenuLayer>();
@@ -164,6 +164,31 @@ namespace Game.Tests.Screens
 
                 Assert.Equal(other.User.Clan, Share.User.Clan);
                 Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AClansMemberRowShowsThatClanThoughItsPlayerWasLastSeenInAnother()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var other = world.Another();
+                other.Clan.Create(new ClanOptions { Name = "Blue Owl", Icon = 3, Open = true }, r => { });
+                world.RunUntil(() => other.User.Clan.Valid);
+                Object.FindObjectOfType<HomeSceneLayer>().OnClanOverview();
+                var panel = FoundClan(world, "owl");
+                // What the client holds of him says Blue Owl.
+                world.RunUntil(() => MemberRow(panel, other.User.Id) != null && world.Client.Info.User.Get(other.User.Id, false).Clan.Valid);
+
+                other.Clan.Leave(r => { });
+                world.RunUntil(() => other.User.Clan.Empty);
+                other.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2, Open = true }, r => { });
+                world.RunUntil(() => other.User.Clan.Valid);
+                Object.FindObjectOfType<InfoAndRatingsLayer>().Header.OnBack();
+                FoundClan(world, "fox");
+                world.RunUntil(() => MemberRow(panel, other.User.Id)?.User.ClanInfo != null);
+
+                Assert.Equal("Red Fox", MemberRow(panel, other.User.Id).User.Clanname.text);
             }
         }
 

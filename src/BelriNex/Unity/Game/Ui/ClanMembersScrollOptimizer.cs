@@ -16,7 +16,7 @@ namespace BelriNex.Unity.Game.Ui
             sorted.Sort((a, b) => b.Rating.CompareTo(a.Rating));
             var contents = new List<LeaderboardItemContent>();
             for (int i = 0; i < sorted.Count; i++)
-                contents.Add(new LeaderboardItemContent(RowSize, sorted[i], i + 1));
+                contents.Add(new LeaderboardItemContent(RowSize, clanId, sorted[i], i + 1));
             ItemIdToScroll = -1;
             SetContent(contents, clanId.ToString());
         }

@@ -25,7 +25,7 @@ namespace BelriNex.Unity.Game.Ui.Scroll
             if (Content.IsClan)
                 Clan.SetClan(Content.Id, Content.Place, Content.League, Content.Points);
             else
-                User.SetUser(Content.Id);
+                User.SetUser(Content.Id, Content.Clan, null, null);
             User.ClanMember = Content.Member;
             if (OwnBackground != null)
                 OwnBackground.SetActive(Content.Own);

@@ -17,14 +17,16 @@ namespace BelriNex.Unity.Game.Ui.Scroll
             Place = place;
             Points = points;
             League = league;
+            Clan = ObjectId.Bad;
         }
 
         /// <summary>
-        /// A row of a clan's member list.
+        /// A row of a clan's member list: the member, shown in that clan.
         /// </summary>
-        public LeaderboardItemContent(Vector2 size, ClanMember member, int place)
+        public LeaderboardItemContent(Vector2 size, ObjectId clan, ClanMember member, int place)
             : this(size, member.User, false, place, member.Rating)
         {
+            Clan = clan;
             Member = member;
         }
 
@@ -34,6 +36,7 @@ namespace BelriNex.Unity.Game.Ui.Scroll
         public int Place { get; private set; }
         public int Points { get; private set; }
         public int League { get; private set; }
+        public ObjectId Clan { get; private set; }
         public ClanMember Member { get; private set; }
 
         /// <summary>
