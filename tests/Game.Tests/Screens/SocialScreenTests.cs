@@ -446,23 +446,23 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheReserveScreenSendsATappedUnitToTheClanWarReserve()
+        public void TheWarScreensReserveButtonBetweenWarsOpensTheReserveWhereATappedUnitGoes()
         {
             using (var world = ScreenWorld.Home())
             {
                 world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
                 world.RunUntil(() => Share.User.Clan.Valid);
-                var bunker = Share.City.Buildings.ClanBunker();
-                world.Client.Debug.AddResource(ResourceId.Gold, 5000);
-                Share.CityService.Upgrade(Share.City.Buildings.IndexOf(bunker));
-                Share.CityService.ImmediateBuild(bunker.Worker().Owner.FindIndex(bunker));
+                BunkerBuilt(world);
                 var barracks = Share.City.Buildings.IndexOf(world.Built<ProducerBuilding>(PlainConfig.Barracks));
                 Share.CityService.Produce(barracks, Share.ConfigCity.Unit[PlainConfig.Melee], 1, true);
                 Share.CityService.ImmediateComplete(barracks);
 
-                // Nothing in the code opens the reserve screen: it is hosted as the program hosts
-                // its other windows.
-                ShareUtils.Push(new LayeredScene<ClanWarsReserveLayer>(Share.UiLayerManager, "ClanWarsReserve", BackingSceneMode.Transparent, LayerUiMode.Base));
+                // With no other clan, joining wars opens the war screen between wars.
+                var dialog = MessageBoxLayer.Instantiate();
+                Object.FindObjectOfType<HomeClanWarsBlock>().OnClanBattle();
+                dialog.OnAction();
+                world.RunUntil(() => Object.FindObjectOfType<ClanWarsNoWarLayer>() != null);
+                Object.FindObjectOfType<ClanWarsNoWarLayer>().OnReserveButtonClick();
                 var unit = Object.FindObjectOfType<ClanWarsReserveLayer>().BaseArmyContent.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
                 var tap = new PointerEventData(EventSystem.current);
                 unit.OnPointerDown(tap);
@@ -470,6 +470,7 @@ namespace Game.Tests.Screens
 
                 Assert.Equal(Share.ConfigCity.Unit[PlainConfig.Melee].Weight, Share.City.Weapons.SentToClanReserve);
                 Assert.Equal(0, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
+                Assert.Empty(world.Exceptions);
             }
         }
 

@@ -17,6 +17,8 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
         public CountDownTimerScript NextWarTimer;
         public GameObject InvitePanel;
 
+        private LayeredScene<ClanWarsReserveLayer> _reserve;
+
         public void Set(DateTime nextWarTime)
         {
             Set(nextWarTime, null);
@@ -58,6 +60,16 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
             {
                 MessageBoxLayer.Warning("MessageBox.InviteUser.Denied".Lang(), true);
             }
+        }
+
+        /// <summary>
+        /// The clan war reserve, which can be changed only between wars; its screen is built once.
+        /// </summary>
+        public void OnReserveButtonClick()
+        {
+            if (_reserve == null)
+                _reserve = new LayeredScene<ClanWarsReserveLayer>(Share.UiLayerManager, "ClanWarsReserve", BackingSceneMode.Transparent, LayerUiMode.Base);
+            ShareUtils.Push(_reserve);
         }
 
         private void UpdateInvitePanel()
