@@ -16,6 +16,7 @@ using TMPro;
 using Unity.GameEngine;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.Screens
@@ -125,30 +126,102 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheMemberMenuPromotesAClanMateAndThenDismissesHim()
+        public void AMemberRowsMenuPromotesAClanMateAndThenDismissesHim()
         {
             using (var world = ScreenWorld.Home())
             {
                 var mate = ClanWithMate(world);
-                ClanMember member = null;
-                world.Client.Info.RequestClanProfile(Share.User.Clan, clan => member = clan.Member(mate.User.Id));
-                // The mate's label shows what the info cache holds of him.
-                world.RunUntil(() => member != null && world.Client.Info.User.Get(mate.User.Id, true).Valid());
-                var label = ScreenWorld.Screen<UserLabelScript>();
-                label.SetUser(mate.User.Id);
+                Object.FindObjectOfType<HomeSceneLayer>().OnClanOverview();
+                var panel = Object.FindObjectOfType<InfoAndRatingsLayer>().ClanInfoPanel;
+                world.RunUntil(() => MemberRow(panel, mate.User.Id)?.User.ClanInfo != null);
 
-                UserLabelMenuLayer.OpenUserMenu(label, member);
+                MemberRow(panel, mate.User.Id).User.OnUserLabelClick();
                 var menu = Object.FindObjectOfType<UserLabelMenuLayer>();
+                Assert.True(menu.Promote.activeSelf && menu.KickOut.activeSelf);
                 menu.OnPromoteButtonClick();
                 world.RunUntil(() => mate.User.ClanRank == ClanRank.Elder);
                 Assert.Equal(ClanRank.Elder, mate.User.ClanRank);
 
+                // The list shows him again with his new rank.
+                world.RunUntil(() => MemberRow(panel, mate.User.Id)?.Content.Member.Rank == ClanRank.Elder);
+                MemberRow(panel, mate.User.Id).User.OnUserLabelClick();
                 var dialog = MessageBoxLayer.Instantiate();
                 menu.OnRemoveMemberButtonClick();
                 dialog.OnAction();
                 world.RunUntil(() => mate.User.Clan.Empty);
                 Assert.True(mate.User.Clan.Empty);
+                Assert.Empty(world.Exceptions);
             }
+        }
+
+        [Fact]
+        public void AClanRowFoundByTheSearchOpensTheClanThatItsButtonJoins()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var other = world.Another();
+                other.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2, Open = true }, r => { });
+                world.RunUntil(() => other.User.Clan.Valid);
+                BunkerBuilt(world);
+
+                Object.FindObjectOfType<HomeSceneLayer>().OnClanOverview();
+                var panel = FoundClan(world, "fox");
+                world.RunUntil(() => panel.ClanAffiliationButton.activeSelf);
+                Assert.Equal("Red Fox", panel.ClanName.text);
+                panel.OnClanAffiliationButton();
+                world.RunUntil(() => Share.User.Clan.Valid);
+
+                Assert.Equal(other.User.Clan, Share.User.Clan);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AClansMemberRowShowsThatClanThoughItsPlayerWasLastSeenInAnother()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var other = world.Another();
+                other.Clan.Create(new ClanOptions { Name = "Blue Owl", Icon = 3, Open = true }, r => { });
+                world.RunUntil(() => other.User.Clan.Valid);
+                Object.FindObjectOfType<HomeSceneLayer>().OnClanOverview();
+                var panel = FoundClan(world, "owl");
+                // What the client holds of him says Blue Owl.
+                world.RunUntil(() => MemberRow(panel, other.User.Id) != null && world.Client.Info.User.Get(other.User.Id, false).Clan.Valid);
+
+                other.Clan.Leave(r => { });
+                world.RunUntil(() => other.User.Clan.Empty);
+                other.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2, Open = true }, r => { });
+                world.RunUntil(() => other.User.Clan.Valid);
+                Object.FindObjectOfType<InfoAndRatingsLayer>().Header.OnBack();
+                FoundClan(world, "fox");
+                world.RunUntil(() => MemberRow(panel, other.User.Id)?.User.ClanInfo != null);
+
+                Assert.Equal("Red Fox", MemberRow(panel, other.User.Id).User.Clanname.text);
+            }
+        }
+
+        // The first clan the shown search finds for the words, its row tapped: the clan's panel.
+        private static ClanInfoPanel FoundClan(ScreenWorld world, string words)
+        {
+            var search = Object.FindObjectOfType<ClanSearchScript>();
+            search.SearchString.text = words;
+            search.OnSearchButtonClick();
+            world.RunUntil(() => search.ScrollOptimizer.ScrollRect.content.GetComponentInChildren<LeaderboardItem>() != null);
+            search.ScrollOptimizer.ScrollRect.content.GetComponentInChildren<LeaderboardItem>().GetComponent<Button>().onClick.Invoke();
+            return Object.FindObjectOfType<InfoAndRatingsLayer>().ClanInfoPanel;
+        }
+
+        private static LeaderboardItem MemberRow(ClanInfoPanel panel, Common.Nexus.ObjectId user) =>
+            panel.ScrollOptimizer.ScrollRect.content.GetComponentsInChildren<LeaderboardItem>().FirstOrDefault(r => r.Content.Id == user);
+
+        // The clan bunker built to its first level, as joining a clan and the war reserve ask.
+        private static void BunkerBuilt(ScreenWorld world)
+        {
+            var bunker = Share.City.Buildings.ClanBunker();
+            world.Client.Debug.AddResource(ResourceId.Gold, 5000);
+            Share.CityService.Upgrade(Share.City.Buildings.IndexOf(bunker));
+            Share.CityService.ImmediateBuild(bunker.Worker().Owner.FindIndex(bunker));
         }
 
         [Fact]
@@ -387,23 +460,23 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheReserveScreenSendsATappedUnitToTheClanWarReserve()
+        public void TheWarScreensReserveButtonBetweenWarsOpensTheReserveWhereATappedUnitGoes()
         {
             using (var world = ScreenWorld.Home())
             {
                 world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
                 world.RunUntil(() => Share.User.Clan.Valid);
-                var bunker = Share.City.Buildings.ClanBunker();
-                world.Client.Debug.AddResource(ResourceId.Gold, 5000);
-                Share.CityService.Upgrade(Share.City.Buildings.IndexOf(bunker));
-                Share.CityService.ImmediateBuild(bunker.Worker().Owner.FindIndex(bunker));
+                BunkerBuilt(world);
                 var barracks = Share.City.Buildings.IndexOf(world.Built<ProducerBuilding>(PlainConfig.Barracks));
                 Share.CityService.Produce(barracks, Share.ConfigCity.Unit[PlainConfig.Melee], 1, true);
                 Share.CityService.ImmediateComplete(barracks);
 
-                // Nothing in the code opens the reserve screen: it is hosted as the program hosts
-                // its other windows.
-                ShareUtils.Push(new LayeredScene<ClanWarsReserveLayer>(Share.UiLayerManager, "ClanWarsReserve", BackingSceneMode.Transparent, LayerUiMode.Base));
+                // With no other clan, joining wars opens the war screen between wars.
+                var dialog = MessageBoxLayer.Instantiate();
+                Object.FindObjectOfType<HomeClanWarsBlock>().OnClanBattle();
+                dialog.OnAction();
+                world.RunUntil(() => Object.FindObjectOfType<ClanWarsNoWarLayer>() != null);
+                Object.FindObjectOfType<ClanWarsNoWarLayer>().OnReserveButtonClick();
                 var unit = Object.FindObjectOfType<ClanWarsReserveLayer>().BaseArmyContent.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
                 var tap = new PointerEventData(EventSystem.current);
                 unit.OnPointerDown(tap);
@@ -411,6 +484,7 @@ namespace Game.Tests.Screens
 
                 Assert.Equal(Share.ConfigCity.Unit[PlainConfig.Melee].Weight, Share.City.Weapons.SentToClanReserve);
                 Assert.Equal(0, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
+                Assert.Empty(world.Exceptions);
             }
         }
 

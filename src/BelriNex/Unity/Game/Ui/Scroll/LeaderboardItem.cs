@@ -25,9 +25,16 @@ namespace BelriNex.Unity.Game.Ui.Scroll
             if (Content.IsClan)
                 Clan.SetClan(Content.Id, Content.Place, Content.League, Content.Points);
             else
-                User.SetUser(Content.Id);
+                User.SetUser(Content.Id, Content.Clan, null, null);
+            User.ClanMember = Content.Member;
             if (OwnBackground != null)
                 OwnBackground.SetActive(Content.Own);
+        }
+
+        public void OnRowClick()
+        {
+            var panel = Content.IsClan ? Home.PanelType.ClanInfo : Home.PanelType.UserInfoAndSearch;
+            Share.PrimaryScenes.InfoAndRatings.Layer.BindPanel(panel, Content.Id);
         }
     }
 }

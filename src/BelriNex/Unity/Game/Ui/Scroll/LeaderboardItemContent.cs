@@ -1,3 +1,4 @@
+using BelriNex.Model.Clan;
 using Common.Nexus;
 using UnityEngine;
 
@@ -16,6 +17,17 @@ namespace BelriNex.Unity.Game.Ui.Scroll
             Place = place;
             Points = points;
             League = league;
+            Clan = ObjectId.Bad;
+        }
+
+        /// <summary>
+        /// A row of a clan's member list: the member, shown in that clan.
+        /// </summary>
+        public LeaderboardItemContent(Vector2 size, ObjectId clan, ClanMember member, int place)
+            : this(size, member.User, false, place, member.Rating)
+        {
+            Clan = clan;
+            Member = member;
         }
 
         public Vector2 Size { get; private set; }
@@ -24,6 +36,8 @@ namespace BelriNex.Unity.Game.Ui.Scroll
         public int Place { get; private set; }
         public int Points { get; private set; }
         public int League { get; private set; }
+        public ObjectId Clan { get; private set; }
+        public ClanMember Member { get; private set; }
 
         /// <summary>
         /// The player's own row or the row of the player's clan.
