@@ -477,13 +477,15 @@ namespace Game.Tests.Screens
                 dialog.OnAction();
                 world.RunUntil(() => Object.FindObjectOfType<ClanWarsNoWarLayer>() != null);
                 Object.FindObjectOfType<ClanWarsNoWarLayer>().OnReserveButtonClick();
-                var unit = Object.FindObjectOfType<ClanWarsReserveLayer>().BaseArmyContent.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
+                var reserve = Object.FindObjectOfType<ClanWarsReserveLayer>();
+                var unit = reserve.BaseArmyContent.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
                 var tap = new PointerEventData(EventSystem.current);
                 unit.OnPointerDown(tap);
                 unit.OnPointerUp(tap);
 
                 Assert.Equal(Share.ConfigCity.Unit[PlainConfig.Melee].Weight, Share.City.Weapons.SentToClanReserve);
                 Assert.Equal(0, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
+                Assert.True(reserve.BaseArmyTip.activeSelf);
                 Assert.Empty(world.Exceptions);
             }
         }
