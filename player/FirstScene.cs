@@ -366,7 +366,8 @@ namespace Player
             foreach (var field in fields)
             {
                 var type = field.FieldType;
-                if (field.GetValue(target) != null || type.IsAbstract || type.IsInterface)
+                // A toggle has no group unless its prefab sets one.
+                if (field.GetValue(target) != null || type.IsAbstract || type.IsInterface || target is Toggle && type == typeof(ToggleGroup))
                     continue;
                 object value = null;
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))

@@ -204,11 +204,12 @@ namespace Game.Tests.Screens
         public void Frames(int count) => RunUntil(() => --count < 0);
 
         /// <summary>
-        /// Sound and music turned on, as the settings screen's toggles do.
+        /// Sound and music turned on on the home's settings screen, as its toggles do.
         /// </summary>
         public static void SoundAndMusicOn()
         {
-            var settings = Screen<BelriNex.Unity.Game.Ui.SettingsLayer>();
+            Share.PrimaryScenes.HomeScene.Layer.OnSettings();
+            var settings = Object.FindObjectOfType<BelriNex.Unity.Game.Ui.SettingsLayer>();
             settings.Sound.isOn = settings.Music.isOn = true;
             settings.OnSoundChanged();
             settings.OnMusicChanged();

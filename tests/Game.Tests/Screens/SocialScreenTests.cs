@@ -264,7 +264,7 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => Share.User.Clan.Valid && Share.User.League == 1);
                 var panel = Share.PrimaryScenes.InfoAndRatings.Layer.LeaderboardPanel;
                 // The tabs share a toggle group and call their handlers, as in their prefab.
-                panel.TopPlayersTab.group = panel.TopClansTab.group = panel.MyLeagueTab.group;
+                panel.TopPlayersTab.group = panel.TopClansTab.group = panel.MyLeagueTab.group = panel.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
                 panel.MyLeagueTab.onValueChanged.AddListener(panel.OnMyLeagueTabChanged);
                 panel.TopPlayersTab.onValueChanged.AddListener(panel.OnTopPlayersTabChanged);
                 panel.TopClansTab.onValueChanged.AddListener(panel.OnTopClansTabChanged);

@@ -10,6 +10,7 @@ using Common.Geometry;
 using Common.Net;
 using GameServer;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests.Screens
@@ -117,7 +118,7 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheSoundAndMusicTogglesPlayTheHomeScenesEffectsAtItsVolumeAndItsMusicFromItsFiles()
+        public void TheSoundAndMusicTogglesPlayTheHomeScenesEffectsAtItsVolumeAndItsMusicFromItsFilesAndATapTurnsTheMusicOff()
         {
             using (var world = ScreenWorld.Home())
             {
@@ -127,6 +128,14 @@ namespace Game.Tests.Screens
                 Assert.Equal(SoundSet.HomeScene, Share.SoundManager.CurrentSoundSet);
                 Assert.Equal(1f, Share.AudioEngine.EffectsVolume);
                 Assert.Equal(new[] { "EnvironmentMusic", "LandSound", "SkySound" }, Music());
+
+                // The toggle calls its handler, as in its prefab.
+                var settings = Object.FindObjectOfType<SettingsLayer>();
+                settings.Music.OnPointerClick(new PointerEventData(EventSystem.current));
+                settings.OnMusicChanged();
+                Assert.False(settings.Music.isOn);
+                Assert.True(Share.AudioEngine.MusicMute);
+                Assert.Empty(Music());
             }
         }
 
