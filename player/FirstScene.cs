@@ -166,8 +166,8 @@ namespace Player
             { typeof(BuildingInfoScript), new[] { "UpgradeNeedTime", "UpgradeNeedHQ", "ExtraInfo", "ListHeader", "Range", "TrapRange", "Favorite" } },
         };
 
-        // Panels that sit in another field's block, as their code hides that block as a whole.
-        private static readonly Dictionary<string, string> Blocks = new Dictionary<string, string> { { "NowButton", "ButtonBlock" } };
+        // Panels (or a class's fields) that sit in another field's block, as their code hides that block as a whole.
+        private static readonly Dictionary<string, string> Blocks = new Dictionary<string, string> { { "NowButton", "ButtonBlock" }, { "BuildingInfoScript.UpgradeButton", "UpgradeBlock" } };
 
         // Scroll views whose content carries the layout their code asks of it.
         private static readonly Dictionary<string, Type> ScrollContents = new Dictionary<string, Type>
@@ -381,6 +381,8 @@ namespace Player
                             panel.SetParent(owner.transform.Find(block), false);
                         child.transform.SetParent(panel, false);
                     }
+                    else if (Blocks.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var block))
+                        child.transform.SetParent(owner.transform.Find(block), false);
                     if (Scrolled.Contains(field.Name))
                     {
                         var scroll = Child(owner ?? _prefabs, field.Name + "Scroll");

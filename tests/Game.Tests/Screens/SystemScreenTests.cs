@@ -70,7 +70,11 @@ namespace Game.Tests.Screens
             {
                 var count = Share.City.Buildings.Count;
                 var mine = Share.City.Buildings.First(b => b is BelriNex.Model.User.MineBuilding).Index;
-                Share.PrimaryScenes.ShowBuildingInfo(Share.City.Buildings[mine]);
+                // The first tap collects the mine, the second selects it.
+                CityScreenTests.Tap(world, Share.City.Buildings[mine].Position);
+                CityScreenTests.Tap(world, Share.City.Buildings[mine].Position);
+                Object.FindObjectOfType<SelectionLayer>().InfoButton.Button.onClick.Invoke();
+                world.Frames(3);
                 var info = Object.FindObjectOfType<BuildingInfoLayer>();
                 info.PlusLevel();
                 Share.PrimaryScenes.HomeScene.Layer.OnSettings();
@@ -82,6 +86,7 @@ namespace Game.Tests.Screens
                 settings.OnLoad();
                 Assert.Equal(count, Share.City.Buildings.Count);
                 Assert.Equal(2, Share.City.Buildings[mine].Level);
+                Assert.Empty(world.Exceptions);
             }
         }
 
