@@ -83,7 +83,7 @@ namespace Player
             { "UiModelCamera", new[] { typeof(Camera) } },
             { "ListElement", new[] { typeof(UserLabelScript) } },
             { "BattleWarning", new[] { typeof(TextMeshProUGUI) } }, { "BigButton", new[] { typeof(TextMeshProUGUI) } },
-            { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } },
+            { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } }, { "PveLinks.ExploringCell", new[] { typeof(PveExploringCell) } },
             { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } }, { "UiBackground3DPrefab", new[] { typeof(MeshRenderer) } },
             { "Pirate", new[] { typeof(QuestDialogLayerElement) } }, { "Bubble", new[] { typeof(CanvasGroup) } },
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },

@@ -80,6 +80,7 @@ namespace Game.Tests.Screens
                 Object.FindObjectOfType<MessageBoxLayer>().OnAction();
                 Assert.Equal(PveStatus.Idle, map.Path.Status);
                 Assert.Equal(new Vector(1, 2), map.Path.Position);
+                Assert.Empty(world.Exceptions);
             }
         }
 
