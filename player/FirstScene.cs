@@ -78,7 +78,7 @@ namespace Player
             { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
             { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
-            { "AchieveElementPrefab", new[] { typeof(AchievementPanel) } },
+            { "AchieveElementPrefab", new[] { typeof(AchievementPanel) } }, { "AchievementPanelPrefab", new[] { typeof(AchievementPanel) } },
             { "QuestElementPrefab", new[] { typeof(BaseQuestPanel) } },
             { "UiModelCamera", new[] { typeof(Camera) } },
             { "ListElement", new[] { typeof(UserLabelScript) } },
@@ -322,11 +322,13 @@ namespace Player
                 if (go.GetComponent(carried) == null)
                     Add(go, carried, depth + 1);
             }
-            // A scroll view holds its content, however deep it sits, hung from its top as Unity's
-            // scroll view lays it out.
+            // A scroll view holds its content, however deep it sits, in a viewport the screen's
+            // size, hung from the viewport's top as Unity's scroll view lays it out.
             if (component is ScrollRect scroll && scroll.content == null)
             {
-                scroll.content = (RectTransform)Child(go, "Content").transform;
+                scroll.viewport = (RectTransform)Child(go, "Viewport").transform;
+                scroll.viewport.sizeDelta = new Vector2(Screen.width, Screen.height);
+                scroll.content = (RectTransform)Child(scroll.viewport.gameObject, "Content").transform;
                 scroll.content.anchorMin = new Vector2(0f, 1f);
                 scroll.content.anchorMax = Vector2.one;
                 scroll.content.pivot = new Vector2(0.5f, 1f);

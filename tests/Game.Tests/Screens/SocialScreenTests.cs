@@ -55,7 +55,7 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void AnotherPlayersGlobalMessageShowsAsARowAndAMuteClosesTheGlobalChat()
+        public void AnotherPlayersGlobalMessagesShowAsRowsWhoseLabelOpensHisProfileAndAMuteClosesTheGlobalChat()
         {
             using (var world = ScreenWorld.Home())
             {
@@ -65,9 +65,17 @@ namespace Game.Tests.Screens
                 other.Chat.Enter(0, 0);
                 world.RunUntil(() => other.Chat.MaxMessageLen > 0);
 
-                other.Chat.Message("hello all");
-                world.RunUntil(() => list.GetComponentInChildren<ChatMessage>() != null);
-                Assert.Equal("hello all", list.GetComponentInChildren<ChatMessage>().MessageText.text);
+                var texts = new[] { "anyone here", "hello all", "so quiet" };
+                foreach (var text in texts)
+                    other.Chat.Message(text);
+                world.RunUntil(() => list.GetComponentsInChildren<ChatMessage>().Length == texts.Length);
+                Assert.Equal(texts, list.GetComponentsInChildren<ChatMessage>().Select(r => r.MessageText.text).OrderBy(t => t));
+
+                list.GetComponentInChildren<ChatMessage>().GetComponentInChildren<UserLabelScript>().OnUserLabelClick();
+                Object.FindObjectOfType<UserLabelMenuLayer>().OnInfoButtonClick();
+                world.RunUntil(() => Object.FindObjectOfType<UserInfoPanel>()?.AchievementsContent.childCount > 0);
+                Assert.Equal(other.User.Id, Object.FindObjectOfType<UserInfoPanel>().User.GetUserId());
+                Assert.Empty(world.Exceptions);
 
                 other.Chat.Mute(Share.User.Id, System.DateTime.UtcNow.AddHours(1));
                 world.RunUntil(() => chat.Muted);
