@@ -183,6 +183,9 @@ namespace Player
             { "ClanAffiliationButton", new[] { "Text" } }, { "PveBaseButton", new[] { "Text" } }, { "Source", new[] { "Arrow" } },
         };
 
+        // A class's objects that their code knows by their tag, with that tag (the home's own label).
+        private static readonly Dictionary<string, string> Tags = new Dictionary<string, string> { { "HomeSceneLayer.User", "UserMainLabel" } };
+
         // Named prefabs that are toggles too (the battle's weapon buttons).
         private static readonly HashSet<string> Toggles = new HashSet<string> { "WeaponPanelWithHeader" };
 
@@ -385,6 +388,8 @@ namespace Player
                     }
                     else if (Blocks.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var block))
                         child.transform.SetParent(owner.transform.Find(block), false);
+                    if (Tags.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var tag))
+                        child.tag = tag;
                     if (Scrolled.Contains(field.Name))
                     {
                         var scroll = Child(owner ?? _prefabs, field.Name + "Scroll");

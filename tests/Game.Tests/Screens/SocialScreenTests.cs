@@ -108,18 +108,19 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheProfileListsTheSpellsOfThePlayersSpellFactory()
+        public void TheHomesOwnLabelOpensTheProfileThatListsTheSpellsOfThePlayersSpellFactory()
         {
             using (var world = ScreenWorld.Home())
             {
                 world.Built<ProducerBuilding>(PlainConfig.SpellFactory);
 
-                var panel = ScreenWorld.Screen<UserInfoPanel>();
-                panel.AchievementPanelPrefab = ScreenWorld.Screen<AchievementPanel>().gameObject;
-                panel.SetUser(Share.User.Id);
+                Share.PrimaryScenes.HomeScene.Layer.User.OnUserLabelClick();
+                var panel = Object.FindObjectOfType<UserInfoPanel>();
 
+                Assert.Equal(Share.User.Id, panel.User.GetUserId());
                 Assert.True(panel.SpellsLabel.activeSelf);
                 Assert.Equal(PlainConfig.Explosion, panel.SpellsContent.GetComponentInChildren<WeaponPanelScript>().DescriptionId);
+                Assert.Empty(world.Exceptions);
             }
         }
 
