@@ -78,12 +78,12 @@ namespace Player
             { "SpellsTabButtons", new[] { typeof(Unity.Utils.TouchToggle) } },
             { "UnitBuilderPrefab", new[] { typeof(RotateBySpeed), typeof(BuilderAnimator) } },
             { "BuildEffect", new[] { typeof(AudioEffectOnEnable) } },
-            { "AchieveElementPrefab", new[] { typeof(AchievementPanel) } },
+            { "AchieveElementPrefab", new[] { typeof(AchievementPanel) } }, { "AchievementPanelPrefab", new[] { typeof(AchievementPanel) } },
             { "QuestElementPrefab", new[] { typeof(BaseQuestPanel) } },
             { "UiModelCamera", new[] { typeof(Camera) } },
             { "ListElement", new[] { typeof(UserLabelScript) } },
             { "BattleWarning", new[] { typeof(TextMeshProUGUI) } }, { "BigButton", new[] { typeof(TextMeshProUGUI) } },
-            { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } },
+            { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } }, { "PveLinks.ExploringCell", new[] { typeof(PveExploringCell) } },
             { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } }, { "UiBackground3DPrefab", new[] { typeof(MeshRenderer) } },
             { "Pirate", new[] { typeof(QuestDialogLayerElement) } }, { "Bubble", new[] { typeof(CanvasGroup) } },
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
@@ -166,8 +166,8 @@ namespace Player
             { typeof(BuildingInfoScript), new[] { "UpgradeNeedTime", "UpgradeNeedHQ", "ExtraInfo", "ListHeader", "Range", "TrapRange", "Favorite" } },
         };
 
-        // Panels that sit in another field's block, as their code hides that block as a whole.
-        private static readonly Dictionary<string, string> Blocks = new Dictionary<string, string> { { "NowButton", "ButtonBlock" } };
+        // Panels (or a class's fields) that sit in another field's block, as their code hides that block as a whole.
+        private static readonly Dictionary<string, string> Blocks = new Dictionary<string, string> { { "NowButton", "ButtonBlock" }, { "BuildingInfoScript.UpgradeButton", "UpgradeBlock" } };
 
         // Scroll views whose content carries the layout their code asks of it.
         private static readonly Dictionary<string, Type> ScrollContents = new Dictionary<string, Type>
@@ -182,6 +182,9 @@ namespace Player
             { "CancelButton", new[] { "Text" } }, { "ListElement", new[] { "TimeAgo", "RatingChange" } }, { "Button", new[] { "Text" } },
             { "ClanAffiliationButton", new[] { "Text" } }, { "PveBaseButton", new[] { "Text" } }, { "Source", new[] { "Arrow" } },
         };
+
+        // A class's objects that their code knows by their tag, with that tag (the home's own label).
+        private static readonly Dictionary<string, string> Tags = new Dictionary<string, string> { { "HomeSceneLayer.User", "UserMainLabel" } };
 
         // Named prefabs that are toggles too (the battle's weapon buttons).
         private static readonly HashSet<string> Toggles = new HashSet<string> { "WeaponPanelWithHeader" };
@@ -330,11 +333,13 @@ namespace Player
             }
             if (Clicked.TryGetValue(type, out var click))
                 UnityEditor.Events.UnityEventTools.AddPersistentListener(go.AddComponent<Button>().onClick, click(component));
-            // A scroll view holds its content, however deep it sits, hung from its top as Unity's
-            // scroll view lays it out.
+            // A scroll view holds its content, however deep it sits, in a viewport the screen's
+            // size, hung from the viewport's top as Unity's scroll view lays it out.
             if (component is ScrollRect scroll && scroll.content == null)
             {
-                scroll.content = (RectTransform)Child(go, "Content").transform;
+                scroll.viewport = (RectTransform)Child(go, "Viewport").transform;
+                scroll.viewport.sizeDelta = new Vector2(Screen.width, Screen.height);
+                scroll.content = (RectTransform)Child(scroll.viewport.gameObject, "Content").transform;
                 scroll.content.anchorMin = new Vector2(0f, 1f);
                 scroll.content.anchorMax = Vector2.one;
                 scroll.content.pivot = new Vector2(0.5f, 1f);
@@ -374,7 +379,8 @@ namespace Player
             foreach (var field in fields)
             {
                 var type = field.FieldType;
-                if (field.GetValue(target) != null || type.IsAbstract || type.IsInterface)
+                // A toggle has no group unless its prefab sets one.
+                if (field.GetValue(target) != null || type.IsAbstract || type.IsInterface || target is Toggle && type == typeof(ToggleGroup))
                     continue;
                 object value = null;
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
@@ -388,6 +394,10 @@ namespace Player
                             panel.SetParent(owner.transform.Find(block), false);
                         child.transform.SetParent(panel, false);
                     }
+                    else if (Blocks.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var block))
+                        child.transform.SetParent(owner.transform.Find(block), false);
+                    if (Tags.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var tag))
+                        child.tag = tag;
                     if (Scrolled.Contains(field.Name))
                     {
                         var scroll = Child(owner ?? _prefabs, field.Name + "Scroll");

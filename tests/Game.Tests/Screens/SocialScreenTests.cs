@@ -56,7 +56,7 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void AnotherPlayersGlobalMessageShowsAsARowAndAMuteClosesTheGlobalChat()
+        public void AnotherPlayersGlobalMessagesShowAsRowsWhoseLabelOpensHisProfileAndAMuteClosesTheGlobalChat()
         {
             using (var world = ScreenWorld.Home())
             {
@@ -66,9 +66,17 @@ namespace Game.Tests.Screens
                 other.Chat.Enter(0, 0);
                 world.RunUntil(() => other.Chat.MaxMessageLen > 0);
 
-                other.Chat.Message("hello all");
-                world.RunUntil(() => list.GetComponentInChildren<ChatMessage>() != null);
-                Assert.Equal("hello all", list.GetComponentInChildren<ChatMessage>().MessageText.text);
+                var texts = new[] { "anyone here", "hello all", "so quiet" };
+                foreach (var text in texts)
+                    other.Chat.Message(text);
+                world.RunUntil(() => list.GetComponentsInChildren<ChatMessage>().Length == texts.Length);
+                Assert.Equal(texts, list.GetComponentsInChildren<ChatMessage>().Select(r => r.MessageText.text).OrderBy(t => t));
+
+                list.GetComponentInChildren<ChatMessage>().GetComponentInChildren<UserLabelScript>().OnUserLabelClick();
+                Object.FindObjectOfType<UserLabelMenuLayer>().OnInfoButtonClick();
+                world.RunUntil(() => Object.FindObjectOfType<UserInfoPanel>()?.AchievementsContent.childCount > 0);
+                Assert.Equal(other.User.Id, Object.FindObjectOfType<UserInfoPanel>().User.GetUserId());
+                Assert.Empty(world.Exceptions);
 
                 other.Chat.Mute(Share.User.Id, System.DateTime.UtcNow.AddHours(1));
                 world.RunUntil(() => chat.Muted);
@@ -110,18 +118,19 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheProfileListsTheSpellsOfThePlayersSpellFactory()
+        public void TheHomesOwnLabelOpensTheProfileThatListsTheSpellsOfThePlayersSpellFactory()
         {
             using (var world = ScreenWorld.Home())
             {
                 world.Built<ProducerBuilding>(PlainConfig.SpellFactory);
 
-                var panel = ScreenWorld.Screen<UserInfoPanel>();
-                panel.AchievementPanelPrefab = ScreenWorld.Screen<AchievementPanel>().gameObject;
-                panel.SetUser(Share.User.Id);
+                Share.PrimaryScenes.HomeScene.Layer.User.OnUserLabelClick();
+                var panel = Object.FindObjectOfType<UserInfoPanel>();
 
+                Assert.Equal(Share.User.Id, panel.User.GetUserId());
                 Assert.True(panel.SpellsLabel.activeSelf);
                 Assert.Equal(PlainConfig.Explosion, panel.SpellsContent.GetComponentInChildren<WeaponPanelScript>().DescriptionId);
+                Assert.Empty(world.Exceptions);
             }
         }
 
@@ -351,7 +360,7 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => Share.User.Clan.Valid && Share.User.League == 1);
                 var panel = Share.PrimaryScenes.InfoAndRatings.Layer.LeaderboardPanel;
                 // The tabs share a toggle group and call their handlers, as in their prefab.
-                panel.TopPlayersTab.group = panel.TopClansTab.group = panel.MyLeagueTab.group;
+                panel.TopPlayersTab.group = panel.TopClansTab.group = panel.MyLeagueTab.group = panel.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
                 panel.MyLeagueTab.onValueChanged.AddListener(panel.OnMyLeagueTabChanged);
                 panel.TopPlayersTab.onValueChanged.AddListener(panel.OnTopPlayersTabChanged);
                 panel.TopClansTab.onValueChanged.AddListener(panel.OnTopClansTabChanged);

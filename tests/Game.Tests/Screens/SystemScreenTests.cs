@@ -10,6 +10,7 @@ using Common.Geometry;
 using Common.Net;
 using GameServer;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests.Screens
@@ -69,7 +70,11 @@ namespace Game.Tests.Screens
             {
                 var count = Share.City.Buildings.Count;
                 var mine = Share.City.Buildings.First(b => b is BelriNex.Model.User.MineBuilding).Index;
-                Share.PrimaryScenes.ShowBuildingInfo(Share.City.Buildings[mine]);
+                // The first tap collects the mine, the second selects it.
+                CityScreenTests.Tap(world, Share.City.Buildings[mine].Position);
+                CityScreenTests.Tap(world, Share.City.Buildings[mine].Position);
+                Object.FindObjectOfType<SelectionLayer>().InfoButton.Button.onClick.Invoke();
+                world.Frames(3);
                 var info = Object.FindObjectOfType<BuildingInfoLayer>();
                 info.PlusLevel();
                 Share.PrimaryScenes.HomeScene.Layer.OnSettings();
@@ -81,6 +86,7 @@ namespace Game.Tests.Screens
                 settings.OnLoad();
                 Assert.Equal(count, Share.City.Buildings.Count);
                 Assert.Equal(2, Share.City.Buildings[mine].Level);
+                Assert.Empty(world.Exceptions);
             }
         }
 
@@ -117,7 +123,7 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void TheSoundAndMusicTogglesPlayTheHomeScenesEffectsAtItsVolumeAndItsMusicFromItsFiles()
+        public void TheSoundAndMusicTogglesPlayTheHomeScenesEffectsAtItsVolumeAndItsMusicFromItsFilesAndATapTurnsTheMusicOff()
         {
             using (var world = ScreenWorld.Home())
             {
@@ -127,6 +133,14 @@ namespace Game.Tests.Screens
                 Assert.Equal(SoundSet.HomeScene, Share.SoundManager.CurrentSoundSet);
                 Assert.Equal(1f, Share.AudioEngine.EffectsVolume);
                 Assert.Equal(new[] { "EnvironmentMusic", "LandSound", "SkySound" }, Music());
+
+                // The toggle calls its handler, as in its prefab.
+                var settings = Object.FindObjectOfType<SettingsLayer>();
+                settings.Music.OnPointerClick(new PointerEventData(EventSystem.current));
+                settings.OnMusicChanged();
+                Assert.False(settings.Music.isOn);
+                Assert.True(Share.AudioEngine.MusicMute);
+                Assert.Empty(Music());
             }
         }
 
