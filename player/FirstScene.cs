@@ -195,6 +195,9 @@ namespace Player
             { typeof(BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem), row => ((BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem)row).OnRowClick },
         };
 
+        // The server stand-in's trap and wall (PlainConfig.Trap, PlainConfig.Wall), which a tap picks by their model's collider.
+        private static readonly int[] Tapped = { 10, 9 };
+
         private static GameObject _prefabs;
 
         /// <summary>
@@ -236,6 +239,7 @@ namespace Player
                 Add(Child(config, type.Name), type, 0);
             }
             config.GetComponentInChildren<UiLinks>(true).CoreUiLayerPrefabs = placeholders;
+            config.GetComponentInChildren<BuildingLinks>(true).BuildingsWithoutBundle = new[] { TappedModel() };
             // Each picture path names a picture that isn't there, so its load ends with none.
             var sprites = config.GetComponentInChildren<SpriteLinks>(true);
             foreach (var path in typeof(SpriteLinks).GetFields().Where(f => f.FieldType == typeof(string)))
@@ -296,6 +300,17 @@ namespace Player
             if (component != null)
                 Add(prefab, component, 0);
             return prefab;
+        }
+
+        // Their model, a trap's armed or disarmed and at each level: a blank one with the collider a tap reaches.
+        private static GameObject TappedModel()
+        {
+            var model = Child(_prefabs, "TappedModel");
+            var id = model.AddComponent<BuildingPrefabId>();
+            id.PrefabId = model.name;
+            id.Description = Tapped.Select(d => new BuildingPrefabId.BuildingInfo { DescriptionId = d, Level = 1 }).ToArray();
+            Add(GameObject.CreatePrimitive(PrimitiveType.Cube), typeof(MeshRenderer), 0).transform.SetParent(model.transform, false);
+            return model;
         }
 
         // The intro movie: its controller, with the characters and the second scene's ship, whose

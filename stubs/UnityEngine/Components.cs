@@ -470,7 +470,7 @@ namespace UnityEngine
         public float sortingFudge { get; set; }
     }
 
-    // no physics world: colliders keep their shape, casts hit nothing
+    // no physics world: colliders keep their shape, and casts and overlaps test the active colliders' bounds
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
@@ -479,7 +479,13 @@ namespace UnityEngine
         public PhysicMaterial material { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            var distance = 0f;
+            var hit = enabled && gameObject.activeInHierarchy && bounds.IntersectRay(ray, out distance) && distance <= maxDistance;
+            hitInfo = hit ? new RaycastHit { point = ray.GetPoint(distance), distance = distance, collider = this } : default;
+            return hit;
+        }
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
     }
     public sealed class BoxCollider : Collider
@@ -544,7 +550,14 @@ namespace UnityEngine
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool Raycast(Ray ray) => false;
         public static bool Raycast(Ray ray, float maxDistance, int layerMask = DefaultRaycastLayers) => false;
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo)
+        {
+            hitInfo = default;
+            foreach (var collider in Object.FindObjectsOfType<Collider>())
+                if (collider.Raycast(ray, out var hit, Mathf.Infinity) && (hitInfo.collider == null || hit.distance < hitInfo.distance))
+                    hitInfo = hit;
+            return hitInfo.collider != null;
+        }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => false;
@@ -552,7 +565,8 @@ namespace UnityEngine
         { hitInfo = default; return false; }
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => new RaycastHit[0];
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => 0;
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) => new Collider[0];
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>
+            Object.FindObjectsOfType<Collider>().Where(c => c.enabled && c.bounds.SqrDistance(position) <= radius * radius).ToArray();
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers) => 0;
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         { hitInfo = default; return false; }

@@ -105,6 +105,29 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TappingADisarmedTrapThenReloadRearmsItForItsGold()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Built<TrapBuilding>(PlainConfig.Trap);
+                world.Frames(1);
+                // The later of two traps: its model is made frames after the first one's.
+                var trap = world.Built<TrapBuilding>(PlainConfig.Trap);
+                Share.Client.Debug.DisarmTraps();
+                world.Frames(3);
+                var gold = (int)Share.City.Resources.Value.Gold;
+
+                Tap(world, trap.Position);
+                Assert.Same(trap, Assert.IsType<HomeScene>(Share.Scenes.TopScene).SelectedCityObject);
+                Object.FindObjectOfType<SelectionLayer>().ReloadButton.Button.onClick.Invoke();
+
+                Assert.False(trap.Disarmed);
+                Assert.Equal(gold - 10, (int)Share.City.Resources.Value.Gold);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
         public void TheBoostButtonSpeedsTheBarracksUpForItsGems()
         {
             using (var world = ScreenWorld.Home())
