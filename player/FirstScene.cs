@@ -151,7 +151,7 @@ namespace Player
         private static readonly Dictionary<string, int> Slots = new Dictionary<string, int>
         {
             { "FactoryTabButtons", 4 }, { "SpellsTabButtons", 2 }, { "Bars", 4 }, { "ShipsByLevel", 1 }, { "DamageRadiusOuter", 1 }, { "Humans", 1 },
-            { "CampaignPrefabs", 8 },
+            { "CampaignPrefabs", 8 }, { "ConstructDoneEffects", 4 },
         };
 
         // Objects that sit in a scroll view (ScrollRect / Viewport / object), as their code looks
