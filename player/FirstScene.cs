@@ -115,6 +115,7 @@ namespace Player
             { "ObservatoryClickme", typeof(Button) }, { "ProgressBar", typeof(BuildingProgressBar) }, { "IconVideoAds", typeof(VideoAdsIcon) },
             { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", typeof(BuildingIconScript) }, { "RectLightsShopButton", null },
             { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", typeof(TipPanelController) },
+            { "RobowaveSmallTipPanel", typeof(TipPanelController) },
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
             { "PveWarning", typeof(TextMeshProUGUI) }, { "PveShipIcons", typeof(PveShipIcon) }, { "PveExploreTimer", typeof(PveIconExploreCell) },
             { "PveCampaing", typeof(PveIcon) }, { "PveCollectTreasure", typeof(PveIcon) }, { "PveNpc", typeof(PveIcon) }, { "PveWork", typeof(PveIconWork) }, { "PveQuestPoint", typeof(Button) },
