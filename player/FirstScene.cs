@@ -85,6 +85,7 @@ namespace Player
             { "BattleWarning", new[] { typeof(TextMeshProUGUI) } }, { "BigButton", new[] { typeof(TextMeshProUGUI) } },
             { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } },
             { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } }, { "UiBackground3DPrefab", new[] { typeof(MeshRenderer) } },
+            { "TutorialUnitSpawnPrefab", new[] { typeof(UnitSpawnPrimerScript) } }, { "FactoryExplosion", new[] { typeof(DestroyWhenParticleDone) } },
             { "Pirate", new[] { typeof(QuestDialogLayerElement) } }, { "Bubble", new[] { typeof(CanvasGroup) } },
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
             { "ShopButtonPrefab", new[] { typeof(ShopButton) } },
@@ -183,6 +184,9 @@ namespace Player
             { "CancelButton", new[] { "Text" } }, { "ListElement", new[] { "TimeAgo", "RatingChange" } }, { "Button", new[] { "Text" } },
             { "ClanAffiliationButton", new[] { "Text" } }, { "PveBaseButton", new[] { "Text" } }, { "Source", new[] { "Arrow" } },
         };
+
+        // Prefabs named for what they show, which end themselves once played.
+        private static readonly HashSet<string> Effects = new HashSet<string> { "FactoryExplosion" };
 
         // Named prefabs that are toggles too (the battle's weapon buttons).
         private static readonly HashSet<string> Toggles = new HashSet<string> { "WeaponPanelWithHeader" };
@@ -373,7 +377,7 @@ namespace Player
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                 {
                     // A prefab field holds an asset: it lies with the prefabs, not in the object.
-                    var child = Child(field.Name.EndsWith("Prefab") ? _prefabs : owner ?? _prefabs, field.Name);
+                    var child = Child(field.Name.EndsWith("Prefab") || Effects.Contains(field.Name) ? _prefabs : owner ?? _prefabs, field.Name);
                     if (Panelled.TryGetValue(target.GetType(), out var panelled) && panelled.Contains(field.Name))
                     {
                         var panel = Child(owner, field.Name + "Panel").transform;

@@ -78,17 +78,21 @@ namespace GameServer
                 new Quest { Id = TreasureQuest, Name = "treasure", Points = new[] { PveTreasure }, ExtraData = string.Empty,
                     CompleteCondition = TakeTreasureCondition.Instance, FinishAction = new GiveArtifactAction(1), Reward = new Resources { Gems = 3 }, RewardType = RewardType.Delayed },
                 // The tutorial (QuestsUtils), each step taken once the one before is complete: the intro
-                // closes the first, the cannon and the campaign's first level the next two, the robots'
-                // attack (a replay on the city) the fourth; a tap closes each of the others.
+                // closes the first, the cannon the next, the campaign's first level, won on the sea
+                // ("(pve)") with the army its step gives, the third, the robots' attack (a replay on the
+                // city) the fifth; a tap on its dialog ("tap") closes each of the others. A battle's end
+                // closes the robots' step if it is current (BattleScene.OnBattleStopped), so a line
+                // comes between the campaign and the robots.
                 Talk(TutorialStart, "tutorial_intro", 0, TapCloseCondition.Instance),
                 Talk(100025, "tutorial_cannon", TutorialStart, new BuildCondition(new[] { Cannon }, 1, 1)),
-                Talk(100040, "tutorial_campaign", 100025, new CompleteCampaignLevelCondition(Campaign, 1)),
-                Talk(100050, "tutorial_robots", 100040, TapCloseCondition.Instance, "(robots attack!)"),
-                Talk(100055, "tutorial_after_robots", 100050, TapCloseCondition.Instance),
-                Talk(100070, "tutorial_after_revenge", 100055, TapCloseCondition.Instance),
-                Talk(100168, "tutorial_sail_home", 100070, TapCloseCondition.Instance),
-                Talk(100170, "tutorial_preparations", 100168, TapCloseCondition.Instance),
-                Talk(TutorialComplete, "tutorial_complete", 100170, TapCloseCondition.Instance),
+                Talk(100040, "tutorial_campaign", 100025, new CompleteCampaignLevelCondition(Campaign, 1), "(pve)", new GiveUnitsAction(Melee, 0, 10)),
+                Talk(100045, "tutorial_after_campaign", 100040, TapCloseCondition.Instance, "tap"),
+                Talk(100050, "tutorial_robots", 100045, TapCloseCondition.Instance, "(robots attack!)"),
+                Talk(100055, "tutorial_after_robots", 100050, TapCloseCondition.Instance, "tap"),
+                Talk(100070, "tutorial_after_revenge", 100055, TapCloseCondition.Instance, "tap"),
+                Talk(100168, "tutorial_sail_home", 100070, TapCloseCondition.Instance, "tap"),
+                Talk(100170, "tutorial_preparations", 100168, TapCloseCondition.Instance, "tap"),
+                Talk(TutorialComplete, "tutorial_complete", 100170, TapCloseCondition.Instance, "tap"),
                 // After the tutorial, the robot waves (HomeSceneLayer.HaveRoboWaves) until the first is beaten.
                 Talk(FirstRobotsQuest, "first_robots", TutorialComplete, new ZorgWaveCondition(100)),
                 // The observatory's talk at HQ levels 1 and 2 (QuestObservatory): a dialog, never taken.
@@ -103,13 +107,15 @@ namespace GameServer
         /// A quest whose start dialog is one line, taken once the quest before it is complete
         /// (0: at once).
         /// </summary>
-        private static Quest Talk(int id, string name, int after, IQuestCondition complete, string extraData = "")
+        private static Quest Talk(int id, string name, int after, IQuestCondition complete, string extraData = "", IQuestCondition start = null)
         {
             return new Quest
             {
                 Id = id, Name = name, Points = new Vector[0], ExtraData = extraData, CompleteCondition = complete,
-                StartCondition = after == 0 ? null : new CompleteQuestCondition(new[] { after }),
+                StartCondition = after == 0 ? null : new CompleteQuestCondition(new[] { after }), StartAction = start,
                 StartDialogue = new Dialog { Items = new[] { new DialogItem("pirate", name, null) } },
+                // A step on the sea says it in the city too, sending the player there.
+                ExtraDialog = extraData.Contains("(pve)") ? new Dialog { Items = new[] { new DialogItem("pirate", name, null) } } : default(Dialog),
             };
         }
 

@@ -34,12 +34,13 @@ namespace Game.Tests.Screens
                 // The scene takes taps 0.3 s after its first frame warms the effects up; the
                 // victim's base is laid out at random, the field's corner is free.
                 world.Frames(11);
+                var count = scene.Battle.Weapons[0].Count;
                 Tap(world, Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(new Vector3(1, 0, 1)));
                 Assert.True(Share.Client.Battle.Fighting);
                 var tick = scene.Battle.CurrentTick;
                 world.Frames(30);
 
-                Assert.Equal(2, scene.Battle.Weapons[0].Count);
+                Assert.Equal(count - 1, scene.Battle.Weapons[0].Count);
                 // A tick is 50 ms, a frame here 33 ms.
                 Assert.InRange(scene.Battle.CurrentTick - tick, 19, 21);
             }
@@ -107,7 +108,7 @@ namespace Game.Tests.Screens
                 Assert.Same(Share.ConfigCity.Campaign.LevelInfo(PlainConfig.Campaign, 1), scene.PveLevel);
                 Assert.True(scene.Battle.Pve);
                 Assert.Equal(1, scene.Battle.Level);
-                Assert.Equal(3, scene.Battle.Weapons[0].Count);
+                Assert.Equal(Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee), scene.Battle.Weapons[0].Count);
             }
         }
 
@@ -118,10 +119,12 @@ namespace Game.Tests.Screens
             {
                 var scene = Share.PrimaryScenes.BattleScene;
                 var dialog = Share.PrimaryScenes.QuestDialog;
-                // The intro's end, the cannon and the campaign's first level take the tutorial to the robots.
+                // The intro's end, the cannon, the campaign's first level and the line after it take
+                // the tutorial to the robots.
                 Share.Client.Pve.TapClose(PlainConfig.TutorialStart, true);
                 world.Built<TowerBuilding>(PlainConfig.Cannon);
                 Share.Client.Debug.CompleteQuest(100040);
+                Share.Client.Debug.CompleteQuest(100045);
                 world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle?.CurrentTick > 30);
                 Assert.Equal(1, scene.Battle.FakeLevel);
                 Assert.Equal(BattleMode.Replay, scene.Battle.Mode);

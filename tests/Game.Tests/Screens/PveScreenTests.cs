@@ -147,7 +147,13 @@ namespace Game.Tests.Screens
                 world.Built<ProducerBuilding>(PlainConfig.Barracks);
                 Share.PrimaryScenes.ShowPveScene(true);
                 var dialog = Share.PrimaryScenes.QuestDialog;
-                world.RunUntil(() => dialog.Active);
+                // After the tutorial's line on the sea, tapped through.
+                world.RunUntil(() =>
+                {
+                    if (dialog.Active && dialog.Quest != PlainConfig.BuildBarracksQuest)
+                        dialog.OnClick();
+                    return dialog.Active && dialog.Quest == PlainConfig.BuildBarracksQuest;
+                });
 
                 Assert.Equal(PlainConfig.BuildBarracksQuest, dialog.Quest);
                 Assert.Equal("Well done! Now you can train troops.", Object.FindObjectsOfType<QuestDialogLayerElement>().Single(e => e.gameObject.activeInHierarchy).Text.text);
@@ -185,7 +191,13 @@ namespace Game.Tests.Screens
                 // The treasure quest's finish action gives the first piece.
                 world.Client.Debug.CompleteQuest(PlainConfig.TreasureQuest);
                 Share.PrimaryScenes.ShowPveScene(true);
-                world.RunUntil(() => Share.Scenes.TopScene is ArtifactScene);
+                // After the tutorial's line on the sea, tapped through.
+                world.RunUntil(() =>
+                {
+                    if (Share.PrimaryScenes.QuestDialog.Active)
+                        Share.PrimaryScenes.QuestDialog.OnClick();
+                    return Share.Scenes.TopScene is ArtifactScene;
+                });
 
                 Assert.Equal(1, ArtifactScene.ArtifactCollectedPieces);
                 Object.FindObjectOfType<ArtifactLayer>().Close();

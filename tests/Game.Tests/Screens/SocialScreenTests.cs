@@ -390,13 +390,14 @@ namespace Game.Tests.Screens
                 // Nothing in the code opens the reserve screen: it is hosted as the program hosts
                 // its other windows.
                 ShareUtils.Push(new LayeredScene<ClanWarsReserveLayer>(Share.UiLayerManager, "ClanWarsReserve", BackingSceneMode.Transparent, LayerUiMode.Base));
+                var melee = Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee);
                 var unit = Object.FindObjectOfType<ClanWarsReserveLayer>().BaseArmyContent.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
                 var tap = new PointerEventData(EventSystem.current);
                 unit.OnPointerDown(tap);
                 unit.OnPointerUp(tap);
 
                 Assert.Equal(Share.ConfigCity.Unit[PlainConfig.Melee].Weight, Share.City.Weapons.SentToClanReserve);
-                Assert.Equal(0, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
+                Assert.Equal(melee - 1, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
             }
         }
 
@@ -417,12 +418,13 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => world.Client.Clan.Chat.Any());
 
                 Share.PrimaryScenes.ShowChooseTroopsForHelp(world.Client.Clan.Chat.Single());
+                var melee = Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee);
                 Object.FindObjectOfType<ChooseTroopsForHelpLayer>().Content.GetChild(0).GetComponent<WeaponPanelScript>().OnButton();
                 // The mate's copy and this city's reply come on two connections, in either order.
-                world.RunUntil(() => mate.User.City.Weapons.ClanUnits.Weight > 0 && Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee) == 0);
+                world.RunUntil(() => mate.User.City.Weapons.ClanUnits.Weight > 0 && Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee) == melee - 1);
 
                 Assert.Equal(1, mate.User.City.Weapons.ClanUnits.Weight);
-                Assert.Equal(0, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
+                Assert.Equal(melee - 1, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
             }
         }
     }

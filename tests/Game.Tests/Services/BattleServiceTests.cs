@@ -41,9 +41,10 @@ namespace Game.Tests.Services
         internal static void Fight(ScreenWorld world, BelriNex.Client.Net.Client client, Battle battle)
         {
             client.Battle.Start();
-            for (var x = 1; battle.UseWeapon(0, new FVector(x, 1), true) == BattleActionResult.Success; x++)
-            {
-            }
+            for (var i = 0; i < battle.Weapons.Length; i++)
+                for (var x = 1; battle.UseWeapon(i, new FVector(x, 1), true) == BattleActionResult.Success; x++)
+                {
+                }
             while (client.Battle.Tick())
             {
             }
