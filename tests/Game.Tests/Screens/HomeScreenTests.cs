@@ -1,9 +1,15 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Components;
+using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
+using BelriNex.Unity.Game.Ui.OPve;
+using BelriNex.Unity.Game.Ui.Pve;
 using Common.Geometry;
 using GameServer;
 using TMPro;
@@ -11,39 +17,67 @@ using Unity.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests.Screens
 {
     public class HomeScreenTests
     {
         [Fact]
-        public void TheTutorialsCannonStepBuildsTheShopsCannonAndFinishingItTakesTheNextStep()
+        public void ANewPlayerGoesThroughTheTutorialByTapsAndTheNextStartShowsTheRobotWavesTip()
         {
             using (var world = ScreenWorld.NewPlayer())
             {
                 var dialog = Share.PrimaryScenes.QuestDialog;
-                world.RunUntil(() => dialog.Active);
-                // Past the intro, which its own test plays.
-                world.Client.Debug.CompleteQuest(PlainConfig.TutorialStart);
-                world.RunUntil(() => dialog.Active && dialog.Quest == QuestsUtils.TutorialAfterIntroQuest);
-                // Its last line stays up while the shop's arrow shows the way.
                 var layer = Share.PrimaryScenes.HomeScene.Layer;
-                world.RunUntil(() => layer.ShopTutorialArrow.activeSelf);
-                var count = Share.City.Buildings.Count;
+                var steps = new List<int>();
+                // What a step shows is tapped once it shows, each dialog's button tapped meanwhile.
+                void Tap(Func<bool> shown, Action tap)
+                {
+                    world.RunUntil(() =>
+                    {
+                        if (steps.LastOrDefault() != QuestsUtils.TutorialQuest())
+                            steps.Add(QuestsUtils.TutorialQuest());
+                        if (dialog.Active)
+                            dialog.OnClick();
+                        return shown();
+                    });
+                    tap();
+                }
+                SystemScreenTests.Intro(world);
 
-                layer.OnShop();
+                // The cannon: the shop's arrow, its arrowed cannon, the build and immediate buttons.
+                Tap(() => layer.ShopTutorialArrow.activeSelf, layer.OnShop);
                 Object.FindObjectOfType<ShopLayer>().CategoryContent.content.GetComponentsInChildren<ShopButton>().Single(b => b.TutorialArrow.activeSelf).OnClick();
                 var selection = Object.FindObjectOfType<SelectionLayer>();
                 selection.BuildButton.Button.onClick.Invoke();
-                world.RunUntil(() => Share.City.Buildings.Count > count);
-                selection.ImmediateButton.Button.onClick.Invoke();
-                world.RunUntil(() => dialog.Quest != QuestsUtils.TutorialAfterIntroQuest);
+                Tap(() => selection.ImmediateButton.TutorialArrow.activeSelf, selection.ImmediateButton.Button.onClick.Invoke);
+                // The robots' cove: the battle button's arrow, the sea choice's, the campaign's icon
+                // and level, the base army's arrow, then a tap a unit where the battle's hand points.
+                Tap(() => layer.BattleTutorialArrow.activeSelf, layer.OnBattle);
+                Tap(() => Object.FindObjectOfType<PvpOrPveLayer>()?.TutorialArrowPve.activeSelf == true, () => Object.FindObjectOfType<PvpOrPveLayer>().OnPve());
+                var sea = Share.PrimaryScenes.PveScene;
+                Tap(() => Share.Scenes.TopScene == sea && Share.PveAnimator.EditMode && !Share.Graphics.Camera3D.Moving,
+                    () => Object.FindObjectsOfType<PveIcon>().Single(i => i.name.StartsWith("PveCampaing")).OnClickButton());
+                Tap(() => sea.InCampaignLayer, () => Object.FindObjectOfType<OPveLevel>().Pressed());
+                Tap(() => Share.PrimaryScenes.PveWhatArmyScene.Layer.TutorialArrow.activeSelf, Share.PrimaryScenes.PveWhatArmyScene.Layer.OnBaseButton);
+                var battle = Share.PrimaryScenes.BattleScene;
+                Tap(() => Object.FindObjectOfType<UnitSpawnPrimerScript>() != null, () => world.RunUntil(() =>
+                {
+                    CityScreenTests.Tap(world, ConfigTutorial.TutorialBattleHand[0]);
+                    return battle.Battle.Weapons.All(w => w.Count == 0);
+                }));
+                Tap(() => Object.FindObjectOfType<BattleCompleteLayer>()?.Active == true, () => Object.FindObjectOfType<BattleCompleteLayer>().OnCloseClick());
+                // Home from the sea's arrow, where the robots attack, and the last lines.
+                Tap(() => sea.Layer.BackButtonTutorialArrow.activeSelf, sea.Layer.OnClickButtonGoHome);
+                Tap(() => !QuestsUtils.InTutorial(), () => { });
 
-                Assert.Equal(PlainConfig.Cannon, Share.City.Buildings[count].DescriptionId);
-                Assert.Equal(1, Share.City.Buildings[count].Level);
-                Assert.True(dialog.Active);
-                Assert.Equal(100040, dialog.Quest);
+                Assert.Equal(new[] { 100025, 100040, 100045, 100050, 100055, 100070, 100168, 100170, PlainConfig.TutorialComplete }, steps);
+                Assert.False(QuestsUtils.InTutorial());
                 Assert.Empty(world.Exceptions);
+                world.Restart();
+                world.RunUntil(() => Share.PrimaryScenes.HomeScene.Layer.RoboWaves.GetComponentInChildren<TipPanelController>() != null);
+                Assert.NotEmpty(Share.PrimaryScenes.HomeScene.Layer.RoboWaves.GetComponentInChildren<TipPanelController>().TipText.text);
             }
         }
 

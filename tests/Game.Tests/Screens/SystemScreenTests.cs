@@ -138,31 +138,41 @@ namespace Game.Tests.Screens
         {
             using (var world = ScreenWorld.NewPlayer())
             {
-                var intro = Share.PrimaryScenes.IntroScene;
-                var dialog = Share.PrimaryScenes.QuestDialog;
-                world.RunUntil(() => dialog.Active);
-                Assert.Equal(PlainConfig.TutorialStart, dialog.Quest);
-                world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });
-                world.RunUntil(() => Share.Scenes.TopScene == intro);
-                var characters = Object.FindObjectOfType<CharactersController>();
-                var speakers = new List<string>();
-                // The movie's animation calls each dialog after the first, and ends on the second
-                // scene's ship.
-                for (var i = 0; i < 4; ++i)
-                {
-                    if (i > 0)
-                        characters.Dialog();
-                    world.RunUntil(() => dialog.Active);
-                    speakers.Add(Object.FindObjectsOfType<QuestDialogLayerElement>().Single().name);
-                    world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });
-                }
-                characters.GoScene2();
-                Object.FindObjectOfType<Scene2ShipController>().OnEndAnimation();
+                var speakers = Intro(world);
 
                 Assert.Equal(new[] { "None(Clone)", "IntroRobot1(Clone)", "IntroBrender(Clone)", "IntroJames(Clone)" }, speakers);
                 Assert.Same(Share.PrimaryScenes.HomeScene, Share.Scenes.TopScene);
                 Assert.Equal(100025, QuestsUtils.TutorialQuest());
             }
+        }
+
+        /// <summary>
+        /// A new player's first dialog tapped through to the intro, and the intro's dialogs to its
+        /// end in the city: the intro's speakers.
+        /// </summary>
+        internal static List<string> Intro(ScreenWorld world)
+        {
+            var intro = Share.PrimaryScenes.IntroScene;
+            var dialog = Share.PrimaryScenes.QuestDialog;
+            world.RunUntil(() => dialog.Active);
+            Assert.Equal(PlainConfig.TutorialStart, dialog.Quest);
+            world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });
+            world.RunUntil(() => Share.Scenes.TopScene == intro);
+            var characters = Object.FindObjectOfType<CharactersController>();
+            var speakers = new List<string>();
+            // The movie's animation calls each dialog after the first, and ends on the second
+            // scene's ship.
+            for (var i = 0; i < 4; ++i)
+            {
+                if (i > 0)
+                    characters.Dialog();
+                world.RunUntil(() => dialog.Active);
+                speakers.Add(Object.FindObjectsOfType<QuestDialogLayerElement>().Single().name);
+                world.RunUntil(() => { dialog.OnClick(); return !dialog.Active; });
+            }
+            characters.GoScene2();
+            Object.FindObjectOfType<Scene2ShipController>().OnEndAnimation();
+            return speakers;
         }
 
         [Fact]
