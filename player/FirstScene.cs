@@ -85,6 +85,7 @@ namespace Player
             { "BattleWarning", new[] { typeof(TextMeshProUGUI) } }, { "BigButton", new[] { typeof(TextMeshProUGUI) } },
             { "ShipsByLevel", new[] { typeof(PveShipAnimation2) } }, { "Arrows", new[] { typeof(PveArrows) } }, { "PveLinks.ExploringCell", new[] { typeof(PveExploringCell) } },
             { "QuestButtonPrefab", new[] { typeof(PveQuestButton) } }, { "UiBackground3DPrefab", new[] { typeof(MeshRenderer) } },
+            { "TutorialUnitSpawnPrefab", new[] { typeof(UnitSpawnPrimerScript) } }, { "FactoryExplosion", new[] { typeof(DestroyWhenParticleDone) } },
             { "Pirate", new[] { typeof(QuestDialogLayerElement) } }, { "Bubble", new[] { typeof(CanvasGroup) } },
             { "ShopCategoryButtonPrefab", new[] { typeof(ShopCategoryButton) } },
             { "ShopButtonPrefab", new[] { typeof(ShopButton) } },
@@ -115,6 +116,7 @@ namespace Player
             { "ObservatoryClickme", typeof(Button) }, { "ProgressBar", typeof(BuildingProgressBar) }, { "IconVideoAds", typeof(VideoAdsIcon) },
             { "AddResources", typeof(AddResources) }, { "Crowded", null }, { "BuildingIconPanel", typeof(BuildingIconScript) }, { "RectLightsShopButton", null },
             { "RectLightsShopCategory", null }, { "ResourceTipPanel", null }, { "ShieldTipPanel", typeof(ShieldTipPanel) }, { "TargetIcon", null }, { "TipPanel", typeof(TipPanelController) },
+            { "RobowaveSmallTipPanel", typeof(TipPanelController) }, { "RobowaveBigTipPanel", typeof(RobowaveBigTipController) },
             { "UnitInfoPanel", typeof(UnitInfoScript) }, { "WeaponPanelWithHeader", typeof(WeaponPanelScript) }, { "WeaponProductionPanel", typeof(WeaponPanelScript) }, { "WorkersTipPanel", null },
             { "PveWarning", typeof(TextMeshProUGUI) }, { "PveShipIcons", typeof(PveShipIcon) }, { "PveExploreTimer", typeof(PveIconExploreCell) },
             { "PveCampaing", typeof(PveIcon) }, { "PveCollectTreasure", typeof(PveIcon) }, { "PveNpc", typeof(PveIcon) }, { "PveWork", typeof(PveIconWork) }, { "PveQuestPoint", typeof(Button) },
@@ -185,6 +187,9 @@ namespace Player
 
         // A class's objects that their code knows by their tag, with that tag (the home's own label).
         private static readonly Dictionary<string, string> Tags = new Dictionary<string, string> { { "HomeSceneLayer.User", "UserMainLabel" } };
+
+        // Prefabs named for what they show, which end themselves once played.
+        private static readonly HashSet<string> Effects = new HashSet<string> { "FactoryExplosion" };
 
         // Named prefabs that are toggles too (the battle's weapon buttons).
         private static readonly HashSet<string> Toggles = new HashSet<string> { "WeaponPanelWithHeader" };
@@ -401,7 +406,7 @@ namespace Player
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                 {
                     // A prefab field holds an asset: it lies with the prefabs, not in the object.
-                    var child = Child(field.Name.EndsWith("Prefab") ? _prefabs : owner ?? _prefabs, field.Name);
+                    var child = Child(field.Name.EndsWith("Prefab") || Effects.Contains(field.Name) ? _prefabs : owner ?? _prefabs, field.Name);
                     if (Panelled.TryGetValue(target.GetType(), out var panelled) && panelled.Contains(field.Name))
                     {
                         var panel = Child(owner, field.Name + "Panel").transform;

@@ -486,6 +486,7 @@ namespace Game.Tests.Screens
                 dialog.OnAction();
                 world.RunUntil(() => Object.FindObjectOfType<ClanWarsNoWarLayer>() != null);
                 Object.FindObjectOfType<ClanWarsNoWarLayer>().OnReserveButtonClick();
+                var melee = Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee);
                 var reserve = Object.FindObjectOfType<ClanWarsReserveLayer>();
                 var unit = reserve.BaseArmyContent.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
                 var tap = new PointerEventData(EventSystem.current);
@@ -493,8 +494,11 @@ namespace Game.Tests.Screens
                 unit.OnPointerUp(tap);
 
                 Assert.Equal(Share.ConfigCity.Unit[PlainConfig.Melee].Weight, Share.City.Weapons.SentToClanReserve);
-                Assert.Equal(0, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
-                Assert.True(reserve.BaseArmyTip.activeSelf);
+                Assert.Equal(melee - 1, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
+                // Reopened, the screen lists the base army again in rows from the pool.
+                reserve.Header.OnClose();
+                Object.FindObjectOfType<ClanWarsNoWarLayer>().OnReserveButtonClick();
+                Assert.True(reserve.BaseArmyContent.GetChild(0).gameObject.activeSelf);
                 Assert.Empty(world.Exceptions);
             }
         }
@@ -516,12 +520,13 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => world.Client.Clan.Chat.Any());
 
                 Share.PrimaryScenes.ShowChooseTroopsForHelp(world.Client.Clan.Chat.Single());
+                var melee = Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee);
                 Object.FindObjectOfType<ChooseTroopsForHelpLayer>().Content.GetChild(0).GetComponent<WeaponPanelScript>().OnButton();
                 // The mate's copy and this city's reply come on two connections, in either order.
-                world.RunUntil(() => mate.User.City.Weapons.ClanUnits.Weight > 0 && Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee) == 0);
+                world.RunUntil(() => mate.User.City.Weapons.ClanUnits.Weight > 0 && Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee) == melee - 1);
 
                 Assert.Equal(1, mate.User.City.Weapons.ClanUnits.Weight);
-                Assert.Equal(0, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
+                Assert.Equal(melee - 1, Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee));
             }
         }
     }
