@@ -100,6 +100,10 @@ namespace Game.Tests.Screens
                 selection.RotateButton.Button.onClick.Invoke();
                 Assert.Equal(1, xbow.Mode);
                 Assert.Equal(1, sweeper.Mode);
+                // The server's copy keeps them: the next start reads them back.
+                world.Restart();
+                Assert.Equal(1, ((TowerBuilding)Share.City.Buildings[xbow.Index]).Mode);
+                Assert.Equal(1, ((TowerBuilding)Share.City.Buildings[sweeper.Index]).Mode);
                 Assert.Empty(world.Exceptions);
             }
         }
