@@ -93,8 +93,9 @@ namespace Player
             { "Button", new[] { typeof(Button) } },
             { "GoldCollectWarPrefab", new[] { typeof(Unity.Utils.ParticleSystemController) } }, { "SteamCollectWarPrefab", new[] { typeof(Unity.Utils.ParticleSystemController) } },
             { "LeaderboardScrollOptimizer.Prefab", new[] { typeof(BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem) } },
-            { "ChatMessagesScrollOptimizer.MessagePrefab", new[] { typeof(BelriNex.Unity.Game.Ui.Scroll.ChatMessage) } },
-            { "JournalMessagesScrollOptimizer.MessagePrefab", new[] { typeof(JournalMessagePanelElements) } },
+            // A chat or journal row lays out its texts, so it measures the text it shows.
+            { "ChatMessagesScrollOptimizer.MessagePrefab", new[] { typeof(VerticalLayoutGroup), typeof(BelriNex.Unity.Game.Ui.Scroll.ChatMessage) } },
+            { "JournalMessagesScrollOptimizer.MessagePrefab", new[] { typeof(VerticalLayoutGroup), typeof(JournalMessagePanelElements) } },
             { "BattlePrefab", new[] { typeof(JournalBattlePanelElements) } }, { "ClanInvitePrefab", new[] { typeof(JournalClanInvitePanelElements) } },
             { "None", new[] { typeof(QuestDialogLayerElement) } }, { "IntroRobot1", new[] { typeof(QuestDialogLayerElement) } },
             { "IntroBrender", new[] { typeof(QuestDialogLayerElement) } }, { "IntroJames", new[] { typeof(QuestDialogLayerElement) } },

@@ -70,6 +70,8 @@ namespace Game.Tests.Screens
                 foreach (var text in texts)
                     other.Chat.Message(text);
                 world.RunUntil(() => list.GetComponentsInChildren<ChatMessage>().Length == texts.Length);
+                // Measured a frame later, each row keeps the height of its text and stays in sight.
+                world.Frames(2);
                 Assert.Equal(texts, list.GetComponentsInChildren<ChatMessage>().Select(r => r.MessageText.text).OrderBy(t => t));
 
                 list.GetComponentInChildren<ChatMessage>().GetComponentInChildren<UserLabelScript>().OnUserLabelClick();
@@ -434,6 +436,8 @@ namespace Game.Tests.Screens
                 journal.MailButton.isOn = true;
                 journal.OnMail(true);
 
+                // Measured a frame later, the row keeps the height of its text and stays in sight.
+                world.Frames(2);
                 var row = journal.ScrollOptimizer.GetComponentInChildren<JournalMessagePanelElements>();
                 Assert.Equal("muster at dawn", row.Message.text);
                 Assert.Equal(0, world.Client.Mail.Generic.Unread);
