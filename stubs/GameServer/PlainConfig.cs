@@ -131,7 +131,7 @@ namespace GameServer
             config.Descriptions = new[]
             {
                 // The HQ stores gold and steam, so a new city has room for both.
-                Building(Hq, "hq", "Storage", 4, 1, 2, 500, 2000, l => { ((StorageLevel) l).Capacities = new[] { new ResourceCapacity { Resource = ResourceId.Gold, Capacity = 2000 }, new ResourceCapacity { Resource = ResourceId.Steam, Capacity = 2000 } }; return l; }),
+                Building(Hq, "hq", "Storage", 4, 1, 5, 500, 2000, l => { ((StorageLevel) l).Capacities = new[] { new ResourceCapacity { Resource = ResourceId.Gold, Capacity = 2000 }, new ResourceCapacity { Resource = ResourceId.Steam, Capacity = 2000 } }; return l; }),
                 Building(GoldMine, "gold_mine", "Mine", 3, 3, 2, 150, 400, l => { ((MineLevel) l).ProductionResource = ResourceId.Gold; ((MineLevel) l).Production = 360; ((MineLevel) l).Capacity = 500; ((MineLevel) l).Boost = Boost; return l; }),
                 Building(GoldStorage, "gold_storage", "Storage", 3, 2, 2, 300, 600, l => { ((StorageLevel) l).Capacities = new[] { new ResourceCapacity { Resource = ResourceId.Gold, Capacity = 5000 } }; return l; }),
                 Building(Barracks, "barracks", "Producer", 3, 2, 2, 200, 500, l => { ((ProducerLevel) l).ProduceType = WeaponType.Unit; ((ProducerLevel) l).QueueLength = 20; ((ProducerLevel) l).Boost = Boost; return l; }),
@@ -160,8 +160,8 @@ namespace GameServer
             var description = new BuildingDescription(BuildingDescriptionIo.TypeByName(type))
             {
                 Id = id, Name = name, Width = (FInt) size, Height = (FInt) size,
-                // Index is the HQ level: none at 0, count from HQ level 1.
-                AvailableCounts = new[] { 0, count, count },
+                // Index is the HQ level (up to the HQ's 5): none at 0, count from HQ level 1.
+                AvailableCounts = new[] { 0, count, count, count, count, count },
             };
             var list = new List<BuildingLevel>();
             for (var n = 1; n <= levels; ++n)
@@ -290,7 +290,7 @@ namespace GameServer
         {
             // Indexed by HQ level.
             var cap = new LootCap { StoragePercent = 20, Limit = 100000, MaxVictim = 100, MulVictim = 100 };
-            config.LootCaps = new[] { cap, cap, cap };
+            config.LootCaps = new[] { cap, cap, cap, cap, cap, cap };
             config.MineLootCap = 50;
             config.AttackCosts = new[] { new Cost(ResourceId.Gold, 10), new Cost(ResourceId.Gold, 10), new Cost(ResourceId.Gold, 20) };
             config.ShieldTimings = new[] { new ShieldTiming { Destroyed = 30, Duration = TimeSpan.FromHours(12), DurationLo = TimeSpan.FromHours(16) } };

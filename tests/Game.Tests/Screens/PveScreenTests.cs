@@ -5,6 +5,8 @@ using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Home;
+using BelriNex.Unity.Game.Ui.OPve;
 using BelriNex.Unity.Game.Ui.Pve;
 using Common.Geometry;
 using GameServer;
@@ -203,6 +205,52 @@ namespace Game.Tests.Screens
                 Assert.Equal(1, ArtifactScene.ArtifactCollectedPieces);
                 Object.FindObjectOfType<ArtifactLayer>().Close();
                 Assert.Same(Share.PrimaryScenes.PveScene, Share.Scenes.TopScene);
+            }
+        }
+
+        [Fact]
+        public void AnHqUpgradedToFiveInTheUpgradeWindowLetsTheSettingsRenameAndTheShipsArmyTakeACampaignLevel()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                // The HQ's own storage holds 2000 gold; a gold storage makes room for level 5's 2500.
+                world.Built<StorageBuilding>(PlainConfig.GoldStorage);
+                var home = Share.PrimaryScenes.HomeScene;
+                for (var level = 2; level <= 5; ++level)
+                {
+                    world.Client.Debug.AddResource(ResourceId.Gold, 2500);
+                    home.SelectHq();
+                    var hq = (Building)home.SelectedCityObject;
+                    Object.FindObjectOfType<SelectionLayer>().UpgradeButton.Button.onClick.Invoke();
+                    Object.FindObjectOfType<BuildingInfoScript>().UpgradeButton.OnClick();
+                    Share.CityService.ImmediateBuild(hq.Worker().Owner.FindIndex(hq));
+                }
+                Assert.Equal(5, Share.User.HqLevel);
+
+                home.Layer.OnSettings();
+                Assert.True(Object.FindObjectOfType<SettingsLayer>().Rename.activeSelf);
+                Object.FindObjectOfType<SettingsLayer>().OnRenameButton();
+                var rename = Object.FindObjectOfType<RenameUserLayer>();
+                rename.Input.text = "Newton";
+                rename.RenameUser();
+                Assert.Equal("Newton", Share.User.Name);
+
+                var scene = OpenSeaWithArchers(world);
+                Sail(world, scene, new Vector(0, 1), new Vector(1, 1), new Vector(2, 1), PlainConfig.PveTreasure);
+                scene.Layer.OnClickButtonImmediate();
+                Object.FindObjectsOfType<PveIcon>().Single(i => i.name.StartsWith("PveCampaing")).OnClickButton();
+                world.RunUntil(() => Share.PrimaryScenes.PveScene.InCampaignLayer);
+                Object.FindObjectOfType<OPveLevel>().Pressed();
+                var army = Share.PrimaryScenes.PveWhatArmyScene.Layer;
+                Assert.True(army.ShipButton.enabled);
+                army.OnShipButton();
+                var battle = Share.PrimaryScenes.BattleScene;
+                world.RunUntil(() => Share.Scenes.TopScene == battle && battle.Battle != null);
+
+                Assert.True(battle.Battle.Pve);
+                // The ship's clan archers, which the city has none of.
+                Assert.Contains(battle.Battle.Weapons, w => w.DescriptionId == PlainConfig.Archer && w.Count == 5);
+                Assert.Empty(world.Exceptions);
             }
         }
 
