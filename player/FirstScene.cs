@@ -200,6 +200,16 @@ namespace Player
             { typeof(BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem), row => ((BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem)row).OnRowClick },
         };
 
+        // Panels whose prefab puts their tabs in one toggle group, each tab calling its handler when it changes.
+        private static readonly Dictionary<Type, Func<Component, (Toggle, UnityEngine.Events.UnityAction<bool>)[]>> Tabbed = new Dictionary<Type, Func<Component, (Toggle, UnityEngine.Events.UnityAction<bool>)[]>>
+        {
+            { typeof(LeaderboardPanel), c => { var p = (LeaderboardPanel)c; return new (Toggle, UnityEngine.Events.UnityAction<bool>)[] {
+                (p.MyLeagueTab, p.OnMyLeagueTabChanged), (p.TopPlayersTab, p.OnTopPlayersTabChanged), (p.TopClansTab, p.OnTopClansTabChanged),
+                (p.TopClanInWarsTab, p.OnTopClanInWarsTabChanged), (p.FriendsTab, p.OnFriendsTabChanged) }; } },
+            { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanWarsRatingsLayer), c => { var l = (BelriNex.Unity.Game.Ui.ClanWar.ClanWarsRatingsLayer)c; return new (Toggle, UnityEngine.Events.UnityAction<bool>)[] {
+                (l.WarInfoTab, l.OnWarInfoTabChanged), (l.DivisionsInfoTab, l.OnDivisionInfoTabChanged) }; } },
+        };
+
         // The server stand-in's trap and wall (PlainConfig.Trap, PlainConfig.Wall), which a tap picks by their model's collider.
         private static readonly int[] Tapped = { 10, 9 };
 
@@ -375,6 +385,15 @@ namespace Player
                 }
             }
             Fill(component, go, depth);
+            if (Tabbed.TryGetValue(type, out var tabs))
+            {
+                var group = go.AddComponent<ToggleGroup>();
+                foreach (var (tab, changed) in tabs(component))
+                {
+                    tab.group = group;
+                    UnityEditor.Events.UnityEventTools.AddPersistentListener(tab.onValueChanged, changed);
+                }
+            }
             return component;
         }
 

@@ -48,7 +48,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-        public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) ((UnityAction<T0>)l)(arg0); }
+        public void Invoke(T0 arg0) { foreach (var l in persistent.Concat(listeners).ToArray()) ((UnityAction<T0>)l)(arg0); }
     }
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase
@@ -71,5 +71,6 @@ namespace UnityEditor.Events
     public static class UnityEventTools
     {
         public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) => unityEvent.persistent.Add(call);
+        public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEvent<T0> unityEvent, UnityEngine.Events.UnityAction<T0> call) => unityEvent.persistent.Add(call);
     }
 }

@@ -359,25 +359,24 @@ namespace Game.Tests.Screens
                 world.Client.Debug.SetRating(1500);
                 world.RunUntil(() => Share.User.Clan.Valid && Share.User.League == 1);
                 var panel = Share.PrimaryScenes.InfoAndRatings.Layer.LeaderboardPanel;
-                // The tabs share a toggle group and call their handlers, as in their prefab.
-                panel.TopPlayersTab.group = panel.TopClansTab.group = panel.MyLeagueTab.group = panel.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
-                panel.MyLeagueTab.onValueChanged.AddListener(panel.OnMyLeagueTabChanged);
-                panel.TopPlayersTab.onValueChanged.AddListener(panel.OnTopPlayersTabChanged);
-                panel.TopClansTab.onValueChanged.AddListener(panel.OnTopClansTabChanged);
                 Object.FindObjectOfType<HomeSceneLayer>().OnRatings();
+                void Tap(Toggle tab) => tab.OnPointerClick(new PointerEventData(EventSystem.current));
 
-                panel.TopPlayersTab.isOn = true;
+                // One tap switches tabs: the tab tapped before goes off, and the list comes.
+                Tap(panel.TopPlayersTab);
                 world.RunUntil(() => panel.TopPlayersPanel.activeSelf);
+                Assert.False(panel.MyLeagueTab.isOn);
                 Assert.Equal(2, Rows(panel.TopPlayersScrollOptimizer).Length);
                 Assert.True(Rows(panel.TopPlayersScrollOptimizer).Single(r => r.Content.Id == Share.User.Id).OwnBackground.activeSelf);
 
-                panel.TopClansTab.isOn = true;
+                Tap(panel.TopClansTab);
                 world.RunUntil(() => panel.TopClansPanel.activeSelf);
+                Assert.False(panel.TopPlayersPanel.activeSelf || panel.LoadingContentPanel.activeSelf);
                 Assert.Equal(Share.User.Clan, Rows(panel.TopClansScrollOptimizer).Single().Content.Id);
+                Assert.Empty(world.Exceptions);
 
-                // My league first shows the league just reached; its button opens the league's
-                // table, where the other player, still in no league, isn't.
-                panel.MyLeaguePanel.OnLeagueChangedOk();
+                // My league's table, where the other player, still in no league, isn't.
+                Tap(panel.MyLeagueTab);
                 world.RunUntil(() => Rows(panel.MyLeaguePanel.MyLeagueScrollOptimizer).Any());
                 Assert.Equal(Share.User.Id, Rows(panel.MyLeaguePanel.MyLeagueScrollOptimizer).Single().Content.Id);
             }
