@@ -141,9 +141,9 @@ namespace Player
         // Assets the code loads by name from a bundle, with their fields filled as for a prefab.
         private static readonly Type[] Assets = { typeof(UiSprites), typeof(UiNpcs) };
 
-        // Serialized objects nest this deep in a prefab: a screen, its panel, the panel's list, the
-        // list's row prefab, the row's player label and the label's league icon.
-        private const int FillDepth = 5;
+        // Serialized objects nest this deep in a prefab: a screen, its panel, the panel's tab, the
+        // tab's list, the list's row prefab, the row's player label and the label's league icon.
+        private const int FillDepth = 6;
 
         // Sprite and colour tables are indexed by ids (resources, leagues, stars, panel states):
         // each holds this many blank entries.
@@ -183,7 +183,11 @@ namespace Player
         {
             { "CancelButton", new[] { "Text" } }, { "ListElement", new[] { "TimeAgo", "RatingChange" } }, { "Button", new[] { "Text" } },
             { "ClanAffiliationButton", new[] { "Text" } }, { "PveBaseButton", new[] { "Text" } }, { "Source", new[] { "Arrow" } },
+            { "PassedLeaguePrefab", new[] { "LeagueName" } },
         };
+
+        // Objects whose code looks for a component among their children (a passed league's icon).
+        private static readonly Dictionary<string, Type[]> Parts = new Dictionary<string, Type[]> { { "PassedLeaguePrefab", new[] { typeof(LeagueIcon) } } };
 
         // A class's objects that their code knows by their tag, with that tag (the home's own label).
         private static readonly Dictionary<string, string> Tags = new Dictionary<string, string> { { "HomeSceneLayer.User", "UserMainLabel" } };
@@ -430,6 +434,8 @@ namespace Player
                             Add(child, component, depth + 1);
                     foreach (var label in Labelled.TryGetValue(field.Name, out var labels) ? labels : new string[0])
                         Add(Child(child, label), typeof(TextMeshProUGUI), depth + 1);
+                    foreach (var part in Parts.TryGetValue(field.Name, out var parts) ? parts : Type.EmptyTypes)
+                        Add(Child(child, part.Name), part, depth + 1);
                     value = type == typeof(GameObject) ? child : (object)Add(child, type, depth + 1);
                     if (value is ScrollRect scrollView && ScrollContents.TryGetValue(field.Name, out var layout))
                         Add(scrollView.content.gameObject, layout, depth + 2);

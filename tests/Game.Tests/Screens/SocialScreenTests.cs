@@ -399,6 +399,30 @@ namespace Game.Tests.Screens
             }
         }
 
+        [Fact]
+        public void APlayerInLeagueOneOrTwoSeesTheLeaguesTableWithTheirOwnRowAndTheLeaguesPassed()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var panel = Share.PrimaryScenes.InfoAndRatings.Layer.LeaderboardPanel;
+                foreach (var league in new[] { 1, 2 })
+                {
+                    world.Client.Debug.SetRating(league * 1000 + 500);
+                    world.RunUntil(() => Share.User.League == league);
+                    Object.FindObjectOfType<HomeSceneLayer>().OnRatings();
+                    // The league just reached shows first; its button opens the league's table.
+                    panel.MyLeaguePanel.OnLeagueChangedOk();
+                    world.RunUntil(() => !panel.LoadingContentPanel.activeSelf);
+                    Assert.Equal(Share.User.Id, Rows(panel.MyLeaguePanel.MyLeagueScrollOptimizer).Single().Content.Id);
+                    Share.PrimaryScenes.InfoAndRatings.Layer.Header.OnClose();
+                    world.RunUntil(() => Share.UiEngine.Scenes.TopScene is HomeScene);
+                }
+                // In league 2, league 1 is listed as passed.
+                Assert.Equal(1, panel.MyLeaguePanel.LeaguesPassedContent.GetChild(0).GetComponentInChildren<LeagueIcon>().League);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
         private static LeaderboardItem[] Rows(LeaderboardScrollOptimizer list) => list.ScrollRect.content.GetComponentsInChildren<LeaderboardItem>();
 
         [Fact]
