@@ -375,12 +375,12 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => panel.TopClansPanel.activeSelf);
                 Assert.False(panel.TopPlayersPanel.activeSelf || panel.LoadingContentPanel.activeSelf);
                 Assert.Equal(Share.User.Clan, Rows(panel.TopClansScrollOptimizer).Single().Content.Id);
-                Assert.Empty(world.Exceptions);
 
                 // My league's table, where the other player, still in no league, isn't.
                 Tap(panel.MyLeagueTab);
                 world.RunUntil(() => Rows(panel.MyLeaguePanel.MyLeagueScrollOptimizer).Any());
                 Assert.Equal(Share.User.Id, Rows(panel.MyLeaguePanel.MyLeagueScrollOptimizer).Single().Content.Id);
+                Assert.Empty(world.Exceptions);
             }
         }
 
