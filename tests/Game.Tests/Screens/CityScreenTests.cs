@@ -63,6 +63,23 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void RemovingTheTreeShortOfGoldSaysHowMuchIsMissingAndBuysItForGems()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var tree = Enumerable.Range(0, Share.City.Obstacles.Count).Select(i => Share.City.Obstacles[i]).First(o => o.DescriptionId == PlainConfig.Tree);
+                Share.Client.Debug.AddResource(ResourceId.Gold, 60 - (int)Share.City.Resources.Value.Gold);
+                Tap(world, tree.Position);
+                Object.FindObjectOfType<SelectionLayer>().RemoveObstacle.Button.onClick.Invoke();
+                var box = Object.FindObjectOfType<MessageBoxLayer>();
+                Assert.Equal("You need 40 more gold. Buy it now?", box.MessageText.text);
+                box.OnAction();
+                Share.Client.Debug.SkipTime(TimeSpan.FromMinutes(1));
+                Assert.DoesNotContain(tree, Enumerable.Range(0, Share.City.Obstacles.Count).Select(i => Share.City.Obstacles[i]));
+            }
+        }
+
+        [Fact]
         public void TheObservatorysQuestOffersATalkInsteadOfItsRemoval()
         {
             using (var world = ScreenWorld.Home())

@@ -31,6 +31,7 @@ namespace Game.Tests.Screens
                 var dialog = Share.PrimaryScenes.QuestDialog;
                 var layer = Share.PrimaryScenes.HomeScene.Layer;
                 var steps = new List<int>();
+                var texts = new HashSet<string>();
                 // What a step shows is tapped once it shows, each dialog's button tapped meanwhile.
                 void Tap(Func<bool> shown, Action tap)
                 {
@@ -39,7 +40,10 @@ namespace Game.Tests.Screens
                         if (steps.LastOrDefault() != QuestsUtils.TutorialQuest())
                             steps.Add(QuestsUtils.TutorialQuest());
                         if (dialog.Active)
+                        {
+                            texts.UnionWith(dialog.GetComponentsInChildren<QuestDialogLayerElement>().Select(e => e.Text.text));
                             dialog.OnClick();
+                        }
                         return shown();
                     });
                     tap();
@@ -74,6 +78,7 @@ namespace Game.Tests.Screens
 
                 Assert.Equal(new[] { 100025, 100040, 100045, 100050, 100055, 100070, 100168, 100170, PlainConfig.TutorialComplete }, steps);
                 Assert.False(QuestsUtils.InTutorial());
+                Assert.DoesNotContain(texts, t => t.StartsWith("tutorial_"));
                 Assert.Empty(world.Exceptions);
                 world.Restart();
                 world.RunUntil(() => Share.PrimaryScenes.HomeScene.Layer.RoboWaves.GetComponentInChildren<TipPanelController>() != null);

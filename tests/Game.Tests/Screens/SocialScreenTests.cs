@@ -148,8 +148,11 @@ namespace Game.Tests.Screens
                 var menu = Object.FindObjectOfType<UserLabelMenuLayer>();
                 Assert.True(menu.Promote.activeSelf && menu.KickOut.activeSelf);
                 menu.OnPromoteButtonClick();
-                world.RunUntil(() => mate.User.ClanRank == ClanRank.Elder);
+                // The warning names his new rank.
+                bool Warned() => Object.FindObjectsOfType<TextMeshProUGUI>().Any(t => t.text.EndsWith(" is now Elder."));
+                world.RunUntil(() => mate.User.ClanRank == ClanRank.Elder && Warned());
                 Assert.Equal(ClanRank.Elder, mate.User.ClanRank);
+                Assert.True(Warned());
 
                 // The list shows him again with his new rank.
                 world.RunUntil(() => MemberRow(panel, mate.User.Id)?.Content.Member.Rank == ClanRank.Elder);
