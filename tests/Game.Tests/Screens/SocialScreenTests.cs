@@ -209,7 +209,7 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => other.User.Clan.Valid);
                 Object.FindObjectOfType<InfoAndRatingsLayer>().Header.OnBack();
                 FoundClan(world, "fox");
-                world.RunUntil(() => MemberRow(panel, other.User.Id)?.User.ClanInfo != null);
+                world.RunUntil(() => MemberRow(panel, other.User.Id)?.User.ClanInfo != null && MemberRow(panel, other.User.Id).User.UserInfo.Valid());
 
                 Assert.Equal("Red Fox", MemberRow(panel, other.User.Id).User.Clanname.text);
             }
