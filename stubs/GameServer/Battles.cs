@@ -148,7 +148,8 @@ namespace GameServer
         /// <summary>
         /// The result, replayed from the attacker's actions: the loot and used units on the
         /// attacker's copy, and of a raid the rating change on both, the loss, a defence record and
-        /// shield on the defender's, the mail each reads, and the replay kept.
+        /// shield on the defender's, the mail each reads, the replay kept, and of a war attack its
+        /// place in the war.
         /// </summary>
         private void Finish(Player player, Battle battle)
         {
@@ -184,6 +185,8 @@ namespace GameServer
             Deliver(victim, Message(MessageType.MailDefence, player, string.Empty, w => w.WriteBattleSummaryEx(report)));
             if (victim.Connection != null)
                 SendCity(victim, now);
+            if (battle.War)
+                WarAttackDone(player, victim, battle);
         }
 
         private static void Deliver(Player player, StoredMessage message)

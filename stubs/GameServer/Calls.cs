@@ -25,6 +25,7 @@ namespace GameServer
         {
             foreach (var item in Config)
                 item.UpdateDataSource();
+            WarClock = new System.Threading.Timer(_ => { lock (this) EndWars(); }, null, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
         }
 
         public void Call(Connection connection, int kind, ObjectId target, ByteReader reader)
@@ -65,6 +66,9 @@ namespace GameServer
                     break;
                 case 2 when ordinal == 18:
                     player.User.City.Obstacles.AddGraves(reader.ReadArray(r => r.ReadFVector()), true);
+                    break;
+                case 17 when ordinal == 15 || ordinal == 16:
+                    Reserve(player, ordinal, reader);
                     break;
                 case 17:
                     Clan(player, ordinal, reader);

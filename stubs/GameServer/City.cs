@@ -25,7 +25,7 @@ namespace GameServer
             if (ordinal == 26 || ordinal == 37)
                 return;
             Processed(connection, user, reader);
-            Log.Info("City command {0} on the server's copy: {1}", ordinal, City(user, ordinal, reader));
+            Log.Info("City command {0} on the server's copy: {1}", ordinal, ordinal == 35 ? SendToReserve(connection.Player, reader.Read7BitEncodedInt()) : City(user, ordinal, reader));
         }
 
         /// <summary>
@@ -215,8 +215,6 @@ namespace GameServer
                 case 34:
                     user.ResetShield();
                     break;
-                case 35:
-                    return user.SendToReserve(r.Read7BitEncodedInt(), false, true);
                 case 36:
                     return user.ResetClanReserveCounter(true);
                 case 38:

@@ -119,8 +119,9 @@ namespace GameServer
             var hash = SHA1.HashData(writer.Data.AsSpan(keyFrom, writer.Position - keyFrom));
             writer.WriteBytesWithLen(rootKey.SignHash(hash, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
             // The client's settings: every player is in the split offered the builder pack at once
-            // ("offl", SplitUtils.BuilderOfferLater), not once its builders are busy for long.
-            writer.WriteString("{\"offl\": 23}");
+            // ("offl", SplitUtils.BuilderOfferLater), not once its builders are busy for long; with
+            // debug wars, "debugWars" (ClanService.ClanWarsDebug).
+            writer.WriteString(_server.World.DebugWars ? "{\"offl\": 23, \"debugWars\": 1}" : "{\"offl\": 23}");
             _connection.SendPacket((int)PacketId.Handshake, writer);
         }
 

@@ -310,7 +310,9 @@ namespace GameServer
             config.RoboWaves = new[] { new RoboWave { Id = 100, Reward = new Resources { Gems = 5 }, Army = new[] { new Weapon(WeaponType.Unit, Robot, 1, 3) } } };
             // Indexed by stars: the attacker's and the defender's shares of the defender's points, in 1/10000.
             config.ClanWarRewardPoints = new[] { new KeyValuePair<int, int>(0, 0), new KeyValuePair<int, int>(3000, 1000), new KeyValuePair<int, int>(6000, 2000), new KeyValuePair<int, int>(10000, 3000) };
-            config.ClanWarReward = new KeyValuePair<int, int>[0];
+            // Four war places a league (one league here): the gems, and the gold and steam in 1/1000 of
+            // the gold mine's capacity.
+            config.ClanWarReward = new[] { new KeyValuePair<int, int>(50, 200), new KeyValuePair<int, int>(30, 100), new KeyValuePair<int, int>(20, 50), new KeyValuePair<int, int>(10, 20) };
         }
 
         private static void Pve(PveConfig config)

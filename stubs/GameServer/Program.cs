@@ -11,14 +11,14 @@ namespace GameServer
         {
             var port = 5170;
             var keyFile = Server.DefaultKeyFile;
-            for (var i = 0; i + 1 < args.Length; i += 2)
+            for (var i = 0; i + 1 < args.Length; i++)
             {
                 if (args[i] == "--port")
-                    port = int.Parse(args[i + 1]);
+                    port = int.Parse(args[++i]);
                 else if (args[i] == "--key")
-                    keyFile = args[i + 1];
+                    keyFile = args[++i];
             }
-            var server = new Server(keyFile);
+            var server = new Server(keyFile, Array.IndexOf(args, "--debug-wars") >= 0);
             port = server.Start(port);
             Console.WriteLine("Game server stand-in on 127.0.0.1:{0}, root key {1}", port, keyFile);
             Thread.Sleep(Timeout.Infinite);

@@ -19,8 +19,9 @@ namespace GameServer
         internal readonly LogMaker.Factory LogFactory = LogMaker.Console;
         private TcpListener _listener;
 
-        public Server(string keyFile)
+        public Server(string keyFile, bool debugWars = false)
         {
+            World.DebugWars = debugWars;
             if (!File.Exists(keyFile))
                 File.WriteAllBytes(keyFile, new RSACryptoServiceProvider(2048).ExportCspBlob(true));
             RootKey.ImportCspBlob(File.ReadAllBytes(keyFile));
@@ -52,6 +53,7 @@ namespace GameServer
         public void Stop()
         {
             _listener.Stop();
+            World.WarClock.Dispose();
         }
 
         private void Accepted(IAsyncResult result)

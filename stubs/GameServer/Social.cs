@@ -269,7 +269,7 @@ namespace GameServer
             var enemy = _clans.Values.FirstOrDefault(c => c != clan && c.Model.Members.Count > 0 && c.Model.War.End <= now);
             if (clan.Model.War.End > now || enemy == null)
                 return;
-            var end = now + ClanWarUtils.DayLength(false);
+            var end = now + ClanWarUtils.DayLength(DebugWars);
             var war = new War(LogFactory, new ObjectId(++_serial), _warSerialization);
             war.MakeNew(new[] { clan, enemy }.Select(Participant).ToArray(), end, 0);
             _wars.Add(war.Id, war);

@@ -230,7 +230,7 @@ namespace Game.Tests.Screens
             panel.ScrollOptimizer.ScrollRect.content.GetComponentsInChildren<LeaderboardItem>().FirstOrDefault(r => r.Content.Id == user);
 
         // The clan bunker built to its first level, as joining a clan and the war reserve ask.
-        private static void BunkerBuilt(ScreenWorld world)
+        internal static void BunkerBuilt(ScreenWorld world)
         {
             var bunker = Share.City.Buildings.ClanBunker();
             world.Client.Debug.AddResource(ResourceId.Gold, 5000);
@@ -283,7 +283,7 @@ namespace Game.Tests.Screens
         }
 
         // The player's clan and another's, at war from the home's clan war button on.
-        private static BelriNex.Client.Net.Client AtWar(ScreenWorld world)
+        internal static BelriNex.Client.Net.Client AtWar(ScreenWorld world)
         {
             world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
             var other = world.Another();

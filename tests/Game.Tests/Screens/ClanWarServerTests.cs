@@ -1,0 +1,139 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using BelriNex.Model.Clan;
+using BelriNex.Model.User;
+using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.ClanWar;
+using BelriNex.Unity.Game.Ui.Home;
+using Game.Tests.Services;
+using GameServer;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests.Screens
+{
+    public class ClanWarServerTests
+    {
+        [Fact]
+        public void AWarAttackGoesIntoTheWarWithTheClansPointsAndTakesOneOfTheAttackersAttacks()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var other = SocialScreenTests.AtWar(world);
+                world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Melee], 1, 20);
+                var scene = Share.PrimaryScenes.BattleScene;
+                Share.PrimaryScenes.ClanWars.Attack(other.User.Id);
+                world.RunUntil(() => scene.Battle != null);
+                BattleServiceTests.Fight(world, world.Client, scene.Battle);
+                world.RunUntil(() => Share.User.ClanWarAttacks == 1 && other.Clan.War.ParticipantPoints(0) > 0);
+
+                Assert.True(scene.Battle.Summary.Stars > 0);
+                Assert.Equal(Share.Client.Clan.War.End, Share.User.ClanWarEnd);
+                Assert.True(Share.Client.Clan.War.ParticipantPoints(0) > 0);
+                User profile = null;
+                other.Info.RequestUserProfile(Share.User.Id, u => profile = u);
+                BelriNex.Model.ClanWar.ClanWar war = null;
+                other.Info.RequestClanWarProfile(other.Clan.War.Id, w => war = w);
+                world.RunUntil(() => profile != null && war != null);
+                Assert.Equal(1, profile.ClanWarAttacks);
+                Assert.Equal(Share.User.Id, Assert.Single(war.Battles.Value).Attacker);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AUnitSentToTheReserveGoesIntoTheClansReserveAndAChosenPriorityHoldsAtTheNextStart()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+                world.RunUntil(() => Share.User.Clan.Valid);
+                SocialScreenTests.BunkerBuilt(world);
+                var dialog = MessageBoxLayer.Instantiate();
+                Object.FindObjectOfType<HomeClanWarsBlock>().OnClanBattle();
+                dialog.OnAction();
+                world.RunUntil(() => Object.FindObjectOfType<ClanWarsNoWarLayer>() != null);
+                Object.FindObjectOfType<ClanWarsNoWarLayer>().OnReserveButtonClick();
+                var reserve = Object.FindObjectOfType<ClanWarsReserveLayer>();
+                Tap(reserve.BaseArmyContent.GetChild(0).GetComponent<WeaponPanelScript>());
+                world.RunUntil(() => Share.Client.Clan.War?.Reserve != null);
+                Assert.Equal(PlainConfig.Melee, Assert.Single(Share.Client.Clan.War.Reserve).DescriptionId);
+
+                reserve.PrefsButtonClick();
+                reserve.PrefsPanel.UnitsContent.GetChild(0).GetComponent<WeaponPanelScript>().OnButton();
+                var priorities = Share.User.ClanReservePriorities;
+                Assert.NotEqual(0, priorities);
+                // The settings' debug button empties the reserve.
+                Share.PrimaryScenes.HomeScene.Layer.OnSettings();
+                Object.FindObjectOfType<SettingsLayer>().OnResetReserve();
+                world.RunUntil(() => Share.Client.Clan.War.Reserve == null);
+                world.Restart();
+
+                Assert.Equal(priorities, Share.User.ClanReservePriorities);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AtAWarsEndEachMemberIsOfferedTheRewardAndTheClansNextWarHoldsItAsAPastWar()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+                var other = world.Another();
+                other.Clan.Create(new ClanOptions { Name = "Grey Owl", Icon = 3 }, r => { });
+                world.RunUntil(() => Share.User.Clan.Valid && other.User.Clan.Valid);
+                other.Clan.ChangeOptions(new ClanOptions { Name = "Grey Owl", Icon = 3, War = true }, r => { });
+                world.RunUntil(() => Share.Client.Clan.WarNow);
+                var war = Share.Client.Clan.War.Id;
+
+                WarOver(world);
+                world.RunUntil(() => Object.FindObjectOfType<GetResourcesLayer>() != null);
+                var gems = (int)Share.City.Resources.Value.Gems;
+                Object.FindObjectOfType<GetResourcesLayer>().OnOkButtonClick();
+                User profile = null;
+                other.Info.RequestUserProfile(Share.User.Id, u => profile = u);
+                world.RunUntil(() => profile != null && other.User.City.Resources.ClanWarReward != null);
+
+                Assert.Equal(gems + Share.ConfigCity.Raid.GetClanWarReward(0, 1).Key, (int)Share.City.Resources.Value.Gems);
+                Assert.Null(Share.City.Resources.ClanWarReward);
+                Assert.Null(profile.City.Resources.ClanWarReward);
+                Assert.Equal(1, Share.Client.Clan.War.TotalWars);
+                // Out of wars after one without points, the clan joins again from the home's button.
+                var dialog = MessageBoxLayer.Instantiate();
+                Object.FindObjectOfType<HomeClanWarsBlock>().OnClanBattle();
+                dialog.OnAction();
+                world.RunUntil(() => Share.Client.Clan.WarNow && other.Clan.WarNow);
+                Assert.Equal(new[] { war }, Share.Client.Clan.War.PastWars);
+                Assert.Equal(new[] { war }, other.Clan.War.PastWars);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        private static void Tap(WeaponPanelScript panel)
+        {
+            var tap = new PointerEventData(EventSystem.current);
+            panel.ThisButton.OnPointerDown(tap);
+            panel.ThisButton.OnPointerUp(tap);
+        }
+
+        // The war's day over on the server, as its passing leaves the war and the clans at war.
+        private static void WarOver(ScreenWorld world)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            object Field(object of, string name) => of.GetType().GetField(name, flags).GetValue(of);
+            var server = Field(Field(world, "_server"), "World");
+            lock (server)
+            {
+                foreach (BelriNex.Model.ClanWar.ClanWar war in ((IDictionary)Field(server, "_wars")).Values)
+                    war.Info.End = DateTime.UtcNow;
+                foreach (var clan in ((IDictionary)Field(server, "_clans")).Values)
+                    ((BelriNex.Model.Clan.Clan)Field(clan, "Model")).War.End = DateTime.UtcNow;
+            }
+        }
+    }
+}
