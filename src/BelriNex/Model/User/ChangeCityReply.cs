@@ -77,7 +77,7 @@ namespace BelriNex.Model.User {
         /// Bits 0x40_0000 and 0x80_0000 are unassigned between StorageFilled and WrongCommand.
         /// </summary>
         StorageFilled = 0x20_0000,
-        NeedMoreWorkers = 0x40_0000,
+        NeedMoreWorkers = Busy,
 
         SpaceShortage = 0x40_0000,
 
