@@ -16,7 +16,7 @@ namespace GameServer
         public const int Hq = 1, GoldMine = 2, GoldStorage = 3, Barracks = 4, SpellFactory = 5, Laboratory = 6,
             Camp = 7, Mortar = 8, Wall = 9, Trap = 10, ClanBunker = 11, Cannon = 12, Builder = 13, Ship = 14,
             HeroPlace = 15;
-        public const int XBow = 16, AirSweeper = 17;
+        public const int XBow = 16, AirSweeper = 17, Sniper = 18;
         // Unit, spell, hero, obstacle, quest and campaign ids.
         public const int Melee = 1, Archer = 2, Robot = 10, HeroUnit = 19, Explosion = 1, Hero = 1;
         public const int Grave = 1, Tree = 3, Observatory = 27;
@@ -149,6 +149,8 @@ namespace GameServer
                 // The towers with a mode: the crossbow's target kind and the air sweeper's direction.
                 Building(XBow, BuildingConfig.TurretXBowName, "Tower", 3, 1, 1, 400, 800, l => Tower(l, 9, 0, 20)),
                 Building(AirSweeper, BuildingConfig.TurretAirSweeperName, "Tower", 3, 1, 1, 300, 600, l => { Tower(l, 6, 1, 150); ((TowerLevel) l).ShooterDesc.DamageBits = DamageBits.Air; return l; }),
+                // The sniper tower, which the robots' check at HQ level 2 counts (HomeSceneLayer).
+                Building(Sniper, BuildingConfig.TurretSniperName, "Tower", 3, 1, 1, 500, 600, l => Tower(l, 11, 0, 60)),
             };
         }
 
@@ -251,7 +253,7 @@ namespace GameServer
             config.Categories = new Dictionary<string, int[]>
             {
                 { "resources", new[] { GoldMine, GoldStorage, Builder } }, { "army", new[] { Barracks, SpellFactory, Laboratory, Camp } },
-                { "defence", new[] { Cannon, Mortar, Wall, Trap, XBow, AirSweeper } },
+                { "defence", new[] { Cannon, Mortar, Wall, Trap, XBow, AirSweeper, Sniper } },
             };
             config.Shield = new Dictionary<TimeSpan, ShieldInfo> { { TimeSpan.FromDays(1), new ShieldInfo { Price = 100, Cooldown = TimeSpan.FromDays(2) } } };
             config.Treasure = new[] { new TreasureInfo { Percent = 10, Resource = ResourceId.Gold }, new TreasureInfo { Percent = 10, Resource = ResourceId.Steam } };

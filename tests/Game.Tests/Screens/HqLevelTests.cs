@@ -14,6 +14,24 @@ namespace Game.Tests.Screens
 {
     public class HqLevelTests
     {
+        // The HQ raised a level as a tap on it, its upgrade button and its window's upgrade button
+        // do, its work then done; returns how many buildings the window listed as unlocked.
+        private static int UpgradeHq(ScreenWorld world)
+        {
+            Share.Client.Debug.AddResource(ResourceId.Gold, 3000);
+            var home = Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+            home.SelectNone();
+            CityScreenTests.Tap(world, Share.City.Buildings.Hq().Position);
+            Object.FindObjectOfType<SelectionLayer>().UpgradeButton.Button.onClick.Invoke();
+            world.Frames(3);
+            var info = Object.FindObjectOfType<BuildingInfoScript>();
+            var unlocked = info.ScrollArea.content.GetComponentsInChildren<BuildingIconScript>().Length;
+            info.UpgradeButton.OnClick();
+            Share.Client.Debug.SkipTime(TimeSpan.FromMinutes(6));
+            world.RunUntil(() => Share.Scenes.TopScene == home);
+            return unlocked;
+        }
+
         [Fact]
         public void BuildingWhileTheOnlyBuilderIsBusyOffersToFinishItsWorkNowAndDoesIt()
         {
@@ -34,6 +52,19 @@ namespace Game.Tests.Screens
 
                 Assert.False(storage.UnderConstruction);
                 Assert.True(Share.City.Buildings[count + 1].UnderConstruction);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void ACityAtHqLevel2LogsNoException()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                UpgradeHq(world);
+                world.Frames(10);
+
+                Assert.Equal(2, Share.User.HqLevel);
                 Assert.Empty(world.Exceptions);
             }
         }
