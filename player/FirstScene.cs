@@ -218,6 +218,13 @@ namespace Player
         // The server stand-in's trap and wall (PlainConfig.Trap, PlainConfig.Wall), which a tap picks by their model's collider.
         private static readonly int[] Tapped = { 10, 9 };
 
+        // The server stand-in's buildings (PlainConfig) that the shop sells, each with a shop picture of its name.
+        private static readonly string[] ShopItems =
+        {
+            "gold_mine", "gold_storage", "builder", "barracks", "spell_factory", "laboratory", "camp",
+            "t_-_cannon", "t_-_mortir", "wall", "trap", "t_-_bow", "t_-_airsweeper", "t_-_sniper"
+        };
+
         private static GameObject _prefabs;
 
         /// <summary>
@@ -266,6 +273,7 @@ namespace Player
                 path.SetValue(sprites, path.Name);
             foreach (var atlas in typeof(SpriteLinks).GetFields().Where(f => f.FieldType == typeof(Unity.ImageLoader.AtlasStorageParameters)))
                 ((Unity.ImageLoader.AtlasStorageParameters)atlas.GetValue(sprites)).Path = atlas.Name;
+            sprites.ShopItemPaths = ShopItems.Select(name => new PathItem { NameId = name, Path = name }).ToArray();
             // Each scene plays the blank music of StreamingAssets, and its sounds at full volume: a
             // silent preset would silence every effect.
             var audio = config.GetComponentInChildren<AudioLinks>(true);

@@ -159,11 +159,14 @@ namespace GameServer
         /// </summary>
         private static BuildingDescription Building(int id, string name, string type, int size, int count, int levels, int cost, int hitPoints, Func<BuildingLevel, BuildingLevel> fill)
         {
+            // The buildings a city has several of (mines, storages, camps, towers, walls, traps)
+            // count more at each HQ level, so each level unlocks some to build.
+            var more = id != Hq && Array.IndexOf(new[] { "Mine", "Storage", "Camp", "Tower", "Wall", "Trap" }, type) >= 0 ? count : 0;
             var description = new BuildingDescription(BuildingDescriptionIo.TypeByName(type))
             {
                 Id = id, Name = name, Width = (FInt) size, Height = (FInt) size,
                 // Index is the HQ level (up to the HQ's 5): none at 0, count from HQ level 1.
-                AvailableCounts = new[] { 0, count, count, count, count, count },
+                AvailableCounts = new[] { 0, count, count + more, count + 2 * more, count + 3 * more, count + 4 * more },
             };
             var list = new List<BuildingLevel>();
             for (var n = 1; n <= levels; ++n)

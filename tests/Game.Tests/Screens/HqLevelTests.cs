@@ -68,5 +68,21 @@ namespace Game.Tests.Screens
                 Assert.Empty(world.Exceptions);
             }
         }
+
+        [Fact]
+        public void EachHqUpgradeListsWhatItUnlocksAndLetsOneMoreCrossbowBeBuilt()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                world.Built<StorageBuilding>(PlainConfig.GoldStorage);
+                world.Built<TowerBuilding>(PlainConfig.XBow);
+                for (var level = 2; level <= 5; ++level)
+                {
+                    Assert.NotEqual(0, UpgradeHq(world));
+                    world.Built<TowerBuilding>(PlainConfig.XBow);
+                    Assert.Equal(level, Share.City.Buildings.CountType(Share.ConfigCity.Building[PlainConfig.XBow]));
+                }
+            }
+        }
     }
 }
