@@ -96,9 +96,11 @@ namespace GameServer
                 Talk(TutorialComplete, "tutorial_complete", 100170, TapCloseCondition.Instance, "tap"),
                 // After the tutorial, the robot waves (HomeSceneLayer.HaveRoboWaves) until the first is beaten.
                 Talk(FirstRobotsQuest, "first_robots", TutorialComplete, new ZorgWaveCondition(100)),
-                // The observatory's talk at HQ levels 1 and 2 (QuestObservatory): a dialog, never taken.
-                new Quest { Id = ObservatoryQuest, Name = "observatory", Points = new Vector[0], ExtraData = string.Empty, StartCondition = NeverCondition.Instance,
-                    StartDialogue = new Dialog { Items = new[] { new DialogItem("pirate", "observatory", null) } } },
+                // The observatory's talk (QuestObservatory), each a dialog, never taken: at HQ levels 1
+                // and 2, then of traps (none built, or first at HQ 3), at HQ 3 and 4, of spells (no
+                // spell factory, or first at HQ 5), and past that.
+                ObservatoryTalk(ObservatoryQuest, "observatory"), ObservatoryTalk(300120, "observatory_traps"), ObservatoryTalk(300130, "observatory_hq"),
+                ObservatoryTalk(300140, "observatory_spells"), ObservatoryTalk(300150, "observatory_done"),
             };
             config.Campaign.Descriptions = new[] { CampaignOne() };
             return config;
@@ -118,6 +120,12 @@ namespace GameServer
                 // A step on the sea says it in the city too, sending the player there.
                 ExtraDialog = extraData.Contains("(pve)") ? new Dialog { Items = new[] { new DialogItem("pirate", name, null) } } : default(Dialog),
             };
+        }
+
+        private static Quest ObservatoryTalk(int id, string name)
+        {
+            return new Quest { Id = id, Name = name, Points = new Vector[0], ExtraData = string.Empty, StartCondition = NeverCondition.Instance,
+                StartDialogue = new Dialog { Items = new[] { new DialogItem("pirate", name, null) } } };
         }
 
         private static void Buildings(BuildingConfig config)

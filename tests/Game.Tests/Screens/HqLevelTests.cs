@@ -84,5 +84,30 @@ namespace Game.Tests.Screens
                 }
             }
         }
+
+        [Fact]
+        public void TheObservatoryTalksOfTrapsAtHqLevel3AndOfSpellsAtHqLevel5()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var home = Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+                var dialog = Share.PrimaryScenes.QuestDialog;
+                world.Built<StorageBuilding>(PlainConfig.GoldStorage);
+                UpgradeHq(world);
+                UpgradeHq(world);
+                home.SelectObservatory();
+                Assert.Equal(300120, dialog.Quest);
+                Assert.Equal("Robots are scouting the base. Hide traps on their paths.", dialog.GetComponentsInChildren<QuestDialogLayerElement>().Single(e => e.gameObject.activeSelf).Text.text);
+                dialog.OnClick();
+
+                world.Built<TrapBuilding>(PlainConfig.Trap);
+                UpgradeHq(world);
+                UpgradeHq(world);
+                home.SelectNone();
+                home.SelectObservatory();
+                Assert.Equal(300140, dialog.Quest);
+                Assert.True(dialog.Active);
+            }
+        }
     }
 }
