@@ -16,7 +16,7 @@ namespace GameServer
         public const int Hq = 1, GoldMine = 2, GoldStorage = 3, Barracks = 4, SpellFactory = 5, Laboratory = 6,
             Camp = 7, Mortar = 8, Wall = 9, Trap = 10, ClanBunker = 11, Cannon = 12, Builder = 13, Ship = 14,
             HeroPlace = 15;
-        public const int XBow = 16, AirSweeper = 17;
+        public const int XBow = 16, AirSweeper = 17, Sniper = 18;
         // Unit, spell, hero, obstacle, quest and campaign ids.
         public const int Melee = 1, Archer = 2, Robot = 10, HeroUnit = 19, Explosion = 1, Hero = 1;
         public const int Grave = 1, Tree = 3, Observatory = 27;
@@ -96,9 +96,11 @@ namespace GameServer
                 Talk(TutorialComplete, "tutorial_complete", 100170, TapCloseCondition.Instance, "tap"),
                 // After the tutorial, the robot waves (HomeSceneLayer.HaveRoboWaves) until the first is beaten.
                 Talk(FirstRobotsQuest, "first_robots", TutorialComplete, new ZorgWaveCondition(100)),
-                // The observatory's talk at HQ levels 1 and 2 (QuestObservatory): a dialog, never taken.
-                new Quest { Id = ObservatoryQuest, Name = "observatory", Points = new Vector[0], ExtraData = string.Empty, StartCondition = NeverCondition.Instance,
-                    StartDialogue = new Dialog { Items = new[] { new DialogItem("pirate", "observatory", null) } } },
+                // The observatory's talk (QuestObservatory), each a dialog, never taken: at HQ levels 1
+                // and 2, then of traps (none built, or first at HQ 3), at HQ 3 and 4, of spells (no
+                // spell factory, or first at HQ 5), and past that.
+                ObservatoryTalk(ObservatoryQuest, "observatory"), ObservatoryTalk(300120, "observatory_traps"), ObservatoryTalk(300130, "observatory_hq"),
+                ObservatoryTalk(300140, "observatory_spells"), ObservatoryTalk(300150, "observatory_done"),
             };
             config.Campaign.Descriptions = new[] { CampaignOne() };
             return config;
@@ -118,6 +120,12 @@ namespace GameServer
                 // A step on the sea says it in the city too, sending the player there.
                 ExtraDialog = extraData.Contains("(pve)") ? new Dialog { Items = new[] { new DialogItem("pirate", name, null) } } : default(Dialog),
             };
+        }
+
+        private static Quest ObservatoryTalk(int id, string name)
+        {
+            return new Quest { Id = id, Name = name, Points = new Vector[0], ExtraData = string.Empty, StartCondition = NeverCondition.Instance,
+                StartDialogue = new Dialog { Items = new[] { new DialogItem("pirate", name, null) } } };
         }
 
         private static void Buildings(BuildingConfig config)
@@ -149,6 +157,8 @@ namespace GameServer
                 // The towers with a mode: the crossbow's target kind and the air sweeper's direction.
                 Building(XBow, BuildingConfig.TurretXBowName, "Tower", 3, 1, 1, 400, 800, l => Tower(l, 9, 0, 20)),
                 Building(AirSweeper, BuildingConfig.TurretAirSweeperName, "Tower", 3, 1, 1, 300, 600, l => { Tower(l, 6, 1, 150); ((TowerLevel) l).ShooterDesc.DamageBits = DamageBits.Air; return l; }),
+                // The sniper tower, which the robots' check at HQ level 2 counts (HomeSceneLayer).
+                Building(Sniper, BuildingConfig.TurretSniperName, "Tower", 3, 1, 1, 500, 600, l => Tower(l, 11, 0, 60)),
             };
         }
 
@@ -157,11 +167,14 @@ namespace GameServer
         /// </summary>
         private static BuildingDescription Building(int id, string name, string type, int size, int count, int levels, int cost, int hitPoints, Func<BuildingLevel, BuildingLevel> fill)
         {
+            // The buildings a city has several of (mines, storages, camps, towers, walls, traps)
+            // count more at each HQ level, so each level unlocks some to build.
+            var more = id != Hq && Array.IndexOf(new[] { "Mine", "Storage", "Camp", "Tower", "Wall", "Trap" }, type) >= 0 ? count : 0;
             var description = new BuildingDescription(BuildingDescriptionIo.TypeByName(type))
             {
                 Id = id, Name = name, Width = (FInt) size, Height = (FInt) size,
                 // Index is the HQ level (up to the HQ's 5): none at 0, count from HQ level 1.
-                AvailableCounts = new[] { 0, count, count, count, count, count },
+                AvailableCounts = new[] { 0, count, count + more, count + 2 * more, count + 3 * more, count + 4 * more },
             };
             var list = new List<BuildingLevel>();
             for (var n = 1; n <= levels; ++n)
@@ -251,7 +264,7 @@ namespace GameServer
             config.Categories = new Dictionary<string, int[]>
             {
                 { "resources", new[] { GoldMine, GoldStorage, Builder } }, { "army", new[] { Barracks, SpellFactory, Laboratory, Camp } },
-                { "defence", new[] { Cannon, Mortar, Wall, Trap, XBow, AirSweeper } },
+                { "defence", new[] { Cannon, Mortar, Wall, Trap, XBow, AirSweeper, Sniper } },
             };
             config.Shield = new Dictionary<TimeSpan, ShieldInfo> { { TimeSpan.FromDays(1), new ShieldInfo { Price = 100, Cooldown = TimeSpan.FromDays(2) } } };
             config.Treasure = new[] { new TreasureInfo { Percent = 10, Resource = ResourceId.Gold }, new TreasureInfo { Percent = 10, Resource = ResourceId.Steam } };
