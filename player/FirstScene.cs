@@ -93,6 +93,7 @@ namespace Player
             { "Button", new[] { typeof(Button) } },
             { "GoldCollectWarPrefab", new[] { typeof(Unity.Utils.ParticleSystemController) } }, { "SteamCollectWarPrefab", new[] { typeof(Unity.Utils.ParticleSystemController) } },
             { "LeaderboardScrollOptimizer.Prefab", new[] { typeof(BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem) } },
+            { "ClanWarMembersScrollOptimizer.Prefab", new[] { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanWarsMemeber) } },
             // A chat or journal row lays out its texts, so it measures the text it shows.
             { "ChatMessagesScrollOptimizer.MessagePrefab", new[] { typeof(VerticalLayoutGroup), typeof(BelriNex.Unity.Game.Ui.Scroll.ChatMessage) } },
             { "JournalMessagesScrollOptimizer.MessagePrefab", new[] { typeof(VerticalLayoutGroup), typeof(JournalMessagePanelElements) } },
@@ -155,6 +156,9 @@ namespace Player
         {
             { "FactoryTabButtons", 4 }, { "SpellsTabButtons", 2 }, { "Bars", 4 }, { "ShipsByLevel", 1 }, { "DamageRadiusOuter", 1 }, { "Humans", 1 },
             { "CampaignPrefabs", 8 }, { "ConstructDoneEffects", 4 },
+            // A war's clans (the player's and ClanWarShieldAnimator.ClanCount enemies), the war divisions (1..ClanWarStatus.MaxLeague),
+            // a member's battles with the player (two attacks each way).
+            { "Clans", 4 }, { "Divisions", 5 }, { "Battles", 4 },
         };
 
         // Objects that sit in a scroll view (ScrollRect / Viewport / object), as their code looks
@@ -193,6 +197,9 @@ namespace Player
         // A class's objects that their code knows by their tag, with that tag (the home's own label).
         private static readonly Dictionary<string, string> Tags = new Dictionary<string, string> { { "HomeSceneLayer.User", "UserMainLabel" } };
 
+        // A class's objects that their prefab holds hidden, as their code shows them in place of another (the divisions' info).
+        private static readonly HashSet<string> Hidden = new HashSet<string> { "ClanWarsDivisionsPanel.InfoPanel" };
+
         // Prefabs named for what they show, which end themselves once played.
         private static readonly HashSet<string> Effects = new HashSet<string> { "FactoryExplosion" };
 
@@ -203,6 +210,8 @@ namespace Player
         private static readonly Dictionary<Type, Func<Component, UnityEngine.Events.UnityAction>> Clicked = new Dictionary<Type, Func<Component, UnityEngine.Events.UnityAction>>
         {
             { typeof(BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem), row => ((BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem)row).OnRowClick },
+            { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanWithRating), row => ((BelriNex.Unity.Game.Ui.ClanWar.ClanWithRating)row).OnClick },
+            { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanWarsMemeber), row => ((BelriNex.Unity.Game.Ui.ClanWar.ClanWarsMemeber)row).OnMemberPlaceClick },
         };
 
         // Panels whose prefab puts their tabs in one toggle group, each tab calling its handler when it changes.
@@ -442,6 +451,8 @@ namespace Player
                         child.transform.SetParent(owner.transform.Find(block), false);
                     if (Tags.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var tag))
                         child.tag = tag;
+                    if (Hidden.Contains(field.DeclaringType.Name + "." + field.Name))
+                        child.SetActive(false);
                     if (Scrolled.Contains(field.Name))
                     {
                         var scroll = Child(owner ?? _prefabs, field.Name + "Scroll");

@@ -310,7 +310,10 @@ namespace GameServer
             config.RoboWaves = new[] { new RoboWave { Id = 100, Reward = new Resources { Gems = 5 }, Army = new[] { new Weapon(WeaponType.Unit, Robot, 1, 3) } } };
             // Indexed by stars: the attacker's and the defender's shares of the defender's points, in 1/10000.
             config.ClanWarRewardPoints = new[] { new KeyValuePair<int, int>(0, 0), new KeyValuePair<int, int>(3000, 1000), new KeyValuePair<int, int>(6000, 2000), new KeyValuePair<int, int>(10000, 3000) };
-            config.ClanWarReward = new KeyValuePair<int, int>[0];
+            // Four places for each league 0..5: the gems, and the gold (as much steam) in 1/1000 of the gold mine's capacity.
+            config.ClanWarReward = new KeyValuePair<int, int>[24];
+            for (var i = 0; i != config.ClanWarReward.Length; ++i)
+                config.ClanWarReward[i] = new KeyValuePair<int, int>((i / 4 + 1) * (4 - i % 4) * 10, (i / 4 + 1) * (4 - i % 4) * 50);
         }
 
         private static void Pve(PveConfig config)

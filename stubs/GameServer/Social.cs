@@ -247,7 +247,7 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The player's clan, rank and war, on joining and on entering.
+        /// The player's clan, rank and war status (a clan that never fought has one too), on joining and on entering.
         /// </summary>
         private void SendClan(Player player)
         {
@@ -255,8 +255,7 @@ namespace GameServer
             var war = clan.Model.War;
             player.User.ChangeClan(clan.Id, player.Rank, war.End);
             player.Connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(war.End); });
-            if (war.Id.Valid)
-                player.Connection.Send(17, 11, 631652304u, w => WriteWar(w, war));
+            player.Connection.Send(17, 11, 631652304u, w => WriteWar(w, war));
         }
 
         /// <summary>

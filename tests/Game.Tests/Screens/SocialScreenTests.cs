@@ -283,7 +283,7 @@ namespace Game.Tests.Screens
         }
 
         // The player's clan and another's, at war from the home's clan war button on.
-        private static BelriNex.Client.Net.Client AtWar(ScreenWorld world)
+        internal static BelriNex.Client.Net.Client AtWar(ScreenWorld world)
         {
             world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
             var other = world.Another();

@@ -23,6 +23,7 @@ namespace BelriNex.Unity.Game.Ui
         private ClanWarVictimIslands _islands;
         private PoolManager.PoolOne _userIcons;
         private UserLabelScript _menuLabel;
+        private LayeredScene<ClanWarsRatingsLayer> _ratings;
 
         public ClanWarsScene()
             : base("ClanWars", BackingSceneMode.Default)
@@ -48,6 +49,22 @@ namespace BelriNex.Unity.Game.Ui
             // BattleScene releases freeze 1 when the victim is found or the attack fails.
             Share.UiEngine.Freezer.Freeze(1, true);
             Share.PrimaryScenes.BattleScene.StartClanWar(userId);
+        }
+
+        /// <summary>
+        /// The war ratings, from the attack layer and between wars; its screen is built once and
+        /// shown once its images are loaded.
+        /// </summary>
+        public void ShowRatings()
+        {
+            if (_ratings == null)
+            {
+                _ratings = new LayeredScene<ClanWarsRatingsLayer>(Share.UiLayerManager, "ClanWarsRatings", BackingSceneMode.Transparent, LayerUiMode.Base);
+                _ratings.Layer.Init();
+                if (MyClanWar != null)
+                    _ratings.Layer.UpdateCurrentWar(MyClanWar);
+            }
+            _ratings.Layer.LoadImages(() => ShareUtils.Push(_ratings));
         }
 
         protected override void Init()
@@ -114,6 +131,9 @@ namespace BelriNex.Unity.Game.Ui
             MyClanWar = war;
             if (war != null)
             {
+                ClanWarClientUtils.OnTodayWarUpdated(war);
+                if (_ratings != null)
+                    _ratings.Layer.UpdateCurrentWar(war);
                 _attackLayer.Set(war);
                 if (_islands != null)
                     _islands.Set(war, _userIcons);

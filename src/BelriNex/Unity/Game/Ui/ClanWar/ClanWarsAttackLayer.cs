@@ -81,6 +81,11 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
             hintObj.SetActive(false);
         }
 
+        public void OnRatingsButtonClick()
+        {
+            Share.PrimaryScenes.ClanWars.ShowRatings();
+        }
+
         public void SelectNone()
         {
             SelectClan(ObjectId.None);

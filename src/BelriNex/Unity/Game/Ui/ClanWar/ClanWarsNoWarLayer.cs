@@ -72,6 +72,11 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
             ShareUtils.Push(_reserve);
         }
 
+        public void OnRatingsButtonClick()
+        {
+            Share.PrimaryScenes.ClanWars.ShowRatings();
+        }
+
         private void UpdateInvitePanel()
         {
             InvitePanel.SetActive(NotEnoughPlayersInClan());
