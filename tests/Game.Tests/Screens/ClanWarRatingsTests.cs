@@ -19,6 +19,9 @@ namespace Game.Tests.Screens
             using (var world = ScreenWorld.Home())
             {
                 var other = SocialScreenTests.AtWar(world);
+                // The labels' updater is the process's one, bound to the first test's client: the
+                // labels show the enemy clan's info from the cache the war screen filled.
+                world.RunUntil(() => world.Client.Info.Clan.Has(other.User.Clan));
                 Object.FindObjectOfType<ClanWarsAttackLayer>().OnRatingsButtonClick();
                 var layer = Object.FindObjectOfType<ClanWarsRatingsLayer>();
                 var panel = layer.WarInfoPanel;
