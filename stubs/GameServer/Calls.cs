@@ -46,6 +46,12 @@ namespace GameServer
                 case 2 when ordinal == 2:
                     Mute(player, reader.ReadObjectId(), reader.ReadDateTime());
                     break;
+                case 2 when ordinal == 3:
+                    Complaint(player, reader.Read7BitEncodedInt(), reader.ReadObjectId());
+                    break;
+                case 2 when ordinal == 8:
+                    player.User.Chat.SetLastRead(reader.Read7BitEncodedInt(), reader.Read7BitEncodedLong());
+                    break;
                 case 2 when ordinal == 10:
                     Enter(player, reader);
                     break;

@@ -9,6 +9,7 @@ using BelriNex.Model.ClanWar;
 using BelriNex.Model.Messages;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
+using Common.Net;
 using Common.Nexus;
 using Model.Messages;
 using ClanModel = BelriNex.Model.Clan.Clan;
@@ -40,7 +41,6 @@ namespace GameServer
         private readonly List<StoredMessage> _chat = new List<StoredMessage>();
         private readonly Dictionary<ObjectId, Clan> _clans = new Dictionary<ObjectId, Clan>();
         private readonly Dictionary<ObjectId, War> _wars = new Dictionary<ObjectId, War>();
-        private readonly Dictionary<long, Player> _helpRequests = new Dictionary<long, Player>();
         private readonly ClanSerialization _clanSerialization = new ClanSerialization(LogFactory, new SerializationIo(), true, false);
         private readonly ClanWarSerialization _warSerialization = new ClanWarSerialization(LogFactory, new SerializationIo(), true);
         private long _serial;
@@ -73,6 +73,22 @@ namespace GameServer
             muted.User.Chat.MuteEnd = expires;
             foreach (var other in Players.Values.Where(p => p.Connection != null))
                 other.Connection.Send(19, 3, 2576312012u, w => { w.WriteObjectId(victim); w.WriteDateTime(expires); w.WriteObjectId(actor.Id); });
+        }
+
+        private static readonly TimeSpan ComplaintWindow = TimeSpan.FromDays(1);
+        private const int ComplaintsInWindow = 3;
+
+        /// <summary>
+        /// A complaint, within the sender's count and window and naming a victim once, is counted
+        /// on the victim; the sender is answered either way.
+        /// </summary>
+        private void Complaint(Player player, int command, ObjectId victim)
+        {
+            var reply = !Players.TryGetValue(victim, out var accused) || accused.User == null ? ComplaintReply.NoSuchMember
+                : player.User.Chat.SendComplaint(command, victim, ComplaintWindow, ComplaintsInWindow);
+            if (reply == ComplaintReply.Success)
+                accused.User.Chat.ReceiveComplaint(player.Id, 1, ComplaintWindow);
+            player.Connection.Send(19, 4, 183663715u, w => { w.Write7BitEncodedInt(command); w.Write7BitEncodedInt((int)reply); });
         }
 
         private StoredMessage Message(MessageType type, Player from, string text, Action<ByteWriter> body)
@@ -150,28 +166,50 @@ namespace GameServer
                     }
                     break;
                 case 11 when clan != null:
+                    // Its cost and time are taken on the player's copy as the client takes them.
                     var helpSerial = reader.Read7BitEncodedInt();
-                    reader.ReadArray(r => r.ReadDateTime());
+                    Complete(player.User, reader.ReadArray(r => r.ReadDateTime()));
                     var weapons = player.User.City.Weapons;
                     var space = player.User.City.Buildings.ClanBunker().ClanBunkerLevelDescription.UnitCapacity - weapons.ClanUnits.Weight;
                     var request = Message(MessageType.ClanChatHelpRequest, player, reader.ReadString(), w => { w.WriteObjectId(clan.Id); w.Write7BitEncodedInt(0); w.Write7BitEncodedInt(space); });
-                    _helpRequests[request.Id] = player;
-                    Reply(connection, helpSerial, ClanReply.Success);
-                    Post(clan, request);
+                    var helpCost = weapons.ImmediateRequestHelpCost();
+                    var asked = helpCost.Value != 0 && !reader.ReadBool() ? ClanReply.TooEarly
+                        : player.User.City.Resources.CanPay(helpCost) ? ClanReply.Success : ClanReply.NoResources;
+                    Reply(connection, helpSerial, asked);
+                    if (asked != ClanReply.Success)
+                        break;
+                    player.User.City.Resources.Take(helpCost, ResourceChangeReason.RequestHelp);
+                    weapons.SetLastHelpRequest(player.User.Now);
+                    clan.Model.InteractiveMessages.AddHelpRequest(Post(clan, request).Id, player.Id, space, 0);
                     break;
                 case 12 when clan != null:
-                    // A clan mate's unit goes to the one who asked, as ReceivedHelp.
+                    // A clan mate's unit goes to the one who asked, as ReceivedHelp; the request's
+                    // line, with its new count, goes again to the members.
                     var sendSerial = reader.Read7BitEncodedInt();
                     reader.ReadArray(r => r.ReadDateTime());
-                    _helpRequests.TryGetValue(reader.Read7BitEncodedLong(), out var asker);
+                    var helpLine = clan.Model.Message(reader.Read7BitEncodedLong());
+                    var asker = helpLine.Data != null && helpLine.Type == (int)MessageType.ClanChatHelpRequest ? Players[helpLine.MakeHeader().From] : null;
                     var unit = reader.Read7BitEncodedInt();
                     var paid = reader.ReadBool();
-                    var sent = asker != null && asker != player && asker.Clan == clan ? ClanReply.Success : ClanReply.NoSuchRequest;
+                    var weight = Config.Unit[unit].Weight;
+                    var sent = asker != null && asker != player && asker.Clan == clan ? clan.Model.InteractiveMessages.Lock(player.Id, helpLine.Id, weight).Value : ClanReply.NoSuchRequest;
                     Reply(connection, sendSerial, sent);
-                    if (sent == ClanReply.Success)
-                        Donated(player, asker, unit, paid);
-                    if (sent == ClanReply.Success && asker.Connection != null)
-                        asker.Connection.Send(17, 8, 4127266885u, w => { w.WriteObjectId(player.Id); w.Write7BitEncodedInt(unit); w.Write7BitEncodedInt(player.User.City.Research.UnitLevel(unit)); });
+                    if (sent != ClanReply.Success)
+                        break;
+                    Donated(player, asker, unit, paid);
+                    asker.Connection?.Send(17, 8, 4127266885u, w => { w.WriteObjectId(player.Id); w.Write7BitEncodedInt(unit); w.Write7BitEncodedInt(player.User.City.Research.UnitLevel(unit)); });
+                    var help = clan.Model.InteractiveMessages.Commit(player.Id, helpLine.Id, weight);
+                    clan.Model.Donation(player.Id, asker.Id, weight);
+                    var progress = Message(MessageType.ClanChatHelpRequest, asker, helpLine.MakeHeader().Text, w =>
+                    {
+                        w.WriteObjectId(clan.Id);
+                        w.Write7BitEncodedInt(help.Used);
+                        w.Write7BitEncodedInt(help.Total);
+                        w.WriteArray(help.Donated, UserDonationsIo.WriteUserDonations);
+                    });
+                    progress = new StoredMessage(helpLine.Id, helpLine.Time, progress.Data);
+                    clan.Model.ReplaceMessage(progress);
+                    ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(progress));
                     break;
                 case 13:
                     Unlocked(player.User, reader);
@@ -198,14 +236,17 @@ namespace GameServer
             var clan = player.Clan;
             var members = clan.Model.Members.Count;
             var message = Message(MessageType.ClanChatGifts, player, string.Empty, w => { w.WriteObjectId(clan.Id); w.Write7BitEncodedInt(members); w.Write7BitEncodedInt(Config.Misc.ClanGifts); });
-            clan.Model.InteractiveMessages.AddGift(message.Id, members, Config.Misc.ClanGifts);
-            Post(clan, message);
+            clan.Model.InteractiveMessages.AddGift(Post(clan, message).Id, members, Config.Misc.ClanGifts);
         }
 
         private ClanReply Create(Player player, ClanOptions options)
         {
             if (player.Clan != null)
                 return ClanReply.InOtherClan;
+            // Paid on the player's copy as the client pays it.
+            if (!player.User.City.Resources.CanPay(Config.Misc.ClanCost))
+                return ClanReply.NoResources;
+            player.User.City.Resources.Take(Config.Misc.ClanCost, ResourceChangeReason.CreateClan);
             var clan = new Clan(new ObjectId(++_serial), new ClanModel(_clanSerialization));
             clan.Model.Init(new ClanData { Leader = player.Id, LeaderData = MemberData(player), Options = options });
             // The clan's own events reach the members they concern.
@@ -314,7 +355,12 @@ namespace GameServer
                 member.Connection.Send(17, ordinal, hash, args);
         }
 
-        // A message in the clan's chat.
-        private void Post(Clan clan, StoredMessage message) => ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(message));
+        // A message kept in the clan's chat, under the id the clan gives it.
+        private StoredMessage Post(Clan clan, StoredMessage message)
+        {
+            message = clan.Model.AddChatMessage(message);
+            ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(message));
+            return message;
+        }
     }
 }

@@ -272,7 +272,7 @@ namespace Game.Tests.Screens
         }
 
         // The world's player leads an open clan, and another player has joined it.
-        private static BelriNex.Client.Net.Client ClanWithMate(ScreenWorld world)
+        internal static BelriNex.Client.Net.Client ClanWithMate(ScreenWorld world)
         {
             world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2, Open = true }, r => { });
             world.RunUntil(() => Share.User.Clan.Valid);
