@@ -97,9 +97,10 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Create (1), ChangeOptions (2), Dismiss (3), Join (5), ChangeRank (7), ChatMessage (9),
-        /// RequestHelp (11), SendHelp (12), MailMessage (14) and TakeGift (17), done on the clan's
-        /// model; the other clan calls go unanswered.
+        /// Create (1), ChangeOptions (2), Dismiss (3), Invite (4), Join (5), RejectInvite (6),
+        /// ChangeRank (7), AnswerJoin (8), ChatMessage (9), ChatReplay (10), RequestHelp (11),
+        /// SendHelp (12), MailMessage (14) and TakeGift (17), done on the clan's model; the other
+        /// clan calls go unanswered.
         /// </summary>
         private void Clan(Player player, int ordinal, ByteReader reader)
         {
@@ -111,7 +112,7 @@ namespace GameServer
                 case 5:
                     var serial = reader.Read7BitEncodedInt();
                     reader.ReadArray(r => r.ReadDateTime());
-                    var joined = ordinal == 1 ? Create(player, reader.ReadClanOptions()) : Join(player, reader.ReadObjectId());
+                    var joined = ordinal == 1 ? Create(player, reader.ReadClanOptions()) : Join(player, reader.ReadObjectId(), reader.Read7BitEncodedLong());
                     Reply(connection, serial, joined);
                     if (joined == ClanReply.Success)
                         SendClan(player);
@@ -134,6 +135,53 @@ namespace GameServer
                         : ordinal == 3 ? clan.Model.RemoveMember(player.Id, victim)
                         : clan.Model.ChangeRank(player.Id, victim, (ClanRank)reader.Read7BitEncodedInt(), out _);
                     Reply(connection, actionSerial, done);
+                    if (ordinal == 3 && done == ClanReply.Success)
+                        Removed(player, clan, victim, reader.ReadString());
+                    break;
+                case 4:
+                    var inviteSerial = reader.Read7BitEncodedInt();
+                    Players.TryGetValue(reader.ReadObjectId(), out var invitee);
+                    var invited = clan == null || invitee == null ? ClanReply.NoSuchMember : clan.Model.Invite(player.Id, invitee.Id);
+                    Reply(connection, inviteSerial, invited);
+                    if (invited == ClanReply.Success)
+                        Deliver(invitee, Message(MessageType.MailInvitation, player, reader.ReadString(), w => w.WriteObjectId(clan.Id)));
+                    break;
+                case 6:
+                    var rejectSerial = reader.Read7BitEncodedInt();
+                    var invitation = Invitation(player, reader.Read7BitEncodedLong());
+                    Reply(connection, rejectSerial, invitation.Data == null ? ClanReply.InvitationRequired : ClanReply.Success);
+                    if (invitation.Data != null && Players.TryGetValue(invitation.MakeHeader().From, out var inviter))
+                        Deliver(inviter, Message(MessageType.MailInviteRejected, player, string.Empty, w => w.WriteObjectId(InvitedTo(invitation))));
+                    break;
+                case 8 when clan != null:
+                    var answerSerial = reader.Read7BitEncodedInt();
+                    var line = clan.Model.Message(reader.Read7BitEncodedLong());
+                    var requester = line.Data != null && line.Type == (int)MessageType.ClanChatJoinRequest ? Players[line.MakeHeader().From] : null;
+                    var answered = requester == null ? ClanReply.NoSuchRequest : !ClanPermissions.CanInvite(player.Rank) ? ClanReply.Denied
+                        : !reader.ReadBool() ? ClanReply.Success : requester.Clan != null ? ClanReply.InOtherClan : Joined(requester, clan, player.Id);
+                    Reply(connection, answerSerial, answered);
+                    if (requester == null || answered == ClanReply.Denied)
+                        break;
+                    if (requester.Clan == clan && requester.Connection != null)
+                        SendClan(requester);
+                    var replaced = Message(MessageType.ClanChatJoinRequest, requester, line.MakeHeader().Text, w => { w.WriteObjectId(clan.Id); w.WriteObjectId(player.Id); });
+                    replaced = new StoredMessage(line.Id, line.Time, replaced.Data);
+                    clan.Model.ReplaceMessage(replaced);
+                    ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(replaced));
+                    break;
+                case 10 when clan != null:
+                    var text = reader.ReadString();
+                    if (!_battles.TryGetValue(reader.ReadObjectId(), out var battle))
+                        break;
+                    var summary = battle.Summary;
+                    Post(clan, Message(MessageType.ClanChatReplay, player, text, w =>
+                    {
+                        w.WriteObjectId(clan.Id);
+                        w.WriteObjectId(battle.Id);
+                        w.Write7BitEncodedInt(summary.LogicVersion);
+                        w.WriteUInt32SWithLen(summary.ConfigSigns);
+                        w.WriteDateTime(summary.Expires);
+                    }));
                     break;
                 case 14 when clan != null:
                     var mailSerial = reader.Read7BitEncodedInt();
@@ -155,9 +203,8 @@ namespace GameServer
                     var weapons = player.User.City.Weapons;
                     var space = player.User.City.Buildings.ClanBunker().ClanBunkerLevelDescription.UnitCapacity - weapons.ClanUnits.Weight;
                     var request = Message(MessageType.ClanChatHelpRequest, player, reader.ReadString(), w => { w.WriteObjectId(clan.Id); w.Write7BitEncodedInt(0); w.Write7BitEncodedInt(space); });
-                    _helpRequests[request.Id] = player;
                     Reply(connection, helpSerial, ClanReply.Success);
-                    Post(clan, request);
+                    _helpRequests[Post(clan, request).Id] = player;
                     break;
                 case 12 when clan != null:
                     // A clan mate's unit goes to the one who asked, as ReceivedHelp.
@@ -198,8 +245,7 @@ namespace GameServer
             var clan = player.Clan;
             var members = clan.Model.Members.Count;
             var message = Message(MessageType.ClanChatGifts, player, string.Empty, w => { w.WriteObjectId(clan.Id); w.Write7BitEncodedInt(members); w.Write7BitEncodedInt(Config.Misc.ClanGifts); });
-            clan.Model.InteractiveMessages.AddGift(message.Id, members, Config.Misc.ClanGifts);
-            Post(clan, message);
+            clan.Model.InteractiveMessages.AddGift(Post(clan, message).Id, members, Config.Misc.ClanGifts);
         }
 
         private ClanReply Create(Player player, ClanOptions options)
@@ -215,6 +261,13 @@ namespace GameServer
                 var ranked = Players[member.User];
                 ranked.User.ChangeClan(clan.Id, member.Rank, DateTime.MinValue);
                 ranked.Connection?.Send(17, 7, 1735259191u, w => w.Write7BitEncodedInt((int)member.Rank));
+                Post(clan, Message(MessageType.ClanChatRankChanged, Players[who], string.Empty, w =>
+                {
+                    w.WriteObjectId(clan.Id);
+                    w.WriteObjectId(member.User);
+                    w.WriteUInt8((int)member.Rank);
+                    w.WriteUInt8((int)oldRank);
+                }));
             };
             clan.Model.MemberRemoved += id =>
             {
@@ -229,16 +282,53 @@ namespace GameServer
             return ClanReply.Success;
         }
 
-        private ClanReply Join(Player player, ObjectId id)
+        /// <summary>
+        /// Joining with an invitation has its sender as the inviter; without one, a closed clan
+        /// gets a join request in its chat.
+        /// </summary>
+        private ClanReply Join(Player player, ObjectId id, long invitationId)
         {
             if (!_clans.TryGetValue(id, out var clan))
                 return ClanReply.ServerFailure;
             if (player.Clan != null)
                 return ClanReply.InOtherClan;
-            var reply = clan.Model.Join(player.Id, MemberData(player), ObjectId.None).Key;
-            if (reply == ClanReply.Success)
-                player.Clan = clan;
+            var invitation = Invitation(player, invitationId);
+            var reply = Joined(player, clan, invitation.Data != null ? invitation.MakeHeader().From : ObjectId.None);
+            if (reply == ClanReply.InvitationRequired)
+                Post(clan, Message(MessageType.ClanChatJoinRequest, player, string.Empty, w => w.WriteObjectId(clan.Id)));
             return reply;
+        }
+
+        private ClanReply Joined(Player player, Clan clan, ObjectId inviter)
+        {
+            var reply = clan.Model.Join(player.Id, MemberData(player), inviter).Key;
+            if (reply != ClanReply.Success)
+                return reply;
+            player.Clan = clan;
+            Post(clan, Message(MessageType.ClanChatJoin, player, string.Empty, w => { w.WriteObjectId(clan.Id); w.WriteObjectId(inviter); }));
+            return reply;
+        }
+
+        private static StoredMessage Invitation(Player player, long id) => player.Mail.FirstOrDefault(m => m.Id == id && m.Type == (int)MessageType.MailInvitation);
+
+        // The clan an invitation's body names.
+        private static ObjectId InvitedTo(StoredMessage invitation)
+        {
+            var reader = new ByteReader(invitation.Data);
+            reader.ReadMessageHeader();
+            return reader.ReadObjectId();
+        }
+
+        // Leaving is told in the clan's chat; a dismissal too, and the one dismissed gets the reason.
+        private void Removed(Player player, Clan clan, ObjectId victim, string reason)
+        {
+            if (victim == player.Id)
+            {
+                Post(clan, Message(MessageType.ClanChatLeave, player, string.Empty, w => w.WriteObjectId(clan.Id)));
+                return;
+            }
+            Post(clan, Message(MessageType.ClanChatDismiss, player, string.Empty, w => { w.WriteObjectId(clan.Id); w.WriteObjectId(victim); }));
+            Deliver(Players[victim], Message(MessageType.MailYouDismissed, player, reason, w => w.WriteObjectId(clan.Id)));
         }
 
         private static MemberData MemberData(Player player)
@@ -247,7 +337,7 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The player's clan, rank and war, on joining and on entering.
+        /// The player's clan, rank, chat and war, on joining and on entering.
         /// </summary>
         private void SendClan(Player player)
         {
@@ -255,6 +345,14 @@ namespace GameServer
             var war = clan.Model.War;
             player.User.ChangeClan(clan.Id, player.Rank, war.End);
             player.Connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(war.End); });
+            var interactive = clan.Model.InteractiveMessages;
+            player.Connection.Send(17, 4, 17060148u, w =>
+            {
+                w.Write7BitEncodedLong(clan.Model.FirstChatMessage);
+                w.WriteEnumerable(clan.Model.ChatMessages(), StoredMessageIo.WriteStoredMessage);
+                w.WriteEnumerable(interactive.ShortHelp(), WriteCount);
+                w.WriteEnumerable(interactive.ShortGifts(), WriteCount);
+            });
             if (war.Id.Valid)
                 player.Connection.Send(17, 11, 631652304u, w => WriteWar(w, war));
         }
@@ -315,7 +413,19 @@ namespace GameServer
                 member.Connection.Send(17, ordinal, hash, args);
         }
 
-        // A message in the clan's chat.
-        private void Post(Clan clan, StoredMessage message) => ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(message));
+        // A message kept in the clan's chat, under the id the clan gives it.
+        private StoredMessage Post(Clan clan, StoredMessage message)
+        {
+            message = clan.Model.AddChatMessage(message);
+            ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(message));
+            return message;
+        }
+
+        // A help request's or a gift's count, by its line's id.
+        private static void WriteCount(ByteWriter writer, KeyValuePair<long, int> count)
+        {
+            writer.Write7BitEncodedLong(count.Key);
+            writer.Write7BitEncodedInt(count.Value);
+        }
     }
 }

@@ -198,27 +198,9 @@ namespace Game.Tests.Screens
             using (var world = ScreenWorld.Home())
             {
                 var scene = Share.PrimaryScenes.BattleScene;
-                Object.FindObjectOfType<HomeSceneLayer>().OnJournal();
-                var journal = Object.FindObjectOfType<JournalLayer>();
-                // The row prefab, with the parts its loot amounts find by name.
-                var panel = ScreenWorld.Screen<JournalBattlePanelElements>();
-                panel.TimeAgo.gameObject.AddComponent<TextMeshProUGUI>();
-                foreach (var loot in new[] { panel.GoldStolen, panel.SteamStolen })
-                {
-                    new GameObject("Amount").AddComponent<TextMeshProUGUI>().transform.SetParent(loot.transform, false);
-                    new GameObject("Icon").AddComponent<Image>().transform.SetParent(loot.transform, false);
-                }
-                journal.ScrollOptimizer.BattlePrefab = panel.gameObject;
-
                 var raider = world.Another();
-                raider.Debug.AddClanUnits(raider.City.Config.Unit[PlainConfig.Melee], 1, 3);
-                Battle raid = null;
-                raider.Battle.VictimFound += (battle, revenge) => raid = battle;
-                raider.Battle.Attack(true);
-                world.RunUntil(() => raid != null);
-                BattleServiceTests.Fight(world, raider, raid);
-                world.RunUntil(() => journal.ScrollOptimizer.GetComponentInChildren<JournalBattlePanelElements>() != null);
-                var row = journal.ScrollOptimizer.GetComponentInChildren<JournalBattlePanelElements>();
+                var raid = Raided(world, raider);
+                var row = Object.FindObjectOfType<JournalLayer>().ScrollOptimizer.GetComponentInChildren<JournalBattlePanelElements>();
                 world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Melee], 1, 3);
                 row.OnReplay();
                 world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle?.CurrentTick > 0);
@@ -233,6 +215,22 @@ namespace Game.Tests.Screens
                 Assert.Equal(raider.User.Id, scene.Battle.Defender.Id);
                 Assert.True(scene.Battle.Attacker.Revenge);
             }
+        }
+
+        // The journal opened, and the raider's raid on the player fought out until its row shows there.
+        internal static Battle Raided(ScreenWorld world, BelriNex.Client.Net.Client raider)
+        {
+            Object.FindObjectOfType<HomeSceneLayer>().OnJournal();
+            var journal = Object.FindObjectOfType<JournalLayer>();
+
+            raider.Debug.AddClanUnits(raider.City.Config.Unit[PlainConfig.Melee], 1, 3);
+            Battle raid = null;
+            raider.Battle.VictimFound += (battle, revenge) => raid = battle;
+            raider.Battle.Attack(true);
+            world.RunUntil(() => raid != null);
+            BattleServiceTests.Fight(world, raider, raid);
+            world.RunUntil(() => journal.ScrollOptimizer.GetComponentInChildren<JournalBattlePanelElements>() != null);
+            return raid;
         }
 
         // The robot wave block tapped, and its tip's attack on the next wave after HQ level 1's.

@@ -305,7 +305,8 @@ namespace Game.Tests.Screens
             public string RootKey { get; }
             public int Platform => 0;
             public string DataFolder => Path.GetTempPath();
-            public string DeviceId => "device-screens";
+            // Each another player's own device, so that each is a player of its own.
+            public string DeviceId { get; } = "device-screens " + Guid.NewGuid();
             public bool Local => false;
             public bool IsEditor => false;
 

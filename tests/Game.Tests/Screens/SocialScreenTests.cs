@@ -230,7 +230,7 @@ namespace Game.Tests.Screens
             panel.ScrollOptimizer.ScrollRect.content.GetComponentsInChildren<LeaderboardItem>().FirstOrDefault(r => r.Content.Id == user);
 
         // The clan bunker built to its first level, as joining a clan and the war reserve ask.
-        private static void BunkerBuilt(ScreenWorld world)
+        internal static void BunkerBuilt(ScreenWorld world)
         {
             var bunker = Share.City.Buildings.ClanBunker();
             world.Client.Debug.AddResource(ResourceId.Gold, 5000);
@@ -252,14 +252,14 @@ namespace Game.Tests.Screens
                 try
                 {
                     mate.Purchase(UserCredentialsType.Android, "gems_100");
-                    world.RunUntil(() => world.Client.Clan.Chat.Any());
+                    world.RunUntil(() => world.Client.Clan.Chat.Any(m => m.Body is GiftsMessageBody));
                 }
                 finally
                 {
                     Billing.Paid = false;
                 }
 
-                var row = Share.PrimaryScenes.Chat.ClanMessagesContent.GetComponentInChildren<ChatMessage>();
+                var row = Share.PrimaryScenes.Chat.ClanMessagesContent.GetComponentsInChildren<ChatMessage>().Single(r => r.GiftsBlock.activeSelf);
                 row.OnButtonClick();
                 world.RunUntil(() => Share.City.Resources.Value.Gems > gems);
                 row.OnButtonClick();
@@ -272,7 +272,7 @@ namespace Game.Tests.Screens
         }
 
         // The world's player leads an open clan, and another player has joined it.
-        private static BelriNex.Client.Net.Client ClanWithMate(ScreenWorld world)
+        internal static BelriNex.Client.Net.Client ClanWithMate(ScreenWorld world)
         {
             world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2, Open = true }, r => { });
             world.RunUntil(() => Share.User.Clan.Valid);
@@ -547,9 +547,9 @@ namespace Game.Tests.Screens
                 mate.Clan.Join(Share.User.Clan, 0, r => { });
                 world.RunUntil(() => mate.User.Clan.Valid);
                 mate.Clan.RequestHelp("need one", true, null, true);
-                world.RunUntil(() => world.Client.Clan.Chat.Any());
+                world.RunUntil(() => world.Client.Clan.Chat.Any(m => m.Body is RequestHelpMessageBody));
 
-                Share.PrimaryScenes.ShowChooseTroopsForHelp(world.Client.Clan.Chat.Single());
+                Share.PrimaryScenes.ShowChooseTroopsForHelp(world.Client.Clan.Chat.Single(m => m.Body is RequestHelpMessageBody));
                 var melee = Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee);
                 Object.FindObjectOfType<ChooseTroopsForHelpLayer>().Content.GetChild(0).GetComponent<WeaponPanelScript>().OnButton();
                 // The mate's copy and this city's reply come on two connections, in either order.
