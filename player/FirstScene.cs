@@ -96,7 +96,7 @@ namespace Player
             // A chat or journal row lays out its texts, so it measures the text it shows.
             { "ChatMessagesScrollOptimizer.MessagePrefab", new[] { typeof(VerticalLayoutGroup), typeof(BelriNex.Unity.Game.Ui.Scroll.ChatMessage) } },
             { "JournalMessagesScrollOptimizer.MessagePrefab", new[] { typeof(VerticalLayoutGroup), typeof(JournalMessagePanelElements) } },
-            { "BattlePrefab", new[] { typeof(JournalBattlePanelElements) } }, { "ClanInvitePrefab", new[] { typeof(JournalClanInvitePanelElements) } },
+            { "BattlePrefab", new[] { typeof(JournalBattlePanelElements) } }, { "ClanInvitePrefab", new[] { typeof(VerticalLayoutGroup), typeof(JournalClanInvitePanelElements) } },
             { "None", new[] { typeof(QuestDialogLayerElement) } }, { "IntroRobot1", new[] { typeof(QuestDialogLayerElement) } },
             { "IntroBrender", new[] { typeof(QuestDialogLayerElement) } }, { "IntroJames", new[] { typeof(QuestDialogLayerElement) } },
             // The special offer's panels, one per kind of offer.

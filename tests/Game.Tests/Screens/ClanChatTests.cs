@@ -80,7 +80,7 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void AnInvitationInTheJournalIsAcceptedIntoAClosedClanAndAnotherRejectedWithTheInviterTold()
+        public void AnInvitationInTheJournalIsRejectedWithTheInviterToldAndAnotherAcceptedIntoAClosedClan()
         {
             using (var world = ScreenWorld.Home())
             {
@@ -101,15 +101,14 @@ namespace Game.Tests.Screens
                 JournalClanInvitePanelElements From(BelriNex.Client.Net.Client inviter) =>
                     journal.ScrollOptimizer.GetComponentsInChildren<JournalClanInvitePanelElements>().SingleOrDefault(r => r.Content.Message.Value.Header.From == inviter.User.Id);
                 world.RunUntil(() => From(owl) != null && From(fox) != null);
-                var rejected = From(owl);
                 Assert.Equal("You are invited to join the clan Red Fox: join us", From(fox).Text.text);
 
+                From(owl).OnReject();
+                world.RunUntil(() => owl.Mail.Generic.Any());
+                Assert.Equal((int)MessageType.MailInviteRejected, owl.Mail.Generic.Single().Header.Type);
                 From(fox).OnAccept();
                 world.RunUntil(() => Share.User.Clan.Valid);
                 Assert.Equal(fox.User.Clan, Share.User.Clan);
-                rejected.OnReject();
-                world.RunUntil(() => owl.Mail.Generic.Any());
-                Assert.Equal((int)MessageType.MailInviteRejected, owl.Mail.Generic.Single().Header.Type);
                 Assert.Empty(world.Exceptions);
             }
         }
