@@ -113,9 +113,10 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Create (1), ChangeOptions (2), Dismiss (3), Join (5), ChangeRank (7), ChatMessage (9),
-        /// RequestHelp (11), SendHelp (12), MailMessage (14) and TakeGift (17), done on the clan's
-        /// model; the other clan calls go unanswered.
+        /// Create (1), ChangeOptions (2), Dismiss (3), Invite (4), Join (5), RejectInvite (6),
+        /// ChangeRank (7), AnswerJoin (8), ChatMessage (9), ChatReplay (10), RequestHelp (11),
+        /// SendHelp (12), MailMessage (14) and TakeGift (17), done on the clan's model; the other
+        /// clan calls go unanswered.
         /// </summary>
         private void Clan(Player player, int ordinal, ByteReader reader)
         {
@@ -127,7 +128,7 @@ namespace GameServer
                 case 5:
                     var serial = reader.Read7BitEncodedInt();
                     reader.ReadArray(r => r.ReadDateTime());
-                    var joined = ordinal == 1 ? Create(player, reader.ReadClanOptions()) : Join(player, reader.ReadObjectId());
+                    var joined = ordinal == 1 ? Create(player, reader.ReadClanOptions()) : Join(player, reader.ReadObjectId(), reader.Read7BitEncodedLong());
                     Reply(connection, serial, joined);
                     if (joined == ClanReply.Success)
                         SendClan(player);
@@ -150,6 +151,53 @@ namespace GameServer
                         : ordinal == 3 ? clan.Model.RemoveMember(player.Id, victim)
                         : clan.Model.ChangeRank(player.Id, victim, (ClanRank)reader.Read7BitEncodedInt(), out _);
                     Reply(connection, actionSerial, done);
+                    if (ordinal == 3 && done == ClanReply.Success)
+                        Removed(player, clan, victim, reader.ReadString());
+                    break;
+                case 4:
+                    var inviteSerial = reader.Read7BitEncodedInt();
+                    Players.TryGetValue(reader.ReadObjectId(), out var invitee);
+                    var invited = clan == null || invitee == null ? ClanReply.NoSuchMember : clan.Model.Invite(player.Id, invitee.Id);
+                    Reply(connection, inviteSerial, invited);
+                    if (invited == ClanReply.Success)
+                        Deliver(invitee, Message(MessageType.MailInvitation, player, reader.ReadString(), w => w.WriteObjectId(clan.Id)));
+                    break;
+                case 6:
+                    var rejectSerial = reader.Read7BitEncodedInt();
+                    var invitation = Invitation(player, reader.Read7BitEncodedLong());
+                    Reply(connection, rejectSerial, invitation.Data == null ? ClanReply.InvitationRequired : ClanReply.Success);
+                    if (invitation.Data != null && Players.TryGetValue(invitation.MakeHeader().From, out var inviter))
+                        Deliver(inviter, Message(MessageType.MailInviteRejected, player, string.Empty, w => w.WriteObjectId(InvitedTo(invitation))));
+                    break;
+                case 8 when clan != null:
+                    var answerSerial = reader.Read7BitEncodedInt();
+                    var line = clan.Model.Message(reader.Read7BitEncodedLong());
+                    var requester = line.Data != null && line.Type == (int)MessageType.ClanChatJoinRequest ? Players[line.MakeHeader().From] : null;
+                    var answered = requester == null ? ClanReply.NoSuchRequest : !ClanPermissions.CanInvite(player.Rank) ? ClanReply.Denied
+                        : !reader.ReadBool() ? ClanReply.Success : requester.Clan != null ? ClanReply.InOtherClan : Joined(requester, clan, player.Id);
+                    Reply(connection, answerSerial, answered);
+                    if (requester == null || answered == ClanReply.Denied)
+                        break;
+                    if (requester.Clan == clan && requester.Connection != null)
+                        SendClan(requester);
+                    var replaced = Message(MessageType.ClanChatJoinRequest, requester, line.MakeHeader().Text, w => { w.WriteObjectId(clan.Id); w.WriteObjectId(player.Id); });
+                    replaced = new StoredMessage(line.Id, line.Time, replaced.Data);
+                    clan.Model.ReplaceMessage(replaced);
+                    ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(replaced));
+                    break;
+                case 10 when clan != null:
+                    var text = reader.ReadString();
+                    if (!_battles.TryGetValue(reader.ReadObjectId(), out var battle))
+                        break;
+                    var summary = battle.Summary;
+                    Post(clan, Message(MessageType.ClanChatReplay, player, text, w =>
+                    {
+                        w.WriteObjectId(clan.Id);
+                        w.WriteObjectId(battle.Id);
+                        w.Write7BitEncodedInt(summary.LogicVersion);
+                        w.WriteUInt32SWithLen(summary.ConfigSigns);
+                        w.WriteDateTime(summary.Expires);
+                    }));
                     break;
                 case 14 when clan != null:
                     var mailSerial = reader.Read7BitEncodedInt();
@@ -256,6 +304,13 @@ namespace GameServer
                 var ranked = Players[member.User];
                 ranked.User.ChangeClan(clan.Id, member.Rank, DateTime.MinValue);
                 ranked.Connection?.Send(17, 7, 1735259191u, w => w.Write7BitEncodedInt((int)member.Rank));
+                Post(clan, Message(MessageType.ClanChatRankChanged, Players[who], string.Empty, w =>
+                {
+                    w.WriteObjectId(clan.Id);
+                    w.WriteObjectId(member.User);
+                    w.WriteUInt8((int)member.Rank);
+                    w.WriteUInt8((int)oldRank);
+                }));
             };
             clan.Model.MemberRemoved += id =>
             {
@@ -270,16 +325,53 @@ namespace GameServer
             return ClanReply.Success;
         }
 
-        private ClanReply Join(Player player, ObjectId id)
+        /// <summary>
+        /// Joining with an invitation has its sender as the inviter; without one, a closed clan
+        /// gets a join request in its chat.
+        /// </summary>
+        private ClanReply Join(Player player, ObjectId id, long invitationId)
         {
             if (!_clans.TryGetValue(id, out var clan))
                 return ClanReply.ServerFailure;
             if (player.Clan != null)
                 return ClanReply.InOtherClan;
-            var reply = clan.Model.Join(player.Id, MemberData(player), ObjectId.None).Key;
-            if (reply == ClanReply.Success)
-                player.Clan = clan;
+            var invitation = Invitation(player, invitationId);
+            var reply = Joined(player, clan, invitation.Data != null ? invitation.MakeHeader().From : ObjectId.None);
+            if (reply == ClanReply.InvitationRequired)
+                Post(clan, Message(MessageType.ClanChatJoinRequest, player, string.Empty, w => w.WriteObjectId(clan.Id)));
             return reply;
+        }
+
+        private ClanReply Joined(Player player, Clan clan, ObjectId inviter)
+        {
+            var reply = clan.Model.Join(player.Id, MemberData(player), inviter).Key;
+            if (reply != ClanReply.Success)
+                return reply;
+            player.Clan = clan;
+            Post(clan, Message(MessageType.ClanChatJoin, player, string.Empty, w => { w.WriteObjectId(clan.Id); w.WriteObjectId(inviter); }));
+            return reply;
+        }
+
+        private static StoredMessage Invitation(Player player, long id) => player.Mail.FirstOrDefault(m => m.Id == id && m.Type == (int)MessageType.MailInvitation);
+
+        // The clan an invitation's body names.
+        private static ObjectId InvitedTo(StoredMessage invitation)
+        {
+            var reader = new ByteReader(invitation.Data);
+            reader.ReadMessageHeader();
+            return reader.ReadObjectId();
+        }
+
+        // Leaving is told in the clan's chat; a dismissal too, and the one dismissed gets the reason.
+        private void Removed(Player player, Clan clan, ObjectId victim, string reason)
+        {
+            if (victim == player.Id)
+            {
+                Post(clan, Message(MessageType.ClanChatLeave, player, string.Empty, w => w.WriteObjectId(clan.Id)));
+                return;
+            }
+            Post(clan, Message(MessageType.ClanChatDismiss, player, string.Empty, w => { w.WriteObjectId(clan.Id); w.WriteObjectId(victim); }));
+            Deliver(Players[victim], Message(MessageType.MailYouDismissed, player, reason, w => w.WriteObjectId(clan.Id)));
         }
 
         private static MemberData MemberData(Player player)
@@ -288,7 +380,7 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The player's clan, rank and war status (a clan that never fought has one too), on joining and on entering.
+        /// The player's clan, rank, chat and war status (a clan that never fought has one too), on joining and on entering.
         /// </summary>
         private void SendClan(Player player)
         {
@@ -296,6 +388,14 @@ namespace GameServer
             var war = clan.Model.War;
             player.User.ChangeClan(clan.Id, player.Rank, war.End);
             player.Connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(war.End); });
+            var interactive = clan.Model.InteractiveMessages;
+            player.Connection.Send(17, 4, 17060148u, w =>
+            {
+                w.Write7BitEncodedLong(clan.Model.FirstChatMessage);
+                w.WriteEnumerable(clan.Model.ChatMessages(), StoredMessageIo.WriteStoredMessage);
+                w.WriteEnumerable(interactive.ShortHelp(), WriteCount);
+                w.WriteEnumerable(interactive.ShortGifts(), WriteCount);
+            });
             player.Connection.Send(17, 11, 631652304u, w => WriteWar(w, war));
         }
 
@@ -361,6 +461,13 @@ namespace GameServer
             message = clan.Model.AddChatMessage(message);
             ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(message));
             return message;
+        }
+
+        // A help request's or a gift's count, by its line's id.
+        private static void WriteCount(ByteWriter writer, KeyValuePair<long, int> count)
+        {
+            writer.Write7BitEncodedLong(count.Key);
+            writer.Write7BitEncodedInt(count.Value);
         }
     }
 }

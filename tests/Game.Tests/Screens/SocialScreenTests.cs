@@ -252,14 +252,14 @@ namespace Game.Tests.Screens
                 try
                 {
                     mate.Purchase(UserCredentialsType.Android, "gems_100");
-                    world.RunUntil(() => world.Client.Clan.Chat.Any());
+                    world.RunUntil(() => world.Client.Clan.Chat.Any(m => m.Body is GiftsMessageBody));
                 }
                 finally
                 {
                     Billing.Paid = false;
                 }
 
-                var row = Share.PrimaryScenes.Chat.ClanMessagesContent.GetComponentInChildren<ChatMessage>();
+                var row = Share.PrimaryScenes.Chat.ClanMessagesContent.GetComponentsInChildren<ChatMessage>().Single(r => r.GiftsBlock.activeSelf);
                 row.OnButtonClick();
                 world.RunUntil(() => Share.City.Resources.Value.Gems > gems);
                 row.OnButtonClick();
@@ -547,9 +547,9 @@ namespace Game.Tests.Screens
                 mate.Clan.Join(Share.User.Clan, 0, r => { });
                 world.RunUntil(() => mate.User.Clan.Valid);
                 mate.Clan.RequestHelp("need one", true, null, true);
-                world.RunUntil(() => world.Client.Clan.Chat.Any());
+                world.RunUntil(() => world.Client.Clan.Chat.Any(m => m.Body is RequestHelpMessageBody));
 
-                Share.PrimaryScenes.ShowChooseTroopsForHelp(world.Client.Clan.Chat.Single());
+                Share.PrimaryScenes.ShowChooseTroopsForHelp(world.Client.Clan.Chat.Single(m => m.Body is RequestHelpMessageBody));
                 var melee = Share.City.Weapons[WeaponType.Unit].CountProduced(PlainConfig.Melee);
                 Object.FindObjectOfType<ChooseTroopsForHelpLayer>().Content.GetChild(0).GetComponent<WeaponPanelScript>().OnButton();
                 // The mate's copy and this city's reply come on two connections, in either order.
