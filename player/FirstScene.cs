@@ -170,7 +170,21 @@ namespace Player
         };
 
         // Panels (or a class's fields) that sit in another field's block, as their code hides that block as a whole.
-        private static readonly Dictionary<string, string> Blocks = new Dictionary<string, string> { { "NowButton", "ButtonBlock" }, { "BuildingInfoScript.UpgradeButton", "UpgradeBlock" } };
+        private static readonly Dictionary<string, string> Blocks = new Dictionary<string, string> { { "NowButton", "ButtonBlock" }, { "BuildingInfoScript.UpgradeButton", "UpgradeBlock" },
+            // My League's parts, each in the one of its three panels that shows it.
+            { "MyLeagueTabScript.LeagueIcon", "LeagueChangedPanel" }, { "MyLeagueTabScript.LeagueName", "LeagueChangedPanel" },
+            { "MyLeagueTabScript.BonusGold", "LeagueChangedPanel" }, { "MyLeagueTabScript.BonusSteam", "LeagueChangedPanel" },
+            { "MyLeagueTabScript.MainText", "LeaguesLevelsPanel" }, { "MyLeagueTabScript.BronzeLeagueRating", "LeaguesLevelsPanel" },
+            { "MyLeagueTabScript.SilverLeagueRating", "LeaguesLevelsPanel" }, { "MyLeagueTabScript.GoldLeagueRating", "LeaguesLevelsPanel" },
+            { "MyLeagueTabScript.SuperLeagueRating", "LeaguesLevelsPanel" }, { "MyLeagueTabScript.ElectricLeagueRating", "LeaguesLevelsPanel" },
+            { "MyLeagueTabScript.BackButton", "LeaguesLevelsPanel" }, { "MyLeagueTabScript.MyLeagueIcon", "MyLeaguePanel" },
+            { "MyLeagueTabScript.MyLeagueName", "MyLeaguePanel" }, { "MyLeagueTabScript.MyLeagueRange", "MyLeaguePanel" },
+            { "MyLeagueTabScript.SeasonEnds", "MyLeaguePanel" }, { "MyLeagueTabScript.MyLeagueBunusGold", "MyLeaguePanel" },
+            { "MyLeagueTabScript.MyLeagueBunusSteam", "MyLeaguePanel" }, { "MyLeagueTabScript.NextLeagueName", "MyLeaguePanel" },
+            { "MyLeagueTabScript.NextLeagueIcon", "MyLeaguePanel" }, { "MyLeagueTabScript.NextLeagueBonusGold", "MyLeaguePanel" },
+            { "MyLeagueTabScript.NextLeagueBonusSteam", "MyLeaguePanel" }, { "MyLeagueTabScript.LeaguesPassedContent", "MyLeaguePanel" },
+            { "MyLeagueTabScript.MyLeagueScrollOptimizer", "MyLeaguePanel" },
+        };
 
         // Scroll views whose content carries the layout their code asks of it.
         private static readonly Dictionary<string, Type> ScrollContents = new Dictionary<string, Type>

@@ -404,25 +404,35 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void APlayerInLeagueOneOrTwoSeesTheLeaguesTableWithTheirOwnRowAndTheLeaguesPassed()
+        public void APlayerSeesTheLeaguesLevelsInLeagueZeroAndInLeagueOneOrTwoTheLeaguesTableWithTheirOwnRowAndTheLeaguesPassed()
         {
             using (var world = ScreenWorld.Home())
             {
                 var panel = Share.PrimaryScenes.InfoAndRatings.Layer.LeaderboardPanel;
+                bool Shown(Component part) => part.gameObject.activeInHierarchy;
+                // In no league yet, the leagues' levels show.
+                Object.FindObjectOfType<HomeSceneLayer>().OnRatings();
+                world.RunUntil(() => Shown(panel.MyLeaguePanel.MainText));
+                Assert.True(Shown(panel.MyLeaguePanel.ElectricLeagueRating));
                 foreach (var league in new[] { 1, 2 })
                 {
+                    Share.PrimaryScenes.InfoAndRatings.Layer.Header.OnClose();
+                    world.RunUntil(() => Share.UiEngine.Scenes.TopScene is HomeScene);
                     world.Client.Debug.SetRating(league * 1000 + 500);
                     world.RunUntil(() => Share.User.League == league);
                     Object.FindObjectOfType<HomeSceneLayer>().OnRatings();
                     // The league just reached shows first; its button opens the league's table.
+                    Assert.True(Shown(panel.MyLeaguePanel.LeagueName));
                     panel.MyLeaguePanel.OnLeagueChangedOk();
                     world.RunUntil(() => !panel.LoadingContentPanel.activeSelf);
-                    Assert.Equal(Share.User.Id, Rows(panel.MyLeaguePanel.MyLeagueScrollOptimizer).Single().Content.Id);
-                    Share.PrimaryScenes.InfoAndRatings.Layer.Header.OnClose();
-                    world.RunUntil(() => Share.UiEngine.Scenes.TopScene is HomeScene);
+                    var row = Rows(panel.MyLeaguePanel.MyLeagueScrollOptimizer).Single();
+                    Assert.Equal(Share.User.Id, row.Content.Id);
+                    Assert.True(Shown(row) && Shown(panel.MyLeaguePanel.MyLeagueName));
                 }
                 // In league 2, league 1 is listed as passed.
-                Assert.Equal(1, panel.MyLeaguePanel.LeaguesPassedContent.GetChild(0).GetComponentInChildren<LeagueIcon>().League);
+                var passed = panel.MyLeaguePanel.LeaguesPassedContent.GetChild(0).GetComponentInChildren<LeagueIcon>();
+                Assert.Equal(1, passed.League);
+                Assert.True(Shown(passed));
                 Assert.Empty(world.Exceptions);
             }
         }
