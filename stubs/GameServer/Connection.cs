@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
+using System.Threading.Tasks;
 using Common.Net;
 using Common.Nexus;
 
@@ -19,6 +20,7 @@ namespace GameServer
         private readonly ILogger _log;
         private State _state;
         private byte[] _authKey;
+        private Task _calls = Task.CompletedTask;
 
         public Player Player;
 
@@ -32,7 +34,7 @@ namespace GameServer
         public void Start()
         {
             _connection.Data += Received;
-            _connection.Closed += () => { lock (_server.World) _server.World.Left(this); };
+            _connection.Closed += () => Then(() => _server.World.Left(this));
             _connection.Start();
         }
 
@@ -63,7 +65,7 @@ namespace GameServer
             while ((frame = PacketProcessor.Parse(reader)) != null)
                 frames.Add(frame);
             reader.Consume();
-            lock (_server.World)
+            Then(() =>
             {
                 foreach (var f in frames)
                 {
@@ -80,7 +82,16 @@ namespace GameServer
                         _log.Error("Packet {0} failed: {1}", code, e);
                     }
                 }
-            }
+            });
+        }
+
+        /// <summary>
+        /// Runs in order, off the socket's thread: a call that sends to another player takes that
+        /// player's socket, whose thread must not be waiting for the world meanwhile.
+        /// </summary>
+        private void Then(Action calls)
+        {
+            _calls = _calls.ContinueWith(_ => { lock (_server.World) calls(); });
         }
 
         private void Process(int code, ByteReader reader)

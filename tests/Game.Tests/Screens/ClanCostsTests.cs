@@ -80,11 +80,11 @@ namespace Game.Tests.Screens
             using (var world = ScreenWorld.Home())
             {
                 var mate = SocialScreenTests.ClanWithMate(world);
-                mate.Clan.ChatMessage("on my way");
-                world.RunUntil(() => world.Client.Clan.Chat.Any());
+                // At once, each call sending to the other player; then the mate's join line and his line.
                 world.Client.Clan.Mail("muster at dawn", r => { });
-                world.RunUntil(() => world.Client.Mail.Generic.Any());
-                Assert.Equal((1, 1), (world.Client.Mail.Generic.Unread, world.Client.Clan.Chat.Unread));
+                mate.Clan.ChatMessage("on my way");
+                world.RunUntil(() => world.Client.Clan.Chat.Count() == 2 && world.Client.Mail.Generic.Any());
+                Assert.Equal((1, 2), (world.Client.Mail.Generic.Unread, world.Client.Clan.Chat.Unread));
 
                 Object.FindObjectOfType<HomeSceneLayer>().OnJournal();
                 Object.FindObjectOfType<JournalLayer>().OnMail(true);
