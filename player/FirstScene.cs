@@ -214,6 +214,12 @@ namespace Player
             { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanWarsMemeber), row => ((BelriNex.Unity.Game.Ui.ClanWar.ClanWarsMemeber)row).OnMemberPlaceClick },
         };
 
+        // Buttons that their prefab wires to a method of the object holding them (a unit panel's own button).
+        private static readonly Dictionary<string, Func<object, UnityEngine.Events.UnityAction>> Pressed = new Dictionary<string, Func<object, UnityEngine.Events.UnityAction>>
+        {
+            { "WeaponPanelScript.ThisButton", panel => ((WeaponPanelScript)panel).OnButton },
+        };
+
         // Panels whose prefab puts their tabs in one toggle group, each tab calling its handler when it changes.
         private static readonly Dictionary<Type, Func<Component, (Toggle, UnityEngine.Events.UnityAction<bool>)[]>> Tabbed = new Dictionary<Type, Func<Component, (Toggle, UnityEngine.Events.UnityAction<bool>)[]>>
         {
@@ -476,6 +482,8 @@ namespace Player
                     foreach (var part in Parts.TryGetValue(field.Name, out var parts) ? parts : Type.EmptyTypes)
                         Add(Child(child, part.Name), part, depth + 1);
                     value = type == typeof(GameObject) ? child : (object)Add(child, type, depth + 1);
+                    if (value is Button button && Pressed.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var press))
+                        UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, press(target));
                     if (value is ScrollRect scrollView && ScrollContents.TryGetValue(field.Name, out var layout))
                         Add(scrollView.content.gameObject, layout, depth + 2);
                 }

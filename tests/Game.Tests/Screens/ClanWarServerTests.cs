@@ -64,7 +64,7 @@ namespace Game.Tests.Screens
                 Assert.Equal(PlainConfig.Melee, Assert.Single(Share.Client.Clan.War.Reserve).DescriptionId);
 
                 reserve.PrefsButtonClick();
-                reserve.PrefsPanel.UnitsContent.GetChild(0).GetComponent<WeaponPanelScript>().OnButton();
+                reserve.PrefsPanel.UnitsContent.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton.onClick.Invoke();
                 var priorities = Share.User.ClanReservePriorities;
                 Assert.NotEqual(0, priorities);
                 // The settings' debug button empties the reserve.
