@@ -1,16 +1,22 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Reflection;
 using BelriNex.Model.Clan;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.ClanWar;
 using BelriNex.Unity.Game.Ui.Home;
 using Game.Tests.Services;
 using GameServer;
+using Unity.GameEngine;
+using Unity.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -41,6 +47,26 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => profile != null && war != null);
                 Assert.Equal(1, profile.ClanWarAttacks);
                 Assert.Equal(Share.User.Id, Assert.Single(war.Battles.Value).Attacker);
+
+                // Back on the war screen its shield and its ratings show the clan's points.
+                world.RunUntil(() => Share.Scenes.TopScene is LayeredScene<BattleCompleteLayer>);
+                Object.FindObjectOfType<BattleCompleteLayer>().OnCloseClick();
+                var points = Share.Client.Clan.War.ParticipantPoints(0).ToString();
+                var attack = Object.FindObjectOfType<ClanWarsAttackLayer>();
+                world.RunUntil(() => attack.ClanShields.GetComponentsInChildren<ClanShieldPanel>()[0].Rating.text == points);
+                world.RunUntil(() => world.Client.Info.Clan.Has(other.User.Clan));
+                attack.OnRatingsButtonClick();
+                var panel = Object.FindObjectOfType<ClanWarsRatingsLayer>().WarInfoPanel;
+                world.RunUntil(() => panel.Clans[0].Row.Points.text == points);
+                Assert.Equal("Red Fox", panel.Clans[0].Row.Name.text);
+                Assert.Equal(Share.ConfigCity.Raid.GetClanWarReward(0, 1).Key.ToString(), panel.Clans[0].Reward.text);
+                var row = panel.Scroll.GetComponentsInChildren<ClanWarsMemeber>().Single();
+                Assert.Equal(points, row.AttackRating.text);
+                // The defender's row in his clan opens the battles menu with the battle.
+                panel.Clans.First(c => c.Clan == other.User.Clan).GetComponent<Button>().onClick.Invoke();
+                panel.Scroll.GetComponentsInChildren<ClanWarsMemeber>().Single().GetComponent<Button>().onClick.Invoke();
+                var menu = Object.FindObjectOfType<ClanBattlesMenuLayer>();
+                Assert.Equal(new[] { true, false }, menu.Battles.Take(2).Select(b => b.gameObject.activeSelf));
                 Assert.Empty(world.Exceptions);
             }
         }
@@ -110,6 +136,17 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => Share.Client.Clan.WarNow && other.Clan.WarNow);
                 Assert.Equal(new[] { war }, Share.Client.Clan.War.PastWars);
                 Assert.Equal(new[] { war }, other.Clan.War.PastWars);
+
+                // The ratings' left arrow shows it, once the screen has loaded it, as a past war of its day.
+                BelriNex.Model.ClanWar.ClanWar past = null;
+                other.Info.RequestClanWarProfile(war, w => past = w);
+                world.RunUntil(() => past != null && Share.PrimaryScenes.ClanWars.MyClanWar?.Id == Share.Client.Clan.War.Id);
+                Object.FindObjectOfType<ClanWarsAttackLayer>().OnRatingsButtonClick();
+                var panel = Object.FindObjectOfType<ClanWarsRatingsLayer>().WarInfoPanel;
+                world.RunUntil(() => ClanWarClientUtils.PastWarsInfos[0].Key != null);
+                panel.OnLeft();
+                Assert.Equal((past.Info.End - TimeSpan.FromHours(12)).ToString("d", CultureUtils.CultureInfo), panel.DateText.text);
+                Assert.True(panel.RightButton.activeSelf && !panel.LeftButton.activeSelf);
                 Assert.Empty(world.Exceptions);
             }
         }
