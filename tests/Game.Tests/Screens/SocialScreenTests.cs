@@ -179,7 +179,7 @@ namespace Game.Tests.Screens
                 BunkerBuilt(world);
 
                 Object.FindObjectOfType<HomeSceneLayer>().OnClanOverview();
-                var panel = FoundClan(world, "fox");
+                var panel = FoundClan(world, "fox", other.User.Clan);
                 world.RunUntil(() => panel.ClanAffiliationButton.activeSelf);
                 Assert.Equal("Red Fox", panel.ClanName.text);
                 panel.OnClanAffiliationButton();
@@ -199,7 +199,7 @@ namespace Game.Tests.Screens
                 other.Clan.Create(new ClanOptions { Name = "Blue Owl", Icon = 3, Open = true }, r => { });
                 world.RunUntil(() => other.User.Clan.Valid);
                 Object.FindObjectOfType<HomeSceneLayer>().OnClanOverview();
-                var panel = FoundClan(world, "owl");
+                var panel = FoundClan(world, "owl", other.User.Clan);
                 // What the client holds of him says Blue Owl.
                 world.RunUntil(() => MemberRow(panel, other.User.Id) != null && world.Client.Info.User.Get(other.User.Id, false).Clan.Valid);
 
@@ -208,21 +208,22 @@ namespace Game.Tests.Screens
                 other.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2, Open = true }, r => { });
                 world.RunUntil(() => other.User.Clan.Valid);
                 Object.FindObjectOfType<InfoAndRatingsLayer>().Header.OnBack();
-                FoundClan(world, "fox");
+                FoundClan(world, "fox", other.User.Clan);
                 world.RunUntil(() => MemberRow(panel, other.User.Id)?.User.ClanInfo != null && MemberRow(panel, other.User.Id).User.UserInfo.Valid());
 
                 Assert.Equal("Red Fox", MemberRow(panel, other.User.Id).User.Clanname.text);
             }
         }
 
-        // The first clan the shown search finds for the words, its row tapped: the clan's panel.
-        private static ClanInfoPanel FoundClan(ScreenWorld world, string words)
+        // The clan's row in what the shown search finds for the words, tapped: the clan's panel.
+        private static ClanInfoPanel FoundClan(ScreenWorld world, string words, Common.Nexus.ObjectId clan)
         {
             var search = Object.FindObjectOfType<ClanSearchScript>();
             search.SearchString.text = words;
             search.OnSearchButtonClick();
-            world.RunUntil(() => search.ScrollOptimizer.ScrollRect.content.GetComponentInChildren<LeaderboardItem>() != null);
-            search.ScrollOptimizer.ScrollRect.content.GetComponentInChildren<LeaderboardItem>().GetComponent<Button>().onClick.Invoke();
+            LeaderboardItem Row() => search.ScrollOptimizer.ScrollRect.content.GetComponentsInChildren<LeaderboardItem>().FirstOrDefault(r => r.Content.Id == clan);
+            world.RunUntil(() => Row() != null);
+            Row().GetComponent<Button>().onClick.Invoke();
             return Object.FindObjectOfType<InfoAndRatingsLayer>().ClanInfoPanel;
         }
 
