@@ -122,7 +122,8 @@ namespace Game.Tests.Screens
                 var gems = (int)Share.City.Resources.Value.Gems;
                 Object.FindObjectOfType<GetResourcesLayer>().OnOkButtonClick();
                 User profile = null;
-                other.Info.RequestUserProfile(Share.User.Id, u => profile = u);
+                // Asked on the collecting player's own connection, so after the collect.
+                world.Client.Info.RequestUserProfile(Share.User.Id, u => profile = u);
                 world.RunUntil(() => profile != null && other.User.City.Resources.ClanWarReward != null);
 
                 Assert.Equal(gems + Share.ConfigCity.Raid.GetClanWarReward(0, 1).Key, (int)Share.City.Resources.Value.Gems);
