@@ -132,11 +132,13 @@ namespace GameServer
             player.User.Pve.Enter(DateTime.UtcNow);
             player.User.Complete(DateTime.UtcNow);
             player.User.Offers.Entered(player.User);
+            if (player.Clan != null)
+                player.User.ChangeClan(player.Clan.Id, player.Rank, player.Clan.Model.War.End);
             SendCity(player, clientTime);
             connection.Send(1, 4, 3472063381u, null);
             SendMail(player, player.Mail.Where(m => mail == null || !mail.Contains(m.Id)));
             if (player.Clan != null)
-                SendClan(player);
+                SendClan(player, true);
         }
 
         /// <summary>

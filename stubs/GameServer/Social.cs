@@ -380,14 +380,16 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The player's clan, rank, chat and war status (a clan that never fought has one too), on joining and on entering.
+        /// The player's clan and rank (on entering, the city has them: a clan change would mark its chat read),
+        /// chat and war status (a clan that never fought has one too), on joining and on entering.
         /// </summary>
-        private void SendClan(Player player)
+        private void SendClan(Player player, bool entering = false)
         {
             var clan = player.Clan;
             var war = clan.Model.War;
             player.User.ChangeClan(clan.Id, player.Rank, war.End);
-            player.Connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(war.End); });
+            if (!entering)
+                player.Connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(war.End); });
             var interactive = clan.Model.InteractiveMessages;
             player.Connection.Send(17, 4, 17060148u, w =>
             {

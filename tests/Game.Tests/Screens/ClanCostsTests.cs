@@ -75,7 +75,7 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void ReadMailAndClanLinesStayReadAfterANewStart()
+        public void MailAndClanLinesStayUnreadOrReadAfterANewStart()
         {
             using (var world = ScreenWorld.Home())
             {
@@ -84,6 +84,9 @@ namespace Game.Tests.Screens
                 world.Client.Clan.Mail("muster at dawn", r => { });
                 mate.Clan.ChatMessage("on my way");
                 world.RunUntil(() => world.Client.Clan.Chat.Count() == 2 && world.Client.Mail.Generic.Any());
+                Assert.Equal((1, 2), (world.Client.Mail.Generic.Unread, world.Client.Clan.Chat.Unread));
+                world.Restart();
+                world.RunUntil(() => world.Client.Mail.Generic.Any() && world.Client.Clan.Chat.Count() == 2);
                 Assert.Equal((1, 2), (world.Client.Mail.Generic.Unread, world.Client.Clan.Chat.Unread));
 
                 Object.FindObjectOfType<HomeSceneLayer>().OnJournal();
