@@ -180,10 +180,7 @@ namespace GameServer
                         break;
                     if (requester.Clan == clan && requester.Connection != null)
                         SendClan(requester);
-                    var replaced = Message(MessageType.ClanChatJoinRequest, requester, line.MakeHeader().Text, w => { w.WriteObjectId(clan.Id); w.WriteObjectId(player.Id); });
-                    replaced = new StoredMessage(line.Id, line.Time, replaced.Data);
-                    clan.Model.ReplaceMessage(replaced);
-                    ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(replaced));
+                    Replace(clan, line, Message(MessageType.ClanChatJoinRequest, requester, line.MakeHeader().Text, w => { w.WriteObjectId(clan.Id); w.WriteObjectId(player.Id); }));
                     break;
                 case 10 when clan != null:
                     var text = reader.ReadString();
@@ -248,16 +245,13 @@ namespace GameServer
                     asker.Connection?.Send(17, 8, 4127266885u, w => { w.WriteObjectId(player.Id); w.Write7BitEncodedInt(unit); w.Write7BitEncodedInt(player.User.City.Research.UnitLevel(unit)); });
                     var help = clan.Model.InteractiveMessages.Commit(player.Id, helpLine.Id, weight);
                     clan.Model.Donation(player.Id, asker.Id, weight);
-                    var progress = Message(MessageType.ClanChatHelpRequest, asker, helpLine.MakeHeader().Text, w =>
+                    Replace(clan, helpLine, Message(MessageType.ClanChatHelpRequest, asker, helpLine.MakeHeader().Text, w =>
                     {
                         w.WriteObjectId(clan.Id);
                         w.Write7BitEncodedInt(help.Used);
                         w.Write7BitEncodedInt(help.Total);
                         w.WriteArray(help.Donated, UserDonationsIo.WriteUserDonations);
-                    });
-                    progress = new StoredMessage(helpLine.Id, helpLine.Time, progress.Data);
-                    clan.Model.ReplaceMessage(progress);
-                    ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(progress));
+                    }));
                     break;
                 case 13:
                     Unlocked(player.User, reader);
@@ -387,9 +381,11 @@ namespace GameServer
         {
             var clan = player.Clan;
             var war = clan.Model.War;
-            player.User.ChangeClan(clan.Id, player.Rank, war.End);
             if (!entering)
+            {
+                player.User.ChangeClan(clan.Id, player.Rank, war.End);
                 player.Connection.Send(17, 3, 2171550035u, w => { InfoIo.WriteClanInfo(w, clan.Info); w.Write7BitEncodedInt((int)player.Rank); w.WriteDateTime(war.End); });
+            }
             var interactive = clan.Model.InteractiveMessages;
             player.Connection.Send(17, 4, 17060148u, w =>
             {
@@ -463,6 +459,14 @@ namespace GameServer
             message = clan.Model.AddChatMessage(message);
             ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(message));
             return message;
+        }
+
+        // A kept line given the message's body, under the line's id and time.
+        private void Replace(Clan clan, StoredMessage line, StoredMessage message)
+        {
+            message = new StoredMessage(line.Id, line.Time, message.Data);
+            clan.Model.ReplaceMessage(message);
+            ToMembers(clan, 5, 4219856271u, w => w.WriteStoredMessage(message));
         }
 
         // A help request's or a gift's count, by its line's id.
