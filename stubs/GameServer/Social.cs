@@ -166,6 +166,7 @@ namespace GameServer
                     var rejectSerial = reader.Read7BitEncodedInt();
                     var invitation = Invitation(player, reader.Read7BitEncodedLong());
                     Reply(connection, rejectSerial, invitation.Data == null ? ClanReply.InvitationRequired : ClanReply.Success);
+                    player.Mail.Remove(invitation);
                     if (invitation.Data != null && Players.TryGetValue(invitation.MakeHeader().From, out var inviter))
                         Deliver(inviter, Message(MessageType.MailInviteRejected, player, string.Empty, w => w.WriteObjectId(InvitedTo(invitation))));
                     break;
@@ -180,7 +181,14 @@ namespace GameServer
                         break;
                     if (requester.Clan == clan && requester.Connection != null)
                         SendClan(requester);
-                    Replace(clan, line, Message(MessageType.ClanChatJoinRequest, requester, line.MakeHeader().Text, w => { w.WriteObjectId(clan.Id); w.WriteObjectId(player.Id); }));
+                    // An accepted request's line goes, the join line tells it; a rejected one reads who rejected it.
+                    if (requester.Clan != clan)
+                        Replace(clan, line, Message(MessageType.ClanChatJoinRequest, requester, line.MakeHeader().Text, w => { w.WriteObjectId(clan.Id); w.WriteObjectId(player.Id); }));
+                    else
+                    {
+                        clan.Model.DeleteMessage(line.Id);
+                        ToMembers(clan, 6, 4273075721u, w => w.Write7BitEncodedLong(line.Id));
+                    }
                     break;
                 case 10 when clan != null:
                     var text = reader.ReadString();
@@ -333,6 +341,8 @@ namespace GameServer
             var reply = Joined(player, clan, invitation.Data != null ? invitation.MakeHeader().From : ObjectId.None);
             if (reply == ClanReply.InvitationRequired)
                 Post(clan, Message(MessageType.ClanChatJoinRequest, player, string.Empty, w => w.WriteObjectId(clan.Id)));
+            else if (reply == ClanReply.Success)
+                player.Mail.Remove(invitation);
             return reply;
         }
 

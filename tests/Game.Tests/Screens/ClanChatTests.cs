@@ -106,6 +106,10 @@ namespace Game.Tests.Screens
                 From(owl).OnReject();
                 world.RunUntil(() => owl.Mail.Generic.Any());
                 Assert.Equal((int)MessageType.MailInviteRejected, owl.Mail.Generic.Single().Header.Type);
+                From(owl).OnReject();
+                bool Refused() => Object.FindObjectsOfType<TextMeshProUGUI>().Any(t => t.text == "This invitation is no longer valid.");
+                world.RunUntil(Refused);
+                Assert.True(Refused());
                 From(fox).OnAccept();
                 world.RunUntil(() => Share.User.Clan.Valid);
                 Assert.Equal(fox.User.Clan, Share.User.Clan);
@@ -129,7 +133,10 @@ namespace Game.Tests.Screens
                 row.OnAcceptButtonClick();
                 world.RunUntil(() => owl.User.Clan.Valid);
                 Assert.Equal(Share.User.Clan, owl.User.Clan);
-                Row(world, "joined the clan.");
+                // Only the join line, which tells who accepted, is left.
+                string[] Lines() => Share.PrimaryScenes.Chat.ClanMessagesContent.GetComponentsInChildren<ChatMessage>().Select(r => r.MessageText.text).ToArray();
+                world.RunUntil(() => Lines().Length == 1 && Lines()[0].StartsWith("was accepted by"));
+                Assert.StartsWith("was accepted by", Lines().Single());
 
                 var bat = world.Another();
                 bat.Clan.Join(Share.User.Clan, 0, r => { });
@@ -137,6 +144,7 @@ namespace Game.Tests.Screens
                 row.OnRejectButtonClick();
                 world.RunUntil(() => !Share.PrimaryScenes.Chat.ClanMessagesContent.GetComponentsInChildren<ChatMessage>().Any(r => r.JoinRequestButtons.activeSelf));
                 Assert.True(bat.User.Clan.Empty);
+                Assert.StartsWith("The request was rejected by", row.MessageText.text);
                 Assert.Empty(world.Exceptions);
             }
         }
