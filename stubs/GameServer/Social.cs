@@ -398,13 +398,13 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Joining wars puts the clan, when it isn't at war, into a war day with another clan it
-        /// holds that isn't either; the war status goes to the members of both.
+        /// Joining wars puts the clan, when it isn't at war, into a war day with another clan in
+        /// wars that isn't at war either; the war status goes to the members of both.
         /// </summary>
         private void StartWar(Clan clan)
         {
             var now = DateTime.UtcNow;
-            var enemy = _clans.Values.FirstOrDefault(c => c != clan && c.Model.Members.Count > 0 && c.Model.War.End <= now);
+            var enemy = _clans.Values.FirstOrDefault(c => c != clan && c.Model.Options.War && c.Model.Members.Count > 0 && c.Model.War.End <= now);
             if (clan.Model.War.End > now || enemy == null)
                 return;
             var end = now + ClanWarUtils.DayLength(DebugWars);

@@ -84,8 +84,8 @@ namespace GameServer
 
         /// <summary>
         /// A war's end: it is finished, and each clan completes it with its place in the war by
-        /// points and its place among the clans in wars by its war rating after it; each member
-        /// gets the reward of the clan's league and place.
+        /// points and its place among the clans in wars by its war rating after it, and keeps it as
+        /// a past war; each member gets the reward of the clan's league and place.
         /// </summary>
         private void EndWar(War war)
         {
@@ -102,6 +102,7 @@ namespace GameServer
                 int oldLeague = status.League, oldPlace = status.PlaceInRating;
                 var reward = Config.Raid.GetClanWarReward(oldLeague, places[i]);
                 sides[i].Model.WarCompleted(1 + ratings.Values.Count(r => r > ratings[sides[i]]), places[i], points[i], DebugWars);
+                sides[i].Model.SetWar(ObjectId.None, status.End);
                 foreach (var member in MembersOf(sides[i]))
                 {
                     var mine = (MineLevel)Config.Building[SpecialBuilding.GoldMine].MaxLevelAt(member.User.HqLevel);

@@ -105,17 +105,22 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
-        public void AtAWarsEndEachMemberIsOfferedTheRewardAndTheClansNextWarHoldsItAsAPastWar()
+        public void AtAWarsEndEachMemberIsOfferedTheRewardAndTheClanBetweenWarsHasItsReserveAndTheWarAsAPastWar()
         {
             using (var world = ScreenWorld.Home())
             {
-                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
+                // A clan out of wars, the first one held, stays out of the war.
+                var third = world.Another();
+                third.Clan.Create(new ClanOptions { Name = "Blue Jay", Icon = 1 }, r => { });
+                world.RunUntil(() => third.User.Clan.Valid);
+                world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2, War = true }, r => { });
                 var other = world.Another();
                 other.Clan.Create(new ClanOptions { Name = "Grey Owl", Icon = 3 }, r => { });
                 world.RunUntil(() => Share.User.Clan.Valid && other.User.Clan.Valid);
                 other.Clan.ChangeOptions(new ClanOptions { Name = "Grey Owl", Icon = 3, War = true }, r => { });
                 world.RunUntil(() => Share.Client.Clan.WarNow);
                 var war = Share.Client.Clan.War.Id;
+                Assert.False(third.Clan.WarNow);
 
                 WarOver(world);
                 world.RunUntil(() => Object.FindObjectOfType<GetResourcesLayer>() != null);
@@ -130,24 +135,26 @@ namespace Game.Tests.Screens
                 Assert.Null(Share.City.Resources.ClanWarReward);
                 Assert.Null(profile.City.Resources.ClanWarReward);
                 Assert.Equal(1, Share.Client.Clan.War.TotalWars);
-                // Out of wars after one without points, the clan joins again from the home's button.
+                Assert.Equal(new[] { war }, Share.Client.Clan.War.PastWars);
+                // Out of wars after one without points, the clan joins again from the home's button;
+                // no other clan is in wars, so its reserve opens and stays.
                 var dialog = MessageBoxLayer.Instantiate();
                 Object.FindObjectOfType<HomeClanWarsBlock>().OnClanBattle();
                 dialog.OnAction();
-                world.RunUntil(() => Share.Client.Clan.WarNow && other.Clan.WarNow);
-                Assert.Equal(new[] { war }, Share.Client.Clan.War.PastWars);
-                Assert.Equal(new[] { war }, other.Clan.War.PastWars);
+                world.RunUntil(() => Object.FindObjectOfType<ClanWarsNoWarLayer>() != null);
+                Object.FindObjectOfType<ClanWarsNoWarLayer>().OnReserveButtonClick();
+                world.Frames(2);
+                Assert.IsType<LayeredScene<ClanWarsReserveLayer>>(Share.Scenes.TopScene).Layer.Header.OnClose();
 
-                // The ratings' left arrow shows it, once the screen has loaded it, as a past war of its day.
+                // The ratings show it, once the screen has loaded it, as a past war of its day.
                 BelriNex.Model.ClanWar.ClanWar past = null;
                 other.Info.RequestClanWarProfile(war, w => past = w);
-                world.RunUntil(() => past != null && Share.PrimaryScenes.ClanWars.MyClanWar?.Id == Share.Client.Clan.War.Id);
-                Object.FindObjectOfType<ClanWarsAttackLayer>().OnRatingsButtonClick();
+                world.RunUntil(() => past != null);
+                Object.FindObjectOfType<ClanWarsNoWarLayer>().OnRatingsButtonClick();
                 var panel = Object.FindObjectOfType<ClanWarsRatingsLayer>().WarInfoPanel;
                 world.RunUntil(() => ClanWarClientUtils.PastWarsInfos[0].Key != null);
-                panel.OnLeft();
                 Assert.Equal((past.Info.End - TimeSpan.FromHours(12)).ToString("d", CultureUtils.CultureInfo), panel.DateText.text);
-                Assert.True(panel.RightButton.activeSelf && !panel.LeftButton.activeSelf);
+                Assert.True(panel.WarInfoRoot.activeSelf);
                 Assert.Empty(world.Exceptions);
             }
         }

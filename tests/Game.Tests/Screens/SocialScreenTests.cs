@@ -288,7 +288,7 @@ namespace Game.Tests.Screens
         {
             world.Client.Clan.Create(new ClanOptions { Name = "Red Fox", Icon = 2 }, r => { });
             var other = world.Another();
-            other.Clan.Create(new ClanOptions { Name = "Grey Owl", Icon = 3 }, r => { });
+            other.Clan.Create(new ClanOptions { Name = "Grey Owl", Icon = 3, War = true }, r => { });
             world.RunUntil(() => Share.User.Clan.Valid && other.User.Clan.Valid);
 
             var dialog = MessageBoxLayer.Instantiate();
