@@ -508,7 +508,7 @@ namespace BelriNex.Unity.Game.Ui
 			_updateAction = () =>
 			{
 				var cost = Share.City.Buildings.Cost(building.Description, building.Level + 1) * count;
-				var result = Share.CityService.Upgrade(building.Index);
+				var result = Share.CityService.Upgrade(building.Index, false);
 				var resources = Share.City.Resources.Value;
 				// NoResources is added from the local resource count on top of whatever flags
 				// Upgrade returned. The count multiplier is applied to the cost first.
