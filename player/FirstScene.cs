@@ -69,7 +69,9 @@ namespace Player
             { "LevelPanel", new[] { typeof(Image) } },
             { "RequirementText", new[] { typeof(TextMeshProUGUI) } },
             { "ClanShieldPrefab", new[] { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanShieldPanel) } },
-            { "IslandsPrefab", new[] { typeof(BelriNex.Unity.Game.Components.ClanWar.ClanWarVictimIslands) } }, { "UserInfoPrefab", new[] { typeof(UserLabelScript) } },
+            { "IslandsPrefab", new[] { typeof(BelriNex.Unity.Game.Components.ClanWar.ClanWarVictimIslands) } },
+            { "UserInfoPrefab", new[] { typeof(UserLabelScript), typeof(BelriNex.Unity.Game.Components.ClanWar.ClanWarUserIcon) } },
+            { "HintClan", new[] { typeof(AnimScaleUp) } }, { "HintPlayer", new[] { typeof(AnimScaleUp) } }, { "RulePanelPrefab", new[] { typeof(TextMeshProUGUI) } },
             // The chat's text styles, whose colours the chat rows take.
             { "ChatMessage", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessageRed", new[] { typeof(TextMeshProUGUI) } }, { "ChatMessageGreen", new[] { typeof(TextMeshProUGUI) } },
             { "ChatUserName", new[] { typeof(TextMeshProUGUI) } }, { "ChatUserNameGreen", new[] { typeof(TextMeshProUGUI) } },
@@ -159,6 +161,8 @@ namespace Player
             // A war's clans (the player's and ClanWarShieldAnimator.ClanCount enemies), the war divisions (1..ClanWarStatus.MaxLeague),
             // a member's battles with the player (two attacks each way).
             { "Clans", 4 }, { "Divisions", 5 }, { "Battles", 4 },
+            // The islands buildings stand on, one of each size (the war map's defenders stand on their HQ's).
+            { "IslandSize2", 1 }, { "IslandSize3", 1 }, { "IslandSize4", 1 }, { "IslandSize5", 1 },
         };
 
         // Objects that sit in a scroll view (ScrollRect / Viewport / object), as their code looks
@@ -226,6 +230,7 @@ namespace Player
             { typeof(BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem), row => ((BelriNex.Unity.Game.Ui.Scroll.LeaderboardItem)row).OnRowClick },
             { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanWithRating), row => ((BelriNex.Unity.Game.Ui.ClanWar.ClanWithRating)row).OnClick },
             { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanWarsMemeber), row => ((BelriNex.Unity.Game.Ui.ClanWar.ClanWarsMemeber)row).OnMemberPlaceClick },
+            { typeof(BelriNex.Unity.Game.Components.ClanWar.ClanWarUserIcon), icon => ((BelriNex.Unity.Game.Components.ClanWar.ClanWarUserIcon)icon).OnClickButton },
         };
 
         // Buttons that their prefab wires to a method of the object holding them (a unit panel's own button).
@@ -243,6 +248,13 @@ namespace Player
             { typeof(BelriNex.Unity.Game.Ui.ClanWar.ClanWarsRatingsLayer), c => { var l = (BelriNex.Unity.Game.Ui.ClanWar.ClanWarsRatingsLayer)c; return new (Toggle, UnityEngine.Events.UnityAction<bool>)[] {
                 (l.WarInfoTab, l.OnWarInfoTabChanged), (l.DivisionsInfoTab, l.OnDivisionInfoTabChanged) }; } },
         };
+
+        // The war map's islands a clan shows (its icons' scales are set for eight, ClanWarUserIconComponent),
+        // in two rows, far enough apart that a tap (2 units each way, IsClickToIsland) finds one island only,
+        // and the distance between the clans' centres.
+        private const int WarIslands = 8;
+        private const float IslandsApart = 5f;
+        private const float ClansApart = 20f;
 
         // The server stand-in's trap and wall (PlainConfig.Trap, PlainConfig.Wall), which a tap picks by their model's collider.
         private static readonly int[] Tapped = { 10, 9 };
@@ -387,6 +399,25 @@ namespace Player
             return movie;
         }
 
+        // The war map: each of its three clans' islands in two rows round the clan's centre island, the
+        // clans side by side, each under a camera of its own and all three under the overview's (the
+        // cameras within CameraController's distances).
+        private static void LayOut(BelriNex.Unity.Game.Components.ClanWar.ConfigIslandPosition layout)
+        {
+            var look = Quaternion.Euler(45f, 0f, 0f);
+            for (var side = 0; side < 3; ++side)
+            {
+                var clan = layout.GetClanData(side);
+                clan.CenterIslandPosition = new Vector3(side * ClansApart, 0f, 0f);
+                clan.IslandsPosition = Enumerable.Range(0, WarIslands).Select(i => clan.CenterIslandPosition
+                    + new Vector3(i % (WarIslands / 2) - (WarIslands / 2 - 1) / 2f, 0f, i / (WarIslands / 2) - 0.5f) * IslandsApart).ToArray();
+                clan.CameraPosition = clan.CenterIslandPosition + look * new Vector3(0f, 0f, -24f);
+                clan.CameraRotation = look;
+            }
+            layout.CameraPosition = layout.Clan2.CenterIslandPosition + look * new Vector3(0f, 0f, -40f);
+            layout.CameraRotation = look;
+        }
+
         private static Object Asset(Type type)
         {
             var asset = ScriptableObject.CreateInstance(type);
@@ -506,6 +537,8 @@ namespace Player
                     // An asset is a whole of its own: its fields are filled as its holder's are.
                     value = ScriptableObject.CreateInstance(type);
                     Fill(value, null, depth);
+                    if (value is BelriNex.Unity.Game.Components.ClanWar.ConfigIslandPosition layout)
+                        LayOut(layout);
                 }
                 else if (type == typeof(Material))
                     value = new Material((Shader)null);

@@ -47,6 +47,7 @@ namespace Game.Tests.Screens
                 Assert.True(layer.DivisionsInfoPanel.InfoPanel.activeInHierarchy);
                 Assert.False(layer.DivisionsInfoPanel.MyClanPanel.activeSelf);
                 Assert.Equal(6, layer.DivisionsInfoPanel.RulesContainer.childCount);
+                Assert.Equal("Clan wars last several days. Each member can attack twice per war.", layer.DivisionsInfoPanel.RulesContainer.GetChild(0).GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
                 Assert.Empty(world.Exceptions);
             }
         }

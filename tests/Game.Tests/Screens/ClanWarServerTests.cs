@@ -6,6 +6,7 @@ using BelriNex.Model.Clan;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Common;
+using BelriNex.Unity.Game.Components.ClanWar;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.ClanWar;
@@ -32,8 +33,23 @@ namespace Game.Tests.Screens
                 var other = SocialScreenTests.AtWar(world);
                 world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Melee], 1, 20);
                 var scene = Share.PrimaryScenes.BattleScene;
-                Share.PrimaryScenes.ClanWars.Attack(other.User.Id);
+                // The enemy's shield picks his clan, with the hint to pick a member; his island shows on
+                // screen, and its tap opens his menu, whose attack fights him.
+                var attack = Object.FindObjectOfType<ClanWarsAttackLayer>();
+                var shield = attack.ClanShields.GetComponentsInChildren<ClanShieldPanel>()[1];
+                // A war update (the reserve emptied, as the settings' debug button does) sets his shield once his clan is known.
+                world.RunUntil(() => world.Client.Info.Clan.Has(other.User.Clan));
+                Share.Client.Clan.ResetReserve();
+                world.RunUntil(() => shield.Name.text == "Grey Owl");
+                shield.OnButtonClick();
+                Assert.True(attack.HintPlayer.gameObject.activeSelf && !attack.HintClan.gameObject.activeSelf);
+                world.RunUntil(() => !Share.Graphics.Camera3D.Moving);
+                var icon = Object.FindObjectsOfType<ClanWarUserIcon>().Single(i => i.gameObject.activeInHierarchy);
+                Assert.True(new Rect(0, 0, Screen.width, Screen.height).Contains(icon.transform.position));
+                icon.GetComponent<Button>().onClick.Invoke();
+                Object.FindObjectOfType<ClanMemberMenuLayer>().OnAttackButtonClick();
                 world.RunUntil(() => scene.Battle != null);
+                Assert.Equal(other.User.Id, scene.Battle.Defender.Id);
                 BattleServiceTests.Fight(world, world.Client, scene.Battle);
                 world.RunUntil(() => Share.User.ClanWarAttacks == 1 && other.Clan.War.ParticipantPoints(0) > 0);
 
@@ -52,9 +68,7 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => Share.Scenes.TopScene is LayeredScene<BattleCompleteLayer>);
                 Object.FindObjectOfType<BattleCompleteLayer>().OnCloseClick();
                 var points = Share.Client.Clan.War.ParticipantPoints(0).ToString();
-                var attack = Object.FindObjectOfType<ClanWarsAttackLayer>();
                 world.RunUntil(() => attack.ClanShields.GetComponentsInChildren<ClanShieldPanel>()[0].Rating.text == points);
-                world.RunUntil(() => world.Client.Info.Clan.Has(other.User.Clan));
                 attack.OnRatingsButtonClick();
                 var panel = Object.FindObjectOfType<ClanWarsRatingsLayer>().WarInfoPanel;
                 world.RunUntil(() => panel.Clans[0].Row.Points.text == points);

@@ -78,7 +78,7 @@ namespace BelriNex.Unity.Game.Ui
             }
             if (_attackLayer.UserInfoPrefab != null)
             {
-                _userIcons = Share.Pools.UiPool.CreatePool(_attackLayer.UserInfoPrefab, 8);
+                _userIcons = Share.Pools.UiPool.CreatePool(_attackLayer.UserInfoPrefab, 8, _attackLayer.transform);
                 var label = Object.Instantiate(_attackLayer.UserInfoPrefab);
                 label.SetActive(false);
                 _menuLabel = label.GetComponent<UserLabelScript>();
