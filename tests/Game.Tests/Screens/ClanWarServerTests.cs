@@ -34,12 +34,9 @@ namespace Game.Tests.Screens
                 world.Client.Debug.AddClanUnits(Share.ConfigCity.Unit[PlainConfig.Melee], 1, 20);
                 var scene = Share.PrimaryScenes.BattleScene;
                 // The enemy's shield picks his clan, with the hint to pick a member; his island shows on
-                // screen, and its tap opens his menu, whose attack fights him.
+                // screen, and its icon's tap or the island's own opens his menu, whose attack fights him.
                 var attack = Object.FindObjectOfType<ClanWarsAttackLayer>();
                 var shield = attack.ClanShields.GetComponentsInChildren<ClanShieldPanel>()[1];
-                // A war update (the reserve emptied, as the settings' debug button does) sets his shield once his clan is known.
-                world.RunUntil(() => world.Client.Info.Clan.Has(other.User.Clan));
-                Share.Client.Clan.ResetReserve();
                 world.RunUntil(() => shield.Name.text == "Grey Owl");
                 shield.OnButtonClick();
                 Assert.True(attack.HintPlayer.gameObject.activeSelf && !attack.HintClan.gameObject.activeSelf);
@@ -47,6 +44,14 @@ namespace Game.Tests.Screens
                 var icon = Object.FindObjectsOfType<ClanWarUserIcon>().Single(i => i.gameObject.activeInHierarchy);
                 Assert.True(new Rect(0, 0, Screen.width, Screen.height).Contains(icon.transform.position));
                 icon.GetComponent<Button>().onClick.Invoke();
+                Assert.NotNull(Object.FindObjectOfType<ClanMemberMenuLayer>());
+                ClanMemberMenuLayer.Close();
+                Assert.Null(Object.FindObjectOfType<ClanMemberMenuLayer>());
+                Input.mousePosition = icon.transform.position;
+                Input.SetKey(KeyCode.Mouse0, true);
+                world.Frames(3);
+                Input.SetKey(KeyCode.Mouse0, false);
+                world.Frames(3);
                 Object.FindObjectOfType<ClanMemberMenuLayer>().OnAttackButtonClick();
                 world.RunUntil(() => scene.Battle != null);
                 Assert.Equal(other.User.Id, scene.Battle.Defender.Id);

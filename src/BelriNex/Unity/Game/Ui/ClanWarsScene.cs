@@ -87,7 +87,15 @@ namespace BelriNex.Unity.Game.Ui
 
         protected override IInputState CreateInputState(IList<global::Unity.GameEngine.Touch> touches)
         {
-            return null;
+            if (_islands == null || MyClanWar == null)
+                return null;
+            var position = touches[0].Position;
+            return new InputStateOnUp(() =>
+            {
+                var info = _islands.IsClickToIsland(position, out var pointer, out var rightSide);
+                if (info != null)
+                    OnUserClick(info.UserId, pointer, rightSide, info.Points);
+            });
         }
 
         protected override void OnEnterSceneStack()
@@ -121,7 +129,13 @@ namespace BelriNex.Unity.Game.Ui
             MyClanWar = null;
             if (Share.Client.Clan.WarNow)
             {
-                Share.Client.Info.RequestClanWarProfile(Share.Client.Clan.War.Id, SetWar);
+                Share.Client.Info.RequestClanWarProfile(Share.Client.Clan.War.Id, war =>
+                {
+                    if (war == null)
+                        SetWar(null);
+                    else
+                        ClanWarClientUtils.LoadFullClanWarInfo(war, () => SetWar(war));
+                });
             }
             ShowLayers();
         }
