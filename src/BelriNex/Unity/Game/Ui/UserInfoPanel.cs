@@ -152,7 +152,7 @@ namespace BelriNex.Unity.Game.Ui
 
 		public void Update()
 		{
-			if(_needUpdateBuildingModel)
+			if(_needUpdateBuildingModel && _userProfile != null)
 			{
 				// Renders at most once per request; Update otherwise does nothing.
 				var hq = _userProfile.City.Buildings.Hq();
