@@ -18,9 +18,13 @@ namespace Game.Tests.Screens
     public class CityScreenTests
     {
         // A tap where the camera shows a point of the city.
-        internal static void Tap(ScreenWorld world, Common.Geometry.FVector at)
+        internal static void Tap(ScreenWorld world, Common.Geometry.FVector at) =>
+            Tap(world, Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(new Vector3(at.X.ToFloat(), 0, at.Y.ToFloat())));
+
+        // A click at a point of the screen, as the mouse gives it.
+        internal static void Tap(ScreenWorld world, Vector3 point)
         {
-            Input.mousePosition = Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(new Vector3(at.X.ToFloat(), 0, at.Y.ToFloat()));
+            Input.mousePosition = point;
             Input.SetKey(KeyCode.Mouse0, true);
             world.Frames(3);
             Input.SetKey(KeyCode.Mouse0, false);

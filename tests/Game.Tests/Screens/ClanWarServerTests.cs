@@ -47,11 +47,7 @@ namespace Game.Tests.Screens
                 Assert.NotNull(Object.FindObjectOfType<ClanMemberMenuLayer>());
                 ClanMemberMenuLayer.Close();
                 Assert.Null(Object.FindObjectOfType<ClanMemberMenuLayer>());
-                Input.mousePosition = icon.transform.position;
-                Input.SetKey(KeyCode.Mouse0, true);
-                world.Frames(3);
-                Input.SetKey(KeyCode.Mouse0, false);
-                world.Frames(3);
+                CityScreenTests.Tap(world, icon.transform.position);
                 Object.FindObjectOfType<ClanMemberMenuLayer>().OnAttackButtonClick();
                 world.RunUntil(() => scene.Battle != null);
                 Assert.Equal(other.User.Id, scene.Battle.Defender.Id);
