@@ -38,6 +38,12 @@ namespace Game.Tests.Screens
                 var attack = Object.FindObjectOfType<ClanWarsAttackLayer>();
                 var shield = attack.ClanShields.GetComponentsInChildren<ClanShieldPanel>()[1];
                 world.RunUntil(() => shield.Name.text == "Grey Owl");
+                // Opened on its overview: the empty enemy slots pick no clan, so the shield stays seen.
+                var islands = Object.FindObjectOfType<ClanWarVictimIslands>().IslandPositions;
+                world.Frames(30);
+                world.RunUntil(() => !Share.Graphics.Camera3D.Moving);
+                Assert.Equal(islands.CameraPosition, Share.Graphics.Camera3D.CameraTransform.position);
+                Assert.Equal(1, shield.Alpha);
                 shield.OnButtonClick();
                 Assert.True(attack.HintPlayer.gameObject.activeSelf && !attack.HintClan.gameObject.activeSelf);
                 world.RunUntil(() => !Share.Graphics.Camera3D.Moving);

@@ -110,7 +110,7 @@ namespace BelriNex.Unity.Game.Components.ClanWar
         /// </summary>
         public void SelectClan(ObjectId clanId)
         {
-            int clanIndex = Array.IndexOf(_clanIds, clanId);
+            int clanIndex = clanId.Valid ? Array.IndexOf(_clanIds, clanId) : -1;
             ConfigIslandPosition.ClanData clanData = clanIndex < 0 ? null : IslandPositions.GetClanData(clanIndex);
             
             if (_buildingContainers != null)

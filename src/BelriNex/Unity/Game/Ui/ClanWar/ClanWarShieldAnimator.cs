@@ -77,9 +77,9 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
         public void SelectClan(ObjectId clanId)
         {
             _animStart = Time.time;
-            // The selection is 1-based: a clan id not in _clans gives IndexOf -1 and selected 0,
-            // which sends every shield back to its default position.
-            int selected = Array.IndexOf(_clans, clanId) + 1;
+            // The selection is 1-based: an id that is none of the war's clans, None included, gives
+            // -1 and selected 0, which sends every shield back to its default position.
+            int selected = (clanId.Valid ? Array.IndexOf(_clans, clanId) : -1) + 1;
             for (int i = 0; i < ClanCount; i++)
             {
                 ClanShieldPanel clanShield = _clanShields[i];
