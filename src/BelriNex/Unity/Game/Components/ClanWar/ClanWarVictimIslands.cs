@@ -208,7 +208,7 @@ namespace BelriNex.Unity.Game.Components.ClanWar
 						// The side is taken from the selected clan, not from the island's own
 						// clan, so islands of other clans use the no-data rule and open on the
 						// right.
-						int clanIndex = Array.IndexOf(_clanIds, _selectedClan);
+						int clanIndex = _selectedClan.Valid ? Array.IndexOf(_clanIds, _selectedClan) : -1;
 						ConfigIslandPosition.ClanData clanData = clanIndex < 0
 								? 
 								null 
