@@ -14,6 +14,7 @@ using BelriNex.Unity.Game.Ui.Home;
 using Game.Tests.Services;
 using GameServer;
 using Unity.GameEngine;
+using Unity.Localization;
 using Unity.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -136,6 +137,14 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => Share.Client.Clan.WarNow);
                 var war = Share.Client.Clan.War.Id;
                 Assert.False(third.Clan.WarNow);
+                // The ratings seen during the war, from the war screen, title it the current war.
+                Object.FindObjectOfType<HomeClanWarsBlock>().OnClanBattle();
+                world.RunUntil(() => Share.PrimaryScenes.ClanWars.MyClanWar != null);
+                Object.FindObjectOfType<ClanWarsAttackLayer>().OnRatingsButtonClick();
+                var panel = Object.FindObjectOfType<ClanWarsRatingsLayer>().WarInfoPanel;
+                world.RunUntil(() => panel.DateText.text == "ClanWar.CurrentWar".Lang());
+                Object.FindObjectOfType<ClanWarsRatingsLayer>().OnCloseClick();
+                Share.PrimaryScenes.ClanWars.Close();
 
                 WarOver(world);
                 world.RunUntil(() => Object.FindObjectOfType<GetResourcesLayer>() != null);
@@ -161,15 +170,15 @@ namespace Game.Tests.Screens
                 world.Frames(2);
                 Assert.IsType<LayeredScene<ClanWarsReserveLayer>>(Share.Scenes.TopScene).Layer.Header.OnClose();
 
-                // The ratings show it, once the screen has loaded it, as a past war of its day.
+                // The ratings show it, once the screen has loaded it, as a past war of its day, and once only.
                 BelriNex.Model.ClanWar.ClanWar past = null;
                 other.Info.RequestClanWarProfile(war, w => past = w);
                 world.RunUntil(() => past != null);
                 Object.FindObjectOfType<ClanWarsNoWarLayer>().OnRatingsButtonClick();
-                var panel = Object.FindObjectOfType<ClanWarsRatingsLayer>().WarInfoPanel;
                 world.RunUntil(() => ClanWarClientUtils.PastWarsInfos[0].Key != null);
                 Assert.Equal((past.Info.End - TimeSpan.FromHours(12)).ToString("d", CultureUtils.CultureInfo), panel.DateText.text);
                 Assert.True(panel.WarInfoRoot.activeSelf);
+                Assert.False(panel.LeftButton.activeSelf || panel.RightButton.activeSelf);
                 Assert.Empty(world.Exceptions);
             }
         }

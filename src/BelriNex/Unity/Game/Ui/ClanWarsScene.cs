@@ -61,9 +61,8 @@ namespace BelriNex.Unity.Game.Ui
             {
                 _ratings = new LayeredScene<ClanWarsRatingsLayer>(Share.UiLayerManager, "ClanWarsRatings", BackingSceneMode.Transparent, LayerUiMode.Base);
                 _ratings.Layer.Init();
-                if (MyClanWar != null)
-                    _ratings.Layer.UpdateCurrentWar(MyClanWar);
             }
+            _ratings.Layer.UpdateCurrentWar(MyClanWar);
             _ratings.Layer.LoadImages(() => ShareUtils.Push(_ratings));
         }
 

@@ -57,9 +57,9 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
 
         public void UpdateCurrentWar(ClanWar war)
         {
-            // When a new war replaces the one being viewed, the old current war becomes the newest
-            // past war. Stepping the index back keeps the old war on screen.
-            if (_warId == 0 && _currentWar != null && _currentWar.Id != war.Id)
+            // When a new war replaces the one being viewed, or none does, the old current war becomes
+            // the newest past war. Stepping the index back keeps the old war on screen.
+            if (_warId == 0 && _currentWar != null && (war == null || _currentWar.Id != war.Id))
                 _warId--;
 
             _currentWar = war;
