@@ -170,7 +170,7 @@ namespace GameServer
             _battles[battle.Id] = battle;
             user.Statistics.PvpResult(summary.AttackerWon, summary.Stars);
             user.DoChangeRating(user.Rating + summary.AttackerRatingChange, false, true);
-            defender.City.DefenceDone(summary, battle.UsedDefenceUnits, false);
+            defender.City.DefenceDone(summary, damage, battle.UsedDefenceUnits, false);
             defender.DoChangeRating(defender.Rating + summary.DefenderRatingChange, false, false);
             defender.OfflineEvents.AddDefence(player.Id, summary.DefenderRatingChange, now, damage.BuildingDamage);
             var shield = Config.Raid.ShieldTiming(defender.HqLevel, summary.Damage);

@@ -123,13 +123,18 @@ namespace Game.Tests.Services
             {
                 var client = world.Client;
                 var defender = world.Another();
-                var gold = (int)defender.User.City.Resources.Value.Gold;
+                // His gold mine full, the gold he stores short of what the raid takes with the mine's.
+                defender.Debug.SkipTime(TimeSpan.FromHours(2));
+                defender.Debug.AddResource(ResourceId.Gold, 225 - (int)defender.User.City.Resources.Value.Gold);
+                var mine = defender.User.City.Buildings.First(b => b is MineBuilding).Index;
                 defender.Disconnect();
                 var battle = Raid(world);
                 Fight(world, client, battle);
+                Assert.False(client.Battle.WaitingForFinish);
                 var summary = battle.Summary;
                 var loot = (int)client.User.City.Resources.Value.Gold;
-                Assert.True(summary.Resources.Gold > 0);
+                var robbed = battle.MakeDamage().Mines.Single(m => m.Index == mine).ResourceLost;
+                Assert.True(summary.Resources.Gold > 225);
 
                 Reconnect(world, client);
                 Reconnect(world, defender);
@@ -139,7 +144,8 @@ namespace Game.Tests.Services
                 Assert.Equal(0, client.User.City.Weapons.ClanUnits.Weight);
                 Assert.Equal(100 + summary.AttackerRatingChange, client.User.Rating);
                 Assert.Equal(battle.Id, ((BattleSummaryEx)client.Mail.Attacks.Single().Body).Id);
-                Assert.Equal(gold - summary.Resources.Gold, (int)defender.User.City.Resources.Value.Gold);
+                Assert.Equal(225 - summary.Resources.Gold + robbed, (int)defender.User.City.Resources.Value.Gold);
+                Assert.Equal(500 - robbed, ((MineBuilding)defender.User.City.Buildings[mine]).ResourceAvailable());
                 Assert.Equal(100 + summary.DefenderRatingChange, defender.User.Rating);
                 Assert.Equal(summary.DefenderRatingChange, defender.User.OfflineEvents.Defences.Single().RatingChange);
                 Assert.Equal(summary.Stars, ((BattleSummaryEx)defender.Mail.Defences.Single().Body).Summary.Stars);

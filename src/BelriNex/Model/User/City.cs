@@ -91,10 +91,17 @@ namespace BelriNex.Model.User
 				AttackComplete(summary, damage, pve);
 		}
 
-		public void DefenceDone(BattleSummary summary, Weapon[] usedDefenceUnits, bool botAttack)
+		public void DefenceDone(BattleSummary summary, BattleDamage damage, Weapon[] usedDefenceUnits, bool botAttack)
 		{
-			// Loot is subtracted by negating the whole summary resource set.
-			Resources.Add(-summary.Resources, botAttack ? ResourceChangeReason.RobbedBot : ResourceChangeReason.Robbed);
+			// Each robbed mine loses its share of the loot, the stored resources the rest.
+			var loot = summary.Resources;
+			foreach (var mine in damage.Mines ?? new MineDamage[0])
+			{
+				var building = (MineBuilding)Buildings[mine.Index];
+				building.TakeResources(mine.ResourceLost);
+				loot[building.MineLevel.ProductionResource] -= mine.ResourceLost;
+			}
+			Resources.Add(-loot, botAttack ? ResourceChangeReason.RobbedBot : ResourceChangeReason.Robbed);
 			RemoveClanUnits(usedDefenceUnits);
 			if (DefenceComplete != null)
 				DefenceComplete(summary);
