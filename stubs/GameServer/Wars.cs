@@ -102,7 +102,7 @@ namespace GameServer
                 int oldLeague = status.League, oldPlace = status.PlaceInRating;
                 var reward = Config.Raid.GetClanWarReward(oldLeague, places[i]);
                 sides[i].Model.WarCompleted(1 + ratings.Values.Count(r => r > ratings[sides[i]]), places[i], points[i], DebugWars);
-                sides[i].Model.SetWar(ObjectId.None, status.End);
+                sides[i].Model.SetWar(ObjectId.None, DateTime.MinValue);
                 foreach (var member in MembersOf(sides[i]))
                 {
                     var mine = (MineLevel)Config.Building[SpecialBuilding.GoldMine].MaxLevelAt(member.User.HqLevel);

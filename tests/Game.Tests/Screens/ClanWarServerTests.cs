@@ -145,14 +145,19 @@ namespace Game.Tests.Screens
                 Assert.False(third.Clan.WarNow);
                 // The ratings seen during the war, from the war screen, title it the current war.
                 Object.FindObjectOfType<HomeClanWarsBlock>().OnClanBattle();
-                world.RunUntil(() => Share.PrimaryScenes.ClanWars.MyClanWar != null);
+                var scene = Share.PrimaryScenes.ClanWars;
+                world.RunUntil(() => scene.MyClanWar != null);
                 Object.FindObjectOfType<ClanWarsAttackLayer>().OnRatingsButtonClick();
                 var panel = Object.FindObjectOfType<ClanWarsRatingsLayer>().WarInfoPanel;
                 world.RunUntil(() => panel.DateText.text == "ClanWar.CurrentWar".Lang());
                 Object.FindObjectOfType<ClanWarsRatingsLayer>().OnCloseClick();
-                Share.PrimaryScenes.ClanWars.Close();
 
+                // The war screen shows the between-wars layer as soon as the end's status comes.
                 WarOver(world);
+                world.RunUntil(() => !Share.Client.Clan.War.Id.Valid);
+                Assert.Null(Object.FindObjectOfType<ClanWarsAttackLayer>());
+                Assert.NotNull(Object.FindObjectOfType<ClanWarsNoWarLayer>());
+                scene.Close();
                 world.RunUntil(() => Object.FindObjectOfType<GetResourcesLayer>() != null);
                 var gems = (int)Share.City.Resources.Value.Gems;
                 Object.FindObjectOfType<GetResourcesLayer>().OnOkButtonClick();
@@ -196,7 +201,8 @@ namespace Game.Tests.Screens
             panel.ThisButton.OnPointerUp(tap);
         }
 
-        // The war's day over on the server, as its passing leaves the war and the clans at war.
+        // The war's day over on the server, as its passing leaves the war; the clans' war end stays
+        // ahead, as the client's clock may be when the end comes.
         private static void WarOver(ScreenWorld world)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -206,8 +212,6 @@ namespace Game.Tests.Screens
             {
                 foreach (BelriNex.Model.ClanWar.ClanWar war in ((IDictionary)Field(server, "_wars")).Values)
                     war.Info.End = DateTime.UtcNow;
-                foreach (var clan in ((IDictionary)Field(server, "_clans")).Values)
-                    ((BelriNex.Model.Clan.Clan)Field(clan, "Model")).War.End = DateTime.UtcNow;
             }
         }
     }
