@@ -110,7 +110,7 @@ namespace BelriNex.Unity.Game.Components.ClanWar
         /// </summary>
         public void SelectClan(ObjectId clanId)
         {
-            int clanIndex = clanId.Valid ? Array.IndexOf(_clanIds, clanId) : -1;
+            int clanIndex = ClanIndex(clanId);
             ConfigIslandPosition.ClanData clanData = clanIndex < 0 ? null : IslandPositions.GetClanData(clanIndex);
             
             if (_buildingContainers != null)
@@ -141,6 +141,12 @@ namespace BelriNex.Unity.Game.Components.ClanWar
 			// Camera numbers are one-based: 0 is the overview, 1 to 3 are clan slots 0 to 2.
 			MoveCameraToClan(clanIndex + 1, CameraSpeedMove);
             _selectedClan = clanId;
+        }
+
+        // The clan's slot, or -1 for an id that is none of the war's clans; empty slots hold None.
+        private int ClanIndex(ObjectId clanId)
+        {
+            return clanId.Valid ? Array.IndexOf(_clanIds, clanId) : -1;
         }
 
         private void OnUserIconClick(ClanWarUserIconComponent comp)
@@ -208,7 +214,7 @@ namespace BelriNex.Unity.Game.Components.ClanWar
 						// The side is taken from the selected clan, not from the island's own
 						// clan, so islands of other clans use the no-data rule and open on the
 						// right.
-						int clanIndex = _selectedClan.Valid ? Array.IndexOf(_clanIds, _selectedClan) : -1;
+						int clanIndex = ClanIndex(_selectedClan);
 						ConfigIslandPosition.ClanData clanData = clanIndex < 0
 								? 
 								null 
