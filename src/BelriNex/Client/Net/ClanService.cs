@@ -263,6 +263,7 @@ namespace BelriNex.Client.Net
             {
                 Chat.InitUnread(last);
                 ChatRead(last);
+                _clanChanged = false;
             }
         }
 
