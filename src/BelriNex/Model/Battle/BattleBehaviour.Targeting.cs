@@ -233,7 +233,7 @@ namespace BelriNex.Model.Battle
 
 			// With no travel speed and no pause the bullet explodes at once and is never added to
 			// the battle objects.
-			if (ShooterDesc.ModelBulletSpeed == 0 && ShooterDesc.ModelBulletPause == 0)
+			if (shooterDesc.ModelBulletSpeed == 0 && shooterDesc.ModelBulletPause == 0)
 			{
 				bullet.Explode();
 			}
@@ -242,8 +242,8 @@ namespace BelriNex.Model.Battle
 				int dist = (bullet.TargetPos - bullet.Position).Magnitude256Bad() * 4;
 				// Flight ticks = travel time plus pause, each rounded up, and at least one tick so
 				// the bullet lives into a later tick.
-				int mtick = (dist / (ShooterDesc.ModelBulletSpeed * 50)).Ceil() +
-					(ShooterDesc.ModelBulletPause   * 1000 / 50).Ceil();
+				int mtick = (dist / (shooterDesc.ModelBulletSpeed * 50)).Ceil() +
+					(shooterDesc.ModelBulletPause   * 1000 / 50).Ceil();
 				if (mtick < 1)
 					mtick = 1;
 				bullet.ExplodeTick = tick + mtick;
