@@ -67,7 +67,8 @@ namespace BelriNex.Model.Battle
                 int hqLevel = city.Buildings.HqLevel();
                 // In clan war the loot comes from the config's rich-defender cap for this HQ
                 // level, not from the victim's real resources.
-                int richBase = city.Config.Raid.LootCaps[hqLevel].RichDefender;
+                LootCap[] lootCaps = city.Config.Raid.LootCaps;
+                int richBase = lootCaps[Math.Min(hqLevel, lootCaps.Length - 1)].RichDefender;
                 // Each resource gets 35% of the rich base, e.g. a base of 1000 gives 350 gold and
                 // 350 steam; the multiply comes first so integer division does not drop it to
                 // zero.
