@@ -36,6 +36,7 @@ namespace BelriNex.Model.Battle.pathf
 		void BuildMap()
 		{
 			Utils.InitList (ref _tempList);
+			_map = new PFMap (_battle.Config.Building.CitySize);
 			// Buildings and obstacles fill their tile rectangles with 1; walls mark single cells
 			// with 2.
 			foreach (var bld in _battle.Objs.AppendBuildingsAndObstacles(_tempList)) {
