@@ -383,10 +383,12 @@ namespace BelriNex.Model.Battle.pathf
 			}
 			else
 			{
-				// _tempInts holds 256 ids; more updated ids would not fit.
+				// _tempInts starts at 256 ids and grows when more updated ids arrive.
 				if (updatedIds.Count >= 128)
 					DebugLog.Log.Info("count " + updatedIds.Count + ", " + Output.Enumerable(updatedIds));
 				
+				if (_tempInts.Length < count)
+					_tempInts = new int[count];
 				updatedIds.CopyTo(_tempInts);
 				
 				for (int i = 0; i < WaveIds.Length; i++)
