@@ -164,7 +164,7 @@ namespace BelriNex.Model.BattleBots
 			// BuildingsNum counts only living ones.
 			if (BuildingsNum == 0) return FVector.Zero;
 
-			FVector all = Buildings.Aggregate(FVector.Zero, (current, e) => current + e.Position);
+			FVector all = Infos.Values.SelectMany(l => l).Aggregate(FVector.Zero, (current, e) => current + e.Position);
 			return all / BuildingsNum;
 		}
 	}
