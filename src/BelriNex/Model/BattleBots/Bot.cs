@@ -277,10 +277,10 @@ namespace BelriNex.Model.BattleBots
 				FRect rect;
 
 				// first, pick from spawn points
-				if (i < attempts)
+				if (i < attempts && spawnPoints.Count > 0)
 				{
-					// Assumes spawnPoints is not empty; Random.Next(0) would make the index
-					// invalid.
+					// Only entered when spawnPoints is not empty; Random.Next(0) would make the
+					// index invalid.
 					pickedPoint = Random.Next(spawnPoints.Count);
 					Vector selectedPoint = spawnPoints[pickedPoint];
 
