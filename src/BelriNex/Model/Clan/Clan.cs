@@ -739,6 +739,7 @@ namespace BelriNex.Model.Clan
         private void DoRemove(ClanMember member)
         {
             Rating -= member.Rating;
+            Points -= member.Points(DateTime.UtcNow);
             _members.Remove(member.User);
             SetModified(ClanBlock.Members);
             if (MemberRemoved != null)
