@@ -28,7 +28,7 @@ namespace BelriNex.Model.Clan
             // hand-written block.
             VersionedHandler(ClanBlock.War, ioProvider, clan => clan.War, false);
             // Chat occupies a range of blocks; each block number maps to one chat slice.
-            BlockHandlers(ClanBlock.ChatMsgFirst, ClanBlock.ChatMsgLast, WriteChat, ReadChat);
+            BlockHandlers(ClanBlock.ChatFirst, ClanBlock.ChatLast, WriteChat, ReadChat);
         }
 
         private static void ReadInfo(Clan clan, int block, int version, ByteReader reader)
@@ -203,7 +203,7 @@ namespace BelriNex.Model.Clan
         private static bool WriteChat(Clan clan, int block, ByteWriter writer)
         {
             // The block number minus the first chat block gives the slice index.
-            var messages = clan.ChatMessages(block - (int)ClanBlock.ChatMsgFirst);
+            var messages = clan.ChatMessages(block - (int)ClanBlock.ChatFirst);
             if (messages != null)
             {
                 // Messages with id 0 are skipped.
