@@ -23,8 +23,7 @@ namespace BelriNex.Model.Config
         public TDescription[] Descriptions
         {
             get { return _descriptions; }
-            // Rebuilds the lookups on every assignment. The name map is never cleared, so
-            // assigning twice throws on the repeated names.
+            // Rebuilds the lookups on every assignment, clearing the previous names first.
             set
             {
                 _descriptions = value;
@@ -69,6 +68,7 @@ namespace BelriNex.Model.Config
             // not be negative.
             var maxId = Descriptions.Max(description => description.Id);
             _id2Description = new TDescription[maxId + 1];
+            _name2Description.Clear();
             foreach (var description in Descriptions)
             {
                 // Duplicate names throw here. Duplicate ids are not rejected, and the last one
