@@ -39,9 +39,11 @@ namespace BelriNex.Model.Config
                 return ResourcePrices[i].Price * m;
 
             // Not an exact match: ~i is the index of the first entry with a larger Count. A count
-            // above the last entry makes i equal the length, so the right-hand lookup would go out
-            // of range.
+            // above the last entry makes i equal the length, so the last segment is extended
+            // instead.
             i = ~i;
+            if (i == ResourcePrices.Length)
+                i = ResourcePrices.Length - 1;
             // Below the first entry the price is interpolated from an implied point of zero count
             // at zero price.
             var left = (i > 0) ? ResourcePrices[i - 1] : new ResourcePrice { Count = 0, Price = 0 };
