@@ -370,6 +370,7 @@ namespace BelriNex.Model.Pve
 				unit.Count += source.Count;
 				dest[i] = unit;
 				added = true;
+				break;
 			}
 			if (!added)
 				dest.Add(source);
