@@ -104,8 +104,7 @@ namespace BelriNex.Model.Types
         }
 
         /// <summary>
-        /// Id goes through RenderObjectId, but Clan is stored as the raw ObjectId, so the two ids
-        /// do not render the same way.
+        /// Id and Clan both go through RenderObjectId, so the two ids render the same way.
         /// </summary>
         public static object RenderUserInfo(this UserInfo info)
         {
@@ -116,7 +115,7 @@ namespace BelriNex.Model.Types
             r["League"] = info.League;
             r["Name"] = info.Name;
             r["Country"] = info.Country;
-            r["Clan"] = info.Clan;
+            r["Clan"] = info.Clan.RenderObjectId();
             r["ClanRank"] = (int) info.ClanRank;
             r["Rating"] = info.Rating;
             return r;
