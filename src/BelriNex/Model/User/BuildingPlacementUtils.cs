@@ -240,11 +240,11 @@ namespace BelriNex.Model.User {
                 if (city.CheckLocation(fs, p, rotation, null, false) == ChangeCityReply.Success) {
                     return p;
                 }
-                p = new FVector(i, fs.HeightInt) - fs/2;
+                p = new FVector(i, cs.HeightInt) - fs/2;
                 if (city.CheckLocation(fs, p, rotation, null, false) == ChangeCityReply.Success) {
                     return p;
                 }
-                p = new FVector(i, fs.HeightInt - 1) - fs/2;
+                p = new FVector(i, cs.HeightInt - 1) - fs/2;
                 if (city.CheckLocation(fs, p, rotation, null, false) == ChangeCityReply.Success) {
                     return p;
                 }
@@ -254,11 +254,11 @@ namespace BelriNex.Model.User {
                 if (city.CheckLocation(fs, p, rotation, null, false) == ChangeCityReply.Success) {
                     return p;
                 }
-                p = new FVector(fs.WidthInt, i) - fs/2;
+                p = new FVector(cs.WidthInt, i) - fs/2;
                 if (city.CheckLocation(fs, p, rotation, null, false) == ChangeCityReply.Success) {
                     return p;
                 }
-                p = new FVector(fs.WidthInt - 1, i) - fs/2;
+                p = new FVector(cs.WidthInt - 1, i) - fs/2;
                 if (city.CheckLocation(fs, p, rotation, null, false) == ChangeCityReply.Success) {
                     return p;
                 }
