@@ -477,15 +477,19 @@ namespace BelriNex.Model.User
 				hour += mine.MineLevel.Production;
 			}
 			// Half the combined hourly production of the mines is used as the gain rate. With no
-			// producing mines this is 0, and the division below has no guard.
+			// producing mines this is 0, and the time is then never reached.
 			hour /= 2;
 			var cap = Config.Raid.LootCaps[BuildingsUtils.HqLevel(Buildings)];
 			if (resources.Gold >= cap.RichDefender)
 				richGold = Now;
+			else if (hour <= 0)
+				richGold = DateTime.MaxValue;
 			else
 				richGold = Now + TimeSpan.FromSeconds((float)((cap.RichDefender - resources.Gold) * 3600 / hour));
 			if (resources.Steam >= cap.RichDefender)
 				richSteam = Now;
+			else if (hour <= 0)
+				richSteam = DateTime.MaxValue;
 			else
 				richSteam = Now + TimeSpan.FromSeconds((float)((cap.RichDefender - resources.Steam) * 3600 / hour));
 		}
@@ -525,7 +529,7 @@ namespace BelriNex.Model.User
 			{
 				var res = BelriNex.Model.Types.Resources.All[i];
 				if (resources[res] > 0)
-					time.Value += Config.Shop.ResourcePrice(resources[res], res, 100);
+					time.Value += Config.Shop.ResourcePrice(resources[res], res, 1000);
 			}
 			// Prices are summed scaled by 1000 and then rounded up. A scaled total of 1001 becomes
 			// 2.
