@@ -51,9 +51,9 @@ namespace BelriNex.Model.User {
 
     public void PvpResult(bool win, int stars) {
       this[StatisticId.SeasonAttacks]++;
-      // Shifts the win history left, adding 1 for a win; the mask clears the low 28 bits, which
+      // Shifts the win history left, adding 1 for a win; the mask keeps the low 28 bits, which
       // matches StorePvpResults.
-      Value[23] = ((Value[23] << 1) + (!win ? 0 : 1)) & ~0xFFFFFFFL;
+      Value[23] = ((Value[23] << 1) + (!win ? 0 : 1)) & 0xFFFFFFFL;
       if (win) {
         this[StatisticId.AttackVictories]++;
         this[StatisticId.Stars] += stars;
