@@ -655,18 +655,21 @@ namespace BelriNex.Model.User
         public ChangeCityReply GiveRobotsReward(int level, bool doIt)
         {
             // A wave reward is accepted only for a wave above the last one passed, so each wave
-            // pays out once and rewards never go backwards. The doIt flag is ignored, so the
-            // reward is always applied.
+            // pays out once and rewards never go backwards. The reward is applied only when doIt
+            // is set.
             if (level <= PassedRoboWave)
             {
                 return ChangeCityReply.InvalidPosition;
             }
 
-            City.Resources.Add(Config.Raid.RoboWave(level).Reward, ResourceChangeReason.CollectRobotReward);
-            PassedRoboWave = level;
-            SetModified(UserBlock.Info);
+            if (doIt)
+            {
+                City.Resources.Add(Config.Raid.RoboWave(level).Reward, ResourceChangeReason.CollectRobotReward);
+                PassedRoboWave = level;
+                SetModified(UserBlock.Info);
 
-            Pve.Quests.CheckConditions();
+                Pve.Quests.CheckConditions();
+            }
 
             return ChangeCityReply.Success;
         }
