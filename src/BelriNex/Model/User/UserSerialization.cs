@@ -274,7 +274,7 @@ namespace BelriNex.Model.User
 			writer.Data[nPos] = (byte)cnt;
 			writer.WriteDateTime(city.Weapons.ClanUnits.LastRequest);
 			writer.WriteEnumerable<Weapon>(city.Weapons.ClanUnits, WeaponIo.WriteWeapon);
-			writer.Write7BitEncodedInt(city.Weapons.SentToClanReserve);
+			writer.Write7BitEncodedInt(city.Weapons.SentToReserve);
 			writer.WriteDateTime(city.Weapons.SendToReserveResetTime);
 			return true;
 		}
