@@ -50,7 +50,11 @@ namespace BelriNex.Unity.Game.Audio
 				return;
 			}
 
-			if (Clip == null)
+			if (Clip == null && string.IsNullOrEmpty(_clipPath))
+			{
+				if (callback != null) callback();
+			}
+			else if (Clip == null)
 			{
 				if (warn && Application.isEditor && !string.IsNullOrEmpty(_clipPath) && !Share.PrefabLinks.AudioLinks.ReloadOnPlay)
 					Debug.LogWarningFormat("Loading clip by path {0}, preset {1}", _clipPath, Share.SoundManager.CurrentSoundSet);
@@ -65,8 +69,7 @@ namespace BelriNex.Unity.Game.Audio
 
 		private IEnumerator LoadAsync(Action callback)
 		{
-			// With an empty path the coroutine ends without invoking the callback or the queued
-			// callbacks, and _loadCoroutine is not reset here.
+			// Load calls back at once for an empty path and never starts this coroutine for one.
 			if (string.IsNullOrEmpty(_clipPath)) yield break;
 
 			ResourceRequest loader = Resources.LoadAsync<AudioClip>(_clipPath);
