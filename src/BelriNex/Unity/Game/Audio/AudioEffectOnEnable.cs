@@ -152,7 +152,7 @@ namespace BelriNex.Unity.Game.Audio
 			// in the same frame.
 			yield return new WaitForEndOfFrame();
 
-			if (gameObject.activeSelf)
+			if (isActiveAndEnabled)
 				PlaySound();
 		}
 
