@@ -271,6 +271,7 @@ namespace BelriNex.Unity.Game.Audio
                         }
                     }
 
+                    SpellSources[spellId] = new KeyValuePair<int, int>(soundInfo.Key, -1);
                     // The end sound plays even if stopping the launch source was skipped.
                     AudioSounds.SpellMedkitEnd.PlayEffect();
                     break;
