@@ -214,6 +214,10 @@ namespace BelriNex.Unity.Game
                     // Light children switch to the target number even when errors stop the blend
                     // from starting.
                     EnableLight(container, toLightNum);
+                    if (bg == _bgType)
+                    {
+                        _lightNum = toLightNum;
+                    }
 
                     if (String.IsNullOrEmpty(errors))
                     {
