@@ -576,7 +576,8 @@ namespace BelriNex.Unity.Game
         void SetPoolSize(Effect effect, int poolSize)
         {
             var pool = GetPool(effect, poolSize);
-            pool.SetPoolSize(poolSize);
+            if (pool != null)
+                pool.SetPoolSize(poolSize);
         }
     }
 }
