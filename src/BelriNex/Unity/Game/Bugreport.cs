@@ -70,6 +70,7 @@ namespace BelriNex.Unity.Game
 		private bool _logMessageReceive;
 		private string _lastSendAutobugreportText;
 		private string _errorFromLog;
+		private readonly object _logLock = new object();
 
 		#endregion
 
@@ -110,6 +111,7 @@ namespace BelriNex.Unity.Game
 		{
 			get 
 			{
+				lock (_logLock)
 				if (_warnings.Count > 0)
 				{
 					foreach (var w in _warnings)
@@ -165,8 +167,11 @@ namespace BelriNex.Unity.Game
 
 		public void ResetLogs()
 		{
-			_warnings.Clear();
-			_infoLogs.Clear();
+			lock (_logLock)
+			{
+				_warnings.Clear();
+				_infoLogs.Clear();
+			}
 		}
 
 		public bool SendCrashReport()
@@ -199,11 +204,15 @@ namespace BelriNex.Unity.Game
 
 		public bool SendErrorReport()
 		{
-			if (_errorFromLog == null)
-				return false;
-			var text = _errorFromLog;
-			// Cleared before sending so errors logged while sending start a new report.
-			_errorFromLog = null;
+			string text;
+			lock (_logLock)
+			{
+				if (_errorFromLog == null)
+					return false;
+				text = _errorFromLog;
+				// Cleared before sending so errors logged while sending start a new report.
+				_errorFromLog = null;
+			}
 			SendWithFullStat(text);
 			return true;
 		}
@@ -313,6 +322,7 @@ namespace BelriNex.Unity.Game
 		{
 			if (text == null)
 				text = string.Empty;
+			lock (_logLock)
 			if (type == LogType.Log)
 			{
 				// Once the queue passes 126 it is cut back to 100, so trimming runs in batches
@@ -339,14 +349,17 @@ namespace BelriNex.Unity.Game
 		{
 			// Each saved error counts toward the limit even though several may be sent together in
 			// one report.
-			if (_sentAutobugreports >= MaxAutobugreports)
-				return;
-			_sentAutobugreports++;
-			_lastSendAutobugreportText = text;
-			if (_errorFromLog == null)
-				_errorFromLog = text;
-			else
-				_errorFromLog = _errorFromLog + "\n---\n" + text;
+			lock (_logLock)
+			{
+				if (_sentAutobugreports >= MaxAutobugreports)
+					return;
+				_sentAutobugreports++;
+				_lastSendAutobugreportText = text;
+				if (_errorFromLog == null)
+					_errorFromLog = text;
+				else
+					_errorFromLog = _errorFromLog + "\n---\n" + text;
+			}
 		}
 
 		private static string CompactStackTrace(string stackTrace)
@@ -489,8 +502,12 @@ namespace BelriNex.Unity.Game
 			if (_warnings.Count <= 0 && _infoLogs.Count <= 0)
 				return string.Empty;
 			// Warnings and info logs are merged and sorted into one timeline by capture time.
-			var copy = new List<OneLog>(_warnings);
-			copy.AddRange(_infoLogs);
+			List<OneLog> copy;
+			lock (_logLock)
+			{
+				copy = new List<OneLog>(_warnings);
+				copy.AddRange(_infoLogs);
+			}
 			copy.Sort(OneLog.Comparer);
 			var dtNow = DateTime.UtcNow;
 			var realtimeNow = Time.realtimeSinceStartup;
