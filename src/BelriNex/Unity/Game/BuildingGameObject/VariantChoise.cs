@@ -34,7 +34,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject {
 					return;
 				}
 				_variant = value;
-				foreach (var comp in Registered) {
+				foreach (var comp in Registered.ToArray()) {
 					// Destroyed Unity objects compare equal to null and are skipped until
 					// OnDestroy removes them.
 					if (comp != null) {
