@@ -403,7 +403,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject {
                 if ((bb & BitGrid.Side.Right) == 0 || (bb & BitGrid.Side.RightDown) == 0) {
                     if (((bb & BitGrid.Side.Right1) != 0 && (bb & BitGrid.Side.Right) == 0) ||
                         ((bb & BitGrid.Side.RightRightDown1) != 0 && (bb & BitGrid.Side.RightDown) == 0) ||
-                        ((bb & BitGrid.Side.RightRightUp1) != 0 && (bb & BitGrid.Side.Right) == 0 && (bb & BitGrid.Side.Right1) != 0 && (ww & BitGrid.Side.RightDown) != 0 &&
+                        ((bb & BitGrid.Side.RightRightUp1) != 0 && (bb & BitGrid.Side.Right) == 0 && (bb & BitGrid.Side.RightUp) == 0 && (ww & BitGrid.Side.RightDown) != 0 &&
                          (ww & BitGrid.Side.RightRightDown1) != 0) ||
                         ((bb & BitGrid.Side.RightDown1) != 0 && (bb & BitGrid.Side.RightDown) == 0 && (bb & BitGrid.Side.RightDownDown1) == 0 && (ww & BitGrid.Side.Right) != 0 &&
                          (ww & BitGrid.Side.Right1) != 0)) {
