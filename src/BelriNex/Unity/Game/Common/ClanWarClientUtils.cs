@@ -257,6 +257,7 @@ namespace BelriNex.Unity.Game.Common
             PastWarsInfos.Clear();
             if (count == 0)
             {
+                PastWarsLoaded = true;
                 if (callback != null)
                     callback();
                 return;
@@ -265,11 +266,12 @@ namespace BelriNex.Unity.Game.Common
             // Placeholders are added first so each async reply can write into its own index,
             // whatever order the replies arrive in. The callback runs once for each war that
             // loads.
+            ObjectId myClan = Share.User.Clan;
             for (int i = 0; i < count; i++)
             {
                 PastWarsInfos.Add(default(KeyValuePair<ClanWar, ClanInWarInfo[]>));
                 int id = i;
-                Share.Client.Info.RequestClanWarProfile(pastWars[i], cw => OnClanWarLoaded(Share.User.Clan, id, cw, callback));
+                Share.Client.Info.RequestClanWarProfile(pastWars[i], cw => OnClanWarLoaded(myClan, id, cw, callback));
             }
 
             PastWarsLoaded = true;
