@@ -161,6 +161,14 @@ namespace BelriNex.Unity.Game.Components.Battle
 				{
 					IShowDeath showDeath = _tmpShowDeath[j];
 					value.Remove(showDeath, false);
+					if (showDeath is ITickComponent movedTick)
+					{
+						_allTickComponents.Remove(movedTick);
+					}
+					if (showDeath is IUpdatableComponent movedUpdatable)
+					{
+						_allUpdatableComponents.Remove(movedUpdatable);
+					}
 					container.Add(showDeath);
 				}
 				// Dictionary.Add throws if -id is already in use.
