@@ -118,15 +118,26 @@ namespace BelriNex.Unity.Game.Components
                 }
 
                 // Something replaced the renderer materials, so the cached originals are stale.
-                // Restore them via None, drop the cache, then reapply the previous state so Init
-                // captures the new materials.
+                // Restore originals only where the highlight copy is still applied, drop the cache,
+                // go through None so Init captures the new materials, then reapply the previous state.
                 if (needReInit)
                 {
                     var prevState = State;
 
+                    if (_originalMaterials != null)
+                    {
+                        for (var i = 0; i < ApplyTo.Length; ++i)
+                        {
+                            if (ApplyTo[i].sharedMaterial == ReplaceMaterials[_originalMaterials[i]])
+                            {
+                                ApplyTo[i].sharedMaterial = _originalMaterials[i];
+                            }
+                        }
+                    }
+                    _originalMaterials = null;
+
                     State = SelectionState.None;
                     StateChanged();
-                    _originalMaterials = null;
 
                     State = prevState;
                 }
