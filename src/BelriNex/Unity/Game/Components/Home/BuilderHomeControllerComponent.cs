@@ -165,6 +165,7 @@ namespace BelriNex.Unity.Game.Components.Home
 			else
 			{
 				InitTargetObject();
+				_localBuildingWayPoints = null;
 
 				// Teleporting skips the flight and starts circling at once.
 				SetState(instantTeleport ? State.AtBuilding : State.FlyBuilding);
@@ -631,7 +632,7 @@ namespace BelriNex.Unity.Game.Components.Home
 			if (_updatesWithoutColliders > 8)
 			{
 				_updatesWithoutColliders = 0;
-				SetState(State.FlyHome);
+				SetTarget(null);
 			}
 			else
 			{
