@@ -94,7 +94,7 @@ namespace BelriNex.Unity.Game.Components.Home
                 _targetPos = Unit.ModelTransform.position;
                 _targetPos.z -= 0.7f; // летим на 1.7 метра от падика
                 // Faces the model toward world -z, matching the move direction.
-                Unit.ModelTransform.localRotation = Quaternion.LookRotation(Unit.ModelTransform.InverseTransformDirection(Vector3.back));
+                Unit.ModelTransform.rotation = Quaternion.LookRotation(Vector3.back);
             }
         }
 
