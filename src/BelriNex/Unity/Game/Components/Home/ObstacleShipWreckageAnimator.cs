@@ -85,7 +85,7 @@ namespace BelriNex.Unity.Game.Components.Home
             Transform part = obj.ShipPart.transform;
             // Reparented keeping world position, so the flight starts where the part lay.
             part.SetParent(transform, true);
-            // Only one callback is kept; a second collect in flight replaces it.
+            // Each flight copies this callback as it starts, so a later collect does not replace it.
             _onDone = onDone;
             StartCoroutine(DoAnimate(partIndex, part));
         }
@@ -100,6 +100,7 @@ namespace BelriNex.Unity.Game.Components.Home
 
         private IEnumerator DoAnimate(int partIndex, Transform part)
         {
+            Action onDone = _onDone;
             Transform destTransform = ConttectParts[partIndex];
             float startTime = Time.time;
             Vector3 startPos = part.position;
@@ -126,8 +127,8 @@ namespace BelriNex.Unity.Game.Components.Home
 
             SetPartVisible(partIndex, true);
 
-            if (_onDone != null)
-                _onDone();
+            if (onDone != null)
+                onDone();
 
             // Propellers spin up once all three are in place.
             if (AllEnabled)
