@@ -202,8 +202,11 @@ namespace BelriNex.Unity.Game.Components
 
             if (_targetTransform != null)
             {
-                // The target is recomputed in world space even when the mover works in Self space.
+                // The target is recomputed in world space, then brought into the parent's space when
+                // the mover works in Self space.
                 _targetPos = _targetTransform.TransformPoint(_targetTransformLocalOffset) + _targetTransformWorldOffset;
+                if (_space == Space.Self && ApplyTo.parent != null)
+                    _targetPos = ApplyTo.parent.InverseTransformPoint(_targetPos);
             }
 
             // Clamped so that a late frame still lands exactly on the target.
