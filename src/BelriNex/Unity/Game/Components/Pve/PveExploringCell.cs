@@ -35,9 +35,10 @@ namespace BelriNex.Unity.Game.Components.Pve
             if (_cameraTransform == null)
             {
                 _questionScale = Question.localScale;
-                // Camera.main is null when no camera is tagged MainCamera, and .transform would
-                // throw before this check.
-                _cameraTransform = Camera.main.transform;
+                // Camera.main is null when no camera is tagged MainCamera, so it is checked
+                // before .transform is read.
+                Camera mainCamera = Camera.main;
+                _cameraTransform = mainCamera != null ? mainCamera.transform : null;
                 if (_cameraTransform == null)
                 {
                     // camera not ready yet
