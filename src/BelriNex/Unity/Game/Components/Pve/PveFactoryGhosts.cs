@@ -15,6 +15,7 @@ namespace BelriNex.Unity.Game.Components.Pve
     private readonly Transform _parent;
     private readonly Dictionary<Vector, PveConfigWithBundleList.PveMapOneIslandPrefabConfig> _config;
     private readonly Dictionary<Vector, GameObject> _added;
+    private readonly Dictionary<Vector, object> _pending = new Dictionary<Vector, object>();
     private readonly PveLinks _pveLinks;
 
     public PveFactoryGhosts(Transform parent)
@@ -67,6 +68,7 @@ namespace BelriNex.Unity.Game.Components.Pve
         UnityEngine.Object.Destroy(ghost);
       }
       _added.Clear();
+      _pending.Clear();
     }
 
     private void AddFactory(Vector pos)
@@ -92,11 +94,20 @@ namespace BelriNex.Unity.Game.Components.Pve
         factoryPos = icfg.FactoryPos;
         factoryScale = icfg.FactoryScale;
       }
-      // The cell is recorded only when the load callback runs, so a second SetFactory before that
-      // may start a second load.
+      // The cell is recorded before the load starts; a callback whose request was hidden, cleared
+      // or replaced in the meantime is ignored.
+      var token = new object();
+      _pending[pos] = token;
+      _added[pos] = null;
       _pveLinks.LoadPrefab(GetFactoryGhostsPrefabName(factoryType),
         (name, o) =>
         {
+          object current;
+          if (!_pending.TryGetValue(pos, out current) || current != token)
+          {
+            return;
+          }
+          _pending.Remove(pos);
           GameObject ghostFactory = null;
           var prefab = o as GameObject;
           if (prefab != null)
@@ -129,6 +140,7 @@ namespace BelriNex.Unity.Game.Components.Pve
       _added.TryGetValue(pos, out ghostFactory);
       // Removes the key even when the stored ghost is null.
       _added.Remove(pos);
+      _pending.Remove(pos);
       if (ghostFactory != null)
       {
         UnityEngine.Object.Destroy(ghostFactory);
