@@ -36,6 +36,7 @@ namespace BelriNex.Unity.Game.Components.Pve
         private int _demoIndex;
         private bool _updateInited;
         private List<GameObject> _addPrefab;
+        private int _clearCount;
 
         public PveMapIslands(Transform parent, OnlandLoaded updateIconsAt)
         {
@@ -78,7 +79,11 @@ namespace BelriNex.Unity.Game.Components.Pve
                     _updateInited = true;
                     MonoBehaviourEvents.Instance.OnUpdate += OnUpdate;
                 }
-                links.LoadPrefab(island.PrefabName, OnLoaded);
+                var clearCount = _clearCount;
+                links.LoadPrefab(island.PrefabName, (name, prefab) =>
+                {
+                    if (clearCount == _clearCount) OnLoaded(name, prefab);
+                });
             }
             // Islands that already exist get their visibility refreshed on every map update.
             UpdateVisibleIslands();
@@ -120,6 +125,9 @@ namespace BelriNex.Unity.Game.Components.Pve
         {
             if (_islandsParent != null)
                 _islandsParent.DestroyAllChildren();
+            _clearCount++;
+            if (_addPrefab != null)
+                _addPrefab.Clear();
             _created = null;
             _islands = null;
             _lastMap = null;
