@@ -115,13 +115,13 @@ namespace BelriNex.Unity.Game.Components.Pve
 
             // Horizontal speed only, from world position change, capped at
             // PropellerMaxDeltaDistance.
-            var sp = Mathf.Clamp(Mathf.Sqrt(deltaMove.x*deltaMove.x + deltaMove.z*deltaMove.z)/Time.deltaTime, 0, PropellerMaxDeltaDistance);
+            var sp = Time.deltaTime > 0 ? Mathf.Clamp(Mathf.Sqrt(deltaMove.x*deltaMove.x + deltaMove.z*deltaMove.z)/Time.deltaTime, 0, PropellerMaxDeltaDistance) : 0;
             // Spins down faster than it spins up: 5 against 3 times the cap per second.
             _lastSpeed = Mathf.MoveTowards(_lastSpeed, sp, PropellerMaxDeltaDistance*Time.deltaTime*(_lastSpeed > sp ? 5 : 3));
             var propSpeed = Mathf.Clamp01(_lastSpeed/PropellerMaxDeltaDistance);
             // Turning also spins the propeller: 180 degrees per second counts as full rate, on top
             // of movement.
-            var percentRotate = deltaRotate/Time.deltaTime/180;
+            var percentRotate = Time.deltaTime > 0 ? deltaRotate/Time.deltaTime/180 : 0;
             var r = Mathf.Lerp(0, PropellerMaxRpm, propSpeed + percentRotate);
             Propeller.Rotate(PropellerAxis, r*Time.deltaTime*60);
 
