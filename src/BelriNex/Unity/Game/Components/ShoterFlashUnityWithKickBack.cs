@@ -35,7 +35,7 @@ namespace BelriNex.Unity.Game.Components {
 
 
     public virtual void Update() {
-      if (this._startTime > 0f) {
+      if (this._startTime > 0f && this.KickBackObject != null) {
         // Over the first KickBackDuration the object moves to the kicked position, then returns
         // over KickForwardDuration; percent is clamped to 1 at the end, and zero start time ends
         // the motion.
