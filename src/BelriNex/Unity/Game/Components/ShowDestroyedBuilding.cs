@@ -371,18 +371,16 @@ namespace BelriNex.Unity.Game.Components {
 			var parents = new List<Transform> {root};
 			if (exclude != null)
 				for (var t = exclude.transform.parent; t != null && t != root; t = t.parent)
-					parents.Add(t);
+					parents.Insert(1, t);
 
-			var i = parents.Count;
-			Transform excl = null;
-			while (i-- > 0) {
+			for (var i = 0; i < parents.Count; i++) {
 				var t = parents[i];
+				var excl = i + 1 < parents.Count ? parents[i + 1] : null;
 				for (var j = 0; j < t.childCount; j++) {
 					var ch = t.GetChild(j);
 					if (ch != excl)
 						ch.gameObject.SetActive(false);
 				}
-				excl = t;
 			}
 		}
 	}
