@@ -158,13 +158,13 @@ namespace BelriNex.Unity.Game.Components {
 		}
 
 		private static GameObject CreateObject(GameObject prefab) {
-			if (Share.Pools.BattlePool != null)
+			if (Share.Pools != null && Share.Pools.BattlePool != null)
 				return Share.Pools.BattlePool.GetFromPool(prefab);
 			return Instantiate(prefab);
 		}
 
 		private static void DestroyObject(GameObject obj) {
-			if (Share.Pools.BattlePool != null) {
+			if (Share.Pools != null && Share.Pools.BattlePool != null) {
 				Share.Pools.BattlePool.ReturnToPool(obj, reparentToPool: false);
 			} else {
 				Destroy(obj);
