@@ -42,9 +42,9 @@ namespace BelriNex.Unity.Game
 		{
 			var buildPos = View.Model2View(building.Position);
 			var bb = GetAllBulletsBySector(building.Description.Id, building.Level, building.UnderConstruction);
-			// Needs more than 5 points for sector lookup; otherwise a random point in a 0.5 sphere
+			// Needs all 40 points for sector lookup; otherwise a random point in a 0.5 sphere
 			// raised by 0.5 is used.
-			if (bb != null && bb.Length > MaxPointsAtSector)
+			if (bb != null && bb.Length >= MaxSectors * MaxPointsAtSector)
 			{
 				var sector = GetSector(shoterPos, buildPos);
 				var point = UnityEngine.Random.Range(0, MaxPointsAtSector);
