@@ -480,7 +480,7 @@ namespace BelriNex.Unity.Game
 
                 // Fires once when the remaining delay drops below the scheduled time;
                 // float.MinValue means none is pending.
-                if (_expressionTime < Human.NextPosDelay)
+                if (Human.NextPosDelay < _expressionTime)
                 {
                     if (Human._villager != null)
                     {
