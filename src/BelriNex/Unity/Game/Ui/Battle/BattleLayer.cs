@@ -88,7 +88,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 		}
 
 		void OnApplicationPause(bool pauseStatus) {
-			((BattleScene)Scene).StopSpawn(!pauseStatus);
+			((BattleScene)Scene).StopSpawn(pauseStatus);
 		}
 
 		public override void OnEndBattle() {
