@@ -505,7 +505,8 @@ namespace BelriNex.Unity.Game.Ui.Battle
 			// Samples the arc just after launch (2% of the flight) to estimate the initial
 			// elevation angle of the mortar shot.
 			var pos = TrajectoryMortarParabola(startPos, targetPos, 0.02f);
-			return Vector3.Angle(pos, new Vector3(pos.x, startPos.y, pos.z));
+			var dir = pos - startPos;
+			return Vector3.Angle(dir, new Vector3(dir.x, 0f, dir.z));
 		}
 
 		private static Vector3 TrajectoryArcherParabola(Vector3 startPos, Vector3 targetPos, float percent)
