@@ -223,10 +223,11 @@ namespace BelriNex.Unity.Game.Ui
 			// shows an empty texture until rendered.
 			if (!staticTexture || !BuildingCacheImages.TryGetValue(key, out tex))
 			{
-			    // Subscribes only when the queue goes from empty to non-empty, so OnUpdate is
-			    // never added twice while work is pending.
+			    // Subscribes when the queue goes from empty to non-empty, removing any existing
+			    // subscription first, so OnUpdate is never added twice while work is pending.
 			    if (QueueToRender.Count == 0)
 			    {
+			        MonoBehaviourEvents.Instance.OnUpdate -= OnUpdate;
 			        MonoBehaviourEvents.Instance.OnUpdate += OnUpdate;
 			    }
 			    QueueToRender.Add(new QueueBuildingToTexture
