@@ -231,7 +231,7 @@ namespace BelriNex.Unity.Game.Ui
             // In wars with a rating above zero, the place is shown, e.g. "#12"; in wars without a
             // rating, a plain yes.
             var clanWarParticipant = clanProfile.Options.War
-                                         ? clanProfile.War.ClanWarRating > 0
+                                         ? clanProfile.War != null && clanProfile.War.ClanWarRating > 0
                                                ? "#" + clanProfile.War.PlaceInRating
                                                : LangUtils.Lang("ClanInfo.ClanWarsYes")
                                          : LangUtils.Lang("ClanInfo.ClanWarsNo");
