@@ -159,6 +159,11 @@ namespace BelriNex.Unity.Game.Ui.ClanWar
             {
                 Points.text = _points.ToStringWithSpaces();
             }
+
+            if (_background && Background != null)
+            {
+                Background.SetActive(true);
+            }
         }
 
         public void ShowInfo(Model.Types.UserInfo userInfo, Model.Clan.ClanInfo info)
