@@ -150,6 +150,7 @@ namespace BelriNex.Unity.Game.Ui
 		public void SetDisabled(Func<bool> disabled, string disabledWarning = null)
 		{
 			_costDisabled = disabled;
+			_disabledWarning = disabledWarning;
 			var b = _costDisabled();
 			// Passing !_disabled equals b here, since b differs from _disabled.
 			if(b != _disabled)
