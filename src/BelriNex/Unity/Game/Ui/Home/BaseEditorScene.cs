@@ -69,6 +69,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
         private MoveBaseArrows _moveBaseArrows;
         private InputWallLineBuilder _wallLineBuilder;
         private bool _firstSync;
+        private bool _inSceneStack;
         /// <summary>
         /// The frame in which _findOverlap was last rebuilt. Setting it to 0 forces a rebuild on
         /// the next IsOverlap call in the same frame.
@@ -119,9 +120,9 @@ namespace BelriNex.Unity.Game.Ui.Home {
                 WallLineCanCreate
             );
 
-            // Resubscribes city events whenever the user object is replaced. AddUserEvents removes
-            // the handlers first, so repeated calls do not add duplicates.
-            Share.Client.UserUpdated += AddUserEvents;
+            // Resubscribes city events whenever the user object is replaced while the scene is open.
+            // AddUserEvents removes the handlers first, so repeated calls do not add duplicates.
+            Share.Client.UserUpdated += OnUserUpdated;
         }
 
         protected override void Init() {
@@ -215,12 +216,14 @@ namespace BelriNex.Unity.Game.Ui.Home {
             // InitLayout has to run before AddUserEvents and before _lastSave is set. City events
             // arriving during setup would otherwise hit a null _current.
             InitLayout();
+            _inSceneStack = true;
             AddUserEvents();
             _lastSave = Time.realtimeSinceStartup;
         }
 
         protected override void OnExitSceneStack() {
             base.OnExitSceneStack();
+            _inSceneStack = false;
             RemoveUserEvents();
             _selected.SelectNone();
             // Ends any wall line drag before the containers it references are destroyed.
@@ -238,6 +241,10 @@ namespace BelriNex.Unity.Game.Ui.Home {
             // Back first clears the selection. A second press saves and closes.
             if (_selected.HasSelected) _selected.SelectNone();
             else OnLater();
+        }
+
+        private void OnUserUpdated() {
+            if (_inSceneStack) AddUserEvents();
         }
 
         private void AddUserEvents() {
