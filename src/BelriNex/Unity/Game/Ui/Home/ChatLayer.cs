@@ -161,16 +161,19 @@ namespace BelriNex.Unity.Game.Ui.Home
 				if (MouseOpener != null)
 				{
 					MouseOpener.gameObject.SetActive(false);
-					_opener = TouchOpener;
 				}
+				_opener = TouchOpener;
 			}
-			else if (TouchOpener != null)
+			else
 			{
-				TouchOpener.gameObject.SetActive(false);
+				if (TouchOpener != null)
+				{
+					TouchOpener.gameObject.SetActive(false);
+				}
 				_opener = MouseOpener;
 			}
-			// _opener stays unassigned if the opener that is kept is missing from the inspector.
-			// This call assumes one of the two openers is set.
+			// _opener is null if the opener that is kept is missing from the inspector, and this call
+			// assumes it is set.
 			_opener.Init(OnOpenerDown, OnOpenerUp, OnOpenerDrag);
 		}
 
