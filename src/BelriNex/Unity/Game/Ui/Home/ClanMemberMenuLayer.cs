@@ -77,6 +77,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             }
             Init();
             _instance._clanId = clanId;
+            _instance.UserLabelScript = null;
             // The clan variant opens at the mouse position with the user-specific elements hidden.
             _instance.ShowMenu(Input.mousePosition, false, false);
         }
@@ -91,9 +92,8 @@ namespace BelriNex.Unity.Game.Ui.Home
 
         private void ShowMenu(Vector2 pos, bool rightSide, bool userElementsActive, int pts = 0)
         {
-            // Returns early when no user label is set, so the clan-only variant shows only if a
-            // label is left over from an earlier open.
-            if (UserLabelScript == null) return;
+            // Returns early when the user variant is requested without a user label set.
+            if (userElementsActive && UserLabelScript == null) return;
 
             if (UserName != null)
             {
@@ -112,7 +112,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             Model.ClanWar.ClanWar war = Share.PrimaryScenes.ClanWars.MyClanWar;
             // A user-specific reason not to attack is checked first, and the general war check
             // only when there is none; null means an attack is allowed.
-            string err = ClanWarClientUtils.CanAttackUser(war, UserLabelScript.GetUserId()) ?? ClanWarClientUtils.CanAttack(war);
+            string err = UserLabelScript == null ? null : (ClanWarClientUtils.CanAttackUser(war, UserLabelScript.GetUserId()) ?? ClanWarClientUtils.CanAttack(war));
 
             EarnScoresText.gameObject.SetActive(userElementsActive);
             if (err != null)
