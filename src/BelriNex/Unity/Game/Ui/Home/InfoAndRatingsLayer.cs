@@ -28,8 +28,8 @@ namespace BelriNex.Unity.Game.Ui.Home
 		public GameObject TopEdgeBackgroundForTabs;
 
 		/// <summary>
-		/// Static map shared by every instance; FindComponents adds each key once, so a second
-		/// instance would hit a duplicate-key Add. PanelType.None maps to null so callers can bind
+		/// Static map shared by every instance; FindComponents sets each key, so a newer instance
+		/// replaces the panels of an older one. PanelType.None maps to null so callers can bind
 		/// "no panel".
 		/// </summary>
 		private static readonly Dictionary<PanelType, WindowContentPanel> Type2Panel = new Dictionary<PanelType, WindowContentPanel> { { PanelType.None, null } };
@@ -39,7 +39,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		private bool _initialized;
 
 		/// <summary>
-		/// Runs once per instance; the guard keeps the Add calls from throwing on a duplicate key
+		/// Runs once per instance; the guard keeps the panels from being registered again
 		/// when called again.
 		/// </summary>
 		private void FindComponents()
@@ -50,12 +50,12 @@ namespace BelriNex.Unity.Game.Ui.Home
 			}
 
 			UserInfoAndClanSearchPanel.OnClanInfoAction = OnClanInfoClick;
-			Type2Panel.Add(PanelType.UserInfoAndSearch, UserInfoAndClanSearchPanel);
+			Type2Panel[PanelType.UserInfoAndSearch] = UserInfoAndClanSearchPanel;
 			UserInfoAndClanSearchPanel.UserInfoPanel.OnClanInfoAction = OnClanInfoClick;
 
 			ClanInfoPanel.OnClanPerksAction = OnClanPerksClick;
-			Type2Panel.Add(PanelType.ClanInfo, ClanInfoPanel);
-			Type2Panel.Add(PanelType.Leaderboard, LeaderboardPanel);
+			Type2Panel[PanelType.ClanInfo] = ClanInfoPanel;
+			Type2Panel[PanelType.Leaderboard] = LeaderboardPanel;
 			LeaderboardPanel.MainWindowBackground = MyLeagueChangedBackground;
 
 			Header.SetClose(Close);
@@ -136,7 +136,10 @@ namespace BelriNex.Unity.Game.Ui.Home
 			}
 
 			WindowContentPanel p = Type2Panel[panelType];
-			SetActivePanel(p, id);
+			if (p != null)
+			{
+				SetActivePanel(p, id);
+			}
 
 			// Reports the league change as seen right after the leaderboard opens, so the next
 			// bind no longer shows the background.
