@@ -106,7 +106,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 				}
 			}
 
-			EnemyRating.text = global::Unity.Localization.TimeUtils.ToStringWithSpaces(body.Summary.AttackerRating);
+			EnemyRating.text = global::Unity.Localization.TimeUtils.ToStringWithSpaces(!isDefence ? body.Summary.DefenderRating : body.Summary.AttackerRating);
 			BattleOutcome.text = global::Unity.Localization.LangUtils.Lang(string.Format("Journal.{0}.{1}", (!isDefence ? "Attack" : "Defence"), ratingChange > 0 ? "Won" : "Lost"));
 
 			Background.color = ratingChange > 0 ? ConfigGraphics.UiGradientGreenColor : ConfigGraphics.UiGradientRedColor;
