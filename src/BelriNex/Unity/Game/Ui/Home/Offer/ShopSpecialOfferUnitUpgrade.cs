@@ -42,7 +42,7 @@ namespace BelriNex.Unity.Game.Ui.Home.Offer
 			// These sprites come from prefab links, not the image manager, so this panel unloads
 			// nothing extra.
 			FromImage.sprite = Share.PrefabLinks.UnitLinks.GetWeaponSprite(weaponType, weaponId, currentLevel);
-			ToImage.sprite = Share.PrefabLinks.UnitLinks.GetWeaponSprite(weaponType, weaponId, currentLevel);
+			ToImage.sprite = Share.PrefabLinks.UnitLinks.GetWeaponSprite(weaponType, weaponId, nextLevel);
 		}
 	}
 }
