@@ -48,7 +48,7 @@ namespace BelriNex.Unity.Game.Ui.Home.Offer
 			OldPrice.text = TimeLocalization.ToStringWithSpaces(priceBIground);
 
 			FromImage.sprite = BelriNexShare.PrefabLinks.UnitLinks.GetWeaponSprite(type, weaponId, fromLevel);
-			ToImage.sprite = BelriNexShare.PrefabLinks.UnitLinks.GetWeaponSprite(type, weaponId, fromLevel);
+			ToImage.sprite = BelriNexShare.PrefabLinks.UnitLinks.GetWeaponSprite(type, weaponId, toLevel);
 
 			// Only the stripe goes through the loader, which is why it is the one sprite unloaded
 			// below.
