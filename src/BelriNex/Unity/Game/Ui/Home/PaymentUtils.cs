@@ -261,7 +261,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                     var patchOffer = PatchOffer(chosen.Value);
                     UserLocalData.SetLastOffer(patchOffer.StringCode);
                     StatisticUtils.OfferStart(patchOffer);
-                    return chosen;
+                    return patchOffer;
                 }
             }
 
