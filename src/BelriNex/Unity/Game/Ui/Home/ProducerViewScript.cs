@@ -358,7 +358,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 				{
 					_speedUpTutorialFinishNow = true;
 				}
-				cnt = _virtualItem.Count;
+				cnt = _virtualItem.Count + (_firstGone ? 1 : 0);
 			}
 
 			if (_firstGone)
@@ -566,7 +566,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			ReleaseDequeButton(index);
 			if (cnt > 0)
 			{
-				_ordered.Increase(_bld.DescriptionInQueue(index), -1);
+				_ordered.Increase(_bld.DescriptionInQueue(index), -cnt);
 				bool success = Share.Client.City.Dequeue(_bld.Index, index, cnt, true) == ChangeCityReply.Success;
 				
 				OnSomethingUpdated();				
