@@ -1797,7 +1797,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
 			if (bldCount > 1)
 			{
-				Cost totalUpgradeCost = FirstBuilding.NextLevelDescription.Cost;
+				Cost totalUpgradeCost = upgr[0].NextLevelDescription.Cost;
 				// При групповом улучшении нужно помнить, что попытка улучшения каждого отдельного
 				// здания может быть успешной, но, если у пользователя не хватает ресурсов на
 				// все улучшением - нужно запретить все улучшения
