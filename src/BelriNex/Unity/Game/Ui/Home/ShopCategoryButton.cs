@@ -102,10 +102,12 @@ namespace BelriNex.Unity.Game.Ui.Home
         public void OnDestroy ()
         {
             Lang.Instance.LanguageChanged -= UpdateText;
-            // Runs a final check so the Payments handler is not left pointing at a destroyed
-            // button once the user has paid; before any payment on the treasure tab the handler
-            // stays subscribed.
-            UpdateGemsBonus();
+            // Removes the Payments handler so it is not left pointing at a destroyed button.
+            if (_subscribed)
+            {
+                Share.User.Payments.OnAdd -= OnPayment;
+                _subscribed = false;
+            }
         }
 
         public bool Highlight
