@@ -1567,7 +1567,7 @@ namespace BelriNex.Unity.Game.Ui.Home
         {
           return null;
         }
-        var modelParent = col.transform.parent.gameObject;
+        var modelParent = col.transform.parent == null ? null : col.transform.parent.gameObject;
         // A hit counts as a bird only if the collider's parent is named with the bird prefix; the
         // grandparent must be a bird's model root.
         if (modelParent == null || modelParent.transform.parent == null || !modelParent.name.StartsWith("Baklan"))
