@@ -36,7 +36,7 @@ namespace BelriNex.Unity.Game.Ui.Pve.OnClickBehaviours
                 Instantiate(EffectPrefab) :
                 Share.Pools.PvePool.GetFromPool(EffectPrefab, 1);
             // UseColliderCenter needs a non-null collider.
-            effect.transform.position = (!UseColliderCenter) ? transform.position : transform.TransformPoint(targetCollider.bounds.center);
+            effect.transform.position = (!UseColliderCenter) ? transform.position : targetCollider.bounds.center;
             effect.transform.rotation = transform.rotation;
         }
 
