@@ -67,7 +67,6 @@ namespace BelriNex.Unity.Game.Ui.Pve.OnClickBehaviours
         {
             _transform.localPosition = Vector3.zero;
             Parachute.SetActive(false);
-            gameObject.SetActive(false);
             _rotateWiggle.enabled = false;
             _translateWiggle.enabled = false;
             _speed = 0f;
