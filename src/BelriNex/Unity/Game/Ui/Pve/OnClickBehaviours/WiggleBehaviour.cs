@@ -31,7 +31,7 @@ namespace BelriNex.Unity.Game.Ui.Pve.OnClickBehaviours
 
         public void Start()
         {
-            _defaulEulerAngles = transform.localEulerAngles;
+            _defaulEulerAngles = (Target != null ? Target : transform).localEulerAngles;
         }
         #endregion
 
