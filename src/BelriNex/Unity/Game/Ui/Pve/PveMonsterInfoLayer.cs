@@ -32,10 +32,11 @@ namespace BelriNex.Unity.Game.Ui.Pve
 			// FirstNonZero is called twice, so both calls must return the same key.
 			Reward.Set(reward.FirstNonZero(), reward[reward.FirstNonZero()], false);
 
-			// Only the first vulnerability is shown. When there is none, the text keeps whatever
-			// value it had before.
+			// Only the first vulnerability is shown. When there is none, the text is cleared.
 			if (monster.Vulnerability != null && monster.Vulnerability.Length > 0)
 				VulnerabilityText.text = Share.ConfigCity.Unit[monster.Vulnerability[0]].DisplayName();
+			else
+				VulnerabilityText.text = string.Empty;
 
 			// Update is called right away so the reward ResourceAmount refreshes before the first
 			// frame.
