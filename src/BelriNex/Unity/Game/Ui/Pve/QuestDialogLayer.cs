@@ -370,6 +370,7 @@ namespace BelriNex.Unity.Game.Ui.Pve {
     }
 
     private void ShowPosition() {
+      _custom = false;
       _dialogParameters.Reset();
       _dialogParameters.DelayBeforeBlink = _waitTillBlink;
       var item = _dialog.Items[_position];
