@@ -150,6 +150,7 @@ namespace BelriNex.Unity.Game.Ui.Pve {
       // A panel reused after its entry animation already finished shows the bubble immediately,
       // since that animation does not play again.
       if (_end) {
+        _bubbleCanvasGroup.alpha = 1;
         OnEndAnimation();
       }
 
