@@ -267,8 +267,9 @@ namespace BelriNex.Unity.Game.Ui {
             SyncCity();
             _layer.Preloader.SetActive(false);
 
-            // UserCity is used without a null check here, so a null profile with a valid id
-            // reaches this point with no city.
+            // A null profile with a valid id leaves no city, so the camera is not moved.
+            if (UserCity == null)
+                return;
             Building hq = BuildingsUtils.Hq(UserCity.Buildings);
             // Camera aims at the headquarters, or at the mass centre of the buildings when there
             // is none.
