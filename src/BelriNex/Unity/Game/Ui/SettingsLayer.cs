@@ -477,7 +477,7 @@ namespace BelriNex.Unity.Game.Ui
 		/// </summary>
 		private static bool IsTransparent(Material m)
 		{
-			return m.shader.renderQueue > 2550;
+			return m != null && m.shader.renderQueue > 2550;
 		}
 
 		public void OnDebug2()
