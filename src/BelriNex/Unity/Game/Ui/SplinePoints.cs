@@ -48,7 +48,11 @@ namespace BelriNex.Unity.Game.Ui {
 			while (count-- > 0) {
 				// Destroy is deferred to frame end, so childCount in CreateImageAt still counts
 				// the old children and names keep climbing.
-				Destroy(t.GetChild(count).gameObject);
+				if (Application.isPlaying) {
+					Destroy(t.GetChild(count).gameObject);
+				} else {
+					DestroyImmediate(t.GetChild(count).gameObject);
+				}
 			}
 		}
 
