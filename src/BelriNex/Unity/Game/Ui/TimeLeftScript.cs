@@ -91,8 +91,8 @@ namespace BelriNex.Unity.Game.Ui {
 			}
 			bool zero = false;
 			if (left >= TimeSpan.Zero) {
-				// Hours and days are dropped; e.g. 1:02:05 gives 125 seconds.
-				int sec = left.Seconds + left.Minutes * 60;
+				// Whole seconds remaining; e.g. 1:02:05 gives 3725 seconds.
+				int sec = (int) left.TotalSeconds;
 				if (sec != _lastSec) {
 					if (sec <= _lastSecondsBig) {
 						if (sec > 0) {
@@ -141,8 +141,8 @@ namespace BelriNex.Unity.Game.Ui {
 		
 		private void SetText(TimeSpan time) {
 			FindComponents();
-			// Stores only the Seconds component, while DoUpdate compares it with seconds plus
-			// minutes, so the two match only in the first minute.
+			// Stores only the Seconds component, while DoUpdate compares it with total
+			// seconds, so the two match only in the first minute.
 			_lastSec = time.Seconds;
 			var totalSec = (int)time.TotalSeconds;
 			if (totalSec != _lastTotalSeconds) {
