@@ -24,6 +24,7 @@ namespace BelriNex.Unity.Game.Ui
 			: base(model == null ? null : model.transform, null, Vector3.zero)
 		{
 			_pool = pool;
+			Enabled = model != null;
 		}
 
 		public override void Update()
