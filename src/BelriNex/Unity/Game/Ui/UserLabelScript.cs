@@ -41,13 +41,14 @@ namespace BelriNex.Unity.Game.Ui
 		private int? _clanLeague;
 		private string _text;
 		private bool _interactableForUser;
+		private bool _clanInferred;
 		private Action<UserInfo, ClanInfo> _onLoadInfo;
 
 		public void SetUser(ObjectId user, string text = null, Action<UserInfo, ClanInfo> onLoadInfo = null)
 		{
 			// Passing ObjectId.Bad as the clan makes the label follow whatever clan the user info
 			// reports.
-			SetUser(user, ObjectId.Bad, null, null, true, onLoadInfo);
+			SetUser(user, ObjectId.Bad, null, text, true, onLoadInfo);
 		}
 
 		public void SetUser(ObjectId user, ObjectId clan, int? clanLeague, string text, bool unsubscribe = true, Action<UserInfo, ClanInfo> onLoadInfo = null)
@@ -65,6 +66,7 @@ namespace BelriNex.Unity.Game.Ui
 			_text = text;
 			_clanLeague = clanLeague;
 			_onLoadInfo = onLoadInfo;
+			_clanInferred = false;
 
 			// Registration may call ShowInfo at once if info is cached, so the fields above must
 			// be set before it.
@@ -83,6 +85,16 @@ namespace BelriNex.Unity.Game.Ui
 			// Clan-only notifications carry a default UserInfo, which must not overwrite the user
 			// already shown.
 			if(userInfo.Valid()) UserInfo = userInfo;
+
+			// An inferred clan is dropped when the user info reports a different clan.
+			if(_clanInferred && userInfo.Valid() && userInfo.Clan != _clan)
+			{
+				var oldClanId = _clan;
+				_clan = ObjectId.Bad;
+				_clanInferred = false;
+				ClanInfo = null;
+				UserLabelUpdater.Instance.RegisterClan(_clan, this, oldClanId);
+			}
 
 			// An invalid clan id accepts any clan, an empty one shows none, and any other accepts
 			// only that clan's info.
@@ -111,6 +123,7 @@ namespace BelriNex.Unity.Game.Ui
 				{
 					var oldClanId = _clan;
 					_clan = UserInfo.Clan;
+					_clanInferred = true;
 					UserLabelUpdater.Instance.RegisterClan(UserInfo.Clan, this, oldClanId);
 				}
 			}
