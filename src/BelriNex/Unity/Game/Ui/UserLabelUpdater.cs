@@ -119,14 +119,16 @@ namespace BelriNex.Unity.Game.Ui
 
 		private void UserUpdated(ObjectId id, UserInfo info)
 		{
+			ObjectId oldClanId;
+			// Membership changes are tracked only for users already recorded as being in a clan.
+			var hadClan = _user2Clan.TryGetValue(id, out oldClanId);
+
 			// Labels is lazy and compacts while it yields, so it must be fully enumerated to tidy
 			// the list.
 			foreach(var label in Labels(_labels, id))
 				ApplyInfo(label, info);
 
-			ObjectId oldClanId;
-			// Membership changes are tracked only for users already recorded as being in a clan.
-			if(_user2Clan.TryGetValue(id, out oldClanId))
+			if(hadClan)
 			{
 				if(oldClanId != info.Clan)
 				{
