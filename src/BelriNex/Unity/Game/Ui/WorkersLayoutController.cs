@@ -30,20 +30,17 @@ namespace BelriNex.Unity.Game.Ui
 			var city = Share.City;
 			int totalWorkers = city.Workers.Total;
 			int activeWorkers = city.Workers.Count;
-			if (_maximum < 0)
-			{
-				// The builder cap is read once from the HQ level on the first frame and then
-				// cached for this controller's life.
-				_maximum = Share.ConfigCity.Building[SpecialBuilding.Builder].AvailableCount(city.Buildings.HqLevel());
-			}
-			if (totalWorkers != _workers || activeWorkers != _active)
+			// The builder cap is read from the HQ level every frame so HQ upgrades are picked up.
+			int maximum = Share.ConfigCity.Building[SpecialBuilding.Builder].AvailableCount(city.Buildings.HqLevel());
+			if (totalWorkers != _workers || activeWorkers != _active || maximum != _maximum)
 			{
 				WorkersText.text = String.Format("{0}/{1}", totalWorkers - activeWorkers, totalWorkers);
 				_workers = totalWorkers;
 				_active = activeWorkers;
+				_maximum = maximum;
 				if (BuyWorkerButton != null)
 				{
-					// The buy button hides once total builders equal the cached cap.
+					// The buy button hides once total builders equal the current cap.
 					BuyWorkerButton.SetActive(_workers != _maximum);
 				}
 			}
