@@ -34,8 +34,8 @@ namespace BelriNex.Unity.Game.Ui
 
         public void OnEnable()
         {
-            // Subscribed here and removed only in Hide, so the list is rebuilt on every resource
-            // change while the panel is open.
+            // Subscribed here and removed whenever the panel is disabled, so the list is rebuilt on
+            // every resource change while the panel is open.
             Share.City.Resources.Changed += OnResourcesChanged;
             // The panel keeps itself selected so that Update can notice when focus moves outside
             // it.
@@ -436,8 +436,13 @@ namespace BelriNex.Unity.Game.Ui
         private void Hide()
         {
             gameObject.SetActive(false);
-            // Hide is the only place that unsubscribes; disabling the object by other means leaves
-            // the handler attached.
+            // OnDisable also unsubscribes, so disabling the object by other means detaches the
+            // handler too.
+            Share.City.Resources.Changed -= OnResourcesChanged;
+        }
+
+        public void OnDisable()
+        {
             Share.City.Resources.Changed -= OnResourcesChanged;
         }
 
