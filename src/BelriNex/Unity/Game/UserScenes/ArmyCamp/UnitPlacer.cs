@@ -67,7 +67,7 @@ namespace BelriNex.Unity.Game.UserScenes.ArmyCamp
                     // A big unit covers 4 cells, and the loop stops once all four are freed.
                     if (cnt >= 4)
                     {
-                        return coord;
+                        return Mathf.Min(firstCoord, coord);
                     }
                 }
 
