@@ -172,7 +172,8 @@ namespace BelriNex.Unity.Game.UserScenes
 
 				if (foundPieceOfPath)
 				{
-					_path.Clear();
+					if (_path == null) _path = new List<Vector3>();
+					else _path.Clear();
 
 					int startIndex = 0;
 					bool onCityObj = false;
