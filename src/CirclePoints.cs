@@ -51,7 +51,10 @@ public class CirclePoints : MonoBehaviour
 		// Iterates from the last child so indices stay valid while destroying.
 		while (childCount-- > 0)
 		{
-			Destroy(tr.GetChild(childCount).gameObject);
+			if (Application.isPlaying)
+				Destroy(tr.GetChild(childCount).gameObject);
+			else
+				DestroyImmediate(tr.GetChild(childCount).gameObject);
 		}
 	}
 
