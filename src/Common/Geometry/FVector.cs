@@ -279,7 +279,7 @@ namespace Common.Geometry
 			if (sMag256 < len.RawValue * len.RawValue)
 				return this;
 
-			var mag = FInt.SqrtI (FInt.FromRaw (sMag256));
+			var mag = FInt.SqrtI (FInt.FromRaw (sMag256 / 256));
 			return new FVector (this.X.MulDiv (len, mag), this.Y.MulDiv (len, mag));
 		}
 
