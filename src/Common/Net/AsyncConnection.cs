@@ -73,6 +73,7 @@ namespace Common.Net {
       }
       catch (Exception ex) {
         _log.Error(ex, "StartReceive failed:");
+        Failure();
       }
     }
 
