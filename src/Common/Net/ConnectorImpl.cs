@@ -178,6 +178,9 @@ namespace Common.Net {
       }
       // After cancel or a winning handshake, further connects are ignored.
       if (Atomic.Read(ref _cancelled) != 0 || Atomic.Read(ref _connected) != 0) {
+        if (socket != null) {
+          socket.Close();
+        }
         return;
       }
       if (error == SocketError.Success) {
