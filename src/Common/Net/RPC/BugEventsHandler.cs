@@ -74,8 +74,13 @@ namespace Common.Net.RPC
     public void ObjectCommand(IReplyWaiter waiter, Common.Nexus.ByteReader data)
     {
       var id = data.Read7BitEncodedInt();
-      // An unknown id throws before any handler runs, so the waiter gets no Failed call from this
-      // class.
+      // An unknown id is answered with a Failed call before any handler runs.
+      if (id < 0 || id >= RoutingTable.Length || RoutingTable[id] == null)
+      {
+        _log.Error("Unknown command id {0} received", id);
+        waiter.Failed(InvokationResult.Unexpected, "Unknown command");
+        return;
+      }
       RoutingTable[id](_impl, _log, waiter, data);
     }
   }
