@@ -33,7 +33,7 @@ namespace Common.Net {
       _log = LogMaker.GetClassLogger(logFactory, typeof(SslConnection));
       _socket = socket;
       _targetHost = targetHost;
-      _netStream = new NetworkStream(socket, false);
+      _netStream = new NetworkStream(socket, true);
       _stream = new SslStream(_netStream, false, UserCertificateValidationCallback);
     }
 
@@ -51,19 +51,25 @@ namespace Common.Net {
       List<Socket> readErrorList = new List<Socket>();
 
       try {
-        // If the handshake fails the thread returns here without closing the stream or calling
-        // NotifyClosed.
+        // If the handshake fails the stream is closed and NotifyClosed is called before the
+        // thread returns.
         _stream.AuthenticateAsClient(_targetHost);
       }
       catch (Exception e) {
         _log.Warn(e, "can't authorize");
+        try {
+          _stream.Close();
+        } catch (Exception ce) {
+          _log.Error(ce, "Close socket failed");
+        }
+        NotifyClosed();
         return;
       }
 
-      // Set before the lock so that later SendData calls write directly. Queued data is then
-      // flushed under the lock.
-      _authenticated = true;
+      // Set under the lock so that later SendData calls write directly only after queued data
+      // is flushed.
       lock (_mutex) {
+        _authenticated = true;
         // Pending data is swapped into the send buffer by ConsumeSending(0), which sees an empty
         // send buffer as fully consumed.
         if (_sendBuffer.Position == 0 && _pendingBuffer.Position != 0) {
@@ -98,6 +104,7 @@ namespace Common.Net {
               ProcessData();
             } else {
               readErrorList.Add(_socket);
+              Atomic.Write(ref _stopped, 1);
             }
           }
           catch (Exception e) {
