@@ -17,9 +17,10 @@ namespace Common.Nexus
 
         public static ByteView ReadByteView(this ByteReader reader)
         {
-            // A negative length yields null data, and the ByteView(byte[]) constructor then throws
-            // NullReferenceException.
+            // A negative length yields null data, which is read back as an empty view over null.
             byte[] data = reader.ReadBytesWithLen();
+            if (data == null)
+                return new ByteView(null, 0, 0);
             return new ByteView(data);
         }
     }
