@@ -18,14 +18,14 @@ namespace MeshGenerate
 
             var blue      = Random.value;
             var numItems  = newMesh.vertexCount;
-            // If the mesh has no colors this array is empty, and indexing it inside the loop
-            // throws.
+            // If the mesh has no colors this array is empty, and white is used inside the loop
+            // instead.
             var oldColors = newMesh.colors;
             var newColors = new Color[numItems];
 
             for (int i = 0; i < numItems; i++)
             {
-                newColors[i]   = oldColors[i];
+                newColors[i]   = oldColors.Length > 0 ? oldColors[i] : Color.white;
                 newColors[i].b = blue;
             }
             newMesh.colors    = newColors;
