@@ -12,6 +12,7 @@ namespace Shaders.Params
 		public IGlobalLightLerp[] To;
 		public float Duration;
 		private float _startTime;
+		private bool _running;
 
 
 
@@ -58,12 +59,14 @@ namespace Shaders.Params
 			if (duration >= 0.0f)
 			{
 				_startTime = Time.time;
+				_running = true;
 				enabled = true;
 				Update();
 			}
 			else
 			{
 				_startTime = 0.0f;
+				_running = false;
 				enabled = false;
 				SetPercent(0.0f);
 			}
@@ -89,8 +92,8 @@ namespace Shaders.Params
 
 		public void Update()
 		{
-			// A zero start time means idle; this is also why Done resets it.
-			if (_startTime > 0.0f)
+			// Idle unless a blend is running; this is also why Done resets it.
+			if (_running)
 			{
 				// A zero or negative Duration completes on the first update.
 				SetPercent((Duration > 0.0f) ? ((Time.time - _startTime) / Duration) : 1.0f);
@@ -103,6 +106,7 @@ namespace Shaders.Params
 		private void Done()
 		{
 			_startTime = 0;
+			_running = false;
 			enabled = false;
 			for ( int i = 0; i < From.Length; ++i)
 			{
