@@ -71,6 +71,7 @@ namespace Unity.GameEngine
 				_image.texture.filterMode = UnityEngine.FilterMode.Trilinear;
 			}
 
+			_image.texture = _renderTexture;
 			camera.targetTexture = _renderTexture;
 			camera.Render();
 			camera.targetTexture = null;
@@ -79,6 +80,15 @@ namespace Unity.GameEngine
 		public void SetEmpty()
 		{
 			_image.texture = null;
+		}
+
+		private void OnDestroy()
+		{
+			if (_renderTexture != null)
+			{
+				UnityEngine.RenderTexture.ReleaseTemporary(_renderTexture);
+				_renderTexture = null;
+			}
 		}
 	}
 }
