@@ -210,13 +210,13 @@ namespace Unity.GameEngine
             }
             else
             {
-                _listeners.Add(tmp);
+                InsertByPriority(_listeners, tmp);
             }
         }
 
         /// <summary>
-        /// Scans back to the last entry whose priority is not above the new one and inserts at that
-        /// index; with no such entry it inserts at 0.
+        /// Scans back to the last entry whose priority is not above the new one and inserts just
+        /// after it; with no such entry it inserts at 0.
         /// </summary>
         private void InsertByPriority(List<HListener> ar, HListener listener)
         {
@@ -228,7 +228,7 @@ namespace Unity.GameEngine
                     break;
                 }
             }
-            ar.Insert(Mathf.Max(0, i), listener);
+            ar.Insert(i + 1, listener);
         }
 
         /// <summary>
