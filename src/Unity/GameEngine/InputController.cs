@@ -92,7 +92,7 @@ namespace Unity.GameEngine
                 }
                 // The Ended touch is still forwarded if unblocked before the bit is cleared, so
                 // the scene sees the end of every touch it saw begin.
-                if (touch.Phase == TouchPhase.Ended)
+                if (touch.Phase == TouchPhase.Ended || touch.Phase == TouchPhase.Canceled)
                 {
                     _blockedFingers &= ~fingerMask;
                 }
