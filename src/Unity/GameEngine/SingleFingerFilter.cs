@@ -47,10 +47,12 @@ namespace Unity.GameEngine
                             break;
                         case UnityEngine.TouchPhase.Stationary:
                             break;
-                        // The finger is not released on Ended or Canceled, so the first finger
-                        // stays selected for later touches.
+                        // The finger is released on Ended or Canceled, so another finger can be
+                        // selected for later touches.
                         case UnityEngine.TouchPhase.Ended:
+                        case UnityEngine.TouchPhase.Canceled:
                             result &= _impl.TouchUp(nexTouch.Position);
+                            _finger = null;
                             break;
                     }
                 }
