@@ -113,7 +113,7 @@ namespace Unity.ImageLoader
 
             // Borders scale by the same k so nine-slice insets match the shrunk rectangle; pivot
             // is normalized and needs no scaling.
-            var sprite = Sprite.Create(atlas, rect, spriteParams.Pivot, spriteParams.PixelsPerUnit, atlasParams.Extrude, atlasParams.Type, spriteParams.Borders * k);
+            var sprite = Sprite.Create(atlas, rect, spriteParams.Pivot, spriteParams.PixelsPerUnit * k, atlasParams.Extrude, atlasParams.Type, spriteParams.Borders * k);
             sprite.name = name;
             return sprite;
         }
