@@ -157,13 +157,13 @@ namespace Unity.ImageLoader
 
         public override void SetColor(GraphicWithTextureAndSprite container, Color color)
         {
-            if (container != null && container.material != null && container.material.HasProperty("_Color"))
-                container.material.color = color;
+            if (container != null)
+                container.color = color;
         }
 
         public override Color GetColor(GraphicWithTextureAndSprite container)
         {
-            return container != null && container.material != null && container.material.HasProperty("_Color") ? container.material.color : ImageManager.Transparent;
+            return container != null ? container.color : ImageManager.Transparent;
         }
     }
 }
