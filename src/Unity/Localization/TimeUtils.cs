@@ -102,8 +102,9 @@ namespace Unity.Localization
                 if (hours > 0)
                 {
                     res += hours * 3600;
+                    c++;
                 }
-                if (c > 0) c++;
+                else if (c > 0) c++;
                 if (c < 2)
                 {
                     var minutes = ts.Minutes;
