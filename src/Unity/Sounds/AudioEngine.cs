@@ -46,6 +46,7 @@ namespace Unity.Sounds {
         private readonly List<AudioSource> _effectSources = new List<AudioSource>();
         private readonly List<AudioSource> _musicSources = new List<AudioSource>();
         private readonly Dictionary<AudioSource, string> _playingMusic = new Dictionary<AudioSource, string>();
+        private readonly Dictionary<AudioSource, float> _musicWatch = new Dictionary<AudioSource, float>();
         private readonly bool _enabled;
         private GameObject _sourcesUnityObject;
         private EnvironmentSoundsPreset _currentSoundsPreset;
@@ -85,6 +86,9 @@ namespace Unity.Sounds {
             set {
                 _musicMute = value;
                 SetStorableInt(MusicOffKey, value ? 1 : 0);
+                foreach (AudioSource source in _musicSources) {
+                    UpdateSound(source, MusicMute);
+                }
                 if (value) {
                     StopEnvironmentMusic();
                 } else if (_currentSoundsPreset != null) {
@@ -95,7 +99,14 @@ namespace Unity.Sounds {
 
         public float MusicVolume {
             get { return _musicVolume; }
-            set { ChangeVolume(value, ref _musicVolume, MusicVolumeKey); }
+            set {
+                ChangeVolume(value, ref _musicVolume, MusicVolumeKey);
+                foreach (KeyValuePair<AudioSource, float> pair in _musicWatch) {
+                    if (pair.Key != null && pair.Key.clip != null) {
+                        pair.Key.volume = pair.Value * MusicVolume;
+                    }
+                }
+            }
         }
 
         public bool EffectsMute {
@@ -291,6 +302,9 @@ namespace Unity.Sounds {
         }
 
         public void UpdateEnvironmentMusic(float skySoundVolume, float landSoundVolume, float enviromentVolume) {
+            _musicWatch[SkySoundSource] = skySoundVolume;
+            _musicWatch[LandSoundSource] = landSoundVolume;
+            _musicWatch[EnvironmentSource] = enviromentVolume;
             UpdateAudioSourceSettings(SkySoundSource, skySoundVolume, MusicMute, MusicVolume);
             UpdateAudioSourceSettings(LandSoundSource, landSoundVolume, MusicMute, MusicVolume);
             UpdateAudioSourceSettings(EnvironmentSource, enviromentVolume, MusicMute, MusicVolume);
@@ -319,6 +333,7 @@ namespace Unity.Sounds {
             if (audioSource != null) {
                 // The given volume is kept so later EffectsVolume changes rescale from it and
                 // don't compound.
+                RemoveEffectWatch(audioSource);
                 _effectsWatch.Add(new KeyValuePair<AudioSource, float>(audioSource, originalVolume));
                 UpdateAudioSourceSettings(audioSource, originalVolume, EffectsMute, EffectsVolume);
             }
@@ -393,6 +408,14 @@ namespace Unity.Sounds {
             }
         }
         public void PlayMusic(AudioClip snd, bool loop, float crossfade = 0f) {
+            if (_currentMusicAudioSource != null) {
+                if (crossfade > 0f) {
+                    DoFade(_currentMusicAudioSource, 0f, crossfade);
+                    _musicWatch.Remove(_currentMusicAudioSource);
+                } else {
+                    PlayMusic(_currentMusicAudioSource, (AudioClip)null, false);
+                }
+            }
             _currentMusicAudioSource = GetMusicAudioSource();
             PlayMusic(_currentMusicAudioSource, snd, loop, crossfade);
         }
@@ -410,14 +433,18 @@ namespace Unity.Sounds {
             if (snd == null) {
                 return;
             }
+            float volume;
+            if (!_musicWatch.TryGetValue(source, out volume) || !Mathf.Approximately(source.volume, volume * MusicVolume)) {
+                volume = source.volume;
+            }
+            _musicWatch[source] = volume;
             if (crossfade > 0f) {
-                // With a crossfade the source starts silent and fades to its current volume times
+                // With a crossfade the source starts silent and fades to its unscaled volume times
                 // MusicVolume; without one that scaling is applied at once.
-                var volume = source.volume;
                 source.volume = 0f;
                 DoFade(source, volume * MusicVolume, crossfade);
             } else {
-                source.volume *= MusicVolume;
+                source.volume = volume * MusicVolume;
             }
             source.Play();
         }
