@@ -186,7 +186,22 @@ namespace Unity.Statistics
         {
             // Logged with the once-only rule, so each scene name is recorded a single time per
             // install.
-            SendEvent("Path", "Scene", sceneName, false);
+            string search = "{Path:" + sceneName + "}";
+            if (!_sent.Contains(search))
+            {
+                _sent += search;
+                PlayerPrefs.SetString(PrefsPrefix + "sentflurry", _sent);
+                PlayerPrefs.Save();
+                _tmpEvent.Clear();
+                if (!string.IsNullOrEmpty(sceneName))
+                {
+                    _tmpEvent.Add("Scene", sceneName);
+                }
+                if (DoLogEvent("Path", _tmpEvent, true))
+                {
+                    LastEventTime = DateTime.UtcNow;
+                }
+            }
 
             if (_flurry)
             {
