@@ -57,6 +57,7 @@ namespace Unity.Statistics
 
 		private bool _installed;
 		private bool _started;
+		private bool _installPending;
 
 		public Action<string, Dictionary<string, string>> DataPatcher;
 
@@ -89,10 +90,9 @@ namespace Unity.Statistics
 
 			if (firstRun || firstRunAfterUpdate)
 			{
-				Debug.Log("Send install update");
-				// The install or update packet is important, and session start waits on _installed
-				// being set by its success.
-				SendData(() => PacketData(AddInstallUpdateAppData), false, true, string.Format("installOrUpdate (session #{0})", sessionId), null, () => _installed = true);
+				// The install or update packet is important and is queued from SessionStart, once the
+				// language is known; session start waits on _installed being set by its success.
+				_installPending = true;
 			}
 			else
 			{
@@ -169,6 +169,13 @@ namespace Unity.Statistics
 		public void SessionStart(string appVersion, string deviceUniqueIdentifier, string language)
 		{
 			_language = language;
+
+			if (_installPending)
+			{
+				_installPending = false;
+				Debug.Log("Send install update");
+				SendData(() => PacketData(AddInstallUpdateAppData), false, true, string.Format("installOrUpdate (session #{0})", _sessionId), null, () => _installed = true);
+			}
 
 			SendData(
 			    () => PacketData(AddStartSessionData), true, true, "start session", () => _installed, () => _started = true);
@@ -452,7 +459,7 @@ namespace Unity.Statistics
 				// When an important item fails, all sending stops until the client is created
 				// again and the remaining queue is kept.
 				_enabled = false;
-				_coroutiner.StopAllCoroutines();
+				_coroutiner.StopCoroutine(_sendDataCoroutine);
 				_sendDataCoroutine = null;
 			}
 
