@@ -95,9 +95,9 @@ namespace Unity.Utils.Animations
                 Vector3 direction = MoveBody.position - oldPosition;
                 if (direction.sqrMagnitude > 0.001f)
                 {
-                    // The reversed point array already moves backward, so flipping the direction
-                    // here turns the body away from travel.
-                    MoveBody.rotation = Quaternion.LookRotation(_moveBackward ? -direction : direction);
+                    // The reversed point array already moves backward, so the direction
+                    // already points along travel and needs no flip.
+                    MoveBody.rotation = Quaternion.LookRotation(direction);
                 }
             }
             if (doneAnimation)
