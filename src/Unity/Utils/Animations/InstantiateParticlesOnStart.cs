@@ -134,9 +134,9 @@ namespace Unity.Utils.Animations
             var mesh = new Mesh();
             mesh.vertices = vertices;
             mesh.triangles = CreateTriangles(vertices);
-            // Add throws if the key exists, which can only happen here when the cached mesh was
-            // destroyed.
-            _createdMeshes.Add(h, mesh);
+            // The key can already exist here only when the cached mesh was destroyed; it is
+            // replaced.
+            _createdMeshes[h] = mesh;
             mesh.name = "PatricleMesh_#" + _createdMeshes.Count;
             return mesh;
         }
