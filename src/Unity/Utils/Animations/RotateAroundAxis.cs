@@ -60,8 +60,7 @@ namespace Unity.Utils.Animations
                 else
                 {
                     _startAngles = new float[Targets.Length];
-                    // _lefts is only created when RandomStartAngle is on, so the per-target stop
-                    // path needs that flag.
+                    // _lefts is created here, or by RotateToAngle when no random start was made.
                     _lefts = new float[Targets.Length];
                     for (int i = 0; i < Targets.Length; i++)
                     {
@@ -87,18 +86,25 @@ namespace Unity.Utils.Animations
                 // _totalLeft is the remaining angle; once it reaches zero the component turns
                 // itself off.
                 _totalLeft -= dodged;
+                _total += dodged - _deltaAngle;
             }
             else
             {
+                if (_startAngles == null)
+                {
+                    _startAngles = new float[Targets.Length];
+                }
                 for (int i = 0; i < Targets.Length; i++)
                 {
                     var left = _lefts[i];
                     if (left <= 0f)
                     {
+                        _startAngles[i] -= _deltaAngle;
                         continue;
                     }
                     var dodged = LimitableRotateUtils.RotateToLimit(Targets[i], Axis, _deltaAngle, left);
                     _lefts[i] -= dodged;
+                    _startAngles[i] += dodged - _deltaAngle;
                     // The total is the sum over targets, so the component stops only after every
                     // target has reached its angle.
                     _totalLeft -= dodged;
@@ -178,6 +184,7 @@ namespace Unity.Utils.Animations
                         t.Rotate(Axis, angle);
                     }
                 }
+                _total += angle;
                 return;
             }
             if (angle < 0)
@@ -196,6 +203,10 @@ namespace Unity.Utils.Animations
                 else
                 {
                     _totalLeft = 0f;
+                    if (_lefts == null)
+                    {
+                        _lefts = new float[Targets.Length];
+                    }
                     for (int i = 0; i < Targets.Length; i++)
                     {
                         var startAngle = _startAngles != null ? _startAngles[i] : 0f;
