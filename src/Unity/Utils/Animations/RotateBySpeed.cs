@@ -48,8 +48,8 @@ namespace Unity.Utils.Animations
         
         public void Update()
         {
-            // Pressing Space starts a stop at angle zero.
-            if (Input.GetKeyDown(KeyCode.Space))
+            // In the editor, pressing Space starts a stop at angle zero.
+            if (Application.isEditor && Input.GetKeyDown(KeyCode.Space))
             {
                 RotateToAngle(0f);
                 return;
@@ -86,6 +86,7 @@ namespace Unity.Utils.Animations
                 {
                     var dodged = LimitableRotateUtils.RotateToLimit(_selfTarget, Axis, _deltaAngle, _left);
                     _left -= Mathf.Abs(dodged);
+                    _deltaAngle = dodged;
                     if(_left <= 0f)
                     {
                         enabled = false;
