@@ -59,9 +59,9 @@ namespace Unity.Utils.Animations {
                 _speedRpm *= AccelerationCoeff;
             }
             
-            // Rotation is computed as dt * rpm * 60 here. With the unscaled path, the 0.04 s cap
+            // Rotation is computed as dt * rpm * 6 here (360 degrees per 60 s). With the unscaled path, the 0.04 s cap
             // is bypassed.
-            _deltaAngle += (IgnoreTimeScale ? Time.unscaledDeltaTime : dt) * _speedRpm * 60;
+            _deltaAngle += (IgnoreTimeScale ? Time.unscaledDeltaTime : dt) * _speedRpm * 6;
             
             if (_selfTarget != null) {
                 _selfTarget.Rotate(Axis, _deltaAngle);
