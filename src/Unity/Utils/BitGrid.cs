@@ -180,8 +180,8 @@ namespace Unity.Utils
         /// </summary>
         public  IEnumerable<KeyValuePair<int, int>> GetPointsByMask(int mask, int margin = 0)
         {
-            var w = Width - margin*2;
-            var h = Height - margin*2;
+            var w = Width - margin;
+            var h = Height - margin;
             for (var y = margin; y < h; y++)
             {
                 // Starts one before the first column because the inner loop pre-increments.
@@ -193,8 +193,8 @@ namespace Unity.Utils
 
         public IEnumerable<KeyValuePair<int, int>> GetPointsByValue(int value, int margin = 0)
         {
-            var w = Width - margin * 2;
-            var h = Height - margin * 2;
+            var w = Width - margin;
+            var h = Height - margin;
             for (var y = margin; y < h; y++)
             {
                 var index = (y + Padding) * _maxX + (margin + Padding) - 1;
@@ -205,8 +205,8 @@ namespace Unity.Utils
 
         public IEnumerable<KeyValuePair<int, int>> GetPointsByMaskWithExclude(int mask, int excludeMask, int margin = 0)
         {
-            var w = Width - margin * 2;
-            var h = Height - margin * 2;
+            var w = Width - margin;
+            var h = Height - margin;
             for (var y = margin; y < h; y++)
             {
                 var index = (y + Padding) * _maxX + (margin + Padding) - 1;
