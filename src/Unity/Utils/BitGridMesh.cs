@@ -43,7 +43,7 @@ namespace Unity.Utils
             TmpUv.Clear();
             // margin shrinks each quad on all sides: margin 0.1 gives a 0.8-unit quad from +0.1 to
             // +0.9.
-            float size =  1 - 2 * margin;
+            float size =  1 - margin;
             foreach (var point in points)
             {
                 var xCell = point.Key;
