@@ -34,9 +34,9 @@ namespace Unity.Utils
             for (var row = 0; row < _lastRows; ++row)
                 for (var col = 0; col < _lastCols; ++col){
                     var position = new Vector3(
-                        _lastDistance * (col - _lastCols / 2 + 0.5f), 
+                        _lastDistance * (col - _lastCols / 2f + 0.5f), 
                         0, 
-                        _lastDistance * (row - _lastRows / 2 + 0.5f));
+                        _lastDistance * (row - _lastRows / 2f + 0.5f));
                     var obj = UnityEngine.Object.Instantiate(@Prefab);
                     obj.transform.parent = parent;
                     obj.transform.localPosition = position;
