@@ -92,7 +92,7 @@ namespace Unity.Utils
                 var numItemsAlongThisAxis = ItemsAlongAxis(i);
                 // Splits the free length into equal cells after spacing. For 300 px, 3 items and
                 // spacing 10, each cell is 93.33.
-                itemSize[i] = (itemSize[i] - ((numItemsAlongThisAxis - 1) * _spacing[i])) / numItemsAlongThisAxis;
+                itemSize[i] = numItemsAlongThisAxis > 0 ? (itemSize[i] - ((numItemsAlongThisAxis - 1) * _spacing[i])) / numItemsAlongThisAxis : 0f;
             }
             
             // Shrinks whichever side is too long so that width/height matches _ratio.
