@@ -132,7 +132,7 @@ namespace Unity.Utils
 
             // Placement starts at the left padding, or further right if the alignment shifts the
             // content.
-            float pos = Mathf.Max(padding.left, GetStartOffset(0, GetTotalPreferredSize(0) - padding.horizontal));
+            float pos = Mathf.Max(padding.left, GetStartOffset(0, GetTotalPreferredSize(0) + spacing * (rectChildren.Count - 1)));
             for (int i = 0; i < rectChildren.Count; i++)
             {
                 RectTransform child = rectChildren[i];
