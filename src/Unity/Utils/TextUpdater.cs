@@ -46,7 +46,7 @@ namespace Unity.Utils
         {
             TValue value = _func(source);
             // The first call always writes, even when the value equals default(TValue).
-            if (_inited && value.Equals(_cached))
+            if (_inited && System.Collections.Generic.EqualityComparer<TValue>.Default.Equals(value, _cached))
             {
                 return;
             }
