@@ -20,9 +20,9 @@ namespace Unity.Utils.UiGraphics
 			{
 				dt = 0.04f; // to prevent cool visual artifacts after pause
 			}
-			// Turns by SpeedRpm*60 degrees per second, e.g. SpeedRpm 1 and dt 0.02 add 1.2
+			// Turns by SpeedRpm*6 degrees per second, e.g. SpeedRpm 1 and dt 0.02 add 0.12
 			// degrees.
-			_angleOffset += dt * SpeedRpm * 60 * Mathf.Deg2Rad;
+			_angleOffset += dt * SpeedRpm * 360 / 60 * Mathf.Deg2Rad;
 			if (_angleOffset > Pi2)
 			{
 				_angleOffset -= Pi2;
