@@ -213,10 +213,10 @@ public class ZoomBlur : MonoBehaviour
         masksMat.SetVector("_MaskCenter", new Vector4(maskCenter.x, maskCenter.y, 0f, 0f));
         masksMat.SetVector("_EffectMask", new Vector4(maskMinRadius, maskMaxRadius, maskPower, 0f));
 
-        // Only the GPU memory is freed here; the old RenderTexture object is replaced without
-        // being destroyed.
+        // The old RenderTexture is released and destroyed before it is replaced.
         if(_masksTex){
             _masksTex.Release();
+            DestroyImmediate(_masksTex);
         }
         _masksTex = new RenderTexture(srcTex.width, srcTex.height, 0, RenderTextureFormat.ARGB32);
         // Point filtering keeps the mask values unblended between texels.
