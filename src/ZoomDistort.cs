@@ -240,7 +240,6 @@ public class ZoomDistort : MonoBehaviour
         mat.SetVector("_Intensities", intensities.toVector4(0f));
 
         Graphics.Blit(srcTex, finalTex, mat);
-        srcTex.Release();
     }
     
     void Update()
