@@ -160,7 +160,8 @@ namespace BelriNex.Model.Battle
 			}
 			else
 			{
-				var capacityPercent = this.Battle.Config.Raid.LootCaps[this.Battle.Defender.HqLevel].StoragePercent;
+				var lootCaps = this.Battle.Config.Raid.LootCaps;
+				var capacityPercent = lootCaps[Math.Min(this.Battle.Defender.HqLevel, lootCaps.Length - 1)].StoragePercent;
 				var min = this.Battle.Config.Raid.MineLootCap;
 				if (Description.SpecialType == SpecialBuilding.GoldMine)
 				{
