@@ -39,6 +39,17 @@ namespace Game.Tests.Model
         }
 
         [Fact]
+        public void ALeavingMemberTakesItsPointsFromTheClan()
+        {
+            var clan = NewClan();
+            var points = clan.Points;
+            clan.Login(Second, 0);
+            Assert.True(clan.Points > points);
+            Assert.Equal(ClanReply.Success, clan.RemoveMember(Second, Second));
+            Assert.Equal(points, clan.Points);
+        }
+
+        [Fact]
         public void ClosedClanNeedsAnInvitingMember()
         {
             var clan = NewClan();
