@@ -36,6 +36,13 @@ namespace Game.Tests.Model
         }
 
         [Fact]
+        public void ACountPastTheLastPriceTierIsPricedAlongTheLastTier()
+        {
+            Assert.Equal(500, _config.Shop.ResourcePrice(100000, ResourceId.Gold));
+            Assert.Equal(995, _config.Shop.ResourcePrice(200000, ResourceId.Gold));
+        }
+
+        [Fact]
         public void BuilderPackOfferNeedsTwoBuildersAndIsSoldOnce()
         {
             var offer = SpecialOffer.FromGood("builder_pack");
