@@ -38,6 +38,16 @@ namespace Game.Tests.Model
         }
 
         [Fact]
+        public void AnUpdatedSectionIsReadIntoTheConfigItReplaces()
+        {
+            var writer = new ByteWriter();
+            ConfigIo.WriteUnitConfig(writer, _config.Unit);
+            ConfigIo.ReadUnitConfig(new ByteReader(writer.MakeData()), _config.Unit);
+            var melee = _config.Unit[PlainConfig.Melee];
+            Assert.Same(melee, _config.Unit[melee.Name]);
+        }
+
+        [Fact]
         public void BuildThenUpgradeTakeGoldAndAreRefusedWithoutIt()
         {
             var index = BuildAndFinish(PlainConfig.Barracks, 30.5f, 30.5f);
