@@ -105,6 +105,19 @@ namespace Game.Tests.Model
         }
 
         [Fact]
+        public void AWarBaseWithItsHqPastTheLootCapTableTakesTheLastCap()
+        {
+            var config = ModelWorld.MakeConfig();
+            config.Raid.LootCaps = new[] { new LootCap { StoragePercent = 20, MaxVictim = 100, RichDefender = 1000 } };
+            var defender = ModelWorld.NewUser(config, 2);
+            var battle = NewBattle(config, defender, BattleMode.Battle, Weapon.EmptyWeapons);
+            battle.Attacker.HqLevel = 0;
+            battle.Defender = DefenderUtils.Make(defender.CreateInfo(), 0, new Victim { HqLevel = 1 }, defender.City, Weapon.EmptyWeapons, defender.City.Resources.Value, 10, false);
+            battle.Init();
+            Assert.Contains(battle.Defender.Buildings, b => b.Resources.Gold > 0);
+        }
+
+        [Fact]
         public void RaidRatingIsZeroSumAndShieldFollowsDamage()
         {
             var raid = ModelWorld.MakeConfig().Raid;
