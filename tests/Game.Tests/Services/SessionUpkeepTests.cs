@@ -41,6 +41,25 @@ namespace Game.Tests.Services
     
 
         [Fact]
+        public void AClanLineLeftUnreadAfterCreatingTheClanStaysUnreadAfterTheNextEnter()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var client = world.Client;
+                SocialScreenTests.ClanWithMate(world);
+                world.RunUntil(() => client.Clan.Chat.Unread == 1);
+
+                client.Disconnect();
+                var entered = false;
+                client.Entered += () => entered = true;
+                client.Enter();
+                world.RunUntil(() => entered);
+                world.Frames(20);
+                Assert.Equal(1, client.Clan.Chat.Unread);
+            }
+        }
+
+        [Fact]
         public void APauseOverTwentySecondsDropsTheSessionAndTheResumeEntersAgainOnTheHomeScene()
         {
             using (var world = ScreenWorld.Home())
