@@ -88,6 +88,15 @@ namespace Game.Tests.Model
         }
 
         [Fact]
+        public void PaidUnitsCostNoLessGemsThanTheirGoldAtTheShop()
+        {
+            var gems = _user.City.Resources.Value[ResourceId.Gems];
+            Assert.Equal(PveReply.Success, Map.Ship.LoadUnits(new[] { new Weapon(WeaponType.Unit, PlainConfig.Melee, 1, 10) }, Weapon.EmptyWeapons, true, true));
+            var gold = _config.Unit[PlainConfig.Melee].Level(1).Cost.Value * 10;
+            Assert.InRange(gems - _user.City.Resources.Value[ResourceId.Gems], _config.Shop.ResourcePrice(gold, ResourceId.Gold), int.MaxValue);
+        }
+
+        [Fact]
         public void ShipArmyRules()
         {
             Assert.Equal(PveReply.NoRoom, Map.Ship.LoadUnits(new[] { new Weapon(WeaponType.Unit, PlainConfig.Archer, 1, 21) }, Weapon.EmptyWeapons, true, false));
