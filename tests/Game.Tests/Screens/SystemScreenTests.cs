@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using BelriNex.Model.Config;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Ui;
@@ -187,6 +188,24 @@ namespace Game.Tests.Screens
             characters.GoScene2();
             Object.FindObjectOfType<Scene2ShipController>().OnEndAnimation();
             return speakers;
+        }
+
+        [Fact]
+        public void ADialogShownAfterACustomMessageWasResetPlaysPastItsFirstLine()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var dialog = Share.PrimaryScenes.QuestDialog;
+                world.RunUntil(() => Share.PrefabLinks.UiLinks.Npcs != null);
+                dialog.ShowCustom("pirate", "Hello");
+                dialog.Reset();
+                var lines = new[] { new DialogItem("pirate", "One", null), new DialogItem("pirate", "Two", null) };
+                dialog.Show(new Dialog { Items = lines });
+                var element = Object.FindObjectsOfType<QuestDialogLayerElement>().Single(e => e.gameObject.activeSelf);
+                world.RunUntil(() => { dialog.OnClick(); return !dialog.Active || element.Text.text == "Two"; });
+
+                Assert.True(dialog.Active);
+            }
         }
 
         [Fact]
