@@ -88,8 +88,13 @@ namespace BelriNex.Common.Net.RPC
     public void ObjectCommand(global::Common.Net.IReplyWaiter waiter, global::Common.Nexus.ByteReader data)
     {
       var id = data.Read7BitEncodedInt();
-      // Any id outside 1..2 either hits a null slot or falls outside the array, throwing here
-      // without a reply to the waiter.
+      // Any id outside 1..2 is answered with a Failed call before any handler runs.
+      if (id < 0 || id >= RoutingTable.Length || RoutingTable[id] == null)
+      {
+        _log.Error("Unknown command id {0} received", id);
+        waiter.Failed(global::Common.Net.InvokationResult.Unexpected, "Unknown command");
+        return;
+      }
       RoutingTable[id](_impl, _log, waiter, data);
     }
   }
