@@ -105,9 +105,13 @@ namespace BelriNex.Common.Net.RPC {
     public void ObjectCommand(IReplyWaiter waiter, ByteReader data) {
       {
         // The leading varint picks the routing slot. An id of 0 lands on the null slot and an id
-        // of 2 or more is out of range; neither case is caught here, because the try blocks live
-        // inside the routed methods.
+        // of 2 or more is out of range; both are answered with a Failed call.
         int id = data.Read7BitEncodedInt();
+        if (id < 0 || id >= RoutingTable.Length || RoutingTable[id] == null) {
+          _log.Error("Unknown command {0} received", id);
+          waiter.Failed(InvokationResult.Unexpected, "Unknown command");
+          return;
+        }
         RoutingTable[id](_impl, _log, waiter, data);
       }
     }
@@ -274,9 +278,13 @@ namespace BelriNex.Common.Net.RPC {
     }
     public void ObjectCommand(IReplyWaiter waiter, ByteReader data) {
       {
-        // Ids outside 1 are not checked before indexing, so a bad id throws here rather than
-        // producing a Failed reply.
+        // Ids other than 1 are answered with a Failed call before indexing.
         int id = data.Read7BitEncodedInt();
+        if (id < 0 || id >= RoutingTable.Length || RoutingTable[id] == null) {
+          _log.Error("Unknown command {0} received", id);
+          waiter.Failed(InvokationResult.Unexpected, "Unknown command");
+          return;
+        }
         RoutingTable[id](_impl, _log, waiter, data);
       }
     }
