@@ -479,10 +479,14 @@ namespace BelriNex.Common.Net.RPC
         /// </summary>
         public void ObjectCommand(IReplyWaiter waiter, ByteReader data)
         {
-            // The command number is not range-checked: a value of 16 or more, or a negative one,
-            // throws IndexOutOfRangeException outside any handler's try, and 0 gives a null entry
-            // whose call throws NullReferenceException.
+            // A command number of 0, 16 or more, or a negative one is answered with a Failed call.
             int cmd = data.Read7BitEncodedInt();
+            if (cmd < 0 || cmd >= RoutingTable.Length || RoutingTable[cmd] == null)
+            {
+                _log.Error("Unknown command {0} received", cmd);
+                waiter.Failed(InvokationResult.Unexpected, "Unknown command");
+                return;
+            }
             RouterType handler = RoutingTable[cmd];
             handler(_impl, _log, waiter, data);
         }
