@@ -125,9 +125,10 @@ namespace Game.Tests.Net
             connection.Feed(Frame(19, w => { w.Write7BitEncodedInt(9); }));
             Assert.Equal(new[] { "Process failed WrongHash: Wrong hash", "Process failed Unexpected: Unknown command" }, bugs);
 
-            // BugEventsHandler throws on an unknown ordinal; the session goes on with the next frame.
+            // BugEventsHandler fails an unknown ordinal through the waiter too; the session goes on with the next frame.
             connection.Feed(Frame(7, w => w.Write7BitEncodedInt(5)).Concat(Frame(7, w => { w.Write7BitEncodedInt(1); w.WriteUInt32(0u); w.WriteString("boom"); })).ToArray());
             Assert.Equal(new[] { "IChatEvents.Options(250)", "IChatEvents.Options(9)", "IBugEvents.Report(boom)" }, feed);
+            Assert.Equal(3, bugs.Count);
         }
 
         [Fact]
