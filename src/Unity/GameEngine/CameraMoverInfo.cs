@@ -96,7 +96,7 @@ namespace Unity.GameEngine
 					{
 						found = true;
 
-						if (touch.Phase == TouchPhase.Ended)
+						if (touch.Phase == TouchPhase.Ended || touch.Phase == TouchPhase.Canceled)
 						{
 							if (n == 1)
 							{
@@ -105,7 +105,7 @@ namespace Unity.GameEngine
 								// Adds the final segment so movement on the lifting frame counts
 								// against the click threshold.
 								finger.TotalManhtattanDistance += Mathf.Abs(touch.Position.x - finger.CurrentScreenPos.x) + Mathf.Abs(touch.Position.y - finger.CurrentScreenPos.y);
-								if (finger.TotalManhtattanDistance < UiEngine.ClickArea())
+								if (touch.Phase == TouchPhase.Ended && finger.TotalManhtattanDistance < UiEngine.ClickArea())
 									click = touch.Position;
 								unTouch = true;
 							}
