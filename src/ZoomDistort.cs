@@ -135,9 +135,10 @@ public class ZoomDistort : MonoBehaviour
         masksMat.SetVector("_MaskCenter", new Vector4(maskCenter.x, maskCenter.y, 0f, 0f));
         masksMat.SetVector("_EffectMask", new Vector4(maskMinRadius, maskMaxRadius, maskPower, 0f));
 
-        // Releases GPU memory only; the old object is replaced without being destroyed.
+        // The old RenderTexture is released and destroyed before it is replaced.
         if(_mskTex){
             _mskTex.Release();
+            DestroyImmediate(_mskTex);
         }
         _mskTex = new RenderTexture(srcTex.width, srcTex.height, 0, RenderTextureFormat.ARGB32);
         _mskTex.filterMode = FilterMode.Point;
