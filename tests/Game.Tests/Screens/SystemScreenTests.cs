@@ -145,6 +145,28 @@ namespace Game.Tests.Screens
             }
         }
 
+        [Fact]
+        public void TheHomeMusicPlaysAtTheMusicVolumeAgainAfterAMuteAndFollowsItsChanges()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Share.AudioEngine.MusicVolume = 0.5f;
+                ScreenWorld.SoundAndMusicOn();
+                world.RunUntil(() => Music().Length == 3);
+                Share.AudioEngine.MusicMute = true;
+                Share.AudioEngine.MusicMute = false;
+                world.RunUntil(() => Music().Length == 3);
+                var half = MusicVolumes();
+                Share.AudioEngine.MusicVolume = 1f;
+
+                Assert.Equal(new[] { 0.5f, 0.5f, 0.5f }, half);
+                Assert.Equal(new[] { 1f, 1f, 1f }, MusicVolumes());
+            }
+        }
+
+        private static float[] MusicVolumes() => Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.clip != null)
+            .Select(s => s.volume).ToArray();
+
         private static string[] Music() => Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.clip != null)
             .Select(s => s.clip.name).OrderBy(n => n).ToArray();
 
