@@ -1,6 +1,8 @@
 using System.Linq;
+using Common.Nexus;
 using BelriNex.Model.Clan;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.ClanWar;
 using BelriNex.Unity.Game.Ui.Home;
@@ -70,6 +72,25 @@ namespace Game.Tests.Screens
                 Assert.True(panel.NoWarsRoot.activeSelf);
                 Assert.False(panel.WarInfoRoot.activeSelf || panel.LeftButton.activeSelf);
                 Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AWarTheNextWarTakesOverFromStaysAPastWarThroughTheNextWarsUpdates()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                SocialScreenTests.AtWar(world);
+                var war = Share.PrimaryScenes.ClanWars.MyClanWar;
+                var next = new BelriNex.Model.ClanWar.ClanWar(LogMaker.Console, new ObjectId(1), null);
+                next.MakeNew(war.Info.Participants, war.Info.End, 0);
+
+                // The server knows no past war yet: the war it ends goes to the past list, and
+                // the next war's later updates keep it there.
+                ClanWarClientUtils.PastWarsLoaded = false;
+                ClanWarClientUtils.OnTodayWarUpdated(next);
+                ClanWarClientUtils.OnTodayWarUpdated(next);
+                Assert.Equal(war.Id, Assert.Single(ClanWarClientUtils.PastWarsInfos).Key.Id);
             }
         }
     }
