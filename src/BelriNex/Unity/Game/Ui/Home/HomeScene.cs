@@ -1972,7 +1972,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 Collider collider = _selected.ScreenToSelectedBuildingCollider(touch.Position)
                     ?? ScreenToCollider(touch.Position);
 
-                if (collider != null)
+                if (collider != null && collider.transform.parent != null)
                 {
                     GameObject obj = collider.transform.parent.gameObject;
                     clickToBuilding = FindBuildingByModel(obj);
@@ -2105,7 +2105,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
         bool IsPriorityBuilding(Collider collider)
         {
-            if (collider == null)
+            if (collider == null || collider.transform.parent == null)
                 return false;
             GameObject obj = collider.transform.parent.gameObject;
             ICityObject cityObject = (ICityObject)FindBuildingByModel(obj) ?? FindObstacleByModel(obj, false);
