@@ -153,6 +153,21 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TappingAColliderWithNoParentSelectsNothing()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                var at = BuildingPlacementUtils.FindPlaceForNewBuilding(Share.City.Buildings, Share.ConfigCity.Building[PlainConfig.GoldMine], new Common.Geometry.FVector(20, 20), null).Value;
+                new GameObject("rock").AddComponent<BoxCollider>().transform.position = new Vector3(at.X.ToFloat(), 0, at.Y.ToFloat());
+
+                Tap(world, at);
+
+                Assert.Null(Assert.IsType<HomeScene>(Share.Scenes.TopScene).SelectedCityObject);
+                Assert.Empty(world.Exceptions);
+            }
+        }
+
+        [Fact]
         public void TheBoostButtonSpeedsTheBarracksUpForItsGems()
         {
             using (var world = ScreenWorld.Home())
