@@ -47,6 +47,26 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void ATapAfterTheAppCameBackFromTheBackgroundStartsTheFight()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                Train(world);
+                var scene = Share.PrimaryScenes.BattleScene;
+                scene.FindEnemy();
+                world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle != null);
+                world.Frames(11);
+                var layer = Object.FindObjectOfType<BattleLayer>();
+                layer.SendMessage("OnApplicationPause", true);
+                layer.SendMessage("OnApplicationPause", false);
+
+                Tap(world, Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(new Vector3(1, 0, 1)));
+
+                Assert.True(Share.Client.Battle.Fighting);
+            }
+        }
+
+        [Fact]
         public void TheEndButtonBeforeTheFightCancelsTheRaidAndGoesBackHomeOnceTheServerReleasesIt()
         {
             using (var world = ScreenWorld.Home())
