@@ -222,17 +222,17 @@ namespace Unity.GameEngine
                 return;
             }
 
-            var hmm = GameObject.CreatePrimitive(PrimitiveType.Quad);
-            var reactTransform = hmm.transform;
+            var quad = GameObject.CreatePrimitive(PrimitiveType.Quad);
+            var reactTransform = quad.transform;
             reactTransform.SetParent(_root.transform, false);
             // Five units in front of the camera puts the quad inside the view so it is drawn.
             reactTransform.localPosition = new Vector3(0f, 0f, 5f);
 
             // Убираем коллайдер
-            UnityEngine.Object.Destroy(hmm.GetComponent<Collider>());
+            UnityEngine.Object.Destroy(quad.GetComponent<Collider>());
 
             // Выключаем ненужные функции
-            var meshRenderer = hmm.GetComponent<MeshRenderer>();
+            var meshRenderer = quad.GetComponent<MeshRenderer>();
             meshRenderer.lightProbeUsage = UnityEngine.Rendering.LightProbeUsage.Off;
             meshRenderer.reflectionProbeUsage = UnityEngine.Rendering.ReflectionProbeUsage.Off;
             meshRenderer.receiveShadows = false;

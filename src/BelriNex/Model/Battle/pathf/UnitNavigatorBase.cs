@@ -131,11 +131,11 @@ namespace BelriNex.Model.Battle.pathf
 			
 			
 			Utils.InitList(ref _tempList);
-			var rrr = UnitBehaviourUtils.AppendWalls(Unit, Battle, _tempList);
+			var walls = UnitBehaviourUtils.AppendWalls(Unit, Battle, _tempList);
 			
-			for (int ib = 0, nb = rrr.Count; ib < nb; ib++)
+			for (int ib = 0, nb = walls.Count; ib < nb; ib++)
 			{
-				var b = rrr[ib];
+				var b = walls[ib];
 				if (b.Type != BattleObjectType.BldWall)
 				{
 					var r = b.RectTiles();

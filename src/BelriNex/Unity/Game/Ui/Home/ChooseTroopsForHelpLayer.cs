@@ -81,10 +81,10 @@ namespace BelriNex.Unity.Game.Ui.Home
         /// </summary>
         public void CloseWithoutAnimation()
         {
-            var foo = _haveCloseAnimation;
+            var haveCloseAnimation = _haveCloseAnimation;
             _haveCloseAnimation = false;
             Active = false;
-            _haveCloseAnimation = foo;
+            _haveCloseAnimation = haveCloseAnimation;
         }
 
         public void OnChangeMode()
