@@ -328,7 +328,7 @@ namespace Common.Geometry
 		public static FVector RandRound(FInt r, IRandom random) {
 			// The angle is in 4096 steps per turn, as RotateBy's conversion from degrees also
 			// shows.
-			int a = (int)Nexus.RandomUtils.Next (random, 0, 4096 - 1);
+			int a = Nexus.RandomUtils.Next (random, 0, 4096 - 1);
 			return new FVector ((int)(r.RawValue * (float)AngMath.Cos (a)), (int)(r.RawValue * (float)AngMath.Sin (a)), true);
 		}
 

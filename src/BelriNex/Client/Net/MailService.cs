@@ -70,7 +70,7 @@ namespace BelriNex.Client.Net
 			// reader is empty.
 			while (true)
 			{
-				var removedId = (long)reader.Read7BitEncodedLong();
+				var removedId = reader.Read7BitEncodedLong();
 				if (removedId == 0)
 				{
 					break;

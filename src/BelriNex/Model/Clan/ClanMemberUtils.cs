@@ -11,21 +11,21 @@ namespace BelriNex.Model.Clan
         /// </summary>
         public static ClanMember ReadClanMember(this ByteReader reader)
         {
-            var version = (int)reader.Read7BitEncodedInt();
+            var version = reader.Read7BitEncodedInt();
             var user = reader.ReadObjectId();
             var rank = (ClanRank)reader.ReadUInt8();
             var data = new MemberData
                 {
-                    Level = version < 5 ? 1 : (int)reader.Read7BitEncodedInt(),
-                    Rating = (int) reader.Read7BitEncodedInt(),
-                    HqLevel = version < 6 ? 0 : (int)reader.Read7BitEncodedInt(),
+                    Level = version < 5 ? 1 : reader.Read7BitEncodedInt(),
+                    Rating = reader.Read7BitEncodedInt(),
+                    HqLevel = version < 6 ? 0 : reader.Read7BitEncodedInt(),
                 };
             var joinTime = version < 2 ? DateTime.UtcNow : reader.ReadDateTime();
             var member = new ClanMember(user, rank, data, joinTime);
             if (version >= 3)
             {
-                member.Donated = (int)reader.Read7BitEncodedInt();
-                member.Received = (int)reader.Read7BitEncodedInt();
+                member.Donated = reader.Read7BitEncodedInt();
+                member.Received = reader.Read7BitEncodedInt();
             }
             if (version >= 4)
             {

@@ -23,16 +23,16 @@ namespace BelriNex.Model.Clan
 
         public static ClanOptions ReadClanOptions(this ByteReader reader)
         {
-            var version = (int)reader.Read7BitEncodedInt();
+            var version = reader.Read7BitEncodedInt();
             var options = new ClanOptions
                 {
                     Name = reader.ReadString(),
-                    Icon = (int)reader.Read7BitEncodedInt(),
+                    Icon = reader.Read7BitEncodedInt(),
                     Description = reader.ReadString(),
                     Open = reader.ReadBool(),
-                    Country = (int)reader.Read7BitEncodedInt(),
+                    Country = reader.Read7BitEncodedInt(),
                     ShowDescription = version < 2 || reader.ReadBool(),
-                    MinRating = version < 2 ? 0 : (int)reader.Read7BitEncodedInt(),
+                    MinRating = version < 2 ? 0 : reader.Read7BitEncodedInt(),
                     War = version >= 4 && reader.ReadBool(),
                 };
             // Before version 3 the Country read from the stream is replaced by a fixed value.

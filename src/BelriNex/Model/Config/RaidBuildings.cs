@@ -53,19 +53,19 @@ namespace BelriNex.Model.Config
         {
             var shooterDesc = new ShooterDescription
             {
-                Cooldown = (int) reader.Read7BitEncodedInt(),
-                HitTime = (int) reader.Read7BitEncodedInt(),
+                Cooldown = reader.Read7BitEncodedInt(),
+                HitTime = reader.Read7BitEncodedInt(),
                 ModelBulletSpeed = FInt.FromRaw(reader.Read7BitEncodedInt()),
                 ModelBulletPause = FInt.FromRaw(reader.Read7BitEncodedInt()),
-                Damage = (int) reader.Read7BitEncodedInt(),
+                Damage = reader.Read7BitEncodedInt(),
                 ModelSplashRange = FInt.FromRaw(reader.Read7BitEncodedInt()),
                 BulletType = (BulletType) reader.Read7BitEncodedInt(),
                 DamageBits = (DamageBits) reader.Read7BitEncodedInt(),
-                MaxWeight = (int) reader.Read7BitEncodedInt(),
+                MaxWeight = reader.Read7BitEncodedInt(),
                 Targeting = reader.ReadBool(),
-                Belt = (int) reader.Read7BitEncodedInt(),
-                BeltCooldown = (int) reader.Read7BitEncodedInt(),
-                BeltHitTime = (int) reader.Read7BitEncodedInt()
+                Belt = reader.Read7BitEncodedInt(),
+                BeltCooldown = reader.Read7BitEncodedInt(),
+                BeltHitTime = reader.Read7BitEncodedInt()
             };
             return shooterDesc;
         }

@@ -18,7 +18,7 @@ namespace BelriNex.Model.Config
             return new ResourceCapacity
             {
                 Resource = (ResourceId) reader.ReadUInt8(),
-                Capacity = (int) reader.Read7BitEncodedInt()
+                Capacity = reader.Read7BitEncodedInt()
             };
         }
     }

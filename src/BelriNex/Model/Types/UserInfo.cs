@@ -67,7 +67,7 @@ namespace BelriNex.Model.Types
         {
             // The version decides whether Hq is present. A version below 2 gives Hq = 1 and leaves
             // the stream positioned at League.
-            var ver = (int) reader.Read7BitEncodedInt();
+            var ver = reader.Read7BitEncodedInt();
             return new UserInfo
             {
                 Id = reader.ReadObjectId(),
