@@ -38,7 +38,7 @@ namespace MeshGenerate
 				{
 					if (!_mesh.isReadable)
 					{
-						_mesh = ((Mesh)UnityEngine.Object.Instantiate(_mesh));
+						_mesh = UnityEngine.Object.Instantiate(_mesh);
 						MeshIsNew = true;
 					}
 				}
@@ -76,7 +76,7 @@ namespace MeshGenerate
 			{
 				if (!newValue.isReadable)
 				{
-					_mesh = ((Mesh)UnityEngine.Object.Instantiate(newValue));
+					_mesh = UnityEngine.Object.Instantiate(newValue);
 					MeshIsNew = true;
 				}
 				else

@@ -14,7 +14,7 @@ namespace MeshGenerate
         public void Start()
         {
             var meshFilter    = gameObject.GetComponent<MeshFilter>();
-            var newMesh       = (Mesh)Instantiate(meshFilter.sharedMesh);
+            var newMesh       = Instantiate(meshFilter.sharedMesh);
 
             var blue      = Random.value;
             var numItems  = newMesh.vertexCount;

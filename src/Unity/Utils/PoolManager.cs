@@ -173,7 +173,7 @@ namespace Unity.Utils {
                     pool.Capacity = minPoolSize;
                 }
 				while (pool.Count < minPoolSize) {
-					var effect = (GameObject)Object.Instantiate(prefab);
+					var effect = Object.Instantiate(prefab);
 					effect.transform.SetParent(parent, false);
 					pool.Add(effect);
 					if (autoEffect) {

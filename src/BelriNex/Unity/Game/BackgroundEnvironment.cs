@@ -284,7 +284,7 @@ namespace BelriNex.Unity.Game
                     pref.SetActive(false);
                 }
 
-                var obj = (GameObject)Instantiate(pref);
+                var obj = Instantiate(pref);
                 obj.transform.SetParent(prefsContainer, false);
                 pref.SetActive(pact);
             }

@@ -36,7 +36,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject
             {
                 if (_effect == null)
                 {
-                    _effect = (GameObject)GameObject.Instantiate(_effectPrefab);
+                    _effect = GameObject.Instantiate(_effectPrefab);
                     _effect.transform.SetParent(_parent, false);
                 }
                 else if (! _effect.activeSelf)

@@ -38,7 +38,7 @@ namespace BelriNex.Unity.Game.Components
             {
                 for (var j = 0; j < size; j++)
                 {
-                    var quad = (GameObject)Instantiate(QuadPrefab);
+                    var quad = Instantiate(QuadPrefab);
                     quad.name = "quad" + j + "_" + i;
                     quad.transform.parent = gq.transform;
                     // Cell centres sit at j+0.5 world units; the 0.25 shift applies only for odd

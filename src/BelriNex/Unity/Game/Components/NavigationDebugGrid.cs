@@ -36,7 +36,7 @@ namespace BelriNex.Unity.Game.Components
             {
                 for (int i = 0; i < size; i++)
                 {
-                    var go = (GameObject)Object.Instantiate(QuadPrefab);
+                    var go = Object.Instantiate(QuadPrefab);
                     go.name = "quad" + i + "_" + j;
                     go.transform.parent = item.transform;
                     // Cells cover 44 units. For size 89, size/2*2 is 88, so the step is 0.5, and

@@ -155,7 +155,7 @@ public class IslandFallDown : MonoBehaviour, IIslandFallDown
 			if (falledTreePrefabs != null)
 			{
 				// Range(1, Length) with ints leaves out index 0 and needs at least two prefabs.
-				burned = (GameObject) Instantiate(falledTreePrefabs[Random.Range(1, falledTreePrefabs.Length)]);
+				burned = Instantiate(falledTreePrefabs[Random.Range(1, falledTreePrefabs.Length)]);
 				burned.transform.SetParent(pieceTr, false);
 				burned.transform.position = tree.position;
 				// The burned copy stays hidden until BurnAllTrees.

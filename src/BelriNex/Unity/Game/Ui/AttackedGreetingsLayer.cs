@@ -60,7 +60,7 @@ public class AttackedGreetingsLayer : UiLayerWithFrame {
 
         ClearContent();
         foreach (var defence in def.Defences) {
-            var element = (GameObject)Instantiate(ListElement);
+            var element = Instantiate(ListElement);
 
             var userLabel = element.GetComponent<UserLabelScript>();
             var timeAgo = element.FindRecursive("TimeAgo").GetComponent<TextMeshProUGUI>();

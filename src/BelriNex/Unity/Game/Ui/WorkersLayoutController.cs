@@ -69,7 +69,7 @@ namespace BelriNex.Unity.Game.Ui
 				var prefab = Share.PrefabLinks.UiLinks.WorkersTipPanel;
 				if (prefab != null)
 				{
-					_tip = (GameObject)Object.Instantiate(prefab);
+					_tip = Object.Instantiate(prefab);
 					_tip.transform.SetParent(transform, false);
 					_tip.transform.localPosition = TipPosition.localPosition;
 					// Placed last among the siblings so it draws above the other children.

@@ -134,7 +134,7 @@ namespace BelriNex.Unity.Game.Components.Battle {
             // Iterates backwards and skips the death effect and grave so only the unit's own parts
             // are hidden.
             for (var i = trmf.childCount - 1; i >= 0; i--) {
-                var child = (Transform)trmf.GetChild(i);
+                var child = trmf.GetChild(i);
                 if (child == skipChild1 || child == skipChild2) {
                     continue;
                 }

@@ -230,7 +230,7 @@ namespace BelriNex.Unity.Game.Components.Pve
             // The prefab is made inactive so the copy starts inactive and its components wake only
             // after setup; the prefab's own flag is restored afterwards.
             prefab.SetActive(false);
-            var obj = (GameObject)Object.Instantiate(prefab, _islandsParent, true);
+            var obj = Object.Instantiate(prefab, _islandsParent, true);
             var model = obj.GetComponent<PveMapIsland>();
             if (model == null)
                 Debug.LogError("[PVE] Undefined PveMapIsland at " + prefab, prefab);

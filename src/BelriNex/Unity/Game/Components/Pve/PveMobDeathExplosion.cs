@@ -11,7 +11,7 @@ namespace BelriNex.Unity.Game.Components.Pve
         /// </summary>
         public override void Execute()
         {
-            var ex = (GameObject)Instantiate(EffectPrefab);
+            var ex = Instantiate(EffectPrefab);
             ex.transform.position = transform.position;
         }
     }

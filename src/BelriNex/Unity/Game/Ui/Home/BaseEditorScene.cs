@@ -617,7 +617,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
         private void EnableMoveBaseArrows(bool enable) {
             if (enable) {
                 if (_moveBaseArrows == null) {
-                    var arrowsObj = (GameObject) UnityEngine.Object.Instantiate(Share.PrefabLinks.Buildings.EditorMoveBaseArrowPrefab);
+                    var arrowsObj = UnityEngine.Object.Instantiate(Share.PrefabLinks.Buildings.EditorMoveBaseArrowPrefab);
                     arrowsObj.transform.SetParent(Root.transform, false);
                     _moveBaseArrows = arrowsObj.GetComponent<MoveBaseArrows>();
                 }

@@ -78,7 +78,7 @@ namespace BelriNex.Unity.Game.Ui.Intro {
 			// Only the first loaded prefab is instantiated, so repeated callbacks do not create
 			// duplicate movies.
 			if (gameObject != null && _intoMovie == null) {
-				_intoMovie = (GameObject)UnityEngine.Object.Instantiate(gameObject, Root.transform);
+				_intoMovie = UnityEngine.Object.Instantiate(gameObject, Root.transform);
 				var controller = _intoMovie.GetComponent<IMainIntroController>();
 				if (controller != null) {
 					controller.SetAction(OnAnimationDone, StartBackgroundColorLerp);

@@ -107,7 +107,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 			if (_shipFightModel != null)
 				GameObject.Destroy(_shipFightModel);
 
-			ShipModel = (GameObject) GameObject.Instantiate(Share.PrefabLinks.PveLinks.GetShip(_shipLevel));
+			ShipModel = GameObject.Instantiate(Share.PrefabLinks.PveLinks.GetShip(_shipLevel));
 			ShipModel.transform.SetParent(_parent, false);
 
 			_myShip = ShipModel.GetComponent<PveShipAnimation2>();
@@ -499,7 +499,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 			if (_shipFightModel != null)
 				return _shipFightModel;
 
-			_shipFightModel = (GameObject) GameObject.Instantiate(Share.PrefabLinks.PveLinks.GetShip(_shipLevel));
+			_shipFightModel = GameObject.Instantiate(Share.PrefabLinks.PveLinks.GetShip(_shipLevel));
 			_shipFightModel.transform.SetParent(_parent, false);
 			_shipFightModel.SetActive(false);
 			return _shipFightModel;

@@ -64,7 +64,7 @@ namespace BelriNex.Unity.Game.Ui.Pve.OnClickBehaviours
         {
             if (_cargo == null && CargoPrefab != null)
             {
-                _cargo = (GameObject)Instantiate(CargoPrefab);
+                _cargo = Instantiate(CargoPrefab);
                 _cargo.transform.SetParent(transform, false);
                 _cargo.transform.localPosition = Vector3.zero;
                 _cargo.transform.localRotation = Quaternion.identity;

@@ -48,7 +48,7 @@ namespace BelriNex.Unity.Game.Ui.Pve.OnClickBehaviours
             }
             else
             {
-                effect = (GameObject)Instantiate(RayPrefab);
+                effect = Instantiate(RayPrefab);
             }
 
             var rotate = effect.GetComponent<RotateToCameraRay>();
