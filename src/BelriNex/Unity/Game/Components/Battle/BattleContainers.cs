@@ -112,11 +112,11 @@ namespace BelriNex.Unity.Game.Components.Battle
 				}
 				if (component is IShowDeath)
 				{
-					Debug.LogError((object)("Dynamically add IShowDeath component=" + component + " in battle"));
+					Debug.LogError("Dynamically add IShowDeath component=" + component + " in battle");
 				}
 				return true;
 			}
-			Debug.LogWarning((object)("AddComponent=" + component + " to undefined Battle object id=" + id));
+			Debug.LogWarning("AddComponent=" + component + " to undefined Battle object id=" + id);
 			// The component is not kept, so it is destroyed here instead of leaking.
 			if (component is IDestroyableComponent)
 			{

@@ -45,7 +45,7 @@ namespace BelriNex.Unity.Game.Components.Battle
 		{
 			if (EffectPrefab == null)
 			{
-				Debug.LogError((object)("Null BattleEffectOnEnable at " + global::Unity.Utils.Utils.FullName(base.gameObject)), (Object)base.gameObject);
+				Debug.LogError("Null BattleEffectOnEnable at " + global::Unity.Utils.Utils.FullName(base.gameObject), base.gameObject);
 			}
 			else if (Share.Pools != null && Share.Pools.BattlePool != null)
 			{

@@ -44,7 +44,7 @@ namespace BelriNex.Unity.Game.Components.Battle
 				}
 				else
 				{
-					Debug.LogWarning((object)("Undefined IRadiusEffect at " + global::Unity.Utils.Utils.FullName(base.Model)), (Object)base.Model);
+					Debug.LogWarning("Undefined IRadiusEffect at " + global::Unity.Utils.Utils.FullName(base.Model), base.Model);
 				}
 			}
 		}
