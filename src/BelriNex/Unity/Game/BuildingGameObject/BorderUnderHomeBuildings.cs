@@ -293,7 +293,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject
             if (AllSelectedObjects != null)
             {
                 foreach (var obj in AllSelectedObjects)
-                    list.Add((ICityObject)obj);
+                    list.Add(obj);
             }
 
             return list;

@@ -27,7 +27,7 @@ namespace BelriNex.Unity.Game.Components
 
 			ConfigGraphics.BattleUnitConfig graphicsConfig =
 				ConfigGraphics.GetUnitConfig(Description.Name, level);
-			ParkingRadius = (float) graphicsConfig.ParkingRadius;
+			ParkingRadius = graphicsConfig.ParkingRadius;
 			ParkingType = graphicsConfig.ParkingType;
 			ParkingHeight = graphicsConfig.CampParkingY;
 			// Real time since startup, unaffected by Time.timeScale.

@@ -114,8 +114,8 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 		protected override void DrawResources() {
 			base.DrawResources();
 			// Shows the city totals plus the loot taken so far in this battle.
-			ResourcesController.SetAmount(ResourceId.Gold, (int)(Share.City.Resources.Value.Gold + Battle.Summary.Resources.Gold));
-			ResourcesController.SetAmount(ResourceId.Steam, (int)(Share.City.Resources.Value.Steam + Battle.Summary.Resources.Steam));
+			ResourcesController.SetAmount(ResourceId.Gold, Share.City.Resources.Value.Gold + Battle.Summary.Resources.Gold);
+			ResourcesController.SetAmount(ResourceId.Steam, Share.City.Resources.Value.Steam + Battle.Summary.Resources.Steam);
 		}
 	}
 }

@@ -97,7 +97,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // Pattern previews are drawn on shape 1 with fixed colours, but selecting one keeps
             // the current shape and colours.
             UpdateList(Patterns, 16, c => ClanIconHelper.MakeIcon(1, c, 10, 0), c => ClanIconHelper.MakeIcon(ClanIconHelper.Shape(_icon), c, ClanIconHelper.Color1(_icon), ClanIconHelper.Color2(_icon)), scroll);
-            UpdateList(Shapes, 7, c => ClanIconHelper.MakeIcon((int)c, 0, 0, 0), c => ClanIconHelper.MakeIcon((int)c, ClanIconHelper.Pattern(_icon), ClanIconHelper.Color1(_icon), ClanIconHelper.Color2(_icon)), scroll);
+            UpdateList(Shapes, 7, c => ClanIconHelper.MakeIcon(c, 0, 0, 0), c => ClanIconHelper.MakeIcon(c, ClanIconHelper.Pattern(_icon), ClanIconHelper.Color1(_icon), ClanIconHelper.Color2(_icon)), scroll);
         }
 
         private void UpdateList(Transform list, int count, Func<int, int> viewMaker, Func<int, int> resultMaker, bool scroll)

@@ -2270,7 +2270,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 				var modelComponent = oneObject.Container.Get<IslandModelComponent>();
 				if (modelComponent != null)
 				{
-					var moving = (IslandMovingComponent)oneObject.Container.Add(new IslandMovingComponent(oneObject.AsBuilding, modelComponent));
+					var moving = oneObject.Container.Add(new IslandMovingComponent(oneObject.AsBuilding, modelComponent));
 					moving.Root.transform.SetParent(_scene.Root.transform);
 				}
 			}

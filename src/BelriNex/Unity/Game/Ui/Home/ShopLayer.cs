@@ -172,7 +172,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			var width = layout.GetWidth();
 			var height = layout.GetHeight();
 
-			var flexGrid = ((Component)CategoryContent.content).GetComponent<FlexGridLayoutUnity>();
+			var flexGrid = CategoryContent.content.GetComponent<FlexGridLayoutUnity>();
 
 			// Screens more than twice as wide as they are tall use one row of buttons. Other
 			// screens use two rows. The rest of the layout math depends on this _lines value.
