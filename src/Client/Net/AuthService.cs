@@ -125,8 +125,7 @@ namespace Client.Net
 				next = Feed(prev, (char)('a' + (input[i] & 0xF)));
 				sb.Append(prev = next);
 			}
-			var s = sb.ToString();
-			return s;
+			return sb.ToString();
 		}
 
 		private static char Feed(char prev, char next)

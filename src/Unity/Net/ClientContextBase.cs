@@ -117,8 +117,7 @@ namespace Unity.Net
 
         private Connector CreateConnector(IEnumerable<string> endpoints)
         {
-            var c = new Connector(_logFactory, endpoints, _portProtocolPairs, this);
-            return c;
+            return new Connector(_logFactory, endpoints, _portProtocolPairs, this);
         }
 
         public abstract void Enqueue(Action action, TimeSpan delay);

@@ -61,8 +61,7 @@ namespace BelriNex.Unity.Game
             // the first ship and any level past the array gives the last. For example, level 7
             // with 5 ships gives index 4. An empty array makes the index -1 and throws.
             int idx = Mathf.Clamp(level, 1, ShipsByLevel.Length) - 1;
-            var go = ShipsByLevel[idx];
-            return go;
+            return ShipsByLevel[idx];
         }
 
         #endregion

@@ -159,8 +159,7 @@ namespace BelriNex.Unity.Game.Common {
         private static DateTime LoadTime(PrefKeys key) {
             // A missing key reads as zero minutes, so the result falls back to the registration
             // time.
-            DateTime t = Share.User.Registered + TimeSpan.FromMinutes(UnityEngine.PlayerPrefs.GetInt(Key(key), defaultValue: 0));
-            return t;
+            return Share.User.Registered + TimeSpan.FromMinutes(UnityEngine.PlayerPrefs.GetInt(Key(key), defaultValue: 0));
         }
 
         private static void SetFlag(PrefKeys key, bool b) {
