@@ -17,7 +17,7 @@ namespace BelriNex.Unity.Game.ObstacleQuests
     {
         private const int DialogNotStarted = 300000;
 
-        private const int DialogFist = 300010;
+        private const int DialogFirst = 300010;
 
         private const int DialogGotoPart = 300020;
 
@@ -41,7 +41,7 @@ namespace BelriNex.Unity.Game.ObstacleQuests
         {
             get
             {
-                return IsQuestDialogShown(300010);
+                return IsQuestDialogShown(DialogFirst);
             }
         }
 
@@ -61,17 +61,17 @@ namespace BelriNex.Unity.Game.ObstacleQuests
                     if (!ShipWreckageQuestStarted)
                     {
                         _skipInfoBtn = true;
-                        ShowQuestDialog(300010, DialogFirst2);
+                        ShowQuestDialog(DialogFirst, DialogFirst2);
                     }
                 }
-                else if (!IsQuestDialogShown(300050))
+                else if (!IsQuestDialogShown(DialogAllCollected))
                 {
-                    ShowQuestDialog(300050);
+                    ShowQuestDialog(DialogAllCollected);
                 }
             }
             else if (ShipWreckageQuestStarted && SetDialogSelected(obstacle))
             {
-                ShowQuestDialog(300030);
+                ShowQuestDialog(DialogPartSelected);
             }
         }
 
@@ -99,12 +99,12 @@ namespace BelriNex.Unity.Game.ObstacleQuests
                 }
                 else
                 {
-                    ShowQuestDialog(300050);
+                    ShowQuestDialog(DialogAllCollected);
                 }
             }
             else if (!ShipWreckageQuestStarted)
             {
-                ShowQuestDialog(300000);
+                ShowQuestDialog(DialogNotStarted);
             }
         }
 
@@ -177,11 +177,11 @@ namespace BelriNex.Unity.Game.ObstacleQuests
         {
             if (GetNextWreckagePart() != null)
             {
-                ShowQuestDialog(300040, MoveCametaToNextPart);
+                ShowQuestDialog(DialogNeedMoreParts, MoveCametaToNextPart);
             }
             else
             {
-                ShowQuestDialog(300050);
+                ShowQuestDialog(DialogAllCollected);
                 MoveCameraTo(26, true);
             }
         }
@@ -197,7 +197,7 @@ namespace BelriNex.Unity.Game.ObstacleQuests
                 {
                     SetDialogSelected(nextPart);
                     MoveCameraTo(nextPart);
-                    ShowQuestDialog(300020);
+                    ShowQuestDialog(DialogGotoPart);
                     Share.PrimaryScenes.HomeScene.TutorialArrow(nextPart, true, true);
                 }
             }
@@ -210,7 +210,7 @@ namespace BelriNex.Unity.Game.ObstacleQuests
 
         private void AnimationQuestDone()
         {
-            ShowQuestDialog(300060);
+            ShowQuestDialog(DialogDone);
         }
 
         private void UpdateShipModel()
