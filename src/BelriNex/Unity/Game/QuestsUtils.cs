@@ -38,7 +38,7 @@ namespace BelriNex.Unity.Game
         public const int ShipWreckagePart1 = 32;
         public const int ShipWreckagePart2 = 34;
         public const int ShipWreckagePart3 = 35;
-        public static int[] WreckageParts = new[] { 32, 34, 35 };
+        public static int[] WreckageParts = new[] { ShipWreckagePart1, ShipWreckagePart2, ShipWreckagePart3 };
 
         public static bool ForceLearnProduce()
         {

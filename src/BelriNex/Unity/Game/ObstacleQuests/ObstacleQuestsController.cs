@@ -39,12 +39,12 @@ namespace BelriNex.Unity.Game.ObstacleQuests
             {
                 _obstacleQuests = new Dictionary<int, ObstacleQuestBase>();
                 var wreckage = new QuestShipWreckage(Scene, this);
-                _obstacleQuests.Add(26, wreckage);
-                _obstacleQuests.Add(32, wreckage);
-                _obstacleQuests.Add(34, wreckage);
-                _obstacleQuests.Add(35, wreckage);
+                _obstacleQuests.Add(QuestsUtils.ShipWreckageId, wreckage);
+                _obstacleQuests.Add(QuestsUtils.ShipWreckagePart1, wreckage);
+                _obstacleQuests.Add(QuestsUtils.ShipWreckagePart2, wreckage);
+                _obstacleQuests.Add(QuestsUtils.ShipWreckagePart3, wreckage);
                 var observatory = new QuestObservatory(Scene, this);
-                _obstacleQuests.Add(27, observatory);
+                _obstacleQuests.Add(QuestsUtils.ObservatoryId, observatory);
             }
             ObstacleQuestBase quest;
             _obstacleQuests.TryGetValue(obstacleDescriptionId, out quest);
@@ -138,6 +138,6 @@ namespace BelriNex.Unity.Game.ObstacleQuests
             return "ObstacleQuests_" + clientUserId + "_" + questId;
         }
 
-        private static readonly int[] ObstaclesInQuests = new int[5] { 26, 32, 34, 35, 27 };
+        private static readonly int[] ObstaclesInQuests = new int[5] { QuestsUtils.ShipWreckageId, QuestsUtils.ShipWreckagePart1, QuestsUtils.ShipWreckagePart2, QuestsUtils.ShipWreckagePart3, QuestsUtils.ObservatoryId };
     }
 }

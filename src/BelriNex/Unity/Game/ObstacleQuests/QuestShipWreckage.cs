@@ -54,7 +54,7 @@ namespace BelriNex.Unity.Game.ObstacleQuests
             // On the ship: while parts remain, the first select opens the intro dialog and then
             // the go-to-part dialog. Once all parts are gone, the all-collected dialog is shown
             // once.
-            if (obstacle.DescriptionId == 26)
+            if (obstacle.DescriptionId == QuestsUtils.ShipWreckageId)
             {
                 if (GetNextWreckagePart() != null)
                 {
@@ -77,7 +77,7 @@ namespace BelriNex.Unity.Game.ObstacleQuests
 
         public override void AddActionButtons(Obstacle obstacle, SelectionLayer layerActionButtons)
         {
-            if (obstacle.DescriptionId == 26)
+            if (obstacle.DescriptionId == QuestsUtils.ShipWreckageId)
             {
                 ShipActions(obstacle, layerActionButtons);
             }
@@ -89,7 +89,7 @@ namespace BelriNex.Unity.Game.ObstacleQuests
 
         public override void ShowObstacleInfo(Obstacle obstacle)
         {
-            if (obstacle.DescriptionId == 26)
+            if (obstacle.DescriptionId == QuestsUtils.ShipWreckageId)
             {
                 Obstacle nextPart = GetNextWreckagePart();
                 if (nextPart != null)
@@ -114,13 +114,13 @@ namespace BelriNex.Unity.Game.ObstacleQuests
             // run.
             if (!sceneActived)
             {
-                if (obstacle.DescriptionId != 26)
+                if (obstacle.DescriptionId != QuestsUtils.ShipWreckageId)
                 {
                     UpdateShipModel();
                 }
                 return;
             }
-            if (obstacle.DescriptionId == 26)
+            if (obstacle.DescriptionId == QuestsUtils.ShipWreckageId)
             {
                 AnimationQuestDone();
             }
@@ -182,7 +182,7 @@ namespace BelriNex.Unity.Game.ObstacleQuests
             else
             {
                 ShowQuestDialog(DialogAllCollected);
-                MoveCameraTo(26, true);
+                MoveCameraTo(QuestsUtils.ShipWreckageId, true);
             }
         }
 
@@ -224,7 +224,7 @@ namespace BelriNex.Unity.Game.ObstacleQuests
 
         private ObstacleShipWreckageComponent GetObstacleShipWreckageComponent()
         {
-            Container<IComponent> container = GetObstacleContainer(26);
+            Container<IComponent> container = GetObstacleContainer(QuestsUtils.ShipWreckageId);
             return container == null ? null : container.Get<ObstacleShipWreckageComponent>();
         }
 
@@ -250,9 +250,9 @@ namespace BelriNex.Unity.Game.ObstacleQuests
         {
             switch (obstacle.DescriptionId)
             {
-                case 34:
+                case QuestsUtils.ShipWreckagePart2:
                     return 1;
-                case 35:
+                case QuestsUtils.ShipWreckagePart3:
                     return 2;
                 default:
                     return 0;
