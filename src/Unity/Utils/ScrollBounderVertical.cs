@@ -45,14 +45,14 @@ namespace Unity.Utils
             {
                 float postopWorld = Scroll.content.gameObject.TopWorld();
                 float topWorld = Scroll.gameObject.TopWorld();
-                Top.SetActive(postopWorld > topWorld + 5f);
+                Top.SetActive(postopWorld > topWorld + Eps);
             }
 
             if (Bottom != null)
             {
                 float posbottomWorld = Scroll.content.gameObject.BottomWorld();
                 float bottomWorld = Scroll.gameObject.BottomWorld();
-                Bottom.SetActive(posbottomWorld < bottomWorld - 5f);
+                Bottom.SetActive(posbottomWorld < bottomWorld - Eps);
             }
         }
     }

@@ -37,7 +37,7 @@ namespace BelriNex.Model.User
 		private readonly VersionedIo<BelriNex.Model.User.User,PveMap> _mapIo;
 		private readonly VersionedIo<BelriNex.Model.User.User,Quests> _questsIo;
 		public UserSerialization (LogMaker.Factory logFactory, IVersionedIoProvider ioProvider, bool onlyLatest, bool mangled) :
-				base(logFactory, 1172953722, 57, onlyLatest)
+				base(logFactory, Signature, Version, onlyLatest)
 		{
 			this._log = LogMaker.GetClassLogger(logFactory, typeof(UserSerialization));
 			this._mangled = mangled;

@@ -170,7 +170,7 @@ namespace BelriNex.Unity.Game.Components.Battle
             // outward, 2–20 units away. Otherwise only the 0–4 height changes.
             if (UnityEngine.Random.value > 0.3)
             {
-                _lastTargetPos = _myPos + Quaternion.Euler(0f, UnityEngine.Random.Range(-60f, MaxRotate), 0f) * (_dir.normalized * UnityEngine.Random.Range(2f, 20f));
+                _lastTargetPos = _myPos + Quaternion.Euler(0f, UnityEngine.Random.Range(-MaxRotate, MaxRotate), 0f) * (_dir.normalized * UnityEngine.Random.Range(2f, 20f));
             }
 
             _lastTargetPos.y = UnityEngine.Random.Range(0f, MaxY);
