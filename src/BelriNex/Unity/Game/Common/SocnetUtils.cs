@@ -116,7 +116,7 @@ namespace BelriNex.Unity.Game.Common
 			string questLang = q.Name;
 			// Only this quest on Facebook uses a separate localization key, formed by adding the
 			// "_pagefb" suffix.
-			if (quest == 200110 && Share.Socnet != null && Share.Socnet.Type == SocnetPlatform.Facebook)
+			if (quest == QuestsUtils.GroupQuest && Share.Socnet != null && Share.Socnet.Type == SocnetPlatform.Facebook)
 			{
 				questLang += "_pagefb";
 			}

@@ -208,14 +208,14 @@ namespace BelriNex.Unity.Game.Ui
 			// ago and quest 200150 is still taken.
 			if (Share.Client.ClientSettings("samsungWelcome") != null &&
 				(User.Now - Quests.TutorialCompleteTime) < TimeSpan.FromDays(1) &&
-				User.Pve.Quests.Taken.Contains(200150))
+				User.Pve.Quests.Taken.Contains(QuestsUtils.SamsungWelcomeQuest))
 			{
 				// Closing the quest and collecting its reward happen only when the player presses
 				// OK, not when the popup opens.
 				var complete = new Action(() =>
 				{
-					Share.Client.Pve.TapClose(200150);
-					Share.Client.Pve.CollectReward(ConfigCity.Quest[200150]);
+					Share.Client.Pve.TapClose(QuestsUtils.SamsungWelcomeQuest);
+					Share.Client.Pve.CollectReward(ConfigCity.Quest[QuestsUtils.SamsungWelcomeQuest]);
 
 					Share.PrimaryScenes.HomeScene.Layer.ShieldController.Set();
 
@@ -225,7 +225,7 @@ namespace BelriNex.Unity.Game.Ui
 					}
 				});
 
-				Show(LangUtils.Lang("GetResources.SamsungWelcomeQuest"), ConfigCity.Quest[200150].Reward, complete);
+				Show(LangUtils.Lang("GetResources.SamsungWelcomeQuest"), ConfigCity.Quest[QuestsUtils.SamsungWelcomeQuest].Reward, complete);
 				return true;
 			}
 

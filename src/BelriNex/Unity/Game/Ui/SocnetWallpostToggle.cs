@@ -48,8 +48,8 @@ namespace BelriNex.Unity.Game.Ui {
 			switch (_type) {
 				case SocnetUtils.WallpostShareType.BattleWin:
 					if (Platform.MobileWithEditor || GamePlatform.Gameroom) {
-						Quest battleQuest = Share.Quests.IsTaken(200155)
-								? Share.ConfigCity.Quest[200155]
+						Quest battleQuest = Share.Quests.IsTaken(QuestsUtils.FacebookWallPostQuest)
+								? Share.ConfigCity.Quest[QuestsUtils.FacebookWallPostQuest]
 								: null;
 						if (battleQuest != null) {
 							Reward.text = string.Format("+ {0}", battleQuest.Reward.ToRewardStringWithSpaces());

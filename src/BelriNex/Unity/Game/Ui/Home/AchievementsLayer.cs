@@ -159,7 +159,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
 			// The wallpost toggle's reward is refreshed only for quest 200155 and only when the
 			// toggle is shown.
-			if (q == 200155 && WallPostChecker.gameObject.activeSelf)
+			if (q == QuestsUtils.FacebookWallPostQuest && WallPostChecker.gameObject.activeSelf)
 			{
 				WallPostChecker.UpdateReward();
 			}

@@ -42,11 +42,11 @@ namespace BelriNex.Unity.Game.Ui.Home
 			var taken = Quests.Taken;
 
 			// rate belrinex
-			if (taken.Contains(200140))
+			if (taken.Contains(QuestsUtils.RateGameQuest))
 			{
 				if (RateBelriNex.Rated())
 				{
-					PveTapClose(200140);
+					PveTapClose(QuestsUtils.RateGameQuest);
 				}
 			}
 
@@ -55,12 +55,12 @@ namespace BelriNex.Unity.Game.Ui.Home
 			if (Platform.Web)
 			{
 				// group
-				if (taken.Contains(200110))
+				if (taken.Contains(QuestsUtils.GroupQuest))
 				{
 					SocnetUtils.CheckForGroupQuestComplete(GroupResult);
 				}
 
-				if (taken.Contains(200120))
+				if (taken.Contains(QuestsUtils.SocPermissionsQuest))
 				{
 					QuestsUtils.CheckForSocnetSettingsQuestCompleted(SocPermissionsResult);
 				}
@@ -68,11 +68,11 @@ namespace BelriNex.Unity.Game.Ui.Home
 			else
 			if (Platform.Mobile)
 			{
-				if (taken.Contains(200130))
+				if (taken.Contains(QuestsUtils.AssignFacebookQuest))
 				{
 					if (FacebookAdapter.LastAuthenticate)
 					{
-						PveTapClose(200130);
+						PveTapClose(QuestsUtils.AssignFacebookQuest);
 					}
 				}
 
@@ -81,7 +81,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			else
 			if (Platform.Standalone)
 			{
-				if (taken.Contains(200110))
+				if (taken.Contains(QuestsUtils.GroupQuest))
 				{
 					SocnetUtils.CheckForGroupQuestComplete(GroupResult);
 				}
@@ -124,10 +124,10 @@ namespace BelriNex.Unity.Game.Ui.Home
 
 		public static void CompleteFacebookWallpostQuest()
 		{
-			if (Quests.IsTaken(200155))
+			if (Quests.IsTaken(QuestsUtils.FacebookWallPostQuest))
 			{
 				// This quest's reward is collected immediately after closing it.
-				PveTapClose(200155, true);
+				PveTapClose(QuestsUtils.FacebookWallPostQuest, true);
 			}
 		}
 
@@ -164,9 +164,9 @@ namespace BelriNex.Unity.Game.Ui.Home
 		{
 			if (res)
 			{
-				if (User.Pve.Quests.Taken.Contains(200110))
+				if (User.Pve.Quests.Taken.Contains(QuestsUtils.GroupQuest))
 				{
-					PveTapClose(200110);
+					PveTapClose(QuestsUtils.GroupQuest);
 				}
 			}
 		}
@@ -175,9 +175,9 @@ namespace BelriNex.Unity.Game.Ui.Home
 		{
 			if (res)
 			{
-				if (User.Pve.Quests.Taken.Contains(200120))
+				if (User.Pve.Quests.Taken.Contains(QuestsUtils.SocPermissionsQuest))
 				{
-					PveTapClose(200120);
+					PveTapClose(QuestsUtils.SocPermissionsQuest);
 				}
 			}
 		}
@@ -186,9 +186,9 @@ namespace BelriNex.Unity.Game.Ui.Home
 		{
 			if (res)
 			{
-				if (User.Pve.Quests.Taken.Contains(200130))
+				if (User.Pve.Quests.Taken.Contains(QuestsUtils.AssignFacebookQuest))
 				{
-					PveTapClose(200130);
+					PveTapClose(QuestsUtils.AssignFacebookQuest);
 				}
 			}
 		}

@@ -342,7 +342,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
 		private bool OneTimer(int quest)
 		{
-			return quest == 200130 || quest == 200110 || quest == 200140 || quest == 200120;
+			return quest == QuestsUtils.AssignFacebookQuest || quest == QuestsUtils.GroupQuest || quest == QuestsUtils.RateGameQuest || quest == QuestsUtils.SocPermissionsQuest;
 		}
 
 		private void SetTipShowedOnce(int quest)

@@ -435,7 +435,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 					bool achvTut = QuestsUtils.IsTutorialAchieves(q);
 					// Quest 100200 only shows the achievements block with a hand; it is also the
 					// quest whose completion ends the tutorial in QuestComplete.
-					bool achvShowOf = 100200 == tutorialQuest;
+					bool achvShowOf = QuestsUtils.TutorialCompleteQuest == tutorialQuest;
 					AchievementsBlock.gameObject.SetActive(!inDialog && (achvTut || achvShowOf));
 					AchievesTutorialArrow.SetActive(AchievementsBlock.gameObject.activeSelf && achvTut);
 
@@ -660,7 +660,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		{
 			// Robo waves are shown only after quest 200055 is taken or complete and a next wave
 			// exists.
-			return RoboWavesBlock.NextWave != null && Share.Quests.IsTakenOrComplete(200055);
+			return RoboWavesBlock.NextWave != null && Share.Quests.IsTakenOrComplete(QuestsUtils.FirstRobotsQuest);
 		}
 
 		private void HideAllTutorialArrows()
@@ -818,7 +818,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		{
 			AchievementsBlock.UpdateUnseen();
 			NeedUpdateVisibility();
-			if (q == 100200)
+			if (q == QuestsUtils.TutorialCompleteQuest)
 			{
 				TutorialComplete();
 			}

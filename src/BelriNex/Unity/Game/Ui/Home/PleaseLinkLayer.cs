@@ -89,7 +89,7 @@ namespace BelriNex.Unity.Game.Ui.Home
         {
             if (value)
             {
-                var quest = Share.ConfigCity.Quest[200130];
+                var quest = Share.ConfigCity.Quest[QuestsUtils.AssignFacebookQuest];
                 BonusText.text = "PleaseLink.Bonus".Lang(quest.Reward[ResourceId.Gems]);
             }
             else

@@ -104,8 +104,8 @@ namespace BelriNex.Unity.Game.Ui.Intro {
 		void OnAnimationDone() {
 			Played = true;
 			// Quest 100020 is closed on the server when taken, so the intro counts as watched.
-			if (Share.Quests.IsTaken(100020)) {
-				Share.Client.Pve.TapClose(100020, true);
+			if (Share.Quests.IsTaken(QuestsUtils.TutorialStartQuest)) {
+				Share.Client.Pve.TapClose(QuestsUtils.TutorialStartQuest, true);
 			}
 			Close(); Unload();
 		}

@@ -507,7 +507,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 
             if (Share.User.Pve.Map.Path.Sailing)
             {
-                if (stage == 100168)
+                if (stage == QuestsUtils.SailHomeQuest)
                 {
                     if (nothingShown)
                     {
@@ -597,16 +597,16 @@ namespace BelriNex.Unity.Game.Ui.Pve
                 var revealed = Share.User.Statistics[StatisticId.PveRevealed];
                 // The first-quest path hint ends for good (it is a static flag) after more than 8
                 // reveals or once quest 25 is complete.
-                if (revealed > 8 || Share.Quests.IsComplete(25))
+                if (revealed > 8 || Share.Quests.IsComplete(QuestsUtils.FirstQuestAfterTutorial))
                 {
                     _skipPathToFirstQuest = true;
                 }
                 else
                 {
                     _drawPathToFirstQuest = null;
-                    if (revealed == 8 && Share.Quests.IsTaken(25) && Map.Path.AtHome)
+                    if (revealed == 8 && Share.Quests.IsTaken(QuestsUtils.FirstQuestAfterTutorial) && Map.Path.AtHome)
                     {
-                        var quest25Config = Share.ConfigCity.Quest[25];
+                        var quest25Config = Share.ConfigCity.Quest[QuestsUtils.FirstQuestAfterTutorial];
                         if (quest25Config != null && quest25Config.Points != null && quest25Config.Points.Length > 0)
                         {
                             var quest25Point = quest25Config.Points[0];
