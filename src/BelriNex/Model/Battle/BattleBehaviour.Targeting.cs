@@ -197,7 +197,7 @@ namespace BelriNex.Model.Battle
 			// Ticks are 50 ms apart. The wind-up may begin hittime before the cooldown ends, so
 			// the shot lands exactly at cooldown: e.g. cooldown 1000, hittime 400 allows a start
 			// 12 ticks after the last shot.
-			if ((tick - LastAttack) * 50 < cooldown - hittime)
+			if ((tick - LastAttack) * Battle.TickMilliseconds < cooldown - hittime)
 				return;
 
 			// Wind-up starts once per shot; OnPrepareToAttack gets the hit time so visuals can
@@ -211,7 +211,7 @@ namespace BelriNex.Model.Battle
 				}
 			}
 
-			if ((tick - StartAttack) * 50 >= hittime)
+			if ((tick - StartAttack) * Battle.TickMilliseconds >= hittime)
 			{
 				LastAttack = tick;
 				StartAttack = 0;

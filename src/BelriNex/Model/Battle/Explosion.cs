@@ -63,7 +63,7 @@ namespace BelriNex.Model.Battle
         public override void Tick(int tick)
         {
             // Each tick is taken as 50 ms, so the 250 ms life set in Hit lasts five ticks.
-            _timeLeft -= 50;
+            _timeLeft -= Battle.TickMilliseconds;
             if (_timeLeft <= 0)
             {
                 Battle.Objs.Remove(this);

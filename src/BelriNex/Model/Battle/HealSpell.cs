@@ -37,7 +37,7 @@ namespace BelriNex.Model.Battle
                         return -(int) (lv.Damage/(lv.Duration.TotalSeconds*10)); // 10 times per second 
                     }, 0, Shooter.Main, false);
             }
-            _timeLeft -= 50;
+            _timeLeft -= Battle.TickMilliseconds;
             if (_timeLeft <= 0)
             {
                 Battle.Objs.Remove(this);
