@@ -86,7 +86,7 @@ namespace BelriNex.Model.ClanWar
             {
                 return ChangeCityReply.NothingToCollect;
             }
-            int töSendUnits = user.City.Weapons.SentToClanReserve;
+            int sentUnits = user.City.Weapons.SentToClanReserve;
             ClanBunkerBuilding bunker = user.City.Buildings.ClanBunker();
             if(bunker == null || bunker.Level == 0)
             {
@@ -95,7 +95,7 @@ namespace BelriNex.Model.ClanWar
             int maxSendUnits = bunker.ClanBunkerLevelDescription.UnitCapacity;
             int weight = user.City.Config.WeaponWeight(WeaponType.Unit, unitId);
             // The bunker capacity is counted in unit weight, not in unit count.
-            if(maxSendUnits - töSendUnits < weight)
+            if(maxSendUnits - sentUnits < weight)
             {
                 return ChangeCityReply.InvalidCount;
             }
