@@ -11,8 +11,6 @@ namespace BelriNex.Model.Clan
 		War = 4,
 		ChatFirst = 32,
 		ChatLast = 47,
-        ChatChunk0 = ChatFirst,
-        ChatMsgFirst = ChatFirst,
-        ChatMsgLast = ChatLast
+        ChatChunk0 = ChatFirst
 	}
 }
