@@ -32,10 +32,10 @@ namespace BelriNex.Model {
                 case MessageType.ClanChatRankChanged: {
                     var user = reader.ReadObjectId();
                     var whom = reader.ReadObjectId();
-                    var fromRank = (ClanRank)reader.ReadUInt8();
-                    // Older bodies omit the target rank, which then equals the starting rank.
-                    var toRank = reader.Left <= 0 ? fromRank : (ClanRank)reader.ReadUInt8();
-                    return new ChangeRankMessageBody(user, whom, fromRank, toRank);
+                    var rank = (ClanRank)reader.ReadUInt8();
+                    // Older bodies omit the old rank, which then equals the new rank.
+                    var oldRank = reader.Left <= 0 ? rank : (ClanRank)reader.ReadUInt8();
+                    return new ChangeRankMessageBody(user, whom, rank, oldRank);
                 }
                 case MessageType.ClanChatReplay: {
                     var user = reader.ReadObjectId();
