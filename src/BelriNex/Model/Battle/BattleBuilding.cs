@@ -160,8 +160,7 @@ namespace BelriNex.Model.Battle
 			}
 			else
 			{
-				var lootCaps = this.Battle.Config.Raid.LootCaps;
-				var capacityPercent = lootCaps[Math.Min(this.Battle.Defender.HqLevel, lootCaps.Length - 1)].StoragePercent;
+				var capacityPercent = this.Battle.Config.Raid.LootCap(this.Battle.Defender.HqLevel).StoragePercent;
 				var min = this.Battle.Config.Raid.MineLootCap;
 				if (Description.SpecialType == SpecialBuilding.GoldMine)
 				{

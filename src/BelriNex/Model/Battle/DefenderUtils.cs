@@ -67,8 +67,7 @@ namespace BelriNex.Model.Battle
                 int hqLevel = city.Buildings.HqLevel();
                 // In clan war the loot comes from the config's rich-defender cap for this HQ
                 // level, not from the victim's real resources.
-                LootCap[] lootCaps = city.Config.Raid.LootCaps;
-                int richBase = lootCaps[Math.Min(hqLevel, lootCaps.Length - 1)].RichDefender;
+                int richBase = city.Config.Raid.LootCap(hqLevel).RichDefender;
                 // Each resource gets 35% of the rich base, e.g. a base of 1000 gives 350 gold and
                 // 350 steam; the multiply comes first so integer division does not drop it to
                 // zero.
@@ -322,9 +321,7 @@ namespace BelriNex.Model.Battle
             levelDelta -= rc.LootMultiplierBase;
             int[] muls = rc.LootMultipliers;
             mul = muls[Math.Max(0, Math.Min(muls.Length - 1, levelDelta))];
-            LootCap[] caps = rc.LootCaps;
-            // HQ levels beyond the table use the last cap.
-            cap = caps[Math.Min(hqLevel, caps.Length - 1)];
+            cap = rc.LootCap(hqLevel);
         }
 
         private static void FillStorages(DefenderBuilding[] buildings, int hqLevel, Config.Config config,

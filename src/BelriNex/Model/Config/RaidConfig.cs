@@ -237,6 +237,14 @@ namespace BelriNex.Model.Config
             return null;
         }
 
+        /// <summary>
+        /// HQ levels beyond the table use the last cap.
+        /// </summary>
+        public LootCap LootCap(int hqLevel)
+        {
+            return LootCaps[Math.Min(hqLevel, LootCaps.Length - 1)];
+        }
+
         public RoboWave RoboWave(int id)
         {
             for (int i = 0; i < RoboWaves.Length; i++)
