@@ -161,14 +161,7 @@ namespace BelriNex.Unity.Game.Components.Battle
 				{
 					IShowDeath showDeath = _tmpShowDeath[j];
 					value.Remove(showDeath, false);
-					if (showDeath is ITickComponent movedTick)
-					{
-						_allTickComponents.Remove(movedTick);
-					}
-					if (showDeath is IUpdatableComponent movedUpdatable)
-					{
-						_allUpdatableComponents.Remove(movedUpdatable);
-					}
+					Untrack(showDeath);
 					container.Add(showDeath);
 				}
 				// Dictionary.Add throws if -id is already in use.
@@ -258,17 +251,21 @@ namespace BelriNex.Unity.Game.Components.Battle
 			int count = allComponents.Count;
 			for (int j = 0; j < count; j++)
 			{
-				IComponent component = allComponents[j];
-				if (component is ITickComponent item)
-				{
-					_allTickComponents.Remove(item);
-				}
-				if (component is IUpdatableComponent item2)
-				{
-					_allUpdatableComponents.Remove(item2);
-				}
+				Untrack(allComponents[j]);
 			}
 			DestroyableComponentUtils.DestroyAll(container);
+		}
+
+		private void Untrack(IComponent component)
+		{
+			if (component is ITickComponent item)
+			{
+				_allTickComponents.Remove(item);
+			}
+			if (component is IUpdatableComponent item2)
+			{
+				_allUpdatableComponents.Remove(item2);
+			}
 		}
 
 		/// <summary>
