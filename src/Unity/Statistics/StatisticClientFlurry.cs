@@ -186,12 +186,8 @@ namespace Unity.Statistics
         {
             // Logged with the once-only rule, so each scene name is recorded a single time per
             // install.
-            string search = "{Path:" + sceneName + "}";
-            if (!_sent.Contains(search))
+            if (MarkSent("Path:" + sceneName))
             {
-                _sent += search;
-                PlayerPrefs.SetString(PrefsPrefix + "sentflurry", _sent);
-                PlayerPrefs.Save();
                 _tmpEvent.Clear();
                 if (!string.IsNullOrEmpty(sceneName))
                 {
@@ -233,18 +229,9 @@ namespace Unity.Statistics
         /// </summary>
         private bool DoLogEvent(string stat, Dictionary<string, string> data = null, bool repeating = false)
         {
-            if (!repeating)
+            if (!repeating && !MarkSent(stat))
             {
-                string search = "{" + stat + "}";
-                if (_sent.Contains(search))
-                {
-                    return false;
-                }
-
-                // Saved before the send, so an event counts as sent even if the Flurry call fails.
-                _sent += search;
-                PlayerPrefs.SetString(PrefsPrefix + "sentflurry", _sent);
-                PlayerPrefs.Save();
+                return false;
             }
 
             if (_flurry)
@@ -260,6 +247,25 @@ namespace Unity.Statistics
                 }
             }
 
+            return true;
+        }
+
+
+        /// <summary>
+        /// Records the key as sent; false when it already was.
+        /// </summary>
+        private bool MarkSent(string key)
+        {
+            string search = "{" + key + "}";
+            if (_sent.Contains(search))
+            {
+                return false;
+            }
+
+            // Saved before the send, so an event counts as sent even if the Flurry call fails.
+            _sent += search;
+            PlayerPrefs.SetString(PrefsPrefix + "sentflurry", _sent);
+            PlayerPrefs.Save();
             return true;
         }
 
