@@ -69,7 +69,6 @@ namespace BelriNex.Unity.Game.Ui.Home {
         private MoveBaseArrows _moveBaseArrows;
         private InputWallLineBuilder _wallLineBuilder;
         private bool _firstSync;
-        private bool _inSceneStack;
         /// <summary>
         /// The frame in which _findOverlap was last rebuilt. Setting it to 0 forces a rebuild on
         /// the next IsOverlap call in the same frame.
@@ -216,14 +215,12 @@ namespace BelriNex.Unity.Game.Ui.Home {
             // InitLayout has to run before AddUserEvents and before _lastSave is set. City events
             // arriving during setup would otherwise hit a null _current.
             InitLayout();
-            _inSceneStack = true;
             AddUserEvents();
             _lastSave = Time.realtimeSinceStartup;
         }
 
         protected override void OnExitSceneStack() {
             base.OnExitSceneStack();
-            _inSceneStack = false;
             RemoveUserEvents();
             _selected.SelectNone();
             // Ends any wall line drag before the containers it references are destroyed.
@@ -244,7 +241,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
         }
 
         private void OnUserUpdated() {
-            if (_inSceneStack) AddUserEvents();
+            if (OnStack) AddUserEvents();
         }
 
         private void AddUserEvents() {
