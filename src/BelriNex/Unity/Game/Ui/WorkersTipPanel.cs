@@ -435,10 +435,8 @@ namespace BelriNex.Unity.Game.Ui
 
         private void Hide()
         {
+            // OnDisable unsubscribes.
             gameObject.SetActive(false);
-            // OnDisable also unsubscribes, so disabling the object by other means detaches the
-            // handler too.
-            Share.City.Resources.Changed -= OnResourcesChanged;
         }
 
         public void OnDisable()
