@@ -19,6 +19,7 @@ namespace Common.Net {
     readonly Action<IConnection> _sendHandshake;
     readonly Action<ConnectorImpl, Uri, IConnection, byte[]> _callback;
     readonly IList<ConnectorEntries> _entries = new List<ConnectorEntries>();
+    readonly IList<IConnection> _connections = new List<IConnection>();
 
     int _cancelled;
     int _connected;
@@ -187,6 +188,9 @@ namespace Common.Net {
         var connection = _context.CreateConnection(entries.Uri, socket);
         connection.Data += reader => ConnectionData(entries.Uri, connection, reader);
         connection.Closed += () => ConnectionClosed(entries);
+        lock (_connections) {
+          _connections.Add(connection);
+        }
         connection.Start();
         _sendHandshake(connection);
       }
@@ -199,9 +203,18 @@ namespace Common.Net {
 
     void ConnectionData(Uri uri, IConnection conn, ByteReader reader) {
       var packet = _context.ParseHandshake(reader);
-      // First handshake wins
+      // First handshake wins; the other connections are stopped without their handlers, so their
+      // closing starts no further connect.
       if (packet != null && Atomic.CompareExchange(ref _connected, 1, 0) == 0) {
         conn.ResetHandlers();
+        lock (_connections) {
+          foreach (var other in _connections) {
+            if (other != conn) {
+              other.ResetHandlers();
+              other.StopReceiving();
+            }
+          }
+        }
         _callback(this, uri, conn, packet);
       }
     }

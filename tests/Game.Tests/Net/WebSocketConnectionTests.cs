@@ -23,6 +23,9 @@ namespace Game.Tests.Net
             public WsContext(int port)
                 : base(LogMaker.Console, new[] { "127.0.0.1" }, new[] { new KeyValuePair<int, string>(port, "ws") }, false) { }
 
+            public WsContext(params KeyValuePair<int, string>[] portProtocolPairs)
+                : base(LogMaker.Console, new[] { "127.0.0.1" }, portProtocolPairs, false) { }
+
             public override void Enqueue(Action action, TimeSpan delay) => action();
             public override string Render(INotification notification) => null;
         }
@@ -109,6 +112,38 @@ namespace Game.Tests.Net
             conn.StopReceiving();
             await server.WaitAsync(TimeSpan.FromSeconds(5));
             listener.Stop();
+        }
+
+        [Fact]
+        public async Task ConnectionsThatLoseTheHandshakeAreClosed()
+        {
+            // Two port pairs make two address groups; both connect and both are answered.
+            var listeners = new[] { new TcpListener(IPAddress.Loopback, 0), new TcpListener(IPAddress.Loopback, 0) };
+            foreach (var listener in listeners)
+                listener.Start();
+            var context = new WsContext(listeners.Select(l => new KeyValuePair<int, string>(((IPEndPoint)l.LocalEndpoint).Port, "tcp")).ToArray());
+            context.SendHandshake += connection => connection.SendPacket(3, PacketUtils.PacketWriter());
+            var connected = new TaskCompletionSource<IConnection>();
+            ((IClientContextBase)context).Connect(null, (connection, host, packet) => connected.SetResult(connection));
+            var servers = listeners.Select(l => l.AcceptSocket()).ToArray();
+            foreach (var server in servers)
+            {
+                server.ReceiveTimeout = 5000;
+                Assert.True(server.Receive(new byte[16]) > 0);
+            }
+            foreach (var server in servers)
+                server.Send(Packet(3, "welcome"));
+
+            var winner = await connected.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            var won = servers.Single(s => ((IPEndPoint)s.LocalEndPoint).Port == winner.RemoteEndPoint.Port);
+            // The client sends nothing more, so the loser's end turns readable only by being closed.
+            Assert.True(servers.Single(s => s != won).Poll(5000000, SelectMode.SelectRead));
+            Assert.False(won.Poll(200000, SelectMode.SelectRead));
+            winner.StopReceiving();
+            foreach (var server in servers)
+                server.Close();
+            foreach (var listener in listeners)
+                listener.Stop();
         }
 
         [Fact]
