@@ -164,6 +164,38 @@ namespace Game.Tests.Screens
             }
         }
 
+        [Fact]
+        public void AUnitsEngineSoundStopsWhenTheUnitIsDestroyed()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                ScreenWorld.SoundAndMusicOn();
+                var links = Share.PrefabLinks.AudioLinks;
+                links.Engines = new AudioEngineCollection { Entries = new AudioEngineEntry[0],
+                    Default = new AudioEngineEntry(links.Engines.Default) { ClipPath = Clip("Engine"), Volume = 1f } };
+                var unit = new GameObject("Unit");
+                unit.AddComponent<AudioUnitEngine>().Sound = EngineSound.HelicopterMotor;
+                world.RunUntil(() => Effects().Contains("Engine"));
+
+                Object.Destroy(unit);
+                world.Frames(1);
+
+                Assert.DoesNotContain("Engine", Effects());
+            }
+        }
+
+        /// <summary>
+        /// A minute-long clip at the given resources path, which it returns.
+        /// </summary>
+        internal static string Clip(string path)
+        {
+            Resources.Register(path, AudioClip.Create(path, 60 * 44100, 1, 44100, false));
+            return path;
+        }
+
+        internal static string[] Effects() => Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.clip != null)
+            .Select(s => s.clip.name).ToArray();
+
         private static float[] MusicVolumes() => Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.clip != null)
             .Select(s => s.volume).ToArray();
 

@@ -34,13 +34,22 @@ namespace BelriNex.Unity.Game.Audio
 
 		private AudioSource _audio;
 
+		private int _engineSourceId = -1;
+
 		public void Start()
 		{
 			// A configured EngineSound goes through AudioSoundExt and ignores the pause state and
 			// the direct clip.
 			if (Sound != Game.EngineSound.Unknown)
 			{
-				AudioSoundExt.Play(Sound, null);
+				// The source id arrives after loading; a unit destroyed by then stops it at once.
+				AudioSoundExt.Play(Sound, delegate(int id)
+				{
+					if (this != null)
+						_engineSourceId = id;
+					else
+						AudioSoundExt.Stop(Sound, id);
+				});
 			}
 			else if (EngineSound == null)
 				Debug.LogWarning("Undefined EngineSound at " + global::Unity.Utils.Utils.FullName(gameObject), gameObject);
@@ -77,6 +86,9 @@ namespace BelriNex.Unity.Game.Audio
 		{
 			if (_audio != null && Share.AudioEngine != null)
 				Share.AudioEngine.RemoveEffectWatch(_audio);
+
+			if (Sound != Game.EngineSound.Unknown)
+				AudioSoundExt.Stop(Sound, _engineSourceId);
 		}
 
 		private static AudioLinks GetAudioLinks()
