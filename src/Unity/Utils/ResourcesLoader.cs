@@ -32,13 +32,11 @@ namespace Unity.Utils
 
         private readonly Dictionary<string, UnityEngine.Object> _loaded;
         private readonly List<ResourcesData> _wait;
-        private readonly List<int> _tmpToDelete;
 
         public ResourcesLoader()
         {
             _loaded = new Dictionary<string, UnityEngine.Object>(32);
             _wait = new List<ResourcesData>(32);
-            _tmpToDelete = new List<int>(32);
         }
 
         public void Load(string path, string prefabName, Action<string, UnityEngine.Object> onLoaded)
@@ -102,15 +100,15 @@ namespace Unity.Utils
                 return;
             }
 
-            _tmpToDelete.Clear();
-
             for (int i = 0; i < _wait.Count; i++)
             {
                 ResourcesData data = _wait[i];
 
                 if (data.Request.isDone)
                 {
-                    _tmpToDelete.Add(i);
+                    // Leaves the queue before its callbacks run, so a callback that reads Done does
+                    // not handle it a second time.
+                    _wait.RemoveAt(i--);
 
                     _loaded.Add(data.FullName, data.Request.asset);
 
@@ -126,14 +124,6 @@ namespace Unity.Utils
                         }
                     }
                 }
-            }
-
-            // Indices were collected in ascending order, so they are removed from the end.
-            // Removing an earlier index first would shift the later ones.
-            int num = _tmpToDelete.Count;
-            while (num-- > 0)
-            {
-                _wait.RemoveAt(_tmpToDelete[num]);
             }
         }
     }

@@ -4,12 +4,14 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Components.Pve;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.OPve;
 using BelriNex.Unity.Game.Ui.Pve;
 using Common.Geometry;
 using GameServer;
+using Unity.Utils;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -252,6 +254,25 @@ namespace Game.Tests.Screens
                 Assert.Contains(battle.Battle.Weapons, w => w.DescriptionId == PlainConfig.Archer && w.Count == 5);
                 Assert.Empty(world.Exceptions);
             }
+        }
+
+        [Fact]
+        public void AnIslandWhoseAddedCallbackAsksWhetherLoadingIsDoneIsAddedOnce()
+        {
+            var map = Game.Tests.Model.ModelWorld.NewUser(Game.Tests.Model.ModelWorld.MakeConfig()).Pve.Map;
+            var prefab = new GameObject("island");
+            prefab.AddComponent<PveMapIsland>();
+            UnityEngine.Resources.Register("Pve/island", prefab);
+            var config = new GameObject("islands").AddComponent<PveMapIslandPrefabsConfig>();
+            config.Islands = new[] { new PveMapIslandPrefabsConfig.PveMapOneIslandPrefabConfig
+                { PrefabName = "island", Coords = new[] { new PveMapIsland.PveCell(0, 1, null) } } };
+            var loader = new ResourcesLoader();
+            var doneAtAdd = new List<bool>();
+
+            config.UpdateIslands(loader, map, island => doneAtAdd.Add(loader.Done));
+            loader.Update();
+
+            Assert.Equal(new[] { true }, doneAtAdd);
         }
 
         /// <summary>
