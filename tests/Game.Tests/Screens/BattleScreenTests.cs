@@ -5,11 +5,14 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Audio;
+using BelriNex.Unity.Game.Components.Battle;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.OPve;
 using BelriNex.Unity.Game.Ui.Pve;
+using Common.Geometry;
 using Game.Tests.Services;
 using GameServer;
 using TMPro;
@@ -234,6 +237,27 @@ namespace Game.Tests.Screens
                 world.RunUntil(() => Share.Scenes.TopScene == scene && scene.Battle?.Mode == BattleMode.Battle);
                 Assert.Equal(raider.User.Id, scene.Battle.Defender.Id);
                 Assert.True(scene.Battle.Attacker.Revenge);
+            }
+        }
+
+        [Fact]
+        public void AUnitThatDiesAtOnceStopsItsOwnMovementSound()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                ScreenWorld.SoundAndMusicOn();
+                var links = Share.PrefabLinks.AudioLinks;
+                links.Units = new AudioUnitCollection { Entries = new AudioUnitEntry[0], Default = new AudioUnitEntry(links.Units.Default)
+                    { MovementClipPath = SystemScreenTests.Clip("Move"), MovementVolume = 1f, DeathClipPath = SystemScreenTests.Clip("Death"), DeathVolume = 1f } };
+                var type = Share.ConfigCity.Unit[PlainConfig.Melee].Id;
+                Share.SoundManager.PlayUnitMovementSound(type, 7, FVector.Zero, true);
+                world.RunUntil(() => SystemScreenTests.Effects().Contains("Move"));
+
+                // As the unit's shooter component calls it, on a model without a pause before the effect.
+                new GameObject("Unit").AddComponent<BattleUnitDeath>().DoDeath(false, type, 7);
+
+                Assert.DoesNotContain("Move", SystemScreenTests.Effects());
+                Assert.Contains("Death", SystemScreenTests.Effects());
             }
         }
 

@@ -37,6 +37,8 @@ namespace BelriNex.Unity.Game.Components.Battle {
                     Animator.SetBool(DeathAnimBooleanName, true);
                 }
             }
+            _unitType = unitType;
+            _unitId = unitId;
             // Coroutines cannot start on an inactive object, so an inactive unit gets the animator
             // triggers but no effect, grave, sound or hiding.
             if (gameObject.activeInHierarchy) {
@@ -45,11 +47,6 @@ namespace BelriNex.Unity.Game.Components.Battle {
             else if (Application.isEditor) {
                 UnityEngine.Debug.LogWarningFormat("Doing death for unit {0}, but script's gameObject is inactive in hierarchy", this.gameObject.FullName());
             }
-            // Stored after the coroutine starts, which is only safe because StartDeath yields at
-            // least once before reading them, except when PauseBeforeEnableDeathEffect is zero or
-            // negative and the first loop check fails immediately.
-            _unitType = unitType;
-            _unitId = unitId;
         }
 
         /// <summary>
