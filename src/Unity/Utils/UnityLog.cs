@@ -58,8 +58,7 @@ namespace Unity.Utils
 
 		public void Info(string format)
 		{
-			// Still goes through string.Format, so a stray brace in the text throws.
-			if (IsInfoEnabled) { Info(format, new object[0]); }
+			if (IsInfoEnabled) { UnityEngine.Debug.Log(DoRender(LogLevel.Info, format)); }
 		}
 
 		public void Info<TArg1>(string format, TArg1 arg1)

@@ -139,6 +139,24 @@ namespace Game.Tests.Unity
         }
 
         [Fact]
+        public void TheGameLogWritesAPlainMessageWithBracesAsItIs()
+        {
+            var written = new List<string>();
+            Application.LogCallback logged = (text, stack, type) => { if (text.StartsWith("Ledger")) written.Add(text); };
+            var log = UnityLog.Factory(LogLevel.Info)("Ledger");
+            Application.logMessageReceived += logged;
+            try
+            {
+                log.Info("loaded {\"gold\": 5}");
+            }
+            finally
+            {
+                Application.logMessageReceived -= logged;
+            }
+            Assert.Equal(new[] { "Ledger: loaded {\"gold\": 5}" }, written);
+        }
+
+        [Fact]
         public void TheImageManagerPlacesAResourceSpriteIntoAnImage()
         {
             var sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
