@@ -140,17 +140,17 @@ namespace Unity.Utils
 
 		public void Error<TArg1>(Exception exc, string format, TArg1 arg1)
 		{
-			if (_level <= LogLevel.Error) { UnityEngine.Debug.LogError(Render(LogLevel.Error, format, arg1)); }
+			if (_level <= LogLevel.Error) { UnityEngine.Debug.LogError(Render(LogLevel.Error, format, arg1) + ": " + exc); }
 		}
 
 		public void Error<TArg1, TArg2>(Exception exc, string format, TArg1 arg1, TArg2 arg2)
 		{
-			if (_level <= LogLevel.Error) { UnityEngine.Debug.LogError(Render(LogLevel.Error, format, arg1, arg2)); }
+			if (_level <= LogLevel.Error) { UnityEngine.Debug.LogError(Render(LogLevel.Error, format, arg1, arg2) + ": " + exc); }
 		}
 
 		public void Error<TArg1, TArg2, TArg3>(Exception exc, string format, TArg1 arg1, TArg2 arg2, TArg3 arg3)
 		{
-			if (_level <= LogLevel.Error) { UnityEngine.Debug.LogError(Render(LogLevel.Error, format, arg1, arg2, arg3)); }
+			if (_level <= LogLevel.Error) { UnityEngine.Debug.LogError(Render(LogLevel.Error, format, arg1, arg2, arg3) + ": " + exc); }
 		}
 
 		public void Error(string format, params object[] args)

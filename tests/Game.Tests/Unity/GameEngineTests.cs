@@ -139,7 +139,7 @@ namespace Game.Tests.Unity
         }
 
         [Fact]
-        public void TheGameLogWritesAPlainMessageWithBracesAsItIs()
+        public void TheGameLogWritesAPlainMessageWithBracesAsItIsAndTheExceptionGivenWithArguments()
         {
             var written = new List<string>();
             Application.LogCallback logged = (text, stack, type) => { if (text.StartsWith("Ledger")) written.Add(text); };
@@ -148,12 +148,14 @@ namespace Game.Tests.Unity
             try
             {
                 log.Info("loaded {\"gold\": 5}");
+                log.Error(new System.InvalidOperationException("socket closed"), "send {0} failed", 7);
             }
             finally
             {
                 Application.logMessageReceived -= logged;
             }
-            Assert.Equal(new[] { "Ledger: loaded {\"gold\": 5}" }, written);
+            Assert.Equal("Ledger: loaded {\"gold\": 5}", written[0]);
+            Assert.StartsWith("Ledger: send 7 failed: System.InvalidOperationException: socket closed", written[1]);
         }
 
         [Fact]
