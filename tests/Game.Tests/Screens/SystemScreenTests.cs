@@ -184,6 +184,21 @@ namespace Game.Tests.Screens
             }
         }
 
+        [Fact]
+        public void AnEffectWithItsOwnClipIsHeardAtTheCamerasDistance()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                ScreenWorld.SoundAndMusicOn();
+                var effect = new GameObject("Effect").AddComponent<AudioEffectOnEnable>();
+                effect.Snd = AudioClip.Create("Effect", 60 * 44100, 1, 44100, false);
+                world.RunUntil(() => Effects().Contains("Effect"));
+
+                var source = effect.GetComponent<AudioSource>();
+                Assert.InRange(Vector3.Distance(Share.Graphics.Camera3D.CameraRaw.transform.position, effect.transform.position), source.minDistance, source.maxDistance);
+            }
+        }
+
         /// <summary>
         /// A minute-long clip at the given resources path, which it returns.
         /// </summary>

@@ -67,7 +67,7 @@ namespace BelriNex.Unity.Game.Audio
 
 		protected AudioSource Audio;
 
-		protected float MaxDistance;
+		protected float MaxDistance = 100f;
 
 		public virtual void PlaySound()
 		{
@@ -135,8 +135,6 @@ namespace BelriNex.Unity.Game.Audio
 				Audio.spatialBlend = 1f;
 				Audio.dopplerLevel = 0;
 				Audio.rolloffMode = AudioRolloffMode.Linear;
-				// MaxDistance is never assigned in this class, so it stays 0 unless a subclass
-				// sets it.
 				Audio.maxDistance = MaxDistance;
 			}
 		}
