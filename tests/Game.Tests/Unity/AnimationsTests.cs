@@ -53,5 +53,21 @@ namespace Game.Tests.Unity
             Assert.Equal(30f, fast, 2);
             Object.DestroyImmediate(go);
         }
+
+        [Fact]
+        public void RotateBySpeedTurnsSixDegreesPerSecondPerRpm()
+        {
+            var go = new GameObject("wheel");
+            var rotator = go.AddComponent<RotateBySpeed>();
+            rotator.SpeedRpmMin = 2f;
+            FrameLoop.Step(0f);
+            var start = go.transform.localEulerAngles.y;
+
+            FrameLoop.Step(0.25f);
+
+            // standing still it turns at SpeedRpmMin: 2 rpm is 12 degrees a second
+            Assert.Equal(3f, Mathf.DeltaAngle(start, go.transform.localEulerAngles.y), 2);
+            Object.DestroyImmediate(go);
+        }
     }
 }

@@ -78,8 +78,7 @@ namespace Unity.Utils.Animations
 
             // Lerp clamps, so moving faster than MaxMoveSpeed still gives SpeedRpmMax.
             var rpm = Mathf.Lerp(SpeedRpmMin, SpeedRpmMax, _lastSpeed / MaxMoveSpeed);
-            // Uses rpm times 60 as degrees per second, while a true rpm figure would be times 6.
-            _deltaAngle += rpm*deltaTime*60f;
+            _deltaAngle += rpm*deltaTime*6f;
             if(Mathf.Abs(_deltaAngle) > 0.1f)
             {
                 if (_left > 0f)
