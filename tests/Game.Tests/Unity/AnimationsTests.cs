@@ -49,8 +49,8 @@ namespace Game.Tests.Unity
             FrameLoop.Step(0.25f);
             var fast = go.transform.localEulerAngles.y - normal;
 
-            Assert.Equal(15f, normal, 2);
-            Assert.Equal(30f, fast, 2);
+            Assert.Equal(1.5f, normal, 2);
+            Assert.Equal(3f, fast, 2);
             Object.DestroyImmediate(go);
         }
 

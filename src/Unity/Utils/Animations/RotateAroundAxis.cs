@@ -119,8 +119,8 @@ namespace Unity.Utils.Animations
         public void Update()
         {
             // Degrees accumulate until they pass 0.02 so tiny steps do not call Rotate each frame;
-            // e.g. speed 1 at 60 fps is 1 degree per frame.
-            _deltaAngle += (IgnoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime)* _speed*60f;
+            // e.g. 10 rpm is 60 degrees a second, 1 degree per frame at 60 fps.
+            _deltaAngle += (IgnoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime)* _speed*6f;
             if (Math.Abs(_deltaAngle) > 0.02f)
             {
                 if (_totalLeft > 0f)
