@@ -69,5 +69,27 @@ namespace Game.Tests.Unity
             Assert.Equal(3f, Mathf.DeltaAngle(start, go.transform.localEulerAngles.y), 2);
             Object.DestroyImmediate(go);
         }
+
+        [Fact]
+        public void SteamPlungerTurnsItsWheelSixDegreesPerSecondPerRpm()
+        {
+            var go = new GameObject("engine");
+            var plunger = go.AddComponent<SteamPlungerController>();
+            plunger.Wheel = go.transform;
+            plunger.Plunger = new GameObject("rod").transform;
+            plunger.Forcer = new GameObject("forcer").transform;
+            plunger.Plunger.SetParent(go.transform);
+            plunger.Forcer.SetParent(go.transform);
+            plunger.Plunger.localPosition = new Vector3(0f, 0f, 1f);
+            plunger.Forcer.localPosition = new Vector3(0f, 0f, 5f);
+            FrameLoop.Step(0f);
+            var start = plunger.Wheel.localRotation;
+
+            FrameLoop.Step(0.1f);
+
+            // SpeedRpm 10 is 60 degrees a second
+            Assert.Equal(6f, Quaternion.Angle(start, plunger.Wheel.localRotation), 2);
+            Object.DestroyImmediate(go);
+        }
     }
 }

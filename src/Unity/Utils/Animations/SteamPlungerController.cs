@@ -25,9 +25,9 @@ namespace Unity.Utils.Animations {
         }
 
         public void Update() {
-            // _speed is treated as rpm, and rpm * 60 gives degrees per second. 10 rpm is 600
+            // _speed is treated as rpm, and rpm * 6 gives degrees per second. 10 rpm is 60
             // deg/s.
-            float deltaAngle = Time.deltaTime * _speed * 60 * Mathf.Deg2Rad;
+            float deltaAngle = Time.deltaTime * _speed * 6 * Mathf.Deg2Rad;
             _angle += deltaAngle;
 
             float x = Mathf.Cos(_angle);
