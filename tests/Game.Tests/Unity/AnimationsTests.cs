@@ -1,3 +1,4 @@
+using BelriNex.Unity.Game.Components.Pve;
 using Unity.Utils.Animations;
 using UnityEngine;
 using Xunit;
@@ -89,6 +90,27 @@ namespace Game.Tests.Unity
 
             // SpeedRpm 10 is 60 degrees a second
             Assert.Equal(6f, Quaternion.Angle(start, plunger.Wheel.localRotation), 2);
+            Object.DestroyImmediate(go);
+        }
+
+        [Fact]
+        public void AShipTurningAtFullRateSpinsItsPropellerAtPropellerMaxRpm()
+        {
+            var go = new GameObject("ship");
+            go.SetActive(false);
+            var ship = go.AddComponent<PveShipPropellers>();
+            ship.ShipBody = new GameObject("body");
+            ship.Propeller = new GameObject("propeller").transform;
+            ship.ShipBody.transform.SetParent(go.transform);
+            ship.Propeller.SetParent(go.transform);
+            go.SetActive(true);
+            FrameLoop.Step(0f);
+
+            // 180 degrees a second of turning is full rate: 15 rpm is 90 degrees a second
+            go.transform.Rotate(Vector3.up, 18f);
+            FrameLoop.Step(0.1f);
+
+            Assert.Equal(9f, Quaternion.Angle(Quaternion.identity, ship.Propeller.localRotation), 2);
             Object.DestroyImmediate(go);
         }
     }

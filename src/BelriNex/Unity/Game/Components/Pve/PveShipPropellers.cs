@@ -123,7 +123,7 @@ namespace BelriNex.Unity.Game.Components.Pve
             // of movement.
             var percentRotate = Time.deltaTime > 0 ? deltaRotate/Time.deltaTime/180 : 0;
             var r = Mathf.Lerp(0, PropellerMaxRpm, propSpeed + percentRotate);
-            Propeller.Rotate(PropellerAxis, r*Time.deltaTime*60);
+            Propeller.Rotate(PropellerAxis, r*Time.deltaTime*6);
 
             if (WiggleOff)
             {
