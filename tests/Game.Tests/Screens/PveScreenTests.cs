@@ -124,6 +124,23 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void TheWrecksTipKeepsItsRouteButtonAfterItStarts()
+        {
+            using (var world = ScreenWorld.Home())
+            {
+                OpenSeaWithArchers(world);
+                Object.FindObjectOfType<PveIconWork>().OnClickButton();
+                world.Frames(2);
+                Object.FindObjectOfType<PveIconWork>().OnClickButton();
+
+                // the ship is far from the wrecks: the tip offers the route there
+                var tip = Object.FindObjectOfType<PveWorkInfoLayer>();
+                Assert.True(tip.RouteButton != null && tip.RouteButton.activeSelf);
+                Assert.False(tip.Error.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
         public void AFullHoldKeepsTheShipHomeAndTheMessagesButtonUnloadsItIntoTheCity()
         {
             using (var world = ScreenWorld.Home())

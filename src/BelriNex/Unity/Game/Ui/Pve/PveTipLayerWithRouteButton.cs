@@ -36,12 +36,12 @@ namespace BelriNex.Unity.Game.Ui.Pve
         }
 
         /// <summary>
-        /// At start the route button is hidden and its reference cleared, so from then on every
-        /// RouteButton check fails and the route button is never shown after start.
+        /// A tip whose route button was not given a fly-to callback by InitRouteButton hides the
+        /// button at start and clears its reference, so every RouteButton check then fails.
         /// </summary>
         public void Start()
         {
-            if (RouteButton != null)
+            if (RouteButton != null && _onClickFlyTo == null)
             {
                 RouteButton.SetActive(false);
                 RouteButton = null;
