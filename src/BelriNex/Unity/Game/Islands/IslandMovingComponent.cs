@@ -62,9 +62,9 @@ public class IslandMovingComponent : ObjectComponent, BuildingGameObject.ICompon
 					// active state.
 					Model.SetActive(true);
 				}
+				_doChangeScale = true;
 				if (_originalIsland != null)
 				{
-					_doChangeScale = true;
 					// Enabled shrinks the original island to zero, and disabled grows it back to
 					// one.
 					_resultScale = value ? Vector3.zero : Vector3.one;
